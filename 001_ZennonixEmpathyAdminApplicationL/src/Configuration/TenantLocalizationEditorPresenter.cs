@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Ninject.Core;
+using Ninject.Extensions.MessageBroker;
+using Ninject.Framework.WinForms;
+using Zennonix.Empathy.Admin.ApplicationLogic.Security;
+using Zennonix.Empathy.Admin.Data.Configuration;
+using Zennonix.Empathy.Admin.Framework;
+using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.ConfigurationClient;
+
+namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
+{
+    /// <summary>
+    /// Presenter for per-tenant interface translations; it also serves as its own localization
+    /// importer, so CreateImporter hands back this same instance and its state.
+    /// </summary>
+    public class TenantLocalizationEditorPresenter : PresenterBase<ITenantLocalizationEditorView>, ITenantLocalizationEditorPresenter, ILocalizationImporter
+    {
+        private List<LocaleItem> englishItems = new List<LocaleItem>();
+        private readonly List<EmpathyTenantLocaleItem> allItems = new List<EmpathyTenantLocaleItem>();
+
+        [Inject]
+        public IConfigurationService ConfigurationService { get; set; }
+
+        [Inject]
+        public ILocalizationService LocalizationService { get; set; }
+
+        [Inject]
+        public ICurrentAccess CurrentAccess { get; set; }
+
+        [Inject]
+        public ITenantRepository TenantRepository { get; set; }
+
+        [Inject]
+        public IUserInteraction UserInteraction { get; set; }
+
+        [Inject]
+        public IExceptionHandler ExceptionHandler { get; set; }
+
+        public IEnumerable<string> Locales { get; private set; }
+        public IEnumerable<string> Modules { get; private set; }
+        public IList<EmpathyTenantLocaleItem> ItemsForImport { get; private set; }
+        public IEnumerable<EmpathyTenantLocaleItem> CurrentItems { get; private set; }
+        public bool NeedReload { get; private set; }
+        public string CurrentLocale { get; private set; }
+
+        public void Initialize()
+        {
+            // Locales come from the selected tenant's configuration, while modules are
+            // tenant-independent.
+            var locales = new List<string>(ConfigurationService.GetListLocales(TenantRepository.SelectedTenantId));
+            var modules = new List<string>(ConfigurationService.GetListModules());
+
+            // load all items
+            var items = new List<TenantLocaleItem>();
+            // One service call per locale; every tenant override across all locales ends up in the
+            // allItems cache that FindItem searches.
+            foreach (var locale in locales)
+            {
+                var localizations = new List<TenantLocaleItem>(ConfigurationService.GetTenantLocalizations(
+                    TenantRepository.SelectedTenantId,
+                    new LocalizationQuery {Locale = locale}));
+                items.AddRange(localizations);
+            }
+
+            // Cleared here because this full load reflects the tenant selected at this moment; a
+            // later Tenant.Changed sets it again.
+            NeedReload = false;
+
+            // save in cache
+            allItems.Clear();
+            allItems.AddRange(items.Select(item => new EmpathyTenantLocaleItem(item)).ToList());
+
+            // The first view shows the tenant's English overrides only; Locale is matched exactly,
+            // so "EN" or "en-US" items are not included.
+            var emptyList = items.Select(item => new EmpathyTenantLocaleItem(item)).Where(i => i.Locale == "en").ToList();
+
+            locales.Sort((a, b) => String.Compare(a, b, StringComparison.OrdinalIgnoreCase));
+            modules.Sort((a, b) => String.Compare(a, b, StringComparison.OrdinalIgnoreCase));
+
+            Locales = locales;
+            Modules = modules;
+            CurrentItems = emptyList;
+            // English defaults are global, not per tenant, and back the fallback in
+            // GetDefaultText(module, key).
+            englishItems = new List<LocaleItem>(ConfigurationService.GetLocalizations(new LocalizationQuery { Locale = "en" }));
+            CurrentLocale = "en";
+        }
+
+        public void LoadLocale(string locale)
+        {
+            var temp = ConfigurationService.GetTenantLocalizations(TenantRepository.SelectedTenantId,
+                new LocalizationQuery { Locale = locale });
+            var items = temp.Select(item => new EmpathyTenantLocaleItem(item)).ToList();
+
+            CurrentItems = items;
+            CurrentLocale = locale;
+        }
+
+
+        public void AddLocale(string localeName)
+        {
+            // maybe locale not loaded by filter
+            if (Locales.Any(locale => String.Compare(locale, localeName, StringComparison.OrdinalIgnoreCase) == 0))
+            {
+                UserInteraction.Notify("LocalizationAlreadyExist");
+                return;
+            }
+
+            // add the new locale to the sorted list
+            var locales = new List<string>(Locales) {localeName};
+            locales.Sort((a, b) => String.Compare(a, b, StringComparison.OrdinalIgnoreCase));
+
+            Locales = locales;
+        }
+
+        
+        public EmpathyTenantLocaleItem FindItem(int tenantId, string module, string locale, string key)
+        {
+            // Searches only the cache filled by Initialize, so items saved since then are not
+            // found until the next Initialize.
+            return allItems.FirstOrDefault(item => item.TenantId == tenantId && item.Module == module && item.Locale == locale && item.Name == key);
+        }
+
+        /// <summary>
+        /// Find default value: just select the English value.
+        /// </summary>
+        public string GetDefaultText(string module, string key)
+        {
+            foreach (var item in englishItems)
+            {
+                if (item.Module == module && item.Name == key) return item.Value;
+            }
+            return null;
+        }
+
+
+        /// <summary>
+        /// Lookup order: the requested locale's global text first, then the cached English text,
+        /// then null when neither has the key.
+        /// </summary>
+        public string GetDefaultText(string locale, string module, string key)
+        {
+            var items = ConfigurationService.GetLocalizations(new LocalizationQuery { Locale = locale, Module = module});
+            foreach (var item in items)
+            {
+                if (item.Name == key) return item.Value;
+            }
+
+            return GetDefaultText(module, key);
+        }
+
+        public void SaveLocaleItem(EmpathyTenantLocaleItem item)
+        {
+            var defval = GetDefaultText(item.Locale, item.Module, item.Name);
+
+            // A text equal to the default is not stored; any existing override is deleted so the
+            // tenant falls back to the default.
+            if (item.Value == defval)
+            {
+                // Id 0 means the override was never persisted, so there is nothing to delete.
+                if (item.Id != 0)
+                    ConfigurationService.DeleteTenantLocalization(item.LocaleItem);
+                return;
+            }
+
+            ConfigurationService.SaveTenantLocalization(item.LocaleItem);
+        }
+
+        /// <summary>
+        /// Only flags the cached data as stale; the view has to check NeedReload and call
+        /// Initialize again.
+        /// </summary>
+        [Subscribe("Tenant.Changed")]
+        public void OnSelectedTenantChanged(object sender, EventArgs e)
+        {
+            NeedReload = true;
+        }
+
+        #region ILocalizationImporter method
+
+        public ILocalizationImporter CreateImporter()
+        {
+            return this;
+        }
+
+        #endregion
+    }
+}
