@@ -11,11 +11,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
     {
         static readonly IDictionary<string, LogLevel> logLevels = new Dictionary<string, LogLevel>
                                                                       {
-                                                                          {"DEBUG", LogLevel.DEBUG},
-                                                                          {"INFO", LogLevel.INFO},
-                                                                          {"WARN", LogLevel.WARN},
-                                                                          {"ERROR", LogLevel.ERROR},
-                                                                          {"FATAL", LogLevel.FATAL}
+                                                                          {"DEBUG", LogLevel.Debug},
+                                                                          {"INFO", LogLevel.Info},
+                                                                          {"WARN", LogLevel.Warn},
+                                                                          {"ERROR", LogLevel.Error},
+                                                                          {"FATAL", LogLevel.Fatal}
                                                                       };
 
         readonly LogLevel logType;

@@ -127,14 +127,14 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
         }
 
         /// <summary>
-        /// A level outside Debug, Warning and Error is never shown, and a null filter matches
+        /// Debug and Info lines count as messages, Error and Fatal as errors; a null filter matches
         /// everything, while an empty filter also matches every message through IndexOf.
         /// </summary>
         private bool IsMessageVisible(LogEntry entry)
         {
-            return ((entry.LogType == LogLevel.Debug && showMessages) ||
-                    (entry.LogType == LogLevel.Warning && showWarnings) ||
-                    (entry.LogType == LogLevel.Error && showErrors)) &&
+            return (((entry.LogType == LogLevel.Debug || entry.LogType == LogLevel.Info) && showMessages) ||
+                    (entry.LogType == LogLevel.Warn && showWarnings) ||
+                    ((entry.LogType == LogLevel.Error || entry.LogType == LogLevel.Fatal) && showErrors)) &&
                    (displayFilter == null ||
                     entry.Message.IndexOf(displayFilter, StringComparison.OrdinalIgnoreCase) >= 0);
         }

@@ -8,7 +8,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
 	/// <summary>
 	/// Lets Ninject and other callers log through the injected MergedLog.
 	/// </summary>
-	public class LoggerAdapter : ILogger, ILog
+	public class LoggerAdapter : Ninject.Core.Logging.ILogger, ILog
 	{
 		[Inject]
 		public MergedLog Target
@@ -29,8 +29,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
 		{
 			get
 			{
-				// Only the DEBUG level enables debug output.
-				return Target.Level == LogLevel.DEBUG;
+				// Only the Debug level enables debug output.
+				return Target.Level == LogLevel.Debug;
 			}
 		}
 
@@ -38,9 +38,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
 		{
 			get
 			{
-				// These checks assume levels rise in severity from DEBUG to FATAL, with OFF
+				// These checks assume levels rise in severity from Debug to Fatal, with None
 				// excluded explicitly.
-				return Target.Level != LogLevel.OFF && Target.Level <= LogLevel.INFO;
+				return Target.Level != LogLevel.None && Target.Level <= LogLevel.Info;
 			}
 		}
 
@@ -48,7 +48,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
 		{
 			get
 			{
-				return Target.Level != LogLevel.OFF && Target.Level <= LogLevel.WARN;
+				return Target.Level != LogLevel.None && Target.Level <= LogLevel.Warn;
 			}
 		}
 
@@ -56,7 +56,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
 		{
 			get
 			{
-				return Target.Level != LogLevel.OFF && Target.Level <= LogLevel.ERROR;
+				return Target.Level != LogLevel.None && Target.Level <= LogLevel.Error;
 			}
 		}
 
@@ -65,7 +65,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
 		{
 			get
 			{
-				return Target.Level != LogLevel.OFF && Target.Level <= LogLevel.FATAL;
+				return Target.Level != LogLevel.None && Target.Level <= LogLevel.Fatal;
 			}
 		}
 

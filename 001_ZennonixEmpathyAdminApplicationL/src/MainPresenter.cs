@@ -36,9 +36,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic
 		[Inject]
 		public IUserInteraction UserInteraction { get; set; }
 		[Inject]
-		public ISecurityService SecurityService { get; set; }
+		public Zennonix.Empathy.Services.ISecurityService SecurityService { get; set; }
 		[Inject]
-		public IConfigurationService ConfigurationService { get; set; }
+		public Zennonix.Empathy.Services.IConfigurationService ConfigurationService { get; set; }
 		[Inject]
 		public ITenantRepository TenantRepository { get; set; }
 		[Inject]

@@ -3,6 +3,7 @@ using System.Deployment.Application;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace Zennonix.Empathy.Admin.Framework
 {
@@ -39,7 +40,7 @@ namespace Zennonix.Empathy.Admin.Framework
 				writer.WriteLine("Application:");
 				writer.WriteLine("Assembly:\t{0}", Assembly.GetEntryAssembly());
 				writer.WriteLine("Version:\t{0}", appSettings.Version);
-				writer.WriteLine("Start:\t\t{0}", ApplicationDeployment.IsNetworkDeployed ? "ClickOnce" : "Local");
+				writer.WriteLine("Start:\t\t{0}", IsNetworkDeployed() ? "ClickOnce" : "Local");
 				if (this.Exception != null)
 				{
 					writer.WriteLine();
@@ -47,6 +48,28 @@ namespace Zennonix.Empathy.Admin.Framework
 				}
 				return writer.ToString();
 			}
+		}
+
+		/// <summary>
+		/// Mono's System.Deployment has no ApplicationDeployment; the read is kept in its own method
+		/// so the TypeLoadException can be caught, and such a start counts as local.
+		/// </summary>
+		private static bool IsNetworkDeployed()
+		{
+			try
+			{
+				return ReadIsNetworkDeployed();
+			}
+			catch (TypeLoadException)
+			{
+				return false;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static bool ReadIsNetworkDeployed()
+		{
+			return ApplicationDeployment.IsNetworkDeployed;
 		}
 
 		private void AppendException(TextWriter writer)

@@ -97,6 +97,7 @@ namespace Zennonix.Empathy.Admin.Framework
 			this.kernel = kernel;
 			this.appSettings = appSettings;
 			InitializeComponent();
+			ApplyLayout();
 		}
 
 		public IMessageBox AddContent(Control control)

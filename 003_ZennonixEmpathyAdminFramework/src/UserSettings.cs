@@ -23,6 +23,12 @@ namespace Zennonix.Empathy.Admin.Framework
         public void Initialize(Control ownerControl)
         {
             this.control = ownerControl;
+            // Without a control the settings stay in memory: nothing is hooked or saved.
+            if (this.control == null)
+            {
+                this.settings = new KeyValueList();
+                return;
+            }
             this.control.Disposed += this.OnControlDisposed;
             this.appSettingsKey = this.control.GetType().Name + "UserSettings";
             // Missing stored settings start as an empty list.
@@ -46,8 +52,9 @@ namespace Zennonix.Empathy.Admin.Framework
 
         public void Set(string key, bool value)
         {
-            // False stores null, so IsSet reports the key as unset.
-            this.settings[key] = value ? "1" : null;
+            // False stores null, so IsSet reports the key as unset. True is stored as "True", which
+            // Get<bool> reads back.
+            this.settings[key] = value ? bool.TrueString : null;
         }
 
         /// <summary>

@@ -71,12 +71,11 @@ namespace Zennonix.PdfDocDescription
                     try
                     {
                         cultureInfo = CultureInfo.GetCultureInfo(Culture);
-                        // A neutral name has no region, so it is widened by repeating it in upper
-                        // case, e.g. "de" becomes "de-DE". If that combined name does not exist,
-                        // the catch below falls back to the invariant culture.
+                        // A neutral name has no region, so it is widened to its specific culture,
+                        // e.g. "de" becomes "de-DE" and "en" becomes "en-US".
                         if (cultureInfo.IsNeutralCulture)
                         {
-                            cultureInfo = CultureInfo.GetCultureInfo(Culture + "-" + Culture.ToUpperInvariant());
+                            cultureInfo = CultureInfo.CreateSpecificCulture(Culture);
                         }
                     }
                     catch (Exception)
@@ -213,6 +212,19 @@ namespace Zennonix.PdfDocDescription
                 Culture = root.Attributes["Culture"].Value;
             }
             
+            if (root.Attributes["SecureOutput"] != null)
+            {
+                SecureOutput = string.Compare(root.Attributes["SecureOutput"].Value, "true", StringComparison.OrdinalIgnoreCase) == 0;
+            }
+            if (root.Attributes["OwnerPassword"] != null)
+            {
+                OwnerPassword = root.Attributes["OwnerPassword"].Value;
+            }
+            if (root.Attributes["UserPassword"] != null)
+            {
+                UserPassword = root.Attributes["UserPassword"].Value;
+            }
+
             // template
             XmlNode fd = root.SelectSingleNode("TemplatePath");
             if (fd != null)
@@ -270,6 +282,26 @@ namespace Zennonix.PdfDocDescription
                     if (n.Attributes["ExternalDoc"] != null)
                     {
                         dc.ExternalDocumentPath = n.Attributes["ExternalDoc"].Value;
+                    }
+                    if (n.Attributes["ContentType"] != null)
+                    {
+                        dc.ContentType = (TextContentType)Enum.Parse(typeof(TextContentType), n.Attributes["ContentType"].Value);
+                    }
+                    if (n.Attributes["MarginTop"] != null)
+                    {
+                        dc.MarginTop = int.Parse(n.Attributes["MarginTop"].Value, CultureInfo.InvariantCulture);
+                    }
+                    if (n.Attributes["MarginBottom"] != null)
+                    {
+                        dc.MarginBottom = int.Parse(n.Attributes["MarginBottom"].Value, CultureInfo.InvariantCulture);
+                    }
+                    if (n.Attributes["MarginLeft"] != null)
+                    {
+                        dc.MarginLeft = int.Parse(n.Attributes["MarginLeft"].Value, CultureInfo.InvariantCulture);
+                    }
+                    if (n.Attributes["MarginRight"] != null)
+                    {
+                        dc.MarginRight = int.Parse(n.Attributes["MarginRight"].Value, CultureInfo.InvariantCulture);
                     }
 
                     var textNode = n.SelectSingleNode("TextContent");
@@ -393,6 +425,20 @@ namespace Zennonix.PdfDocDescription
                 root.Attributes.Append(CreateAttribute(doc,"Culture", Culture));
             }
 
+            // security
+            if (SecureOutput)
+            {
+                root.Attributes.Append(CreateAttribute(doc, "SecureOutput", "true"));
+            }
+            if (!string.IsNullOrEmpty(OwnerPassword))
+            {
+                root.Attributes.Append(CreateAttribute(doc, "OwnerPassword", OwnerPassword));
+            }
+            if (!string.IsNullOrEmpty(UserPassword))
+            {
+                root.Attributes.Append(CreateAttribute(doc, "UserPassword", UserPassword));
+            }
+
             // template
             root.AppendChild(CreateValueNode(doc, "TemplatePath", TemplatePath));
 
@@ -442,6 +488,27 @@ namespace Zennonix.PdfDocDescription
                 if(dc.TemplatePageIndex > 0)
                 {
                     node.Attributes.Append(CreateAttribute(doc, "TemplatePage", dc.TemplatePageIndex.ToString(CultureInfo.InvariantCulture)));
+                }
+                // content type and margins
+                if(dc.ContentType != TextContentType.Text)
+                {
+                    node.Attributes.Append(CreateAttribute(doc, "ContentType", dc.ContentType.ToString()));
+                }
+                if(dc.MarginTop > 0)
+                {
+                    node.Attributes.Append(CreateAttribute(doc, "MarginTop", dc.MarginTop.ToString(CultureInfo.InvariantCulture)));
+                }
+                if(dc.MarginBottom > 0)
+                {
+                    node.Attributes.Append(CreateAttribute(doc, "MarginBottom", dc.MarginBottom.ToString(CultureInfo.InvariantCulture)));
+                }
+                if(dc.MarginLeft > 0)
+                {
+                    node.Attributes.Append(CreateAttribute(doc, "MarginLeft", dc.MarginLeft.ToString(CultureInfo.InvariantCulture)));
+                }
+                if(dc.MarginRight > 0)
+                {
+                    node.Attributes.Append(CreateAttribute(doc, "MarginRight", dc.MarginRight.ToString(CultureInfo.InvariantCulture)));
                 }
                 // text content
                 if(!string.IsNullOrEmpty(dc.TextContent))

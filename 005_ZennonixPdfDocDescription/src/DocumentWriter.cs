@@ -6,18 +6,19 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.AcroForms;
-using PdfSharp.Pdf.Annotations;
-using PdfSharp.Pdf.IO;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Pdf.AcroForms;
+using PdfSharpCore.Pdf.Annotations;
+using PdfSharpCore.Pdf.IO;
 using TheArtOfDev.HtmlRenderer.Core;
 using TheArtOfDev.HtmlRenderer.PdfSharp;
-using Font = MigraDoc.DocumentObjectModel.Font;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
-using Paragraph = MigraDoc.DocumentObjectModel.Paragraph;
-using PageOrientation = MigraDoc.DocumentObjectModel.PageOrientation;
+using Font = MigraDocCore.DocumentObjectModel.Font;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
+using Paragraph = MigraDocCore.DocumentObjectModel.Paragraph;
+using PageOrientation = PdfSharpCore.PageOrientation;
+using PdfSharp = PdfSharpCore;
 using HttpUtility = System.Web.HttpUtility;
 
 namespace Zennonix.PdfDocDescription
@@ -27,6 +28,11 @@ namespace Zennonix.PdfDocDescription
         private const int defaultMargin = 20;
         private readonly DocumentDescription docDescription;
         private readonly ParagraphFormat defaultFormat;
+
+        static DocumentWriter()
+        {
+            SystemFontResolver.Register();
+        }
 
         public DocumentWriter(DocumentDescription description)
         {
@@ -55,17 +61,11 @@ namespace Zennonix.PdfDocDescription
                     PdfAcroForm form = templateDoc.AcroForm;
                     if (form != null && form.Fields.Names.Length > 0)
                     {
-                        //this needs to be down on a copy because it invalidates the widgets
-                        //of the document which means annotations, including links are no longer accessible/working
-                        var tempDoc = new PdfDocument();
-
-                        for (int i = 0; i < templateDoc.PageCount; ++i)
-                            tempDoc.AddPage(templateDoc.Pages[i]);
+                        // The form is edited on the template itself, opened for modification and
+                        // saved to a temp file: pages copied into a new document would not carry
+                        // the catalog's /AcroForm.
                         templatePath = Path.GetTempFileName();
-                        tempDoc.Save(templatePath);
-                        // The copy is reopened from disk so the form is edited on a modifiable
-                        // document rather than on imported pages.
-                        tempDoc = PdfReader.Open(templatePath, PdfDocumentOpenMode.Modify);
+                        var tempDoc = PdfReader.Open(docDescription.TemplatePath, PdfDocumentOpenMode.Modify);
                         form = tempDoc.AcroForm;
                         FillFormFields(form, docDescription.SecureOutput);
                         // Restricting modification, form filling and annotations keeps the filled
@@ -95,7 +95,7 @@ namespace Zennonix.PdfDocDescription
                 bookmarkCreated = false;
                 if (!string.IsNullOrEmpty(content.TextContent))
                 {
-                    if (content.ContentType == TextContentType.Plain)
+                    if (content.ContentType == TextContentType.Text)
                     {
                         Section sec1 = doc1.AddSection();
                         if (!string.IsNullOrEmpty(content.Header))
@@ -156,7 +156,7 @@ namespace Zennonix.PdfDocDescription
                                 // Each header line becomes an h1 carrying the style of the current
                                 // paragraph. The h1 elements are inserted at the start of the HTML
                                 // in order, so pos moves past each one.
-                                var start = string.Format("<h1 style='{0}'>{1}</h1>", StyleUtil.ParagraphStyleToHtmlStyle(paragStyle), text);
+                                var start = string.Format("<h1 style='{0}'>{1}</h1>", StyleUtil.ParagraphStyleToHtmlStyle(paragStyle), HttpUtility.HtmlEncode(text));
 
                                 html = html.Insert(pos, start);
                                 pos += start.Length;
@@ -417,7 +417,9 @@ namespace Zennonix.PdfDocDescription
             // Field values with a system field name become footer placeholders as well.
             foreach (var f in docDescription.FieldMaps)
             {
-                if (!string.IsNullOrEmpty(f.SystemFieldName))
+                // The page count and date placeholders keep their system values, and the first
+                // field map wins for a repeated name.
+                if (!string.IsNullOrEmpty(f.SystemFieldName) && !systemFields.ContainsKey(f.SystemFieldName))
                     systemFields.Add(f.SystemFieldName, f.Value);
             }
 
@@ -436,14 +438,19 @@ namespace Zennonix.PdfDocDescription
                         input = ReplacePlaceholders(input, systemFields);
 
                         var doc = new Document();
+                        // The footer is laid out on the size of the page it is drawn on.
+                        var pageSetup = doc.DefaultPageSetup.Clone();
+                        pageSetup.PageWidth = Unit.FromPoint(pdfOutput.Pages[i - 1].Width.Point);
+                        pageSetup.PageHeight = Unit.FromPoint(pdfOutput.Pages[i - 1].Height.Point);
+                        pageSetup.Orientation = MigraDocCore.DocumentObjectModel.Orientation.Portrait;
                         var footer = new HeaderFooter();
                         //document header/footer wouldn't work due to respecting margins.
                         var textFrame = footer.AddTextFrame();
-                        textFrame.Width = doc.DefaultPageSetup.PageWidth;
+                        textFrame.Width = pageSetup.PageWidth;
                         // A negative left margin moves the frame to the page edge, ignoring the
                         // document margins. The 4 points add a small inset.
-                        textFrame.MarginLeft = -doc.DefaultPageSetup.LeftMargin + 4;
-                        textFrame.MarginRight = doc.DefaultPageSetup.RightMargin + 4;
+                        textFrame.MarginLeft = -pageSetup.LeftMargin + 4;
+                        textFrame.MarginRight = pageSetup.RightMargin + 4;
                         //assume single paragraph
                         foreach (var p in CreateParagraphs(input))
                         {
@@ -459,7 +466,8 @@ namespace Zennonix.PdfDocDescription
                         section.Footers.Primary = footer;
                         // A negative footer distance equal to the bottom margin places the footer
                         // within the bottom margin area.
-                        doc.DefaultPageSetup.FooterDistance = -(float)doc.DefaultPageSetup.BottomMargin;
+                        pageSetup.FooterDistance = -(float)pageSetup.BottomMargin;
+                        section.PageSetup = pageSetup;
 
                         var renderer = new DocumentRenderer(doc);
                         renderer.PrepareDocument();
@@ -473,6 +481,10 @@ namespace Zennonix.PdfDocDescription
                     }
                 }
             }
+            // [>name] links reach their targets through the named destinations.
+            pdfOutput = pdfOutput.ResolveNamedLinks();
+            if (templateDoc != null)
+                pdfOutput.JoinFormFields(templateDoc.AcroForm);
             if (docDescription.SecureOutput)
             {
                 // Flattening makes the form values part of the page content so they can no longer
@@ -531,7 +543,7 @@ namespace Zennonix.PdfDocDescription
                         {
                             if (doc.Pages[l].Reference == pageRef)
                             {
-                                page.Annotations.Elements[j] = (PdfLinkAnnotation.CreateDocumentLink(rect, l + pageOffset + 1));
+                                page.Annotations.Elements[j] = (PdfLinkAnnotation.CreateDocumentLink(rect, l + pageOffset));
                             }
                         }
                     }
@@ -549,18 +561,19 @@ namespace Zennonix.PdfDocDescription
             {
                 if (!string.IsNullOrEmpty(mapping.DocumentFieldName) && !string.IsNullOrEmpty(mapping.Value))
                 {
+                    PdfAcroField field = null;
                     for (int i = 0; i < form.Fields.Names.Length; i++)
                     {
-                        var field = FindField(mapping.DocumentFieldName, form.Fields[form.Fields.Names[i]]);
+                        field = FindField(mapping.DocumentFieldName, form.Fields[form.Fields.Names[i]]);
                         if (field != null)
                         {
                             field.Value = new PdfString(mapping.Value);
                             field.ReadOnly = true;
                             break;
                         }
-                        else
-                            Console.WriteLine("Document Field '{0}' does not exist in the document", mapping.DocumentFieldName);
                     }
+                    if (field == null)
+                        Console.WriteLine("Document Field '{0}' does not exist in the document", mapping.DocumentFieldName);
                 }
             }
             if (flatten)
@@ -578,7 +591,7 @@ namespace Zennonix.PdfDocDescription
             if (formField == null)
                 return null;
 
-            if (formField.Name == fieldName || formField.FullyQualifiedName == fieldName)
+            if (formField.Name == fieldName || formField.FullyQualifiedName() == fieldName)
                 return formField;
 
             if (formField.HasKids)
@@ -629,7 +642,8 @@ namespace Zennonix.PdfDocDescription
                         else
                             p.AddText(text.Substring(i));
                         if (styled != null) ApplyStyle(p, styled);
-                        callback(text.Substring(i), p, styled);
+                        callback(sb + text.Substring(i), p, styled);
+                        p = null;
                         break;
                     }
                     if (startStyle > i)
@@ -645,7 +659,7 @@ namespace Zennonix.PdfDocDescription
 
                     // This recognises the three-character escapes [[] and []] before a style name
                     // is parsed.
-                    if (i < text.Length - 3 && text[i + 2] == ']')
+                    if (i <= text.Length - 3 && text[i + 2] == ']')
                     {
                         if (text[i + 1] == '[' || text[i + 1] == ']')
                         {
@@ -682,14 +696,22 @@ namespace Zennonix.PdfDocDescription
                     }
                     else if (styleName.StartsWith(">"))
                     {
-                        var link = new Hyperlink { Type = HyperlinkType.Local };
+                        // The target may be in another part, so the link is written as "#name" and
+                        // resolved through the named destinations once all pages are there.
+                        var link = new Hyperlink { Type = HyperlinkType.Web, Name = "#" + styleName.Substring(1) };
                         link.AddText(string.Format("{0}", styleName.Substring(1)));
-                        link.AddBookmark(styleName.Substring(1));
                         p.Add(link);
+                        sb.Append(styleName.Substring(1));
                     }
                     // Unknown style names give null, which falls back to plain default text.
                     styled = docDescription.Styles.FirstOrDefault(s => s.Name == styleName);
                     i = endStyle + 1;
+                }
+                // A line that ends in a token still hands on the paragraph it built.
+                if (p != null && p.Elements.Count > 0)
+                {
+                    if (styled != null) ApplyStyle(p, styled);
+                    callback(sb.ToString(), p, styled);
                 }
             }
         }
@@ -728,17 +750,17 @@ namespace Zennonix.PdfDocDescription
                 // The colour is read as a hex number and passed to MigraDoc as a uint. Values that
                 // do not parse are ignored.
                 if (!string.IsNullOrEmpty(style.Font.Color) && uint.TryParse(style.Font.Color, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out textColorValue))
-                    p.Format.Font.Color = new MigraDoc.DocumentObjectModel.Color(textColorValue);
+                    p.Format.Font.Color = ToColor(style.Font.Color, textColorValue);
             }
             uint backgroundColorValue;
             if (!string.IsNullOrEmpty(style.BackgroundColor) && uint.TryParse(style.BackgroundColor, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out backgroundColorValue))
-                p.Format.Shading = new Shading { Color = new MigraDoc.DocumentObjectModel.Color(backgroundColorValue) };
+                p.Format.Shading = new Shading { Color = ToColor(style.BackgroundColor, backgroundColorValue) };
             uint borderColorValue;
             // A border is drawn on all four sides only when the width is positive and the colour
             // parses.
             if (style.BorderWidth > 0 && uint.TryParse(style.BorderColor, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out borderColorValue))
             {
-                var borderColor = new MigraDoc.DocumentObjectModel.Color(borderColorValue);
+                var borderColor = ToColor(style.BorderColor, borderColorValue);
                 var border = new Border
                 {
                     Color = borderColor,
@@ -781,6 +803,14 @@ namespace Zennonix.PdfDocDescription
         }
 
         /// <summary>
+        /// Six hex digits (RRGGBB) are opaque; eight carry the alpha as AARRGGBB.
+        /// </summary>
+        private static Color ToColor(string hex, uint value)
+        {
+            return new Color(hex.Trim().Length <= 6 ? value | 0xFF000000 : value);
+        }
+
+        /// <summary>
         /// Builds a character font for inline text in the same way ApplyStyle builds the paragraph
         /// font.
         /// </summary>
@@ -799,7 +829,7 @@ namespace Zennonix.PdfDocDescription
                 if (style.Font.Size > 0)
                     font.Size = (float)style.Font.Size;
                 if (!string.IsNullOrEmpty(style.Font.Color) && uint.TryParse(style.Font.Color, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out textColorValue))
-                    font.Color = new MigraDoc.DocumentObjectModel.Color(textColorValue);
+                    font.Color = ToColor(style.Font.Color, textColorValue);
             }
             return font;
         }

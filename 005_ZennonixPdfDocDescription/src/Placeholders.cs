@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 
 namespace Zennonix.PdfDocDescription
 {

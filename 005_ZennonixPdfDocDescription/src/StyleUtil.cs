@@ -91,8 +91,10 @@ namespace Zennonix.PdfDocDescription
 
             for (int n = start; n < hexString.Length && n < start + 2; n++)
             {
-                // Only uppercase digits match; any other character gives -1 and skews the value.
-                int digitValue = _hexDigits.IndexOf(hexString[n]);
+                // Digits match in either case; any other character is an error.
+                int digitValue = _hexDigits.IndexOf(char.ToUpperInvariant(hexString[n]));
+                if (digitValue < 0)
+                    throw new FormatException("Invalid hex digit in '" + hexString + "'");
 
                 value = (value << 4) + digitValue;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Management;
 
 namespace SoldeNex.LicenseServer.Support
@@ -13,7 +14,7 @@ namespace SoldeNex.LicenseServer.Support
         /// <summary>
         /// Gets the unique identifier of the localhost
         /// </summary>
-        public static HostIdentifier LocalHost { get { return localHost; } }
+        public static HostIdentifier LocalHost { get { return localHost.Value; } }
 
         /// <summary>
         /// Initialize the HostIdentifier
@@ -32,13 +33,14 @@ namespace SoldeNex.LicenseServer.Support
         /// </summary>
         private HostIdentifier()
         {
-            object ManagementObject = RetrieveWmiProperty("Win32_Volume", "deviceID");
+            // WMI is not there on Unix; the machine id of the system stands in for the volume id.
+            object ManagementObject = Environment.OSVersion.Platform == PlatformID.Unix
+                ? RetrieveMachineId()
+                : RetrieveWmiProperty("Win32_Volume", "deviceID");
             // This is null when there are no volumes or the first one has no deviceID value.
             if (ManagementObject == null)
             {
-                // This runs in the static field initializer, so the exception surfaces as a
-                // TypeInitializationException on first use of the class. The public constructor
-                // then fails too.
+                // This runs on first use of LocalHost, which then throws this exception.
                 throw new InvalidOperationException("Failed to receive the host identifier of the local machine");
             }
             id = ManagementObject.ToString();
@@ -73,6 +75,23 @@ namespace SoldeNex.LicenseServer.Support
             if (ManagementObject != null)
             {
                 return ManagementObject.Properties[propertyName].Value;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Reads the machine id of a Unix system (systemd's, or D-Bus's where that is missing)
+        /// </summary>
+        /// <returns>the id, or null when the system has none</returns>
+        private static object RetrieveMachineId()
+        {
+            foreach (string file in new[] { "/etc/machine-id", "/var/lib/dbus/machine-id" })
+            {
+                if (File.Exists(file))
+                {
+                    string machineId = File.ReadAllText(file).Trim();
+                    if (machineId.Length > 0) return machineId;
+                }
             }
             return null;
         }
@@ -203,6 +222,6 @@ namespace SoldeNex.LicenseServer.Support
         }
         
         // define a static variable for all instances, to save cost.
-        private static HostIdentifier localHost = new HostIdentifier();
+        private static readonly Lazy<HostIdentifier> localHost = new Lazy<HostIdentifier>(() => new HostIdentifier());
     }
 }

@@ -654,7 +654,7 @@ namespace SoldeNex.LicenseServer.Support
 
         public bool IsValid
         {
-            get { return Identifier != null && !string.IsNullOrEmpty(HostName); }
+            get { return !ReferenceEquals(Identifier, null) && !string.IsNullOrEmpty(HostName); }
         }
 
         public ServerInformation(string item)

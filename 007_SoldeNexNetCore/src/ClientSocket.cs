@@ -344,6 +344,15 @@ namespace SoldeNex.Net.Core
         }
 
         /// <summary>
+        /// The encoding instance of the current connection (made by PacketEncoding.Create), e.g. a
+        /// DynamicPacketEncoding to switch; null before the first connect.
+        /// </summary>
+        public IPacketEncoding CurrentEncoding
+        {
+            get { return currentEncoding; }
+        }
+
+        /// <summary>
         /// Gets the UserName of the current login process ("Logged in" or the last unsucessfull login attempt)
         /// </summary>
         public string UserName
@@ -706,11 +715,13 @@ namespace SoldeNex.Net.Core
             Packet packet = Send(new ReconnectRequest(validSessionId));
 
             ReconnectResponse resp = packet as ReconnectResponse;
-            // hack to avoid reconnecting problem
             if (resp != null)
-                if (resp.Status == ReconnectStatus.Sucessful)
+                if (resp.Status == ReconnectStatus.Success)
+                {
                     sessionId = validSessionId;
-                return false;
+                    return true;
+                }
+            return false;
         }
 
         /// <summary>
@@ -766,6 +777,7 @@ namespace SoldeNex.Net.Core
                         // is cleared and Disconnected raised either way.
                         server.Shutdown(SocketShutdown.Both);
                         server.Disconnect(false);
+                        server.Close();
                     }
                     catch
                     { }
@@ -1270,7 +1282,7 @@ namespace SoldeNex.Net.Core
                 throw errprResponse.Exception;
             }
 
-            if (loginResponse.Status != LoginStatus.Sucessful)
+            if (loginResponse.Status != LoginStatus.Success)
             {
                 log.Warn("Received LoginResponse with status '{0}'.", loginResponse.Status);
                 throw new LoginException(loginResponse.Status, loginResponse.Message);
@@ -1299,7 +1311,7 @@ namespace SoldeNex.Net.Core
             loginRequest = null;
             sessionId = null;
             firstConnect = false;
-            if (logoutResponse != null && logoutResponse.Status == LogoutStatus.Sucessful)
+            if (logoutResponse != null && logoutResponse.Status == LogoutStatus.Success)
                 OnLoggedOut();
         }
 
@@ -1664,7 +1676,6 @@ namespace SoldeNex.Net.Core
                     return false;
                 }
 
-                buffer.Append(data, 0, read);
                 // From here ServerReceive handles all incoming data. The socket is passed as state
                 // so stale completions can be recognised.
                 server.BeginReceive(data, 0, data.Length, SocketFlags.None, ServerReceive, server);
@@ -1690,10 +1701,11 @@ namespace SoldeNex.Net.Core
         private void Connect()
         {
             lockConnect = DateTime.UtcNow;
+            bool reconnected;
             lock (syncRoot)
             {
                 activeConnect = true;
-                bool reconnected = (server == null);
+                reconnected = (server == null);
                 if (reconnected)
                 {
                     // The lock is re-entrant on the same thread. This flag stops a nested Connect,
@@ -1813,7 +1825,7 @@ namespace SoldeNex.Net.Core
                     {
                         log.Info("Received ReconnectResponse with status '{0}'.", resp.Status);
 
-                        if (resp.Status != ReconnectStatus.Sucessful)
+                        if (resp.Status != ReconnectStatus.Success)
                             throw new ClientException(string.Format("Reconnect returned status {0}: {1}", resp.Status, resp.Message));
                     }
                 }
@@ -2238,7 +2250,7 @@ namespace SoldeNex.Net.Core
         private void ReconnectCallback(ClientSocket client, Packet packet)
         {
             ReconnectResponse resp = (ReconnectResponse)packet;
-            if (resp.Status == ReconnectStatus.Sucessful)
+            if (resp.Status == ReconnectStatus.Success)
                 log.Info("SessionId = '{0}'", resp.SessionId);
             else
                 log.Info("{0}: {1}", resp.Status, resp.Message);

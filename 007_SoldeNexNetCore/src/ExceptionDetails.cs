@@ -34,6 +34,10 @@ namespace SoldeNex.Net.Core
 			this.message = exception.Message;
 			this.source = exception.Source;
 			this.stackTrace = exception.StackTrace;
+			// The status of a LoginException is not part of its (string, Exception) constructor.
+			LoginException loginException = exception as LoginException;
+			if (loginException != null)
+				this.status = loginException.Status.ToString();
 		}
 		#endregion
 
@@ -69,6 +73,9 @@ namespace SoldeNex.Net.Core
 		public string Source { get { return source; } set { source = value; } }
 
 		public string StackTrace { get { return stackTrace; } set { stackTrace = value; } }
+
+		[XmlAttribute]
+		public string Status { get { return status; } set { status = value; } }
 		#endregion
 
 		#region Private Members
@@ -94,8 +101,13 @@ namespace SoldeNex.Net.Core
 						type.GetConstructor(
 							new Type[] { typeof(string), typeof(Exception) });
 					if (ci != null)
-						return (Exception)ci.Invoke(
+					{
+						Exception result = (Exception)ci.Invoke(
 							new object[] { message, serverException });
+						if (status != null && result is LoginException)
+							((LoginException)result).Status = (LoginStatus)Enum.Parse(typeof(LoginStatus), status);
+						return result;
+					}
 				}
 			}
 			catch { }
@@ -119,6 +131,8 @@ namespace SoldeNex.Net.Core
 		string source;
 
 		string stackTrace;
+
+		string status;
 
 		#endregion
 	}

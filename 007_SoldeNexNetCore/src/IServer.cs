@@ -28,7 +28,11 @@ namespace SoldeNex.Net.Core
 		MissingInformation,
 		AccessDenied,
 		SecurityViolation,
-		InternalError
+		InternalError,
+		/// <summary>
+		/// Status never set; the server answers it as GeneralFailure.
+		/// </summary>
+		Unknown
 	}
 
 	/// <summary>

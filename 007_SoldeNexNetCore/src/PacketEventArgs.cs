@@ -1,5 +1,6 @@
 using System;
 using SoldeNex.Net.Core.Log;
+using SoldeNex.Net.Core.Packets;
 
 namespace SoldeNex.Net.Core
 {
@@ -41,4 +42,9 @@ namespace SoldeNex.Net.Core
 			this.log = log;
 		}
 	}
+
+	/// <summary>
+	/// Event handler for packet events.
+	/// </summary>
+	public delegate void PacketEventHandler(object sender, PacketEventArgs e);
 }

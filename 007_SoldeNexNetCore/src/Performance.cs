@@ -12,7 +12,7 @@ namespace SoldeNex.Net.Core
 
         private static Dictionary<string, PerformanceItem> performanceData = new Dictionary<string, PerformanceItem>();
         private static Dictionary<string, PerformanceItem[]> performanceHourData = new Dictionary<string, PerformanceItem[]>();
-        private static int lastMinute = DateTime.UtcNow.Minute;
+        private static long lastMinute = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMinute;
 
         #endregion
 
@@ -22,13 +22,7 @@ namespace SoldeNex.Net.Core
         {
             lock (syncRoot)
             {
-                int currentMinute = DateTime.UtcNow.Minute;
-                if (currentMinute != lastMinute)
-                {
-                    lastMinute = currentMinute;
-                    foreach (PerformanceItem[] itemArray in performanceHourData.Values)
-                        itemArray[currentMinute].Clear();
-                }
+                int currentMinute = ClearSkippedMinutes();
 
                 PerformanceItem item;
                 if (!performanceData.TryGetValue(key, out item))
@@ -48,6 +42,20 @@ namespace SoldeNex.Net.Core
             }
         }
 
+        /// <summary>
+        /// Clears the slots of every minute since the last call (all of them after an hour) and
+        /// returns the slot of the current minute. Called under syncRoot.
+        /// </summary>
+        private static int ClearSkippedMinutes()
+        {
+            long now = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMinute;
+            for (long minute = Math.Max(lastMinute + 1, now - 59); minute <= now; minute++)
+                foreach (PerformanceItem[] itemArray in performanceHourData.Values)
+                    itemArray[minute % 60].Clear();
+            lastMinute = Math.Max(lastMinute, now);
+            return (int)(now % 60);
+        }
+
         public static PerformanceItem Get(string key)
         {
             lock (syncRoot)
@@ -62,6 +70,7 @@ namespace SoldeNex.Net.Core
             PerformanceItem performanceItem = new PerformanceItem();
             lock (syncRoot)
             {
+                ClearSkippedMinutes();
                 PerformanceItem[] itemArray;
                 if (performanceHourData.TryGetValue(key, out itemArray))
                     foreach (PerformanceItem item in itemArray)

@@ -8,6 +8,7 @@ namespace SoldeNex.Net.Core
     using System.Net.Sockets;
     using System.Threading;
     using System.Security.Permissions;
+    using SoldeNex.Net.Core.Encoding;
     using SoldeNex.Net.Core.Log;
     using SoldeNex.Net.Core.Packets;
 
@@ -74,6 +75,14 @@ namespace SoldeNex.Net.Core
         public bool HttpMode
         {
             get { return this.context.HttpMode; }
+        }
+
+        /// <summary>
+        /// The packet encoding instance of this connection, e.g. a DynamicPacketEncoding to switch.
+        /// </summary>
+        public IPacketEncoding PacketEncoding
+        {
+            get { return this.context.PacketEncoding; }
         }
 
         #endregion

@@ -8,6 +8,7 @@ namespace SoldeNex.Net.Core
     using System.Text;
     using System.Net.Sockets;
     using System.Security.Permissions;
+    using SoldeNex.Net.Core.Encoding;
     using SoldeNex.Net.Core.Log;
     using SoldeNex.Net.Core.Packets;
     using SoldeNex.Net.Core.Http;
@@ -83,6 +84,11 @@ namespace SoldeNex.Net.Core
         public bool HttpMode
         {
             get { return this.httpMode; }
+        }
+
+        public IPacketEncoding PacketEncoding
+        {
+            get { return this.buffer.PacketEncoding; }
         }
 
         public bool DisableAcknowledge
@@ -309,8 +315,10 @@ namespace SoldeNex.Net.Core
         private bool ProcessXml(ICollection<PacketProcessor> processorList)
         {
             string xml;
+            bool extracted = false;
             while ((xml = buffer.ExtractXmlDocument()) != null)
             {
+                extracted = true;
                 PacketRegistration packetRegistration;
                 Packet packet = server.CreatePacket(xml, out packetRegistration);
                 if ((packet == null) || !DisableDebug(packet.GetType()))
@@ -346,7 +354,7 @@ namespace SoldeNex.Net.Core
                     processorList.Add(new PacketErrorProcessor(new ServerConnection(this, id), new ServerException(String.Format("Packet type '{0}' is not registered", XmlParseHelper.GetTagName(xml)))));
                 }
             }
-            return xml != null;
+            return extracted;
         }
 
         private void ProcessHttp()

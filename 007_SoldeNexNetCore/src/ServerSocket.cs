@@ -904,6 +904,7 @@ namespace SoldeNex.Net.Core
 			{
 				session = sessionHandler.Create();
 				connection.SetSession(session);
+				sessionHandler.Assign(session, connection);
 			}
 
 			return session;

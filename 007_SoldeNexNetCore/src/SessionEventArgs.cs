@@ -36,4 +36,9 @@ namespace SoldeNex.Net.Core
 
         #endregion
     }
+
+    /// <summary>
+    /// Event handler for session abandoned events.
+    /// </summary>
+    public delegate void SessionEventHandler(object sender, SessionEventArgs e);
 }

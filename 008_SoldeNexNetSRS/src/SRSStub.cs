@@ -46,5 +46,8 @@ namespace SoldeNex.Net.SRS
 		/// Rejected by TestValidity, like Unknown.
 		/// </summary>
 		Deleted,
+		CfgApplication = Application,
+		DeletedApplication = Deleted,
+		Producer = 7,
 	}
 }

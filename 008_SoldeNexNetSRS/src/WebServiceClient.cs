@@ -353,6 +353,10 @@ namespace SoldeNex.Net.SRS
 
 						throw new SRSException(exceptionMessage);
 					}
+
+					if (retry == 0) {
+						throw new SRSException(message, ex);
+					}
 				}
 			}
 			return null;
@@ -438,6 +442,11 @@ namespace SoldeNex.Net.SRS
 
 			if (server.Contains("//")) {
 				return server;
+			}
+
+			// an IPv6 literal without port
+			if (server.IndexOf(':') != server.LastIndexOf(':') && !server.StartsWith("[", StringComparison.Ordinal)) {
+				return string.Format("http://[{0}]:{1}/config", server, DefaultPort);
 			}
 
 			if (server.IndexOf(':') > 0) {

@@ -92,7 +92,7 @@ namespace SoldeNex.Server
                 // Each registered path is queried with "/%" appended, and only CfgApplication
                 // objects are requested.
                 var matchingObjects = repositoryClient.GetList(updatePath + "/%", "",
-                    SoldeNex.Net.SRS.ObjectType.CfgApplication);
+                    SoldeNex.Net.SRS.ObjectType.CfgApplication) ?? new ConfigObject[0];
 
                 foreach (var matchedObject in matchingObjects)
                 {

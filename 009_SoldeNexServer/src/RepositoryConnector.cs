@@ -74,7 +74,17 @@ namespace SoldeNex.Server
           // client.
           SRSClient client = new SRSClient(configuration.SystemRepositoryServers) { Log = Log };
 
-          client.Login(configuration.SrsUserName, configuration.SrsPassword, true);
+          try
+          {
+            client.Login(configuration.SrsUserName, configuration.SrsPassword, true);
+          }
+          catch
+          {
+            // The client's update poller runs from its constructor, so a failed login disposes
+            // it before the retry.
+            client.Dispose();
+            throw;
+          }
           connection = new RepositoryConnection(client);
           try
           {

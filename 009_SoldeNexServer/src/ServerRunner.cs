@@ -71,9 +71,9 @@ namespace SoldeNex.Server
 
     private IServer CreateServer()
     {
-      // Listens on every local interface. The HTTP flags and timeout are read here, so changing
-      // them later has no effect until the next Initialize.
-      ServerSocket server = new ServerSocket(IPAddress.Any, Port) { Log = Log, HttpEnabled = HttpInterface, HttpDebugMode = HttpTestPages, SessionTimeout = SessionTimeout, ListenBackLog = 10 };
+      // Listens on Address, or on every local interface when it is not set. The HTTP flags and
+      // timeout are read here, so changing them later has no effect until the next Initialize.
+      ServerSocket server = new ServerSocket(Address ?? IPAddress.Any, Port) { Log = Log, HttpEnabled = HttpInterface, HttpDebugMode = HttpTestPages, SessionTimeout = SessionTimeout, ListenBackLog = 10 };
       Log.Info("Using SoldeNex.Net.Core library version {0}", server.Version);
 
       ConfigureHttp(server);
@@ -99,6 +99,7 @@ namespace SoldeNex.Server
       {
         ConsoleCommandExecutor.ShowCommand.Unregister(extension);
       });
+      showCommandExtensions.Clear();
     }
 
     private void ConfigureHttp(ServerSocket serverSocket)
@@ -107,7 +108,10 @@ namespace SoldeNex.Server
       {
         serverSocket.HtmlConfiguration.ProductName = windowsServer.DefaultServiceName;
         // Only "2007" is replaced. Any other text is left as it is.
-        serverSocket.HtmlConfiguration.CopyrightText = serverSocket.HtmlConfiguration.CopyrightText.Replace("2007", "2009");
+        if (serverSocket.HtmlConfiguration.CopyrightText != null)
+        {
+          serverSocket.HtmlConfiguration.CopyrightText = serverSocket.HtmlConfiguration.CopyrightText.Replace("2007", "2009");
+        }
         if (HttpIconResource != null)
         {
           // A missing icon resource is logged and skipped so the web pages still load. Only
@@ -154,7 +158,16 @@ namespace SoldeNex.Server
 
     #region Properties
 
-    public ILog Log { get; set; }
+    public ILog Log
+    {
+      get { return log; }
+      set { log = value ?? NullLog.Instance; }
+    }
+
+    /// <summary>
+    /// The address the server listens on; every local interface unless set.
+    /// </summary>
+    public IPAddress Address { get; set; }
 
     ///-------------------------------------------------------------------------
     /// <value>
@@ -187,6 +200,7 @@ namespace SoldeNex.Server
     #endregion
 
     private readonly IWindowsServer windowsServer;
+    private ILog log = NullLog.Instance;
     private readonly List<IShowCommandExtension> showCommandExtensions = new List<IShowCommandExtension>();
     private SoldeNex.Net.Console.ConsoleServer consoleServer;
   }

@@ -261,7 +261,7 @@ namespace SoldeNex.Server
 
 		protected virtual void Abort()
 		{
-			RuntimeState.Aborted = true;
+			RuntimeState.Abort();
 		}
 
 		private void InitializeRepository()

@@ -112,15 +112,16 @@ namespace SoldeNex.Server {
 
             // wait for the server to start or abort
             var runtimeState = server.RuntimeState;
-            // Aborted is part of the condition so a server that fails early ends the wait at once
-            // instead of after the full 20 seconds.
+            // Active is set before the repository connects, so the wait is for Running. Aborted is
+            // part of the condition so a server that fails early ends the wait at once instead of
+            // after the full 20 seconds.
             runtimeState.WaitForCondition(
                 ServiceStartTime,
-                serverState => serverState.Active || serverState.Aborted);
+                serverState => serverState.Status == ServerStatus.Running || serverState.Aborted);
 
-            // Active is checked again after the wait, because the wait ends on abort or timeout as
-            // well as on success.
-            if (runtimeState.Active == false) {
+            // Checked again after the wait, because the wait ends on abort or timeout as well as
+            // on success.
+            if (runtimeState.Active == false || runtimeState.Status != ServerStatus.Running) {
                 // Throwing from OnStart makes Windows report the start as failed.
                 throw new InvalidOperationException("Starting server failed");
             }

@@ -4,7 +4,6 @@ using Ninject.Extensions.MessageBroker;
 using Zennonix.Empathy.Services.SecurityClient;
 using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Admin.ApplicationLogic.Reporting;
-using Zennonix.Empathy.Admin.ApplicationLogic.Resources;
 using Zennonix.Empathy.Admin.ApplicationLogic.Security;
 
 namespace Zennonix.Empathy.Admin.ApplicationLogic.Commands

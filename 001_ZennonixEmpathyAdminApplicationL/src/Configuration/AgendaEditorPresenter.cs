@@ -105,6 +105,26 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             // Cleared whether or not there was an agenda to delete.
             this.CurrentAgenda = null;
         }
+
+        public void UpdateAgendaGroups(int[] selectedGroupIds)
+        {
+            if (CurrentAgenda == null)
+            {
+                return;
+            }
+            // Only the difference to the stored assignment is sent.
+            var storedGroupIds = new List<int>(this.CurrentAgendaGroupIds);
+            var added = new List<int>();
+            foreach (var groupId in selectedGroupIds)
+            {
+                if (!storedGroupIds.Contains(groupId) && !added.Contains(groupId))
+                {
+                    added.Add(groupId);
+                }
+            }
+            var removed = storedGroupIds.FindAll(groupId => Array.IndexOf(selectedGroupIds, groupId) < 0);
+            this.ConfigurationService.SaveAgendaGroups(this.CurrentAgenda.Id, added.ToArray(), removed.ToArray());
+        }
         #endregion
 
         #region Private Methods

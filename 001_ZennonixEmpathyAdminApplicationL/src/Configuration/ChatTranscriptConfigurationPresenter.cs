@@ -270,7 +270,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 			return mediaItem;
 		}
 		
-		private void Save()
+		public void Save()
 		{
          if (DocumentDescription != null)
          {

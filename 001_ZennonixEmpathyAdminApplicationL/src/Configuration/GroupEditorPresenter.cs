@@ -16,8 +16,6 @@ using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
 using Routing = Zennonix.Empathy.Services.ConfigurationClient.Routing;
-using Zennonix.EnterpriseInsight.Services.SecurityClient;
-using User = Zennonix.Empathy.Admin.Data.Security.User;
 
 namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 {

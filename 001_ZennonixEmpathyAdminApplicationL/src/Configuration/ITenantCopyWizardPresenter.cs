@@ -4,6 +4,7 @@ using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
 using Zennonix.Empathy.Services.MediaClient;
+using Tenant = Zennonix.Empathy.Services.ConfigurationClient.Tenant;
 
 namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 {

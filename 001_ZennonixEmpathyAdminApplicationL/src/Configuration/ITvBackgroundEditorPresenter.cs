@@ -13,6 +13,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
     /// </summary>
     public enum TvBackgroundAfterCallImage
     {
+        None,
         KeepImage,
         RemoveImage,
         ReadyImage,

@@ -17,6 +17,7 @@ using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
 using Zennonix.Empathy.Services.MediaClient;
 using Zennonix.Empathy.Services.SecurityClient;
+using Tenant = Zennonix.Empathy.Services.ConfigurationClient.Tenant;
 using Zennonix.Empathy.WebService.ImportExport;
 using Ninject.Framework.WinForms;
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using Ninject.Core;
 using Ninject.Extensions.MessageBroker;
@@ -10,6 +13,7 @@ using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
+using Zennonix.Empathy.WebService.ImportExport;
 
 namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 {
@@ -185,6 +189,77 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         public ILocalizationImporter CreateImporter()
         {
             return this;
+        }
+
+        /// <summary>
+        /// Reads CSV rows with the columns Module, Locale, Name and Value for the selected tenant.
+        /// Rows that add or change a text become ItemsForImport; the returned text lists the
+        /// counts and every row that was skipped.
+        /// </summary>
+        public string ValidateLanguageItems(string csvText)
+        {
+            ItemsForImport = new List<EmpathyTenantLocaleItem>();
+            var report = new StringBuilder();
+
+            DataTable table;
+            try
+            {
+                table = DataTableConverter.ConvertToDataTable(csvText);
+            }
+            catch (ArgumentException ex)
+            {
+                return ex.Message;
+            }
+
+            var columns = new[] { "Module", "Locale", "Name", "Value" };
+            var missing = columns.Where(c => !table.Columns.Contains(c)).ToArray();
+            if (missing.Length > 0)
+            {
+                return "Missing columns: " + string.Join(", ", missing);
+            }
+
+            var tenantId = TenantRepository.SelectedTenantId;
+            int unchanged = 0;
+            int row = 1;
+            foreach (DataRow dataRow in table.Rows)
+            {
+                row++;
+                var module = Convert.ToString(dataRow["Module"], CultureInfo.InvariantCulture);
+                var locale = Convert.ToString(dataRow["Locale"], CultureInfo.InvariantCulture);
+                var key = Convert.ToString(dataRow["Name"], CultureInfo.InvariantCulture);
+                var value = Convert.ToString(dataRow["Value"], CultureInfo.InvariantCulture);
+
+                if (string.IsNullOrEmpty(module) || string.IsNullOrEmpty(locale) || string.IsNullOrEmpty(key))
+                {
+                    report.AppendFormat(CultureInfo.InvariantCulture, "Row {0}: module, locale and name are required\r\n", row);
+                    continue;
+                }
+                if (Modules != null && !Modules.Contains(module))
+                {
+                    report.AppendFormat(CultureInfo.InvariantCulture, "Row {0}: unknown module '{1}'\r\n", row, module);
+                    continue;
+                }
+
+                var item = FindItem(tenantId, module, locale, key);
+                if (item == null)
+                {
+                    item = new EmpathyTenantLocaleItem(new TenantLocaleItem { TenantId = tenantId, Locale = locale, Module = module, Name = key, Value = value });
+                }
+                else if (item.Value == value)
+                {
+                    unchanged++;
+                    continue;
+                }
+                else
+                {
+                    item.Value = value;
+                }
+                ItemsForImport.Add(item);
+            }
+
+            report.Insert(0, string.Format(CultureInfo.InvariantCulture, "{0} to import, {1} unchanged, {2} skipped\r\n",
+                ItemsForImport.Count, unchanged, table.Rows.Count - ItemsForImport.Count - unchanged));
+            return report.ToString();
         }
 
         #endregion

@@ -95,7 +95,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 }
                 if (colorMapping.Count > 0)
                 {
-                    xml = xml.ReplaceMultiple(colorMapping.ToArray());
+                    xml = StringHelper.ReplaceMultiple(xml, colorMapping.ToArray());
                 }
                 return xml;
             }

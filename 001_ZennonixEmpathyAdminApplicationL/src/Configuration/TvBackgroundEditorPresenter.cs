@@ -5,6 +5,7 @@ using System.Linq;
 using Ninject.Core;
 using Ninject.Extensions.MessageBroker;
 using Ninject.Framework.WinForms;
+using Zennonix.Empathy.Admin.ApplicationLogic.Media;
 using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
@@ -51,6 +52,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         [Inject]
         public IUserInteraction UserInteraction { get; set; }
+
+        [Inject]
+        public IMediaRequest MediaRequest { get; set; }
 
         public IEnumerable<IGroup> Groups { get { return groups; } }
         public MediaCategory ImageCategory { get; private set; }
@@ -142,6 +146,34 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             }
 
             return item;
+        }
+
+        public Image LoadImage(IGroup group)
+        {
+            // Same item name as GetOrCreateMediaItem; a group without an item has no image.
+            var item = MediaService.GetMediaItemByName(ImageCategory, "Group" + (group != null ? group.Id : 0));
+            if (item == null)
+            {
+                return null;
+            }
+
+            var query = new MediaQuery { TenantId = TenantRepository.SelectedTenantId, ItemId = item.Id, Type = MediaItemType.Image };
+            var file = (MediaService.GetMediaItemFiles(query) ?? new MediaBaseObject[0]).FirstOrDefault();
+            if (file == null)
+            {
+                return null;
+            }
+
+            return MediaRequest.DownloadImage(MediaService.RequestDownload(file, DownloadSource.RemoteSource), null);
+        }
+
+        public void RemoveImage(IGroup group)
+        {
+            var item = MediaService.GetMediaItemByName(ImageCategory, "Group" + (group != null ? group.Id : 0));
+            if (item != null)
+            {
+                MediaService.DeleteMediaItem(item);
+            }
         }
 
         public void UpdateAfterCallImage(TvBackgroundAfterCallImage afterCallImage)

@@ -28,7 +28,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
         {
             var obj = new ConfigObject(tenant.Name, ObjectType.Producer);
             // The signature string is "signature|date", optionally followed by
-            // "|concurrent|named"; with three fields, fields[3] throws.
+            // "|concurrent|named".
             var fields = signature.Split('|');
             obj["Customer/Name"] = tenant.Name;
             obj["Customer/Hash"] = tenant.Hash;
@@ -37,7 +37,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
             // Normalised to yyyy-MM-dd so that Validate can read it back with a single format.
             obj["License/ValidUntil"] = ParseValidationDate(fields[1])
                 .ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            if (fields.Length > 2)
+            if (fields.Length > 3)
             {
                 obj["License/ConcurrentUsers"] = fields[2];
                 obj["License/NamedUsers"] = fields[3];

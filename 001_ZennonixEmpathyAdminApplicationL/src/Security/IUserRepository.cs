@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Ninject.Extensions.MessageBroker;
-using Zennonix.Empathy.Admin.Data.Custom;
-using Zennonix.Empathy.Admin.Data.Exceptions;
 using Zennonix.Empathy.Admin.Data.Security;
-using Zennonix.Empathy.AdminSupport.Logger;
-using Zennonix.Empathy.Server.DataProvider;
 using Zennonix.Empathy.Services;
-using Zennonix.Empathy.Services.ApplicationClient;
 using Zennonix.Empathy.Services.SecurityClient;
 using UserSortBy = Zennonix.Empathy.Services.SecurityClient.UserSortBy;
 

@@ -1,10 +1,6 @@
 using System.Data.SqlClient;
 using System.Security.Cryptography;
-using Zennonix.Empathy.Admin.ApplicationLogic.Telephony;
 using Zennonix.Empathy.Admin.ApplicationLogic.Tools;
-using Zennonix.Empathy.Admin.Data.Custom;
-using Zennonix.Empathy.Admin.Data.System;
-using Zennonix.Empathy.Server;
 
 namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
 {

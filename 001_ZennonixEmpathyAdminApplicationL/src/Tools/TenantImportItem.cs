@@ -1,9 +1,6 @@
 using System;
 using Zennonix.Empathy.Admin.ApplicationLogic.Security;
-using Zennonix.Empathy.Admin.Data.Config;
-using Zennonix.Empathy.Admin.Data.Custom;
 using Zennonix.Empathy.Admin.Data.Security;
-using Zennonix.Empathy.Server.DataProvider;
 
 namespace Zennonix.Empathy.Admin.ApplicationLogic.Tools
 {

@@ -9,13 +9,13 @@ namespace Zennonix.Empathy.Admin.Data.Configuration
 
         /// <summary>
         /// Converts between the stored value and multiline text for editing, using Model in both
-        /// directions.
+        /// directions. Without a record (an Integrations entry) the definition's default is read.
         /// </summary>
         public string Value
         {
             get
             {
-                return Model.ToMultilineText(Parameter.Value);
+                return Model.ToMultilineText(Parameter != null ? Parameter.Value : Definition.DefaultValue);
             }
             set
             {

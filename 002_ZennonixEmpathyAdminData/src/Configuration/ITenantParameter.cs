@@ -18,7 +18,9 @@ namespace Zennonix.Empathy.Admin.Data.Configuration
         Selection,
         Password,
         TextLocalized,
-        Decimal
+        Decimal,
+        MultiLanguage,
+        Integrations
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ namespace SoldeNex.Net.Core.Compression
 			if (data == null)
 				throw new ArgumentNullException("data");
 
-			ByteArrayReader reader = new ByteArrayReader(data, maxStringLength + 1);
+			ByteArrayReader reader = new ByteArrayReader(data, Math.Min(maxStringLength + 1, 256));
 			
 			using (ByteArrayWriter writer = new ByteArrayWriter(data.Length))
 			{

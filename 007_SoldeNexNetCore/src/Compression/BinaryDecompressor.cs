@@ -162,43 +162,43 @@ namespace SoldeNex.Net.Core.Compression
 
 						// these new-line/tab counts are default codes..
 						case Code.NewLine:
-						case Code.NewLine1:
-						case Code.NewLine2:
-						case Code.NewLine3:
-						case Code.NewLine4:
-						case Code.NewLine5:
-						case Code.NewLine6:
-						case Code.NewLine7:
-						case Code.NewLine8:
-						case Code.NewLine9:
-						case Code.NewLine10:
-						case Code.NewLine11:
-						case Code.NewLine12:
-						case Code.NewLine13:
-						case Code.NewLine14:
-						case Code.NewLine15:
+						case Code.NewLine1Tab:
+						case Code.NewLine2Tab:
+						case Code.NewLine3Tab:
+						case Code.NewLine4Tab:
+						case Code.NewLine5Tab:
+						case Code.NewLine6Tab:
+						case Code.NewLine7Tab:
+						case Code.NewLine8Tab:
+						case Code.NewLine9Tab:
+						case Code.NewLine10Tab:
+						case Code.NewLine11Tab:
+						case Code.NewLine12Tab:
+						case Code.NewLine13Tab:
+						case Code.NewLine14Tab:
+						case Code.NewLine15Tab:
 							int crlfCount = (int)code - (int)Code.NewLine;
 							result.Write(crlfData, 0, crlfCount + 2); 
 							break;
 
 						// these crlf's are dynamic codes...
-						case Code.Crlf1:
-						case Code.Crlf2:
-						case Code.Crlf3:
-						case Code.Crlf4:
-						case Code.Crlf5:
-						case Code.Crlf6:
-						case Code.Crlf7:
-						case Code.Crlf8:
-						case Code.Crlf9:
-						case Code.Crlf10:
-						case Code.Crlf11:
-						case Code.Crlf12:
-						case Code.Crlf13:
-						case Code.Crlf14:
-						case Code.Crlf15:
-						case Code.Crlf16:
-							int count = ((int)code - (int)Code.Crlf1) + 1;
+						case Code.Utf:
+						case Code.Utf2Chars:
+						case Code.Utf3Chars:
+						case Code.Utf4Chars:
+						case Code.Utf5Chars:
+						case Code.Utf6Chars:
+						case Code.Utf7Chars:
+						case Code.Utf8Chars:
+						case Code.Utf9Chars:
+						case Code.Utf10Chars:
+						case Code.Utf11Chars:
+						case Code.Utf12Chars:
+						case Code.Utf13Chars:
+						case Code.Utf14Chars:
+						case Code.Utf15Chars:
+						case Code.Utf16Chars:
+							int count = ((int)code - (int)Code.Utf) + 1;
 							result.Write(data, position, count);
 							position += count;
 							break;

@@ -1,9 +1,10 @@
 using System;
 using System.IO;
-using System.Text;
 
 namespace SoldeNex.Net.Core.Http
 {
+    using System.Text;
+
     /// <summary>
     /// Holds one named file with its content type and raw bytes; Length is 0 until data is set,
     /// since the parameterless constructor leaves name, type and data null.

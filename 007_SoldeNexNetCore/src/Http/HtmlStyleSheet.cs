@@ -60,7 +60,7 @@ namespace SoldeNex.Net.Core.Http
                         soldeNex["a:hover"] =
                             "color: #990000; text-decoration: underline;";
                         soldeNex["p"] =
-                            "#848383; margin-top: 0px; margin-bottom: 12px; font-family: Tahoma; font-size: 11px;";
+                            "color: #848383; margin-top: 0px; margin-bottom: 12px; font-family: Tahoma; font-size: 11px;";
                         soldeNex["pre"] =
                             "color: #333333; background-color: #e5e5e5; padding: 5px; font-family: Lucida Console; font-size: x-small; margin-top: -5px; margin-right: 25px; border: 1px #8E9CA9 solid;";
                         soldeNex["td"] =

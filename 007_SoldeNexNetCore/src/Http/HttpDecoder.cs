@@ -1,10 +1,11 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Text;
 
 namespace SoldeNex.Net.Core.Http
 {
+    using System.Text;
+
     /// <summary>
     /// Handles "%XX" bytes, which are joined and read as UTF-8, and "%uXXXX" code units, which are
     /// taken as they stand.

@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Text;
 using System.Xml;
 using SoldeNex.Net.Core.Log;
 using SoldeNex.Net.Core.Packets;
 
 namespace SoldeNex.Net.Core.Http
 {
+    using System.Text;
+
     public class HttpProcessor
     {
         private HttpProcessingState currentState = HttpProcessingState.RequestLine;
@@ -557,7 +558,7 @@ namespace SoldeNex.Net.Core.Http
                     texts.Add(packets[i].ToXml());
                 }
 
-                size += texts[i].Length;
+                size += Encoding.Default.GetByteCount(texts[i]);
             }
 
             if (packets.Count > 1)
@@ -735,7 +736,7 @@ namespace SoldeNex.Net.Core.Http
             WriteStatus(HttpStatus.OK, response);
             response.WriteLine("Server: {0}", configuration.ServerName);
             response.WriteLine("Content-Type: text/html");
-            response.WriteLine("Content-Length: {0}", text.Length);
+            response.WriteLine("Content-Length: {0}", Encoding.Default.GetByteCount(text));
             response.WriteLine();
             response.Write(text);
         }
@@ -759,7 +760,7 @@ namespace SoldeNex.Net.Core.Http
             WriteStatus(status, response);
             response.WriteLine("Server: {0}", configuration.ServerName);
             response.WriteLine("Content-Type: text/html");
-            response.WriteLine("Content-Length: {0}", text.Length);
+            response.WriteLine("Content-Length: {0}", Encoding.Default.GetByteCount(text));
             response.WriteLine();
             response.Write(text);
         }
@@ -791,7 +792,7 @@ namespace SoldeNex.Net.Core.Http
             }
 
             html.WriteLine("\t<form target=\"_blank\" action=\"/{0}\" method=\"POST\">", baseUrl);
-            html.WriteLine("\t  <table cellspacing=\"0\" cellpadding=\"4\" frame=\"box\" bordercolor=\"#dcdcdc\" rules=\"none style=\"border-collapse: collapse;\">");
+            html.WriteLine("\t  <table cellspacing=\"0\" cellpadding=\"4\" frame=\"box\" bordercolor=\"#dcdcdc\" rules=\"none\" style=\"border-collapse: collapse;\">");
             html.WriteLine("\t    <tr>");
             html.WriteLine("\t      <td class=\"header\" style=\"border-right: 2px solid white;\">Parameter</td>");
             html.WriteLine("\t      <td class=\"header\" style=\"border-right: 2px solid white;\">Value</td>");
@@ -851,7 +852,7 @@ namespace SoldeNex.Net.Core.Http
             WriteStatus(HttpStatus.OK, response);
             response.WriteLine("Server: {0}", configuration.ServerName);
             response.WriteLine("Content-Type: text/html");
-            response.WriteLine("Content-Length: {0}", text.Length);
+            response.WriteLine("Content-Length: {0}", Encoding.Default.GetByteCount(text));
             response.WriteLine();
             response.Write(text);
         }
@@ -914,7 +915,7 @@ namespace SoldeNex.Net.Core.Http
 
                         foreach (var name in Enum.GetNames(type))
                         {
-                            html.WriteLine("\t        <option{1}>{0}</option>", name, name.Equals(field.XmlValue) ? " selected" : "");
+                            html.WriteLine("\t        <option{1}>{0}</option>", name, name.Equals(field.XmlValue?.ToString()) ? " selected" : "");
                         }
 
                         html.WriteLine("\t      </select></td>");
@@ -946,7 +947,7 @@ namespace SoldeNex.Net.Core.Http
                     {
                         html.WriteLine("\t      <td>");
                         html.WriteLine("<!-- BEGIN embedded form containing members of type {0} -->", type.FullName);
-                        html.WriteLine("\t  <table cellspacing=\"0\" cellpadding=\"4\" frame=\"box\" bordercolor=\"#dcdcdc\" rules=\"none style=\"border-collapse: collapse;\">");
+                        html.WriteLine("\t  <table cellspacing=\"0\" cellpadding=\"4\" frame=\"box\" bordercolor=\"#dcdcdc\" rules=\"none\" style=\"border-collapse: collapse;\">");
                         html.WriteLine("\t    <tr>");
                         html.WriteLine("\t      <td class=\"header\" style=\"border-right: 2px solid white;\">Parameter</td>");
                         html.WriteLine("\t      <td class=\"header\" style=\"border-right: 2px solid white;\">Value</td>");

@@ -40,12 +40,18 @@ namespace SoldeNex.Net.Core.Log
 
         protected virtual void Dispose(bool disposing)
         {
-            // Only the first call clears the flag that ends the writer loop; later calls change
-            // nothing.
+            // Only the first call clears the flag that ends the writer loop and writes what is
+            // still queued; later calls change nothing.
             if (!this.disposed)
             {
                 this.active = false;
+                var worker = this.thread;
                 this.thread  = null;
+                if (disposing && worker != null)
+                {
+                    worker.Join();
+                    while (this.Dequeue()) ;
+                }
             }
             this.disposed = true;
         }

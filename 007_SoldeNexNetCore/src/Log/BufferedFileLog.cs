@@ -52,10 +52,17 @@ namespace SoldeNex.Net.Core.Log
         /// </para>
         protected override void Dispose(bool disposing)
         {
-            // Only ends the worker loop; messages still in the queue when the loop exits are not
-            // written.
+            // Ends the worker loop, waits for it, then writes the messages still in the queue.
             active = false;
+            Thread worker = this.thread;
             this.thread = null;
+            if (disposing && worker != null)
+            {
+                worker.Join();
+                while (this.Dequeue())
+                {
+                }
+            }
             base.Dispose(disposing);
         }
 
@@ -178,9 +185,9 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Enqueus an info message.</summary>
         public override void Info(string message)
         {
-            // Off is excluded first because it may compare lower than Info; the same pattern is
+            // None is excluded first because it may compare lower than Info; the same pattern is
             // used for Warn, Error and Fatal.
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Info)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Info)
             {
                 this.Enqueue("INFO", message);
             }
@@ -189,7 +196,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Enqueus an info message.</summary>
         public override void Info(string format, params object[] args)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Info)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Info)
             {
                 this.Enqueue("INFO", string.Format(format, args));
             }
@@ -198,7 +205,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Enqueus a warning message.</summary>
         public override void Warn(string message)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Warn)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Warn)
             {
                 this.Enqueue("WARN", message);
             }
@@ -207,7 +214,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Enqueus a warning message.</summary>
         public override void Warn(string format, params object[] args)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Warn)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Warn)
             {
                 this.Enqueue("WARN", string.Format(format, args));
             }
@@ -216,7 +223,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Enqueus an error message.</summary>
         public override void Error(string message)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Error)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Error)
             {
                 this.Enqueue("ERROR", message);
             }
@@ -225,7 +232,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Enqueus an error message.</summary>
         public override void Error(string format, params object[] args)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Error)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Error)
             {
                 this.Enqueue("ERROR", string.Format(format, args));
             }
@@ -234,7 +241,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Enqueus a fatal message.</summary>
         public override void Fatal(string message)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Fatal)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Fatal)
             {
                 this.Enqueue("FATAL", message);
             }
@@ -243,7 +250,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Enqueus a fatal message.</summary>
         public override void Fatal(string format, params object[] args)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Fatal)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Fatal)
             {
                 this.Enqueue("FATAL", string.Format(format, args));
             }

@@ -1,10 +1,11 @@
 using System;
-using System.Text;
 using System.IO;
 using System.Collections.Generic;
 
 namespace SoldeNex.Net.Core.Log
 {
+	using System.Text;
+
 	/// <summary>
 	/// A simple implementation of <see cref="ILog"/> that outputs to file.
 	/// </summary>
@@ -236,7 +237,7 @@ namespace SoldeNex.Net.Core.Log
 					string[] fileList = Directory.GetFiles(path, Path.GetFileName(filter));
 					// With no overall size limit and the file count within range, the scan is
 					// skipped and olderFile stays null, which ends the loop.
-					if (limitSizeOverall > 0 || fileList.Length > limitNumberOfFiles)
+					if (limitSizeOverall > 0 || fileList.Length >= limitNumberOfFiles)
 					{
 						long fileLength;
 						DateTime lastTime;
@@ -274,16 +275,16 @@ namespace SoldeNex.Net.Core.Log
 					}
 					if (olderFile != null)
 						if ((limitSizeOverall > 0 && totalSize > limitSizeOverall) ||
-							(limitNumberOfFiles > 0 && fileList.Length > limitNumberOfFiles))
+							(limitNumberOfFiles > 0 && fileList.Length >= limitNumberOfFiles))
 						{
-							// When both limits are exceeded, SizeExceeded is reported.
-							DeleteFileEventArgs dele = new DeleteFileEventArgs(olderFile, limitSizeOverall > 0 && totalSize > limitSizeOverall ? DeleteFileReason.SizeExceeded : DeleteFileReason.TooManyFiles);
+							// When both limits are exceeded, SizeLimitReached is reported.
+							DeleteFileEventArgs dele = new DeleteFileEventArgs(olderFile, limitSizeOverall > 0 && totalSize > limitSizeOverall ? DeleteFileReason.SizeLimitReached : DeleteFileReason.NumberOfFilesLimitReached);
 							OnFileDeleting(dele);
 							if (!dele.CancelDelete)
 								File.Delete(olderFile);
-							// The loop repeats even after a cancelled delete, so the next pass
-							// works on the directory as the handler left it.
-							repeat = true;
+							// The loop repeats after a cancelled delete only when the handler moved
+							// the file away, so the next pass works on the directory as it left it.
+							repeat = !dele.CancelDelete || !File.Exists(olderFile);
 						}
 				}
 				while (repeat);

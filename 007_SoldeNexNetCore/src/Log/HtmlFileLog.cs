@@ -1,13 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using System.Text;
 
 #pragma warning disable 1591
 #pragma warning disable 419
 
 namespace SoldeNex.Net.Core.Log
 {
+	using System.Text;
+
 	/// <summary>
 	/// A method of storing a log as an xhtml document on a file system.
 	/// </summary>
@@ -224,7 +225,7 @@ namespace SoldeNex.Net.Core.Log
 		public override void Debug(string message)
 		{
 			// Debug is written only when Level is exactly Debug. The other levels use Level <=
-			// threshold, with Stop disabling them.
+			// threshold, with None disabling them.
 			if (Level == LogLevel.Debug) {
 				WriteHtml("DEBUG", "debug", message);
 			}
@@ -239,56 +240,56 @@ namespace SoldeNex.Net.Core.Log
 
 		public override void Info(string message)
 		{
-			if (Level != LogLevel.Stop && Level <= LogLevel.Info) {
+			if (Level != LogLevel.None && Level <= LogLevel.Info) {
 				WriteHtml("INFO", "info", message);
 			}
 		}
 
 		public override void Info(string format, params object[] args)
 		{
-			if (Level != LogLevel.Stop && Level <= LogLevel.Info) {
+			if (Level != LogLevel.None && Level <= LogLevel.Info) {
 				WriteHtml("INFO", "info", string.Format(format, args));
 			}
 		}
 
 		public override void Warn(string message)
 		{
-			if (Level != LogLevel.Stop && Level <= LogLevel.Warn) {
+			if (Level != LogLevel.None && Level <= LogLevel.Warn) {
 				WriteHtml("WARN", "warn", message);
 			}
 		}
 
 		public override void Warn(string format, params object[] args)
 		{
-			if (Level != LogLevel.Stop && Level <= LogLevel.Warn) {
+			if (Level != LogLevel.None && Level <= LogLevel.Warn) {
 				WriteHtml("WARN", "warn", string.Format(format, args));
 			}
 		}
 
 		public override void Error(string message)
 		{
-			if (Level != LogLevel.Stop && Level <= LogLevel.Error) {
+			if (Level != LogLevel.None && Level <= LogLevel.Error) {
 				WriteHtml("ERROR", "error", message);
 			}
 		}
 
 		public override void Error(string format, params object[] args)
 		{
-			if (Level != LogLevel.Stop && Level <= LogLevel.Error) {
+			if (Level != LogLevel.None && Level <= LogLevel.Error) {
 				WriteHtml("ERROR", "error", string.Format(format, args));
 			}
 		}
 
 		public override void Fatal(string message)
 		{
-			if (Level != LogLevel.Stop && Level <= LogLevel.Fatal) {
+			if (Level != LogLevel.None && Level <= LogLevel.Fatal) {
 				WriteHtml("FATAL", "fatal", message);
 			}
 		}
 
 		public override void Fatal(string format, params object[] args)
 		{
-			if (Level != LogLevel.Stop && Level <= LogLevel.Fatal) {
+			if (Level != LogLevel.None && Level <= LogLevel.Fatal) {
 				WriteHtml("FATAL", "fatal", string.Format(format, args));
 			}
 		}

@@ -97,7 +97,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="message">The message to write to the log.</param>
 		public void Info(string message)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Info) {
+			if (level != LogLevel.None && level <= LogLevel.Info) {
 				eventLog.WriteEntry(string.Format("{0}\r\n\r\n{1}", GetCallingMethod(), message), EventLogEntryType.Information);
 			}
 		}
@@ -109,7 +109,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="args">An array object that contains 0 or more objects to format.</param>
 		public void Info(string format, params object[] args)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Info) {
+			if (level != LogLevel.None && level <= LogLevel.Info) {
 				eventLog.WriteEntry(string.Format("{0}\r\n\r\n{1}", GetCallingMethod(), string.Format(format, args)), EventLogEntryType.Information);
 			}
 		}
@@ -120,7 +120,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="message">The message to write to the log.</param>
 		public void Warn(string message)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Warn) {
+			if (level != LogLevel.None && level <= LogLevel.Warn) {
 				eventLog.WriteEntry(string.Format("{0}\r\n\r\n{1}", GetCallingMethod(), message), EventLogEntryType.Warning);
 			}
 		}
@@ -132,7 +132,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="args">An array object that contains 0 or more objects to format.</param>
 		public void Warn(string format, params object[] args)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Warn) {
+			if (level != LogLevel.None && level <= LogLevel.Warn) {
 				eventLog.WriteEntry(string.Format("{0}\r\n\r\n{1}", GetCallingMethod(), string.Format(format, args)), EventLogEntryType.Warning);
 			}
 		}
@@ -143,7 +143,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="message">The message to write to the log.</param>
 		public void Error(string message)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Error) {
+			if (level != LogLevel.None && level <= LogLevel.Error) {
 				eventLog.WriteEntry(string.Format("{0}\r\n\r\n{1}", GetCallingMethod(), message), EventLogEntryType.Error);
 			}
 		}
@@ -155,7 +155,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="args">An array object that contains 0 or more objects to format.</param>
 		public void Error(string format, params object[] args)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Error) {
+			if (level != LogLevel.None && level <= LogLevel.Error) {
 				eventLog.WriteEntry(string.Format("{0}\r\n\r\n{1}", GetCallingMethod(), string.Format(format, args)), EventLogEntryType.Error);
 			}
 		}
@@ -166,7 +166,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="message">The message to write to the log.</param>
 		public void Fatal(string message)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Fatal) {
+			if (level != LogLevel.None && level <= LogLevel.Fatal) {
 				eventLog.WriteEntry(string.Format("{0}\r\n\r\n{1}", GetCallingMethod(), message), EventLogEntryType.Error);
 			}
 		}
@@ -178,7 +178,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="args">An array object that contains 0 or more objects to format.</param>
 		public void Fatal(string format, params object[] args)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Fatal) {
+			if (level != LogLevel.None && level <= LogLevel.Fatal) {
 				eventLog.WriteEntry(string.Format("{0}\r\n\r\n{1}", GetCallingMethod(), string.Format(format, args)), EventLogEntryType.Error);
 			}
 		}

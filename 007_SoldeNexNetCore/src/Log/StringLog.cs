@@ -217,11 +217,14 @@ namespace SoldeNex.Net.Core.Log
 				++currentLine;
 				if (limitSize > 0) {
 					// Old lines are trimmed until the total Length fits. Because Length is
-					// recomputed on every pass, the cost is quadratic in the line count. If a
-					// single line is longer than the limit, the list empties and RemoveAt then
-					// throws.
-					while (Length > limitSize) {
+					// recomputed on every pass, the cost is quadratic in the line count. A
+					// single line longer than the limit is kept, cut to fit.
+					while (Length > limitSize && this.text.Count > 1) {
 						this.text.RemoveAt(0);
+					}
+					if (Length > limitSize) {
+						text = text.Substring(0, Math.Max(0, limitSize - Environment.NewLine.Length));
+						this.text[0] = text;
 					}
 				}
 				// The handler is raised while the lock is held. A handler that blocks on another
@@ -269,7 +272,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="message">The message to write to the log.</param>
 		public void Info(string message)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Info) {
+			if (level != LogLevel.None && level <= LogLevel.Info) {
 				Out("INFO", message);
 			}
 		}
@@ -281,7 +284,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="args">An array object that contains 0 or more objects to format.</param>
 		public void Info(string format, params object[] args)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Info) {
+			if (level != LogLevel.None && level <= LogLevel.Info) {
 				Out("INFO", string.Format(format, args));
 			}
 		}
@@ -292,7 +295,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="message">The message to write to the log.</param>
 		public void Warn(string message)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Warn) {
+			if (level != LogLevel.None && level <= LogLevel.Warn) {
 				Out("WARN", message);
 			}
 		}
@@ -304,7 +307,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="args">An array object that contains 0 or more objects to format.</param>
 		public void Warn(string format, params object[] args)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Warn) {
+			if (level != LogLevel.None && level <= LogLevel.Warn) {
 				Out("WARN", string.Format(format, args));
 			}
 		}
@@ -315,7 +318,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="message">The message to write to the log.</param>
 		public void Error(string message)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Error) {
+			if (level != LogLevel.None && level <= LogLevel.Error) {
 				Out("ERROR", message);
 			}
 		}
@@ -327,7 +330,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="args">An array object that contains 0 or more objects to format.</param>
 		public void Error(string format, params object[] args)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Error) {
+			if (level != LogLevel.None && level <= LogLevel.Error) {
 				Out("ERROR", string.Format(format, args));
 			}
 		}
@@ -338,7 +341,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="message">The message to write to the log.</param>
 		public void Fatal(string message)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Fatal) {
+			if (level != LogLevel.None && level <= LogLevel.Fatal) {
 				Out("FATAL", message);
 			}
 		}
@@ -350,7 +353,7 @@ namespace SoldeNex.Net.Core.Log
 		/// <param name="args">An array object that contains 0 or more objects to format.</param>
 		public void Fatal(string format, params object[] args)
 		{
-			if (level != LogLevel.Stop && level <= LogLevel.Fatal) {
+			if (level != LogLevel.None && level <= LogLevel.Fatal) {
 				Out("FATAL", string.Format(format, args));
 			}
 		}

@@ -3,11 +3,12 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Text;
 using System.Xml;
 
 namespace SoldeNex.Net.Core.Log
 {
+	using System.Text;
+
 	/// <summary>
 	/// 	Der Logger loggt in XML-Dateien.<para/>
 	/// 	Die Konfiguration erfolgt über die Properties:
@@ -438,7 +439,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Writes an info message.</summary>
         public override void Info(string message)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Info)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Info)
             {
                 this.WriteXml("INFO", message);
             }
@@ -447,7 +448,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Writes an info message.</summary>
         public override void Info(string format, params object[] args)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Info)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Info)
             {
                 this.WriteXml("INFO", string.Format(format, args));
             }
@@ -456,7 +457,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Writes a warning message.</summary>
         public override void Warn(string message)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Warn)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Warn)
             {
                 this.WriteXml("WARN", message);
             }
@@ -465,7 +466,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Writes a warning message.</summary>
         public override void Warn(string format, params object[] args)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Warn)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Warn)
             {
                 this.WriteXml("WARN", string.Format(format, args));
             }
@@ -474,7 +475,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Writes an error message.</summary>
         public override void Error(string message)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Error)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Error)
             {
                 this.WriteXml("ERROR", message);
             }
@@ -483,7 +484,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Writes an error message.</summary>
         public override void Error(string format, params object[] args)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Error)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Error)
             {
                 this.WriteXml("ERROR", string.Format(format, args));
             }
@@ -492,7 +493,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Writes a fatal message.</summary>
         public override void Fatal(string message)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Fatal)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Fatal)
             {
                 this.WriteXml("FATAL", message);
             }
@@ -501,7 +502,7 @@ namespace SoldeNex.Net.Core.Log
         /// <summary>Writes a fatal message.</summary>
         public override void Fatal(string format, params object[] args)
         {
-            if (this.Level != LogLevel.Off && this.Level <= LogLevel.Fatal)
+            if (this.Level != LogLevel.None && this.Level <= LogLevel.Fatal)
             {
                 this.WriteXml("FATAL", string.Format(format, args));
             }

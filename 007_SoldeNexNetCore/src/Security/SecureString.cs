@@ -1,10 +1,11 @@
 using System;
 using System.IO;
-using System.Text;
 using System.Security.Cryptography;
 
 namespace SoldeNex.Net.Core.Security
 {
+	using System.Text;
+
 	public static class SecureString
 	{
 		/// <summary>

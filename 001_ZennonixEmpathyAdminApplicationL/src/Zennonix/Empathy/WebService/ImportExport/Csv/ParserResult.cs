@@ -2,17 +2,6 @@ using System.Collections.Generic;
 
 namespace Zennonix.Empathy.WebService.ImportExport.Csv
 {
-    public interface IParserResult
-    {
-        string Text { get; set; }
-        int Length { get;  }
-        int Row { get; set; }
-        int Column { get; set; }
-        int NextPos { get; set; }
-        CsvParserDefinition Type { get; set; }
-        bool Success { get; }
-    }
-
     public class ParserResult : IParserResult
     {
         private string text;

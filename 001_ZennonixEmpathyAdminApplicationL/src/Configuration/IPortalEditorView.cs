@@ -1,0 +1,8 @@
+using Ninject.Framework.WinForms;
+
+namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
+{
+    public interface IPortalEditorView : IView
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Zennonix.Empathy.Admin.Data.Configuration
+{
+	/// <summary>
+	/// A Locale entry of the localization XML.
+	/// </summary>
+	[Serializable]
+	public class LocaleDefinition
+	{
+	}
+
+	/// <summary>
+	/// A Module entry of the localization XML.
+	/// </summary>
+	[Serializable]
+	public class LocaleModule
+	{
+	}
+}

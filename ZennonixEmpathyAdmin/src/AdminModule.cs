@@ -1,0 +1,49 @@
+using System.Linq;
+using Ninject.Core;
+using Ninject.Core.Behavior;
+using Ninject.Framework.WinForms;
+using Zennonix.Empathy.Admin.ApplicationLogic;
+using Zennonix.Empathy.Admin.Framework;
+
+namespace Zennonix.Empathy.Admin
+{
+	/// <summary>
+	/// The program's own bindings: the framework services nothing else provides, the presenters of
+	/// the application logic and the forms of the views.
+	/// </summary>
+	public class AdminModule : StandardModule
+	{
+		public override void Load()
+		{
+			Bind<IAppSettings>().To<AppSettings>().Using(new SingletonBehavior());
+			Bind<ILocalizationService>().To<LocalizationService>().Using(new SingletonBehavior());
+			Bind<IApplicationContext>().To<AdminApplicationContext>().Using(new SingletonBehavior());
+			Bind<ISaveFileDialog>().To<SaveFileDialogAdapter>();
+			Bind<ILoadFileDialog>().To<LoadFileDialogAdapter>();
+
+			// Each presenter interface of the application logic goes to the class implementing it
+			// (transient); the main presenter is the one singleton.
+			var presenterTypes = typeof(MainPresenter).Assembly.GetTypes()
+				.Where(type => type.IsClass && !type.IsAbstract && typeof(IPresenter).IsAssignableFrom(type));
+			var bindPresenter = typeof(AdminModule).GetMethod("BindPresenter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			foreach (var type in presenterTypes)
+			{
+				foreach (var presenterInterface in type.GetInterfaces().Where(i => i != typeof(IPresenter) && typeof(IPresenter).IsAssignableFrom(i)))
+				{
+					bindPresenter.MakeGenericMethod(presenterInterface, type).Invoke(this, null);
+				}
+			}
+			Bind<IMainPresenter>().To<MainPresenter>().Using(new SingletonBehavior());
+
+			Bind<IMainView>().To<MainForm>().Using(new SingletonBehavior());
+			Bind<IStartPageView>().To<StartPageView>();
+			Bind<ILogView>().To<LogView>();
+			Bind<ISplashView>().To<SplashView>();
+		}
+
+		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface
+		{
+			Bind<TInterface>().To<TPresenter>();
+		}
+	}
+}

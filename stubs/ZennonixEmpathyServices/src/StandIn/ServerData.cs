@@ -1,0 +1,58 @@
+// Replaces the Empathy server's database: the layout of the stand-in's starting data file (EmpathyServerData.xml).
+using System.Xml.Serialization;
+using Zennonix.Empathy.Services.ConfigurationClient;
+using Zennonix.Empathy.Services.ReportingClient;
+using Zennonix.Empathy.Services.SecurityClient;
+
+namespace Zennonix.Empathy.Services.StandIn
+{
+    [XmlRoot("EmpathyServerData")]
+    public class ServerData
+    {
+        [XmlAttribute]
+        public string Version { get; set; }
+        public string BaseAddress { get; set; }
+        public Tenant[] Tenants { get; set; }
+        public TenantParameter[] TenantParameters { get; set; }
+        public Server[] Servers { get; set; }
+        public Link[] ServerMappings { get; set; }
+        public Group[] Groups { get; set; }
+        public Link[] GroupMappings { get; set; }
+        public Routing[] Routings { get; set; }
+        public Module[] Modules { get; set; }
+        public TenantModule[] TenantModules { get; set; }
+        public TenantTemplate[] Templates { get; set; }
+        public LocaleItem[] LocaleItems { get; set; }
+        public User[] Users { get; set; }
+        public Role[] Roles { get; set; }
+        public Link[] UserRoles { get; set; }
+        public RoleTarget[] RoleTargets { get; set; }
+        public ConfigSection[] ConfigSections { get; set; }
+        public ReportSession[] Sessions { get; set; }
+    }
+
+    // A row of a mapping table: Left = first id of the pair (tenant, user or role), Right = second (server, group or role).
+    public class Link
+    {
+        [XmlAttribute]
+        public int Left { get; set; }
+        [XmlAttribute]
+        public int Right { get; set; }
+    }
+
+    public class RoleTarget
+    {
+        [XmlAttribute]
+        public int RoleId { get; set; }
+        [XmlAttribute]
+        public SystemTarget Target { get; set; }
+    }
+
+    public class ConfigSection
+    {
+        [XmlAttribute]
+        public string Path { get; set; }
+        [XmlText]
+        public string Xml { get; set; }
+    }
+}

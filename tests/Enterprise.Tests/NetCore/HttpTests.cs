@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Text;
+using SoldeNex.Net.Core;
+using SoldeNex.Net.Core.Http;
+using Xunit;
+
+namespace Enterprise.Tests.NetCore
+{
+    public class HttpTests
+    {
+        // HtmlConfiguration() reads Assembly.GetEntryAssembly(), which is null in the xunit runner's
+        // AppDomain; the [Serializable] type is made the way a formatter makes it, without its constructor.
+        static NetFixture HttpServer()
+        {
+            var cfg = (HtmlConfiguration)FormatterServices.GetUninitializedObject(typeof(HtmlConfiguration));
+            cfg.ProductName = "NetCoreTest";
+            cfg.ServerName = "TestServer/1.0";
+            cfg.TestHeaderText = "Test";
+            return new NetFixture(s =>
+            {
+                s.HttpDebugMode = true;
+                s.EnableHttp(cfg, HtmlStyleSheet.SoldeNex);
+            });
+        }
+
+        /// <summary>Sends a request, returns (head, body); checks Content-Length against the body bytes.</summary>
+        static string[] Get(int port, string request)
+        {
+            using (var tcp = new TcpClient("127.0.0.1", port))
+            {
+                tcp.ReceiveTimeout = 5000;
+                var stream = tcp.GetStream();
+                byte[] req = Encoding.UTF8.GetBytes(request);
+                stream.Write(req, 0, req.Length);
+                var all = new MemoryStream();
+                stream.CopyTo(all);
+                string text = Encoding.UTF8.GetString(all.ToArray());
+                int split = text.IndexOf("\n\n", StringComparison.Ordinal) >= 0 ? text.IndexOf("\n\n", StringComparison.Ordinal) + 2 : text.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
+                string head = text.Substring(0, split), body = text.Substring(split);
+                int at = head.IndexOf("Content-Length: ", StringComparison.Ordinal) + 16;
+                int length = int.Parse(head.Substring(at, head.IndexOfAny(new[] { '\r', '\n' }, at) - at));
+                Assert.Equal(length, Encoding.UTF8.GetByteCount(body));
+                return new[] { head, body };
+            }
+        }
+
+        [Fact]
+        public void IndexTestPageAndPacketOverHttp()
+        {
+            using (var f = HttpServer())
+            {
+                var index = Get(f.Port, "GET / HTTP/1.0\r\n\r\n");
+                Assert.StartsWith("HTTP/1.", index[0]);
+                Assert.Contains("Server: TestServer/1.0", index[0]);
+                Assert.Contains("<a href=\"echorequest?mode=debug\">EchoRequest</a>", index[1]);
+                Assert.Contains("color: #848383; margin-top: 0px", index[1]);
+
+                var form = Get(f.Port, "GET /echorequest?mode=debug HTTP/1.0\r\n\r\n")[1];
+                Assert.Contains("action=\"/echorequest\" method=\"POST\"", form);
+                Assert.Contains("name=\"Text\"", form);
+                Assert.Contains("rules=\"none\" style=", form);
+                Assert.Contains("<option selected>None</option>", Get(f.Port, "GET /logging?mode=debug HTTP/1.0\r\n\r\n")[1]);
+
+                var get = Get(f.Port, "GET /EchoRequest?Text=h%C3%A9llo HTTP/1.0\r\n\r\n");
+                Assert.Contains("text/xml", get[0]);
+                Assert.Contains("Text=\"h\u00e9llo!\"", get[1]);
+
+                string content = "Text=post";
+                var post = Get(f.Port, "POST /EchoRequest HTTP/1.0\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " + content.Length + "\r\n\r\n" + content);
+                Assert.Contains("Text=\"post!\"", post[1]);
+
+                var multi = Get(f.Port, "GET /CountRequest?Count=2 HTTP/1.0\r\n\r\n")[1];
+                Assert.Contains("Authenticated context required", multi);
+
+                Assert.Contains("404", Get(f.Port, "GET /nothing HTTP/1.0\r\n\r\n")[0]);
+                Assert.Equal(0, f.Server.SessionHandler.Count);
+
+                // The packet port still serves packet clients.
+                using (var c = f.Client())
+                {
+                    c.Login("user", "secret");
+                    Assert.Equal("x!", NetFixture.Echo(c, "x"));
+                    Assert.Equal(3, c.MultiSend(new CountRequest { Count = 3 }).Length);
+                }
+            }
+        }
+    }
+}
