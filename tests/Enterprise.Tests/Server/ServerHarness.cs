@@ -162,13 +162,18 @@ namespace Enterprise.Tests.Server
         /// <summary>Logs in to the remote console, sends one command line and returns its output.</summary>
         public string Console(string command, string password = "secret")
         {
+            return Send<ConsoleCommandResponse>(new ConsoleCommandRequest(command), password).Output;
+        }
+
+        public T Send<T>(Packet request, string password = "secret") where T : Packet
+        {
             using (var client = new ClientSocket("127.0.0.1", Server.Port))
             {
-                client.Register(typeof(ConsoleCommandResponse));
+                client.Register(typeof(T));
                 client.Login("admin", password);
-                var output = ((ConsoleCommandResponse)client.Send(new ConsoleCommandRequest(command))).Output;
+                var response = (T)client.Send(request);
                 client.Logout();
-                return output;
+                return response;
             }
         }
 

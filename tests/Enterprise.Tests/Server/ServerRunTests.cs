@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Threading;
+using SoldeNex.Net.Console;
 using SoldeNex.Net.Core.Log;
 using SoldeNex.Server;
 using Xunit;
@@ -46,6 +47,10 @@ namespace Enterprise.Tests.Server
                 Assert.Equal("ERROR: Unknown command 'frobnicate'. Type 'help' for a list of commands.\n", harness.Console("frobnicate"));
                 Assert.Contains("debug [on|off|<level>]", harness.Console("help DEBUG"));
                 Assert.Throws<SoldeNex.Net.Core.LoginException>(() => harness.Console("debug", "wrong"));
+
+                var log = harness.Send<ConsoleLogResponse>(new ConsoleLogRequest(0));
+                Assert.Contains(log.Lines, line => line.EndsWith("> debug on"));
+                Assert.Empty(harness.Send<ConsoleLogResponse>(new ConsoleLogRequest(log.NextLine + 1000)).Lines ?? new string[0]);
             }
         }
 

@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Ninject.Core;
+using Ninject.Framework.WinForms;
+using SoldeNex.Net.Core.Log;
+using Xunit;
+using Zennonix.Empathy.Admin;
+using Zennonix.Empathy.Admin.ApplicationLogic;
+using Zennonix.Empathy.Admin.Framework;
+using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.SecurityClient;
+using Zennonix.Empathy.Services.StandIn;
+
+namespace Enterprise.Tests.Admin
+{
+    // The admin program as Program.CreateKernel composes it, behind the licence check.
+    public class AdminTests : IDisposable
+    {
+        private readonly string settingsFile = Path.Combine(Path.GetTempPath(), "admin-settings-" + Guid.NewGuid().ToString("N") + ".xml");
+        private IKernel kernel;
+        private MainForm form;
+
+        private IMainPresenter Presenter { get { return kernel.Get<IMainPresenter>(); } }
+
+        private void Start(string user = "admin")
+        {
+            AppSettings.FileName = settingsFile;
+            ServiceConfiguration.Username = user;
+            ServiceConfiguration.Password = user;
+            ServerStore.Reload();
+            kernel = Program.CreateKernel();
+            form = (MainForm)kernel.Get<IApplicationContext>().MainForm;
+            form.Show();
+            Pump(() => false, 100);
+        }
+
+        public void Dispose()
+        {
+            if (form != null && !form.IsDisposed)
+            {
+                form.Close();
+                form.Dispose();
+            }
+            File.Delete(settingsFile);
+        }
+
+        [Fact]
+        public void KernelResolvesEveryBoundViewAndPresenter()
+        {
+            Start();
+            Assert.Same(form, Presenter.MainForm);
+            Assert.IsType<StartPageView>(kernel.Get<IStartPageView>());
+            Assert.IsType<LogView>(kernel.Get<ILogView>());
+            Assert.IsType<SplashView>(kernel.Get<ISplashView>());
+            // Documents open once connected, with a tenant selected. The screen recording presenter
+            // is left out: its activation starts a reload that needs its view.
+            Presenter.Broadcast("Connection.Established");
+            var presenters = typeof(MainPresenter).Assembly.GetTypes()
+                .Where(t => t.IsClass && !t.IsAbstract && typeof(IPresenter).IsAssignableFrom(t) && t.Name != "ScreenRecordingPresenter");
+            foreach (var type in presenters)
+                foreach (var presenterInterface in type.GetInterfaces().Where(i => i != typeof(IPresenter) && typeof(IPresenter).IsAssignableFrom(i)))
+                {
+                    var presenter = kernel.Get(presenterInterface);
+                    Assert.IsType(type, presenter);
+                    kernel.Release(presenter);
+                }
+        }
+
+        [Fact]
+        public void StartPageShowsTenantAndTilesFollowingAccess()
+        {
+            Start("clerk");
+            // A tenant administrator who may edit users only.
+            var security = kernel.Get<ISecurityService>();
+            var role = new Role { Name = "Clerks", TenantId = 1 };
+            security.SaveRole(role);
+            security.UpdateRoleRights(role.Id, new RoleRights { Targets = new[] { SystemTarget.Administrator, SystemTarget.Users } }, null);
+            var user = new User { Name = "clerk", Password = "clerk", UserType = UserType.Agent };
+            security.SaveUserToTenant(user, 1);
+            security.UpdateUserRights(user.Id, new UserRights { Roles = new[] { role.Id } }, null);
+
+            Presenter.Broadcast("Connection.Established");
+            Pump(() => false, 200);
+
+            var page = form.StartPageView;
+            Assert.Same(form.DockPanel, page.DockPanel);
+            Assert.False(page.IsHidden);
+            Assert.Contains(All(page), c => c is Label && c.Text == "Default");
+            var tiles = All(page).OfType<Button>().ToDictionary(b => (string)b.Tag, b => b.Visible);
+            Assert.True(tiles["View.UserEditor"]);
+            Assert.False(tiles["View.TenantEditor"]);
+            Assert.False(tiles["View.Security"]);
+            var viewMenu = (ToolStripMenuItem)form.MainMenuStrip.Items[1];
+            var items = viewMenu.DropDownItems.Cast<ToolStripItem>().Where(i => i.Tag != null).ToDictionary(i => (string)i.Tag, i => i.Available);
+            Assert.True(items["View.UserEditor"]);
+            Assert.False(items["View.TenantEditor"]);
+
+            // Help.StartPage hides and shows it again.
+            Presenter.Broadcast("Help.StartPage");
+            Assert.True(page.IsHidden);
+            Presenter.Broadcast("Help.StartPage");
+            Assert.False(page.IsHidden);
+        }
+
+        [Fact]
+        public void HelpAboutOpensTheAboutBox()
+        {
+            Start();
+            Form shown = null;
+            string texts = null;
+            OnNextDialog(dialog =>
+            {
+                shown = dialog;
+                texts = string.Join("|", All(dialog).Select(c => c.Text));
+                dialog.DialogResult = DialogResult.OK;
+            });
+            Presenter.Broadcast("Help.About");
+            Assert.IsType<SplashView>(shown);
+            Assert.Contains("Version " + kernel.Get<IAppSettings>().Version, texts);
+            Assert.True(shown.IsDisposed);
+        }
+
+        [Fact]
+        public void LogWindowShowsLoggedLinesAndFiltersThem()
+        {
+            Start();
+            Presenter.Broadcast("View.Log");
+            var log = form.LogView;
+            Assert.Same(form.DockPanel, log.DockPanel);
+            kernel.Get<MergedLog>().Warn("disk almost full");
+            kernel.Get<MergedLog>().Info("tenant loaded");
+            var list = All(log).OfType<ListView>().Single();
+            Func<string[]> lines = () => list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text + " " + i.SubItems[3].Text).ToArray();
+            Assert.Contains("Warn disk almost full", lines());
+            Assert.Contains("Info tenant loaded", lines());
+
+            var toolItems = All(log).OfType<ToolStrip>().Single().Items;
+            toolItems.OfType<ToolStripTextBox>().Single().Text = "DISK";
+            Assert.Equal(new[] { "Warn disk almost full" }, lines());
+            toolItems.OfType<ToolStripTextBox>().Single().Text = "";
+            toolItems.OfType<ToolStripButton>().Single(b => b.Text == "Warnings").PerformClick();
+            Assert.DoesNotContain("Warn disk almost full", lines());
+            Assert.Contains("Info tenant loaded", lines());
+            toolItems.OfType<ToolStripButton>().Single(b => b.Text == "Clear").PerformClick();
+            Assert.Empty(lines());
+        }
+
+        [Fact]
+        public void EstablishConnectionEndsAtTheLicenceRefusalAndCloses()
+        {
+            Start();
+            var clientId = kernel.Get<IAppSettings>().ClientId;
+            string texts = null;
+            OnNextDialog(dialog =>
+            {
+                texts = string.Join("|", All(dialog).Select(c => c.Text));
+                dialog.DialogResult = DialogResult.OK;
+            });
+            Presenter.EstablishConnection();
+            Assert.True(Pump(() => form.IsDisposed, 15000), "the main form stayed open");
+            Assert.Contains("The connection to the Empathy server failed.", texts);
+            Assert.Contains("No 'Administrator' licence", texts);
+            // Activated, then released when the form closed.
+            Assert.False(ServerStore.Shared.ActiveClients.ContainsKey(clientId));
+            Assert.NotNull(new AppSettings().Get<DockLayout>("MainFormLayout"));
+        }
+
+        private static bool Pump(Func<bool> condition, int milliseconds)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    return false;
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        // Acts on the next modal dialog from a timer running in its loop.
+        private static void OnNextDialog(Action<Form> act)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (dialog == null) return;
+                timer.Stop();
+                timer.Dispose();
+                act(dialog);
+            };
+            timer.Start();
+        }
+
+        private static IEnumerable<Control> All(Control root)
+        {
+            return root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+    }
+}
