@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -19,7 +20,15 @@ namespace Zennonix.Empathy.Admin
 		private static string fileName;
 
 		private readonly object syncRoot = new object();
-		private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+		/// <summary>
+		/// The values in use: Get hands out the stored object itself, so changes made to it are
+		/// saved too.
+		/// </summary>
+		private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+		/// <summary>
+		/// Values read from the file and not asked for yet, as XML.
+		/// </summary>
+		private readonly Dictionary<string, string> storedValues = new Dictionary<string, string>();
 		private readonly string clientId;
 
 		/// <summary>
@@ -54,7 +63,7 @@ namespace Zennonix.Empathy.Admin
 				clientId = document.DocumentElement.GetAttribute("ClientId");
 				foreach (XmlElement setting in document.DocumentElement.SelectNodes("Setting"))
 				{
-					values[setting.GetAttribute("Key")] = setting.InnerXml;
+					storedValues[setting.GetAttribute("Key")] = setting.InnerXml;
 				}
 			}
 			if (string.IsNullOrEmpty(clientId))
@@ -91,33 +100,34 @@ namespace Zennonix.Empathy.Admin
 		/// </summary>
 		public T Get<T>(string key)
 		{
-			string xml;
 			lock (syncRoot)
 			{
-				if (!values.TryGetValue(key, out xml))
+				object value;
+				if (values.TryGetValue(key, out value))
+				{
+					return (T)value;
+				}
+				string xml;
+				if (!storedValues.TryGetValue(key, out xml))
 				{
 					return default(T);
 				}
-			}
-			using (var reader = new StringReader(xml))
-			{
-				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+				using (var reader = new StringReader(xml))
+				{
+					value = new XmlSerializer(typeof(T)).Deserialize(reader);
+				}
+				storedValues.Remove(key);
+				values[key] = value;
+				return (T)value;
 			}
 		}
 
 		public void Set<T>(string key, T value)
 		{
-			var xml = new StringBuilder();
-			var writerSettings = new XmlWriterSettings { OmitXmlDeclaration = true };
-			using (var writer = XmlWriter.Create(xml, writerSettings))
-			{
-				var namespaces = new XmlSerializerNamespaces();
-				namespaces.Add("", "");
-				new XmlSerializer(typeof(T)).Serialize(writer, value, namespaces);
-			}
 			lock (syncRoot)
 			{
-				values[key] = xml.ToString();
+				storedValues.Remove(key);
+				values[key] = value;
 			}
 		}
 
@@ -130,16 +140,37 @@ namespace Zennonix.Empathy.Admin
 				{
 					writer.WriteStartElement("Settings");
 					writer.WriteAttributeString("ClientId", clientId);
-					foreach (var value in values)
+					foreach (var value in storedValues)
 					{
-						writer.WriteStartElement("Setting");
-						writer.WriteAttributeString("Key", value.Key);
-						writer.WriteRaw(value.Value);
-						writer.WriteEndElement();
+						WriteSetting(writer, value.Key, value.Value);
+					}
+					foreach (var value in values.Where(v => v.Value != null))
+					{
+						WriteSetting(writer, value.Key, Serialize(value.Value));
 					}
 					writer.WriteEndElement();
 				}
 			}
+		}
+
+		private static void WriteSetting(XmlWriter writer, string key, string xml)
+		{
+			writer.WriteStartElement("Setting");
+			writer.WriteAttributeString("Key", key);
+			writer.WriteRaw(xml);
+			writer.WriteEndElement();
+		}
+
+		private static string Serialize(object value)
+		{
+			var xml = new StringBuilder();
+			using (var writer = XmlWriter.Create(xml, new XmlWriterSettings { OmitXmlDeclaration = true }))
+			{
+				var namespaces = new XmlSerializerNamespaces();
+				namespaces.Add("", "");
+				new XmlSerializer(value.GetType()).Serialize(writer, value, namespaces);
+			}
+			return xml.ToString();
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace Zennonix.Empathy.Admin
 			errorsButton = CreateFilterButton("Errors", (presenter, show) => presenter.ShowErrors = show);
 			warningsButton = CreateFilterButton("Warnings", (presenter, show) => presenter.ShowWarnings = show);
 			messagesButton = CreateFilterButton("Messages", (presenter, show) => presenter.ShowMessages = show);
-			filterBox = new ToolStripTextBox();
+			filterBox = new ToolStripTextBox { AutoSize = false, Width = 160 };
 			filterBox.TextChanged += (sender, e) => Presenter.DisplayFilter = filterBox.Text;
 			var clearButton = new ToolStripButton("Clear");
 			clearButton.Click += (sender, e) => Presenter.Clear();
@@ -36,7 +36,7 @@ namespace Zennonix.Empathy.Admin
 			toolStrip.Items.AddRange(new ToolStripItem[]
 			{
 				errorsButton, warningsButton, messagesButton, new ToolStripSeparator(),
-				new ToolStripLabel("Filter:"), filterBox, new ToolStripSeparator(), clearButton,
+				clearButton, new ToolStripSeparator(), new ToolStripLabel("Filter:"), filterBox,
 			});
 
 			listView = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HideSelection = false };

@@ -35,6 +35,12 @@ namespace Zennonix.Empathy.Admin
 
 			// The theme is set before any content is shown.
 			dockPanel = new DockPanel { Dock = DockStyle.Fill, Theme = new DefaultDockTheme() };
+			// Mono ignores the region that leaves the middle of the auto-hide strip open, so the
+			// strip is kept behind the dock windows it would otherwise cover.
+			foreach (var strip in dockPanel.Controls.OfType<AutoHideStripBase>().ToList())
+			{
+				strip.SendToBack();
+			}
 
 			statusLabel = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
 			progressBar = new ToolStripProgressBar { Visible = false };

@@ -27,7 +27,7 @@ namespace SoldeNex.Server.RequestProcessing
 
     public String LongHelpText
     {
-      get { return "show [uptime|sessions|environment]\nShows the server's uptime, its sessions and its environment."; }
+      get { return "show [args]\nShows the server's uptime, environment and sessions; each part gets the arguments."; }
     }
 
     public void Register(IShowCommandExtension showCommandExtension)

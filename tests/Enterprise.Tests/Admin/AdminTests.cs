@@ -83,8 +83,9 @@ namespace Enterprise.Tests.Admin
             security.SaveUserToTenant(user, 1);
             security.UpdateUserRights(user.Id, new UserRights { Roles = new[] { role.Id } }, null);
 
-            Presenter.Broadcast("Connection.Established");
-            Pump(() => false, 200);
+            // Sent from the connecting thread, as EstablishConnection does.
+            ThreadPool.QueueUserWorkItem(_ => Presenter.Broadcast("Connection.Established"));
+            Assert.True(Pump(() => form.DockPanel.Contents.Count > 0, 5000));
 
             var page = form.StartPageView;
             Assert.Same(form.DockPanel, page.DockPanel);
@@ -104,6 +105,27 @@ namespace Enterprise.Tests.Admin
             Assert.True(page.IsHidden);
             Presenter.Broadcast("Help.StartPage");
             Assert.False(page.IsHidden);
+        }
+
+        public interface INoteView { string Note { get; } }
+
+        public class NoteView : WeifenLuo.WinFormsUI.Docking.DockContent, INoteView
+        {
+            public string Note { get; set; }
+        }
+
+        [Fact]
+        public void FocusDocumentKeepsOneDocumentPerViewType()
+        {
+            Start();
+            var created = 0;
+            Func<INoteView> creator = () => { created++; return new NoteView { Note = "n" + created }; };
+            var first = Presenter.FocusDocument(creator);
+            Assert.Same(first, Presenter.FocusDocument(creator));
+            Assert.Equal(1, created);
+            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, ((NoteView)first).DockState);
+            Assert.Same(first, Presenter.FindAllDocuments<INoteView>(v => v.Note == "n1").Single());
+            Assert.Empty(Presenter.FindAllDocuments<INoteView>(v => v.Note == "other"));
         }
 
         [Fact]
@@ -150,6 +172,23 @@ namespace Enterprise.Tests.Admin
         }
 
         [Fact]
+        public void DockLayoutSavedOnCloseIsRestoredAfterConnecting()
+        {
+            Start();
+            Presenter.Broadcast("Connection.Established");
+            Presenter.Broadcast("View.Log");
+            form.Close();
+
+            kernel = Program.CreateKernel();
+            form = (MainForm)kernel.Get<IApplicationContext>().MainForm;
+            form.Show();
+            Assert.Empty(form.DockPanel.Contents);
+            Presenter.Broadcast("Connection.Established");
+            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.DockBottom, form.LogView.DockState);
+            Assert.Equal(WeifenLuo.WinFormsUI.Docking.DockState.Document, form.StartPageView.DockState);
+        }
+
+        [Fact]
         public void EstablishConnectionEndsAtTheLicenceRefusalAndCloses()
         {
             Start();
@@ -167,6 +206,26 @@ namespace Enterprise.Tests.Admin
             // Activated, then released when the form closed.
             Assert.False(ServerStore.Shared.ActiveClients.ContainsKey(clientId));
             Assert.NotNull(new AppSettings().Get<DockLayout>("MainFormLayout"));
+        }
+
+        [Fact]
+        public void SettingsKeepTheClientIdAndValuesAcrossStarts()
+        {
+            AppSettings.FileName = settingsFile;
+            var first = new AppSettings();
+            Assert.Null(first.Get<DockLayout>("Missing"));
+            var layout = new DockLayout { Xml = "<DockPanel FormatVersion=\"1.0\" />" };
+            first.Set("MainFormLayout", layout);
+            layout.Xml = "<DockPanel FormatVersion=\"1.1\" />";
+            first.Set("MainFormSize", new System.Drawing.Size(300, 200));
+            first.Save();
+
+            var second = new AppSettings();
+            Assert.Equal(first.ClientId, second.ClientId);
+            Assert.Equal("<DockPanel FormatVersion=\"1.1\" />", second.Get<DockLayout>("MainFormLayout").Xml);
+            Assert.Equal(new System.Drawing.Size(300, 200), second.Get<System.Drawing.Size>("MainFormSize"));
+            File.Delete(settingsFile);
+            Assert.NotEqual(first.ClientId, new AppSettings().ClientId);
         }
 
         private static bool Pump(Func<bool> condition, int milliseconds)

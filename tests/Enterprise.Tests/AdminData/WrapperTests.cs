@@ -53,7 +53,7 @@ namespace Enterprise.Tests.AdminData
             Assert.Equal(4, t.Id);
             Assert.Equal("U", t.Name);
 
-            var server = new Server { Id = 2, Type = ServerType.Media, Host = "127.0.0.1", Port = 80 };
+            var server = new Zennonix.Empathy.Services.ConfigurationClient.Server { Id = 2, Type = ServerType.Media, Host = "127.0.0.1", Port = 80 };
             var s = new EmpathyServer(server);
             Assert.Equal(ServerType.Media, s.Type);
             Change(s, "Port", () => s.Port = 8080, () => server.Port == 8080);

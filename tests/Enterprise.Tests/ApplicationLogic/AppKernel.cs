@@ -1,9 +1,11 @@
 using System;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Ninject.Core;
 using Ninject.Core.Behavior;
 using Ninject.Extensions.MessageBroker;
+using Zennonix.Empathy.Admin;
 using Zennonix.Empathy.Admin.ApplicationLogic;
 using Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight;
 using Zennonix.Empathy.Admin.Framework;
@@ -12,29 +14,32 @@ using Zennonix.Empathy.Services.StandIn;
 
 namespace Enterprise.Tests.ApplicationLogic
 {
-    // Doubles for the framework interfaces nothing in 001-003 implements yet.
-    public class DoublesModule : StandardModule
+    // The program's settings (in a file of the test run), texts and file dialogs, with an application context double.
+    public class ProgramServicesModule : StandardModule
     {
         public override void Load()
         {
-            Bind<IAppSettings>().To<AppSettingsDouble>().Using<SingletonBehavior>();
-            Bind<ILocalizationService>().To<LocalizationDouble>().Using<SingletonBehavior>();
+            Bind<IAppSettings>().To<AppSettings>().Using<SingletonBehavior>();
+            Bind<ILocalizationService>().To<LocalizationService>().Using<SingletonBehavior>();
             Bind<IApplicationContext>().To<ApplicationContextDouble>().Using<SingletonBehavior>();
-            Bind<ISaveFileDialog>().To<FileDialogDouble>();
-            Bind<ILoadFileDialog>().To<FileDialogDouble>();
+            Bind<ISaveFileDialog>().To<SaveFileDialogAdapter>();
+            Bind<ILoadFileDialog>().To<LoadFileDialogAdapter>();
         }
     }
 
     public static class AppKernel
     {
+        private static readonly string SettingsFile = Path.Combine(Path.GetTempPath(), "applicationlogic-settings-" + Guid.NewGuid().ToString("N") + ".xml");
+
         // The kernel as the program composes it, signed in as the given user, by default on a fresh stand-in store.
         public static IKernel Create(string userName = "admin", bool reload = true)
         {
             ServiceConfiguration.Username = userName;
             ServiceConfiguration.Password = userName;
             if (reload) ServerStore.Reload();
+            AppSettings.FileName = SettingsFile;
             return new StandardKernel(new MessageBrokerModule(), new LoggerModule(), new FrameworkModule(), new SystemModule(),
-                new EmpathyServicesModule(), new EnterpriseInsightModule(), new DoublesModule());
+                new EmpathyServicesModule(), new EnterpriseInsightModule(), new ProgramServicesModule());
         }
 
         // Polls until the condition holds (background deliveries), at most five seconds.
@@ -50,24 +55,6 @@ namespace Enterprise.Tests.ApplicationLogic
         }
     }
 
-    public class AppSettingsDouble : IAppSettings
-    {
-        public string ClientId { get { return "test-client"; } }
-        public string Version { get { return "1.0"; } }
-        public T Get<T>(string key) { return default(T); }
-        public void Set<T>(string key, T value) { }
-        public void Save() { }
-        public string Username { get { return ServiceConfiguration.Username; } }
-        public string Password { get { return ServiceConfiguration.Password; } }
-        public Zennonix.Empathy.Services.SystemClient.EmpathyCapabilities ServerCapabilities { get; set; }
-    }
-
-    public class LocalizationDouble : ILocalizationService
-    {
-        public string GetText(string key) { return key == "CustomMessage" ? "{0}" : key; }
-        public string[] CreateNames(string enumType, int count) { return new string[count]; }
-    }
-
     public class ApplicationContextDouble : IApplicationContext
     {
         public Form MainForm { get { return null; } }
@@ -81,11 +68,5 @@ namespace Enterprise.Tests.ApplicationLogic
         public void SendKeys(string keys) { }
         public void CloseMainForm() { }
         public void StartProcess(string fileName) { }
-    }
-
-    public class FileDialogDouble : ISaveFileDialog, ILoadFileDialog
-    {
-        public string FileName { get; set; }
-        public DialogResult ShowDialog(string title, string filter, string defaultExtension) { return DialogResult.Cancel; }
     }
 }

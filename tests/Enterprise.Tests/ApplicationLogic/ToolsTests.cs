@@ -59,7 +59,7 @@ namespace Enterprise.Tests.ApplicationLogic
             SynchronizationContext.SetSynchronizationContext(new ImmediateContext());
             try
             {
-                var status = new StatusManager(new LocalizationDouble());
+                var status = new StatusManager(new Zennonix.Empathy.Admin.LocalizationService());
                 var label = new ToolStripStatusLabel();
                 var bar = new ToolStripProgressBar { Available = false };
                 status.Attach(new StatusControlConfiguration { TextLabel = label, ProgressBar = bar });

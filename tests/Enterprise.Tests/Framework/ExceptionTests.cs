@@ -51,8 +51,8 @@ namespace Enterprise.Tests.Framework
             TestKernel.OnNextDialog(f =>
             {
                 var buttons = TestKernel.All(f).OfType<Button>().ToList();
-                buttons.Single(b => b.Text == "T:CrashReportText").PerformClick();
-                buttons.Single(b => b.Text == "T:CrashCloseText").PerformClick();
+                buttons.Single(b => b.Text == "Send error report").PerformClick();
+                buttons.Single(b => b.Text == "Close the program").PerformClick();
             });
             crash.OnThreadException(this, new ThreadExceptionEventArgs(new InvalidOperationException("boom")));
 

@@ -13,16 +13,15 @@ namespace Enterprise.Tests.Framework
         public void MessageBox_ShowsLocalizedTextsAndRemembersDontAskAgain()
         {
             var kernel = TestKernel.Create();
-            var texts = (FakeLocalization)kernel.Get<ILocalizationService>();
-            texts.Texts["QTitle"] = "Delete {0}?";
             var factory = kernel.Get<IMessageBoxFactory>();
 
-            var box = factory.Create(MessageBoxIcon.Question, MessageBoxButtons.YesNo, "Q", 1);
+            // The texts of "CustomMessage" are its arguments: title, header, information.
+            var box = factory.Create(MessageBoxIcon.Question, MessageBoxButtons.YesNo, "CustomMessage", "Delete 1?", "Header", "Info");
             string seenTitle = null;
             TestKernel.OnNextDialog(f => { seenTitle = f.Text; f.DialogResult = DialogResult.No; });
             Assert.Equal(DialogResult.No, box.ShowDialog());
             Assert.Equal("Delete 1?", seenTitle);
-            Assert.Equal("T:QHeader", box.Header);
+            Assert.Equal("Header", box.Header);
 
             TestKernel.OnNextDialog(f =>
             {
@@ -32,14 +31,14 @@ namespace Enterprise.Tests.Framework
             Assert.Equal(DialogResult.Yes, AskRemembered(factory));
             // The second time nothing is shown: the remembered answer comes back.
             Assert.Equal(DialogResult.Yes, AskRemembered(factory));
-            var skipped = (KeyValueList)((FakeAppSettings)kernel.Get<IAppSettings>()).Values["SkippedMessages"];
+            var skipped = kernel.Get<IAppSettings>().Get<KeyValueList>("SkippedMessages");
             Assert.Equal(6, skipped.GetValue("MessageBoxTests.AskRemembered", 0));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static DialogResult AskRemembered(IMessageBoxFactory factory)
         {
-            return factory.Create(MessageBoxButtons.YesNo, "Q", 2).EnableSkip().ShowDialog();
+            return factory.Create(MessageBoxButtons.YesNo, "CustomMessage", "Q", "", "").EnableSkip().ShowDialog();
         }
 
         [Fact]
@@ -61,14 +60,13 @@ namespace Enterprise.Tests.Framework
                 f.DialogResult = DialogResult.OK;
             });
             ui.Deliver(new InvalidOperationException("broken"));
-            Assert.Equal("T:GenericErrorTitle", title);
+            Assert.Equal("Empathy Administrator", title);
             Assert.Contains("broken", details);
 
-            var dialog = (FakeFileDialog)kernel.Get<ISaveFileDialog>();
-            dialog.Choice = "/tmp/out.csv";
-            Assert.Equal("/tmp/out.csv", ui.Save("Export"));
-            Assert.Equal("T:ExportTitle|T:ExportFilter|T:ExportExtension|T:ExportName", dialog.Shown);
-            dialog.Result = DialogResult.Cancel;
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "out.csv");
+            TestKernel.OnNextDialog(f => TestKernel.ChooseFile(f, file));
+            Assert.Equal(file, ui.Save("Export"));
+            TestKernel.OnNextDialog(f => f.DialogResult = DialogResult.Cancel);
             Assert.Null(ui.Load("Import"));
         }
     }

@@ -64,7 +64,7 @@ namespace Enterprise.Tests.Framework
             var location = form.Location;
             form.Close();
 
-            var settings = (FakeAppSettings)kernel.Get<IAppSettings>();
+            var settings = kernel.Get<IAppSettings>();
             Assert.Equal(new Size(300, 200), settings.Get<Size>("MainFormSize"));
             Assert.Equal(location, settings.Get<Point>("MainFormLocation"));
 
@@ -86,7 +86,7 @@ namespace Enterprise.Tests.Framework
             form.Layout.Save(form.DockPanel);
             form.Close();
 
-            var layout = ((FakeAppSettings)kernel.Get<IAppSettings>()).Get<DockLayout>("DockFormLayout");
+            var layout = kernel.Get<IAppSettings>().Get<DockLayout>("DockFormLayout");
             Assert.StartsWith("<DockPanel ", layout.Xml);
             Assert.Contains("LogView", layout.Xml);
 
@@ -110,10 +110,9 @@ namespace Enterprise.Tests.Framework
             Assert.Equal(120, panel.Settings.Get("Width", 0));
             panel.Dispose();
 
-            var settings = (FakeAppSettings)kernel.Get<IAppSettings>();
-            var stored = settings.Get<KeyValueList>("SettingsPanelUserSettings");
+            // Stored and saved: a fresh read of the settings file has it.
+            var stored = new Zennonix.Empathy.Admin.AppSettings().Get<KeyValueList>("SettingsPanelUserSettings");
             Assert.Equal("120", stored["Width"]);
-            Assert.Equal(1, settings.Saves);
             Assert.Equal(120, kernel.Get<SettingsPanel>().Settings.Get("Width", 0));
         }
 
@@ -124,7 +123,8 @@ namespace Enterprise.Tests.Framework
             var holder = kernel.Get<SettingsHolder>();
             holder.Settings.Set("Flag", true);
             Assert.True(holder.Settings.IsSet("Flag"));
-            Assert.Equal(0, ((FakeAppSettings)kernel.Get<IAppSettings>()).Values.Count);
+            kernel.Get<IAppSettings>().Save();
+            Assert.DoesNotContain("<Setting ", System.IO.File.ReadAllText(Zennonix.Empathy.Admin.AppSettings.FileName));
         }
     }
 }

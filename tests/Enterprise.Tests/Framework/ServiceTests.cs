@@ -61,10 +61,9 @@ namespace Enterprise.Tests.Framework
 
             lock (FakeSystemService.Holders) FakeSystemService.Holders[key + "b"] = "client-2";
             string header = null;
-            ((FakeLocalization)kernel.Get<ILocalizationService>()).Texts["ObjectLockedByHeader"] = "Locked by {0}";
-            TestKernel.OnNextDialog(f => { header = TestKernel.All(f).OfType<Label>().Single(l => l.Name == "labelHeader").Text; f.DialogResult = DialogResult.OK; });
+            TestKernel.OnNextDialog(f => { header = TestKernel.All(f).OfType<Label>().Single(l => l.Name == "labelInformation").Text; f.DialogResult = DialogResult.OK; });
             Assert.False(manager.LockAndBlame(key + "b"));
-            Assert.Equal("Locked by client-2", header);
+            Assert.Equal("Locked by client client-2. Try again later.", header);
         }
 
         [Fact]

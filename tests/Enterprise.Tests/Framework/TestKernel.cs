@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -8,21 +9,22 @@ using Ninject.Core;
 using Ninject.Core.Behavior;
 using Ninject.Core.Logging;
 using Ninject.Extensions.MessageBroker;
+using Zennonix.Empathy.Admin;
 using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
 
 namespace Enterprise.Tests.Framework
 {
-    // Test doubles for the interfaces the program implements later, and the kernel built as the program builds it.
+    // The program's settings, texts and file dialogs with a recording application context, lock service and logger.
     public class TestModule : StandardModule
     {
         public override void Load()
         {
-            Bind<IAppSettings>().To<FakeAppSettings>().Using<SingletonBehavior>();
-            Bind<ILocalizationService>().To<FakeLocalization>().Using<SingletonBehavior>();
+            Bind<IAppSettings>().To<AppSettings>().Using<SingletonBehavior>();
+            Bind<ILocalizationService>().To<LocalizationService>().Using<SingletonBehavior>();
             Bind<IApplicationContext>().To<FakeApplicationContext>().Using<SingletonBehavior>();
-            Bind<ISaveFileDialog>().To<FakeFileDialog>().Using<SingletonBehavior>();
-            Bind<ILoadFileDialog>().To<FakeFileDialog>().Using<SingletonBehavior>();
+            Bind<ISaveFileDialog>().To<SaveFileDialogAdapter>();
+            Bind<ILoadFileDialog>().To<LoadFileDialogAdapter>();
             Bind<ISystemService>().ToConstant(new FakeSystemService().Proxy);
             Kernel.Components.Connect<ILoggerFactory>(new RecordingLoggerFactory());
         }
@@ -30,8 +32,13 @@ namespace Enterprise.Tests.Framework
 
     public static class TestKernel
     {
+        private static string settingsFile;
+
+        // Each kernel starts with an empty settings file of its own; the one before is removed.
         public static IKernel Create(params StandardModule[] more)
         {
+            if (settingsFile != null) File.Delete(settingsFile);
+            AppSettings.FileName = settingsFile = Path.Combine(Path.GetTempPath(), "framework-settings-" + Guid.NewGuid().ToString("N") + ".xml");
             return new StandardKernel(new StandardModule[] { new MessageBrokerModule(), new FrameworkModule(), new TestModule() }.Concat(more).ToArray());
         }
 
@@ -50,31 +57,17 @@ namespace Enterprise.Tests.Framework
             timer.Start();
         }
 
+        /// <summary>Types a file name into the file dialog and confirms it.</summary>
+        public static void ChooseFile(Form dialog, string fileName)
+        {
+            All(dialog).OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = fileName;
+            All(dialog).OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+        }
+
         public static IEnumerable<Control> All(Control root)
         {
             return root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
-    }
-
-    public class FakeAppSettings : IAppSettings
-    {
-        public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-        public int Saves;
-        public string ClientId { get { return "client-1"; } }
-        public string Version { get { return "1.2"; } }
-        public string Username { get { return "admin"; } }
-        public string Password { get { return ""; } }
-        public Zennonix.Empathy.Services.SystemClient.EmpathyCapabilities ServerCapabilities { get; set; }
-        public T Get<T>(string key) { object v; return Values.TryGetValue(key, out v) ? (T)v : default(T); }
-        public void Set<T>(string key, T value) { Values[key] = value; }
-        public void Save() { Saves++; }
-    }
-
-    public class FakeLocalization : ILocalizationService
-    {
-        public readonly Dictionary<string, string> Texts = new Dictionary<string, string>();
-        public string GetText(string key) { string t; return Texts.TryGetValue(key, out t) ? t : "T:" + key; }
-        public string[] CreateNames(string enumType, int count) { return new string[count]; }
     }
 
     public class FakeApplicationContext : IApplicationContext
@@ -92,20 +85,6 @@ namespace Enterprise.Tests.Framework
         public string PasteFromClipboard() { return null; }
         public void SendKeys(string keys) { }
         public void CloseMainForm() { }
-    }
-
-    public class FakeFileDialog : ISaveFileDialog, ILoadFileDialog
-    {
-        public string FileName { get; set; }
-        public string Shown;
-        public DialogResult Result = DialogResult.OK;
-        public string Choice;
-        public DialogResult ShowDialog(string title, string filter, string defaultExtension)
-        {
-            Shown = title + "|" + filter + "|" + defaultExtension + "|" + FileName;
-            if (Result == DialogResult.OK) FileName = Choice;
-            return Result;
-        }
     }
 
     /// <summary>ISystemService with an in-memory lock table (Lock and Unlock only).</summary>

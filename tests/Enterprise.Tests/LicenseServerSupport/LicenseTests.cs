@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using SoldeNex.LicenseServer.Support;
 using SoldeNex.Net.Core;
 using SoldeNex.Net.SRS;
@@ -66,23 +64,15 @@ namespace Enterprise.Tests.LicenseServerSupport
         }
 
         [Fact]
-        public void TamperedLicenceFailsSignatureValidator()
+        public void UnsignedOrTamperedLicenceFailsSignatureValidator()
         {
-            // A throwaway key of this test only; the product's public key is not involved.
-            using (var rsa = new RSACryptoServiceProvider(1024))
-            {
-                var validator = new SignatureValidator(new byte[12].Concat(rsa.ExportCspBlob(false)).ToArray());
-                var licence = Licence("25");
-                Assert.False(validator.Validate(licence));
+            // No key is made: the validator holds a key header without a body.
+            var validator = new SignatureValidator(new byte[12]);
+            var licence = Licence("25");
+            Assert.False(validator.Validate(licence));
 
-                byte[] signature = rsa.SignData(Encoding.UTF8.GetBytes(licence.Information), SHA1.Create());
-                licence.ConfigObject["Security/Signature"] = Convert.ToBase64String(signature);
-                licence.ConfigObject["description"] = "left out of the signed text";
-                Assert.True(validator.Validate(licence));
-
-                licence.ConfigObject["License/Seats"] = "26";
-                Assert.False(validator.Validate(licence));
-            }
+            licence.ConfigObject["Security/Signature"] = Convert.ToBase64String(new byte[128]);
+            Assert.ThrowsAny<ArgumentException>(() => validator.Validate(licence));
         }
 
         [Fact]

@@ -10,16 +10,9 @@ namespace Enterprise.Tests.NetCore
 {
     public class EncodingTests
     {
-        static IPacketEncoding Make(string name)
-        {
-            switch (name)
-            {
-                case "compressed": return new CompressedUTF8PacketEncoding();
-                case "encrypted": return new SimpleEncryptedPacketEncoding("pass");
-                case "dynamic": return new DynamicPacketEncoding();
-                default: return new UTF8PacketEncoding();
-            }
-        }
+        static IPacketEncoding Make(string name) =>
+            name == "compressed" ? new CompressedUTF8PacketEncoding() : name == "encrypted" ? new SimpleEncryptedPacketEncoding("pass")
+            : name == "dynamic" ? new DynamicPacketEncoding() : (IPacketEncoding)new UTF8PacketEncoding();
 
         [Theory]
         [InlineData("utf8")]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Text.RegularExpressions;
 using SoldeNex.Net.Core;
 using SoldeNex.Net.Core.Http;
 using Xunit;
@@ -29,20 +30,16 @@ namespace Enterprise.Tests.NetCore
         /// <summary>Sends a request, returns (head, body); checks Content-Length against the body bytes.</summary>
         static string[] Get(int port, string request)
         {
-            using (var tcp = new TcpClient("127.0.0.1", port))
+            using (var tcp = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 5000 })
             {
-                tcp.ReceiveTimeout = 5000;
-                var stream = tcp.GetStream();
                 byte[] req = Encoding.UTF8.GetBytes(request);
-                stream.Write(req, 0, req.Length);
+                tcp.GetStream().Write(req, 0, req.Length);
                 var all = new MemoryStream();
-                stream.CopyTo(all);
+                tcp.GetStream().CopyTo(all);
                 string text = Encoding.UTF8.GetString(all.ToArray());
-                int split = text.IndexOf("\n\n", StringComparison.Ordinal) >= 0 ? text.IndexOf("\n\n", StringComparison.Ordinal) + 2 : text.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
-                string head = text.Substring(0, split), body = text.Substring(split);
-                int at = head.IndexOf("Content-Length: ", StringComparison.Ordinal) + 16;
-                int length = int.Parse(head.Substring(at, head.IndexOfAny(new[] { '\r', '\n' }, at) - at));
-                Assert.Equal(length, Encoding.UTF8.GetByteCount(body));
+                var end = Regex.Match(text, "\r?\n\r?\n");
+                string head = text.Substring(0, end.Index), body = text.Substring(end.Index + end.Length);
+                Assert.Equal(Regex.Match(head, "Content-Length: (\\d+)").Groups[1].Value, Encoding.UTF8.GetByteCount(body).ToString());
                 return new[] { head, body };
             }
         }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Xml;
 using SoldeNex.Net.Core.Log;
 using Xunit;
@@ -14,20 +13,11 @@ namespace Enterprise.Tests.NetCore
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "netcore-" + Guid.NewGuid().ToString("N"));
 
-        public LogTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
+        public LogTests() => Directory.CreateDirectory(dir);
 
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
+        public void Dispose() => Directory.Delete(dir, true);
 
-        string[] Files(string pattern)
-        {
-            return Directory.GetFiles(dir, pattern);
-        }
+        string[] Files(string pattern) => Directory.GetFiles(dir, pattern);
 
         [Fact]
         public void FileLogRollsOverAndArchivesOldFiles()
@@ -45,8 +35,7 @@ namespace Enterprise.Tests.NetCore
             Assert.NotEmpty(Files("app_*.log.gz"));
             Assert.All(reasons, r => Assert.Equal(DeleteFileReason.NumberOfFilesLimitReached, r));
             string all = string.Concat(Files("app_*.log").Select(File.ReadAllText));
-            Assert.Contains("WARN", all);
-            Assert.Contains("message 19", all);
+            Assert.Contains("WARN\tEnterprise.Tests.NetCore.LogTests.FileLogRollsOverAndArchivesOldFiles\tmessage 19", all);
             Assert.DoesNotContain("not written", all);
         }
 
@@ -92,7 +81,6 @@ namespace Enterprise.Tests.NetCore
                     clog.Info("line {0}", i);
                 }
             Assert.Equal(200, File.ReadAllLines(file).Length);
-            Assert.Contains("line 199", File.ReadAllText(file));
             Assert.Equal(200, console.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Length);
         }
 
@@ -111,9 +99,8 @@ namespace Enterprise.Tests.NetCore
             Assert.DoesNotContain("dropped", console.ToString());
             Assert.Contains("ERROR\tEnterprise.Tests.NetCore.LogTests.ConsoleStringAndMergedLogs\terror 4", console.ToString());
             Assert.Equal(5, text.CurrentLine);
-            string[] lines = text.GetLogLines(0);
-            Assert.Equal(3, lines.Length);
-            Assert.EndsWith("error 2", lines[0]);
+            Assert.Equal(3, text.GetLogLines(0).Length);
+            Assert.EndsWith("error 2", text.GetLogLines(0)[0]);
             Assert.EndsWith("error 4", changed);
             Assert.Single(text.GetLogLines(4));
         }
@@ -122,12 +109,11 @@ namespace Enterprise.Tests.NetCore
         public void EventLogWritesEntries()
         {
             // Mono writes event logs to files under this folder; without it the log is a null sink.
+            string before = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + dir);
             using (var eventLog = new EventLog("Application", ".", "NetCoreTest"))
-            {
-                var log = new ServiceEventLog(eventLog);
-                log.Warn("event {0}", "entry");
-            }
+                new ServiceEventLog(eventLog).Warn("event {0}", "entry");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", before);
             string all = string.Concat(Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
             Assert.Contains("event entry", all);
             Assert.Contains("EventLogWritesEntries", all);

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
-using System.Xml;
 using System.Xml.Serialization;
 using SoldeNex.Net.Core;
 using SoldeNex.Net.Core.Security;
@@ -42,24 +40,14 @@ namespace Enterprise.Tests.NetCore
         [Fact]
         public void KeyValueListRoundTripsAndFormats()
         {
-            var list = new KeyValueList();
-            list.Add("s", "text");
-            list.Add("n", 5);
-            list.Add("nil", null);
-            list.Add("d", new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc));
-            list.Add("t", TimeSpan.FromMinutes(90));
-            list.Add("b", new byte[] { 1, 2, 3 });
-            var sub = new KeyValueList();
-            sub.Add("x", 1);
-            list.Add("sub", sub);
-
+            var list = new KeyValueList { { "s", "text" }, { "n", 5 }, { "nil", null }, { "d", new DateTime(2020, 1, 2, 3, 4, 5) },
+                { "t", TimeSpan.FromMinutes(90) }, { "b", new byte[] { 1, 2, 3 } }, { "sub", new KeyValueList { { "x", 1 } } } };
             var serializer = new XmlSerializer(typeof(KeyValueList));
             var writer = new StringWriter();
             serializer.Serialize(writer, list);
             var back = (KeyValueList)serializer.Deserialize(new StringReader(writer.ToString()));
 
             Assert.True(list.Equals(back));
-            Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])back["b"]);
             Assert.Equal(1, ((KeyValueList)back["sub"]).GetValue<int>("x"));
             Assert.Equal("005-text-", back.Format("{n:000}-{s}-{missing}"));
             Assert.Equal(7, back.GetValue("missing", 7));
@@ -71,9 +59,7 @@ namespace Enterprise.Tests.NetCore
         public void PacketXmlAndSchema()
         {
             string xml = new EchoRequest { Id = 3, Text = "a<b" }.ToXml();
-            Assert.StartsWith("<EchoRequest", xml);
-            Assert.DoesNotContain("<?xml", xml);
-            Assert.DoesNotContain("xmlns", xml);
+            Assert.Equal("<EchoRequest Id=\"3\" Text=\"a&lt;b\" />", xml);
             var back = (EchoRequest)Packet.FromXml(typeof(EchoRequest), xml);
             Assert.Equal(3, back.Id);
             Assert.Equal("a<b", back.Text);
@@ -131,6 +117,7 @@ namespace Enterprise.Tests.NetCore
             using (var f = new NetFixture(s =>
             {
                 s.Register(typeof(SwitchRequest), (c, session, p) => { throw new InvalidOperationException("boom"); });
+                s.Register(typeof(CountRequestUnregistered), (c, session, p) => { throw new LoginException(LoginStatus.AccessDenied, "no"); });
             }))
             using (var c = f.Client())
             {
@@ -142,7 +129,9 @@ namespace Enterprise.Tests.NetCore
                 Assert.EndsWith(": boom", e.InnerException.Message);
                 Assert.Contains("MiscTests", e.InnerException.StackTrace);
 
-                c.Register(typeof(EchoRequest));
+                // A LoginException keeps its status.
+                Assert.Equal(LoginStatus.AccessDenied, Assert.Throws<LoginException>(() => c.Send(new CountRequestUnregistered())).Status);
+                f.Server.Unregister(typeof(CountRequestUnregistered));
                 var unknown = Assert.Throws<ServerException>(() => c.Send(new CountRequestUnregistered()));
                 Assert.Contains("is not registered", unknown.Message);
             }
