@@ -103,9 +103,12 @@ namespace Enterprise.Tests.Server
                 }
 
                 Assert.True(harness.Server.RuntimeState.WaitForCondition(TimeSpan.FromSeconds(20), s => harness.Server.RemoteLog.Level == LogLevel.Warn));
-                harness.Server.Log.Info("written to the file log");
-                Assert.True(harness.Server.RuntimeState.WaitForCondition(TimeSpan.FromSeconds(10),
-                    s => File.Exists(logFile) && ReadShared(logFile).Contains("written to the file log")));
+                // The remote level is set just before the file log joins the server's log.
+                Assert.True(harness.Server.RuntimeState.WaitForCondition(TimeSpan.FromSeconds(10), s =>
+                {
+                    harness.Server.Log.Info("written to the file log");
+                    return File.Exists(logFile) && ReadShared(logFile).Contains("written to the file log");
+                }));
             }
         }
 
