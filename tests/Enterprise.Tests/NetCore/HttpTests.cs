@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Text.RegularExpressions;
 using SoldeNex.Net.Core;
@@ -12,11 +11,9 @@ namespace Enterprise.Tests.NetCore
 {
     public class HttpTests
     {
-        // HtmlConfiguration() reads Assembly.GetEntryAssembly(), which is null in the xunit runner's
-        // AppDomain; the [Serializable] type is made the way a formatter makes it, without its constructor.
         static NetFixture HttpServer()
         {
-            var cfg = (HtmlConfiguration)FormatterServices.GetUninitializedObject(typeof(HtmlConfiguration));
+            var cfg = new HtmlConfiguration();
             cfg.ProductName = "NetCoreTest";
             cfg.ServerName = "TestServer/1.0";
             cfg.TestHeaderText = "Test";
