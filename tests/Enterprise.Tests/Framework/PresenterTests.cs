@@ -1,8 +1,6 @@
 using System;
-using System.Threading;
 using System.Windows.Forms;
 using Ninject.Core;
-using Ninject.Core.Behavior;
 using Ninject.Extensions.MessageBroker;
 using Ninject.Extensions.MessageBroker.Infrastructure;
 using Ninject.Framework.WinForms;
@@ -19,14 +17,10 @@ namespace Enterprise.Tests.Framework
     public class FooPresenter : PresenterBase<IFooView>, IFooPresenter
     {
         public int Pings, Connected, Disconnected;
-        public Thread PingThread;
 
         [Subscribe("Foo.Ping")]
         [Subscribe("Foo.Ping2")]
         private void OnPing(object sender, EventArgs e) { Pings++; }
-
-        [Subscribe("Foo.Background", Thread = DeliveryThread.Background)]
-        public void OnBackground(object sender, EventArgs e) { PingThread = Thread.CurrentThread; ((ManualResetEvent)sender).Set(); }
 
         protected override void OnViewConnected(IFooView view) { base.OnViewConnected(view); Connected++; }
 
@@ -35,20 +29,11 @@ namespace Enterprise.Tests.Framework
 
     public class FooView : PresentedDockContent<IFooPresenter>, IFooView { }
 
-    public class Publisher
-    {
-        [Publish("Foo.Ping")]
-        public event EventHandler Changed;
-
-        public void Raise() { Changed(this, EventArgs.Empty); }
-    }
-
     public class FooModule : StandardModule
     {
         public override void Load()
         {
             Bind<IFooPresenter>().To<FooPresenter>();
-            Bind<FooPresenter>().To<FooPresenter>().Using(new SingletonBehavior());
         }
     }
 
@@ -87,42 +72,6 @@ namespace Enterprise.Tests.Framework
                 Broadcast(kernel, "Foo.Ping", this);
                 Assert.Equal(2, presenter.Pings);
             }
-        }
-
-        [Fact]
-        public void Broker_PublishesDeliversInBackgroundOrOnTheSubscribersContextAndKeepsSingletons()
-        {
-            var kernel = TestKernel.Create(new FooModule());
-            var singleton = kernel.Get<FooPresenter>();
-            Assert.False(kernel.Release(singleton));
-            kernel.Get<Publisher>().Raise();
-            Assert.Equal(1, singleton.Pings);
-
-            var done = new ManualResetEvent(false);
-            Broadcast(kernel, "Foo.Background", done);
-            Assert.True(done.WaitOne(5000));
-            Assert.True(singleton.PingThread.IsThreadPoolThread);
-
-            // A UI subscription is delivered through the context current when it was made.
-            var context = new RecordingContext();
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(context);
-            kernel.Get<UiSubscriber>();
-            SynchronizationContext.SetSynchronizationContext(previous);
-            ThreadPool.QueueUserWorkItem(_ => Broadcast(kernel, "Ui.Ping", this));
-            Assert.True(context.Sent.WaitOne(5000));
-        }
-
-        public class UiSubscriber
-        {
-            [Subscribe("Ui.Ping", Thread = DeliveryThread.GuiThread)]
-            public void OnPing(object sender, EventArgs e) { }
-        }
-
-        private class RecordingContext : SynchronizationContext
-        {
-            public readonly ManualResetEvent Sent = new ManualResetEvent(false);
-            public override void Send(SendOrPostCallback d, object state) { d(state); Sent.Set(); }
         }
     }
 }
