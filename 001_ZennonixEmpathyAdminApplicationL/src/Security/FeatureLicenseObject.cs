@@ -45,7 +45,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
             return obj;
         }
 
-        private static DateTime ParseValidationDate(string value)
+        internal static DateTime ParseValidationDate(string value)
         {
             if (string.IsNullOrEmpty(value))
                 throw new SecurityException("No validation date specified");

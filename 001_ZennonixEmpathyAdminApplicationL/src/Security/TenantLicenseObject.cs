@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Security;
 
 using SoldeNex.LicenseServer.Support;
@@ -52,20 +51,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
         /// </summary>
         public bool Validate(DateTime currentTenantTime)
         {
-            var value = ConfigObject["License/ValidUntil"];
-            if (string.IsNullOrEmpty(value))
-                throw new SecurityException("No validation date specified");
-            DateTime validUntil;
-            if (!DateTime.TryParseExact(
-                    value,
-                    new[] { "dd.MM.yyyy", "MM/dd/yyyy" },
-                    CultureInfo.InvariantCulture,
-                    DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite |
-                    DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeUniversal,
-                    out validUntil))
-            {
-                throw new SecurityException("Validation date is not formatted as dd.MM.yyyy or MM/dd/yyyy");
-            }
+            DateTime validUntil = FeatureLicenseObject.ParseValidationDate(ConfigObject["License/ValidUntil"]);
             if (validUntil.Date.AddDays(1) <= currentTenantTime)
                 throw new SecurityException("License expired; Update validation date and signature");
             return new SignatureValidator(Resources.PublicKey).Validate(this);
