@@ -9,10 +9,6 @@ namespace SoldeNex.Net.Core
     [Serializable]
     public class ClientException : LibraryException
     {
-        public ClientException()
-        {
-        }
-
         public ClientException(string message) : base(message)
         {
         }

@@ -29,12 +29,6 @@ namespace SoldeNex.Net.Core
             this.backupServer = backupServer;
         }
 
-        public ConnectionException(string message, string primaryServer, Exception innerException)
-            : base(message, innerException)
-        {
-            this.primaryServer = primaryServer;
-        }
-
         protected ConnectionException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }

@@ -12,10 +12,6 @@ namespace SoldeNex.Net.SRS
 			this.counts = counts ?? new int[0];
 		}
 
-		public int[] Counts {
-			get { return counts; }
-		}
-
 		public int Total {
 			get { return counts.Length > 0 ? counts[0] : 0; }
 		}

@@ -24,14 +24,6 @@ namespace ExampleServer
       get { return "SoldeNexExample"; }
     }
 
-    /// <summary>
-    /// The remote console and HTTP server, null outside Run.
-    /// </summary>
-    public ServerRunner Runner
-    {
-      get { return runner; }
-    }
-
     protected override void OnStartup()
     {
       var configuration = Context.Configuration;

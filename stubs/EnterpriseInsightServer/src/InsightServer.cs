@@ -16,12 +16,14 @@ namespace EnterpriseInsightServer
 {
 	public class InsightServer : IDisposable
 	{
-		public const string ServiceNamespace = "http://www.soldenex.com/wsdl/ei";
+		private const string ServiceNamespace = "http://www.soldenex.com/wsdl/ei";
 		private const string soapNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
 
+		// The Basic credentials the client sends.
+		private const string userName = "EmpathyAdmin";
+		private const string password = "PASSWORD_PLACEHOLDER";
+
 		private readonly Dictionary<string, Dictionary<string, Operation>> services = new Dictionary<string, Dictionary<string, Operation>>();
-		private readonly string userName;
-		private readonly string password;
 		private HttpListener listener;
 
 		private class Operation
@@ -32,15 +34,10 @@ namespace EnterpriseInsightServer
 			public Func<object[], string, object> Handler;
 		}
 
-		/// <summary>
-		/// Accepts only the given Basic credentials; the defaults are the ones the client sends.
-		/// </summary>
-		public InsightServer(int port, InsightStore store = null, string userName = "EmpathyAdmin", string password = "PASSWORD_PLACEHOLDER")
+		public InsightServer(int port, InsightStore store = null)
 		{
 			Port = port;
 			Store = store ?? new InsightStore();
-			this.userName = userName;
-			this.password = password;
 
 			var config = new Dictionary<string, Operation>();
 			Add(config, "GetElements", typeof(Element[]), (a, u) => Store.GetElements((ElementQuery)a[0]), "query", typeof(ElementQuery));

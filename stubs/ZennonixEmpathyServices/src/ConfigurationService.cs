@@ -108,8 +108,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveTenantParameter(TenantParameter parameter)
         {
-            if (parameter.TenantId == 0)
-                parameter.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(parameter);
             S.Save(parameter, p => p.TenantId == parameter.TenantId && p.Name == parameter.Name);
         }
 
@@ -181,8 +180,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveGroup(Group group)
         {
-            if (group.TenantId == 0)
-                group.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(group);
             S.Save(group, g => (!string.IsNullOrEmpty(group.Hash) && g.Hash == group.Hash) || (g.TenantId == group.TenantId && Same(g.Name, group.Name)), "Group");
         }
 
@@ -224,8 +222,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveRouting(Routing routing)
         {
-            if (routing.TenantId == 0)
-                routing.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(routing);
             S.Save(routing);
         }
 
@@ -259,8 +256,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveTenantModule(TenantModule tenantModule)
         {
-            if (tenantModule.TenantId == 0)
-                tenantModule.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(tenantModule);
             S.Save(tenantModule);
         }
 
@@ -312,8 +308,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveEmailTemplate(TenantEmailTemplate template)
         {
-            if (template.TenantId == 0)
-                template.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(template);
             S.Save(template);
         }
 
@@ -352,8 +347,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveTenantLocalization(TenantLocaleItem item)
         {
-            if (item.TenantId == 0)
-                item.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(item);
             S.Save(item, i => i.TenantId == item.TenantId && i.Locale == item.Locale && i.Module == item.Module && i.Name == item.Name);
         }
 
@@ -384,8 +378,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveAgenda(Agenda agenda)
         {
-            if (agenda.TenantId == 0)
-                agenda.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(agenda);
             S.Save(agenda);
         }
 
@@ -407,8 +400,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveInvitation(Invitation invitation)
         {
-            if (invitation.TenantId == 0)
-                invitation.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(invitation);
             if (string.IsNullOrEmpty(invitation.Hash))
                 invitation.Hash = Guid.NewGuid().ToString("D");
             S.Save(invitation);
@@ -458,8 +450,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveTextBlockCategory(TextBlockCategory category)
         {
-            if (category.TenantId == 0)
-                category.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(category);
             S.Save(category);
         }
 
@@ -512,8 +503,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveWhatsAppNumber(WhatsAppNumber number)
         {
-            if (number.TenantId == 0)
-                number.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(number);
             S.Save(number, n => n.Name == number.Name);
         }
 
@@ -530,8 +520,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveFacebookPage(FacebookPage page)
         {
-            if (page.TenantId == 0)
-                page.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(page);
             S.Save(page, p => p.Name == page.Name);
         }
 
@@ -553,8 +542,7 @@ namespace Zennonix.Empathy.Services
         // One configuration per tenant and group: saving a new one replaces the stored one.
         public void SaveChatTranscriptConfiguration(ChatTranscriptConfiguration configuration)
         {
-            if (configuration.TenantId == 0)
-                configuration.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(configuration);
             if (configuration.Id == 0)
                 S.DeleteWhere<ChatTranscriptConfiguration>(c => c.TenantId == configuration.TenantId && c.GroupHash == configuration.GroupHash);
             S.Save(configuration);
@@ -566,15 +554,13 @@ namespace Zennonix.Empathy.Services
 
         public void SavePopUpConnectFactor(PopupConnectFactor factor)
         {
-            if (factor.TenantId == 0)
-                factor.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(factor);
             S.Save(factor);
         }
 
         public void SavePopUpConnectRule(PopupConnectRule rule)
         {
-            if (rule.TenantId == 0)
-                rule.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(rule);
             S.Save(rule);
         }
 
@@ -590,8 +576,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveReason(Reason reason)
         {
-            if (reason.TenantId == 0)
-                reason.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(reason);
             S.Save(reason);
         }
 
@@ -608,8 +593,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveAbortReason(AbortReason abortReason)
         {
-            if (abortReason.TenantId == 0)
-                abortReason.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(abortReason);
             S.Save(abortReason);
         }
 
@@ -626,8 +610,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveIdCard(IdCard card)
         {
-            if (card.TenantId == 0)
-                card.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(card);
             S.Save(card);
         }
 
@@ -679,8 +662,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveVideoIdentProcess(VideoIdentProcess process)
         {
-            if (process.TenantId == 0)
-                process.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(process);
             S.Save(process);
         }
 

@@ -44,8 +44,7 @@ namespace Zennonix.Empathy.Services
 
         public void SaveCategory(MediaCategory category)
         {
-            if (category.TenantId == 0)
-                category.TenantId = S.SelectedTenantId;
+            S.InSelectedTenant(category);
             S.Save(category, c => c.TenantId == category.TenantId && c.Name == category.Name);
         }
 

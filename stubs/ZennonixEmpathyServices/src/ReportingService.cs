@@ -108,12 +108,5 @@ namespace Zennonix.Empathy.Services
                 Sessions = S.Query<ReportSession>(s => s.TenantId == tenantId && s.StatusTime > lastAccess && s.StatusTime <= now).ToArray()
             };
         }
-
-        // Stores or replaces (same Id) a session record, as the server does when a client's status changes.
-        public static void RecordSession(ReportSession session)
-        {
-            S.DeleteWhere<ReportSession>(s => s.Id == session.Id);
-            S.Append(session);
-        }
     }
 }

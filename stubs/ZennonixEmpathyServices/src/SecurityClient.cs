@@ -66,9 +66,6 @@ namespace Zennonix.Empathy.Services.SecurityClient
 
     public class SystemTargetItem
     {
-        public SystemTarget Target { get; set; }
-        public string Name { get; set; }
-        public bool Granted { get; set; }
     }
 
     public enum SystemTarget { Administrator, AgendaEditor, ArchiveChatTranscripts, Configuration, ModuleRouting, ModuleVideoIdent, Operative, PopupScripting, ResourceKey, SRSRoles_Workspace, ServiceConfiguration, Surveys, System, SystemUsageReport, TenantProps, UserProfiles, Users, ViewInvitation, ViewTextBlock, ViewThemeSwitcher, ViewWhatsAppConfiguration }

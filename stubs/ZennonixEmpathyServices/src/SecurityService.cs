@@ -113,11 +113,5 @@ namespace Zennonix.Empathy.Services
             S.RemoveLinks("UserRole", l => l.Right == role.Id);
             S.Delete<Role>(role.Id, "Role");
         }
-
-        // Targets the user holds through its roles.
-        public SystemTarget[] GetUserTargets(int userId)
-        {
-            return S.Rights("UserRole", userId).SelectMany(r => S.Rights("RoleTarget", r)).Distinct().Select(t => (SystemTarget)t).ToArray();
-        }
     }
 }

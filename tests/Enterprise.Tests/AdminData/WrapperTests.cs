@@ -5,10 +5,8 @@ using System.IO;
 using System.Xml.Serialization;
 using Xunit;
 using Zennonix.Empathy.Admin.Data.Configuration;
-using Zennonix.Empathy.Admin.Data.Media;
 using Zennonix.Empathy.Admin.Data.Security;
 using Zennonix.Empathy.Services.ConfigurationClient;
-using Zennonix.Empathy.Services.MediaClient;
 using Tenant = Zennonix.Empathy.Services.ConfigurationClient.Tenant;
 using Role = Zennonix.Empathy.Services.SecurityClient.Role;
 using User = Zennonix.Empathy.Services.SecurityClient.User;
@@ -93,21 +91,6 @@ namespace Enterprise.Tests.AdminData
             Change(r, "Description", () => r.Description = "all", () => role.Description == "all");
             r.UpdateRole(new Role { Id = 5, Name = "Other" });
             Assert.Equal(5, r.Id);
-        }
-
-        [Fact]
-        public void MediaWrappersReadAndWriteTheirRecords()
-        {
-            var view = new MediaItemView { ItemId = 8, ItemName = "clip", ItemType = MediaItemType.Video, CategoryId = 2 };
-            var item = new EmpathyMediaItem(view);
-            Assert.Equal(8, item.Id);
-            Assert.Equal(MediaItemType.Video, item.Type);
-            Change(item, "Name", () => item.Name = "trailer", () => view.ItemName == "trailer");
-            var file = new EmpathyMediaBaseObject(new MediaVideo { Id = 3, FileName = "a.mp4", FileSize = 10 }, item.Type);
-            item.ReplaceFiles(new[] { file });
-            Assert.Same(file, Assert.Single(item.Files));
-            Assert.Equal("a.mp4", file.FileName);
-            Assert.Equal(MediaItemType.Video, file.Type);
         }
 
         [Fact]

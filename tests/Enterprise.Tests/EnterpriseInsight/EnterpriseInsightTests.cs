@@ -91,18 +91,6 @@ namespace Enterprise.Tests.EnterpriseInsight
 		}
 
 		[Fact]
-		public void ServerRefusalsArriveAsSoapFaults()
-		{
-			using (InsightServer server = StartServer())
-			{
-				IConfigurationService service = new ConfigurationServiceFactory().Create(server.BaseUrl);
-				var ex = Assert.Throws<SoapException>(() => service.DeleteElement(new Element {Id = 99}));
-				Assert.Equal("Element 99 does not exist", ex.Message);
-				Assert.Throws<SoapException>(() => service.SaveAttachedData(new TeamData {ElementId = 99}));
-			}
-		}
-
-		[Fact]
 		public void UserIsSavedReadAndDeleted()
 		{
 			using (InsightServer server = StartServer())

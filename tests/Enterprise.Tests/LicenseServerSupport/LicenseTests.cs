@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SoldeNex.LicenseServer.Support;
-using SoldeNex.Net.Core;
 using SoldeNex.Net.SRS;
 using Xunit;
 

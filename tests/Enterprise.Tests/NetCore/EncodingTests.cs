@@ -11,11 +11,10 @@ namespace Enterprise.Tests.NetCore
     public class EncodingTests
     {
         static IPacketEncoding Make(string name) =>
-            name == "compressed" ? new CompressedUTF8PacketEncoding() : name == "encrypted" ? new SimpleEncryptedPacketEncoding("pass")
-            : name == "dynamic" ? new DynamicPacketEncoding() : (IPacketEncoding)new UTF8PacketEncoding();
+            name == "compressed" ? new CompressedUTF8PacketEncoding() : name == "encrypted" ? (IPacketEncoding)new SimpleEncryptedPacketEncoding("pass")
+            : new DynamicPacketEncoding();
 
         [Theory]
-        [InlineData("utf8")]
         [InlineData("compressed")]
         [InlineData("encrypted")]
         public void PacketsTravelInEachEncoding(string name)

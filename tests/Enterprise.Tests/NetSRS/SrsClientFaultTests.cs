@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using SoldeNex.Net.SRS;
-using SrsServer;
 using Xunit;
 
 namespace Enterprise.Tests.NetSRS

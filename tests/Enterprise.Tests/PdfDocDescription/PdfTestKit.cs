@@ -24,8 +24,7 @@ namespace Enterprise.Tests.PdfDocDescription
         public static string Render(DocumentDescription dd)
         {
             var path = NewPath("out");
-            var errors = new System.Collections.Generic.List<string>();
-            new DocumentWriter(dd).Render(path, (m, e) => errors.Add(m));
+            new DocumentWriter(dd).Render(path, (m, e) => { });
             return path;
         }
 

@@ -55,7 +55,6 @@ namespace TheArtOfDev.HtmlRenderer.Core
             public double Indent;
             public Hyperlink Link;
             public bool Ordered;
-            public int ListDepth;
 
             public State Clone()
             {
@@ -243,7 +242,6 @@ namespace TheArtOfDev.HtmlRenderer.Core
                 case "ul":
                 case "ol":
                     state.Ordered = tag == "ol";
-                    state.ListDepth++;
                     state.Indent += 18;
                     counters.Push(new ListCounter());
                     EndParagraph(target);
@@ -445,7 +443,7 @@ namespace TheArtOfDev.HtmlRenderer.Core
         /// #rgb, #rrggbb, rgb(r,g,b), rgba(r,g,b,a) with a in 0-255 (or a CSS fraction with a
         /// decimal point), and a few colour names.
         /// </summary>
-        internal static Color? ParseColor(string value)
+        private static Color? ParseColor(string value)
         {
             if (string.IsNullOrEmpty(value))
                 return null;

@@ -195,6 +195,14 @@ namespace Zennonix.Empathy.Services.StandIn
             return true;
         }
 
+        // A row saved without a tenant belongs to the selected tenant.
+        public void InSelectedTenant(object item)
+        {
+            var property = item.GetType().GetProperty("TenantId");
+            if ((int)property.GetValue(item, null) == 0)
+                property.SetValue(item, SelectedTenantId, null);
+        }
+
         public bool Delete<T>(int id, string kind = null)
         {
             bool removed;
@@ -209,13 +217,6 @@ namespace Zennonix.Empathy.Services.StandIn
         {
             lock (this)
                 return Table<T>().RemoveAll(x => where((T)x));
-        }
-
-        // Stores a row that has no Id of its own (sessions, survey rows).
-        public void Append<T>(T item)
-        {
-            lock (this)
-                Table<T>().Add(Clone(item));
         }
 
         #endregion
