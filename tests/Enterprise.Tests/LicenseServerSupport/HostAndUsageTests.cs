@@ -64,5 +64,23 @@ namespace Enterprise.Tests.LicenseServerSupport
             Assert.Throws<ServerException>(() => store.Retain(new FeatureSet("Viewer", "2.1", new[] { "Print" })));
             Assert.Throws<ArgumentOutOfRangeException>(() => store.RetainMultiple(Seats("h1"), new[] { new FeatureUsage("Print", -1) }));
         }
+
+        [Fact]
+        public void EnumerableHelpersCastLazilyAndUseTheCollectionsEquality()
+        {
+            var mixed = new System.Collections.ArrayList { "a", 1 };
+            var cast = EnumerableExtensions.Cast<string>(mixed);
+            Assert.Equal("a", cast.First());
+            Assert.Throws<InvalidCastException>(() => cast.ToList());
+
+            var set = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase) { "Print" };
+            Assert.True(EnumerableExtensions.Contains(set, "PRINT"));
+            Assert.False(EnumerableExtensions.Contains(set.Select(x => x), "PRINT"));
+            Assert.True(EnumerableExtensions.Contains(set.Select(x => x), "Print"));
+
+            Assert.True(EnumerableExtensions.IsEmpty(new int[0]));
+            Assert.False(EnumerableExtensions.IsEmpty(Enumerable.Range(0, 2).Select(i => 10 / (1 - i))));
+            Assert.Throws<ArgumentNullException>(() => EnumerableExtensions.IsEmpty<int>(null));
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using SoldeNex.Net.SRS;
 using Xunit;
@@ -124,6 +125,52 @@ namespace Enterprise.Tests.NetSRS
 
 				Assert.Equal("The specified file was not found", Assert.Throws<SRSException>(() => console.RequestLogFileSize("missing.log")).Message);
 			}
+		}
+
+		[Fact]
+		public void PasswordServiceRegistryAndUnsupportedCalls() {
+			using (var server = new SrsTestServer())
+			using (var client = server.Login())
+			using (var other = server.Login()) {
+				Assert.Equal("SRS stand-in 1.0", client.ServerVersion);
+				Assert.True(Math.Abs((client.ServerTime - DateTime.Now).TotalMinutes) < 1);
+
+				Assert.False(client.ChangePassword("wrong", "newer"));
+				Assert.True(client.ChangePassword("secret", "newer"));
+				using (var fresh = new SRSClient(server.Address)) {
+					Assert.Throws<SRSException>(() => fresh.Login("admin", "secret"));
+					fresh.Login("admin", "newer");
+				}
+
+				Assert.True(client.RegisterService("Example", 0));
+				Assert.False(other.RegisterService("Example", 0));
+				client.UnregisterService("Example");
+				Assert.True(other.RegisterService("Example", 0));
+
+				Assert.Equal("ExecuteQuery is not supported by this server", Assert.Throws<SRSException>(() => client.ExecuteQuery("select 1")).Message);
+				Assert.Throws<SRSException>(() => client.ExecuteNonQuery("delete"));
+				Assert.Throws<SRSException>(() => client.GenesysLookup("Person", "a%", ""));
+				Assert.Throws<SRSException>(() => client.GenesysUpdate("Person", 1, new[] { "a=b" }));
+			}
+		}
+
+		[Fact]
+		public void ConfigObjectPropertyBagWorksOffline() {
+			var o = new ConfigObject("Servers/A", ObjectType.CfgApplication, ObjectStatus.Disabled) { Access = AccessLevel.Editor };
+			o.Set("Misc", "Port", "1");
+			o.Set("", "Host", "h");
+			o.Set("Log", "Level", "Info");
+			Assert.Equal("1", o["Port"]);
+			Assert.Equal("Info", o["Log/Level"]);
+			Assert.Equal("h", o.Get(null, "Host"));
+			o["Port"] = null;
+			Assert.Null(o.Get("Misc", "Port"));
+			Assert.True(o.Changed);
+			Assert.True(o.Is(ObjectType.Application) && o.Is(AccessLevel.Reader) && !o.Is(AccessLevel.Manager) && o.Is(ObjectStatus.Disabled));
+
+			var copy = new ConfigObject("Servers/B", ObjectType.Folder);
+			copy.CopyFromSortedList(o.ToSortedList());
+			Assert.Equal(new[] { "Host", "Log/Level" }, copy.ToSortedList().Keys.Cast<string>());
 		}
 	}
 }

@@ -94,5 +94,21 @@ namespace Enterprise.Tests.Server
             Assert.Contains("System.InvalidOperationException: crash for the test", text);
             Directory.Delete(directory, true);
         }
+
+        [Fact]
+        public void ServerArgsParserTakesTheFirstKnownSwitch()
+        {
+            var console = new ServerArgsParser(new[] { "r", "-", "-x", "-r", "-c" });
+            Assert.True(console.ConsoleRunRequested && console.RunRequested);
+            Assert.False(console.SetupRequested || console.DirectRunRequested);
+
+            var direct = new ServerArgsParser(new[] { "/D" });
+            Assert.True(direct.DirectRunRequested && direct.RunRequested);
+            Assert.True(new ServerArgsParser(new[] { "/setup", "-d" }).SetupRequested);
+            Assert.False(new ServerArgsParser(new[] { "/setup", "-d" }).RunRequested);
+
+            var none = new ServerArgsParser(new string[0]);
+            Assert.False(none.SetupRequested || none.RunRequested);
+        }
     }
 }
