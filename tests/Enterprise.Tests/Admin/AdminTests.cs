@@ -18,36 +18,8 @@ using Zennonix.Empathy.Services.StandIn;
 namespace Enterprise.Tests.Admin
 {
     // The admin program as Program.CreateKernel composes it, behind the licence check.
-    public class AdminTests : IDisposable
+    public class AdminTests : AdminTestBase
     {
-        private readonly string settingsFile = Path.Combine(Path.GetTempPath(), "admin-settings-" + Guid.NewGuid().ToString("N") + ".xml");
-        private IKernel kernel;
-        private MainForm form;
-
-        private IMainPresenter Presenter { get { return kernel.Get<IMainPresenter>(); } }
-
-        private void Start(string user = "admin")
-        {
-            AppSettings.FileName = settingsFile;
-            ServiceConfiguration.Username = user;
-            ServiceConfiguration.Password = user;
-            ServerStore.Reload();
-            kernel = Program.CreateKernel();
-            form = (MainForm)kernel.Get<IApplicationContext>().MainForm;
-            form.Show();
-            Pump(() => false, 100);
-        }
-
-        public void Dispose()
-        {
-            if (form != null && !form.IsDisposed)
-            {
-                form.Close();
-                form.Dispose();
-            }
-            File.Delete(settingsFile);
-        }
-
         [Fact]
         public void KernelResolvesEveryBoundViewAndPresenter()
         {
@@ -226,39 +198,6 @@ namespace Enterprise.Tests.Admin
             Assert.Equal(new System.Drawing.Size(300, 200), second.Get<System.Drawing.Size>("MainFormSize"));
             File.Delete(settingsFile);
             Assert.NotEqual(first.ClientId, new AppSettings().ClientId);
-        }
-
-        private static bool Pump(Func<bool> condition, int milliseconds)
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (!condition())
-            {
-                if (DateTime.UtcNow > end)
-                    return false;
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return true;
-        }
-
-        // Acts on the next modal dialog from a timer running in its loop.
-        private static void OnNextDialog(Action<Form> act)
-        {
-            var timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (dialog == null) return;
-                timer.Stop();
-                timer.Dispose();
-                act(dialog);
-            };
-            timer.Start();
-        }
-
-        private static IEnumerable<Control> All(Control root)
-        {
-            return root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
     }
 }

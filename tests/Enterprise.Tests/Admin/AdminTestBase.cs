@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Ninject.Core;
+using Zennonix.Empathy.Admin;
+using Zennonix.Empathy.Admin.ApplicationLogic;
+using Zennonix.Empathy.Admin.Framework;
+using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.StandIn;
+
+namespace Enterprise.Tests.Admin
+{
+    // Starts the admin program as Program.CreateKernel composes it, behind the licence check, and
+    // drives its forms: pumping messages, answering dialogs, finding controls.
+    public abstract class AdminTestBase : IDisposable
+    {
+        protected readonly string settingsFile = Path.Combine(Path.GetTempPath(), "admin-settings-" + Guid.NewGuid().ToString("N") + ".xml");
+        protected IKernel kernel;
+        protected MainForm form;
+
+        protected IMainPresenter Presenter { get { return kernel.Get<IMainPresenter>(); } }
+
+        protected void Start(string user = "admin")
+        {
+            AppSettings.FileName = settingsFile;
+            ServiceConfiguration.Username = user;
+            ServiceConfiguration.Password = user;
+            ServerStore.Reload();
+            kernel = Program.CreateKernel();
+            form = (MainForm)kernel.Get<IApplicationContext>().MainForm;
+            form.Show();
+            Pump(() => false, 100);
+        }
+
+        // Connects (without the licence step) and opens the document of a channel.
+        protected T Open<T>(string channel, string user = "admin") where T : Control
+        {
+            Start(user);
+            Presenter.Broadcast("Connection.Established");
+            Presenter.Broadcast(channel);
+            Pump(() => false, 50);
+            return form.DockPanel.Contents.OfType<T>().Single();
+        }
+
+        public void Dispose()
+        {
+            if (form != null && !form.IsDisposed)
+            {
+                form.Close();
+                form.Dispose();
+            }
+            File.Delete(settingsFile);
+        }
+
+        protected static bool Pump(Func<bool> condition, int milliseconds)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    return false;
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        // Acts on the next modal dialog from a timer running in its loop.
+        protected static void OnNextDialog(Action<Form> act)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (dialog == null) return;
+                timer.Stop();
+                timer.Dispose();
+                act(dialog);
+            };
+            timer.Start();
+        }
+
+        protected static IEnumerable<Control> All(Control root)
+        {
+            return root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        // The control of a view with the given Name.
+        protected static T Named<T>(Control root, string name) where T : Control
+        {
+            return All(root).OfType<T>().Single(c => c.Name == name);
+        }
+    }
+}
