@@ -3,6 +3,7 @@ using Ninject.Core;
 using Ninject.Core.Behavior;
 using Ninject.Framework.WinForms;
 using Zennonix.Empathy.Admin.ApplicationLogic;
+using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
 using Zennonix.Empathy.Admin.Framework;
 
 namespace Zennonix.Empathy.Admin
@@ -39,6 +40,9 @@ namespace Zennonix.Empathy.Admin
 			Bind<IStartPageView>().To<StartPageView>();
 			Bind<ILogView>().To<LogView>();
 			Bind<ISplashView>().To<SplashView>();
+			Bind<IServerConfigurationView>().To<ServerConfigurationView>();
+			Bind<ISelectServerTypeView>().To<SelectServerTypeView>();
+			Bind<IModuleEditorView>().To<ModuleEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface
