@@ -43,6 +43,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IServerConfigurationView>().To<ServerConfigurationView>();
 			Bind<ISelectServerTypeView>().To<SelectServerTypeView>();
 			Bind<IModuleEditorView>().To<ModuleEditorView>();
+			Bind<ITenantEditorView>().To<TenantEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

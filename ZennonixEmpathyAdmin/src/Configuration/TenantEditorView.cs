@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
+using Zennonix.Empathy.Admin.Data.Configuration;
+using Zennonix.Empathy.Admin.Framework;
+using Zennonix.Empathy.Services;
+
+namespace Zennonix.Empathy.Admin
+{
+	/// <summary>
+	/// The tenant editor: a filterable tenant list, the fields of the selected tenant with New,
+	/// Save and Delete, and tab pages with the parts that work on the selected tenant.
+	/// </summary>
+	public class TenantEditorView : PresentedDockContent<ITenantEditorPresenter>, ITenantEditorView
+	{
+		private readonly TextBox filterBox;
+		private readonly ListBox tenantList;
+		private readonly Dictionary<string, TextBox> fieldBoxes = new Dictionary<string, TextBox>();
+		private readonly Label stateLabel;
+		private readonly TabControl tabs;
+		/// <summary>
+		/// The parts on the tab pages, each handed the current tenant on every selection change.
+		/// </summary>
+		private readonly List<Action<ITenant>> parts = new List<Action<ITenant>>();
+		private bool showing;
+
+		public TenantEditorView()
+		{
+			Text = "Tenants";
+
+			filterBox = new TextBox { Name = "filterBox", Dock = DockStyle.Top };
+			filterBox.TextChanged += (sender, e) => ReloadTenants();
+			tenantList = new ListBox { Name = "tenantList", Dock = DockStyle.Fill, IntegralHeight = false };
+			tenantList.SelectedIndexChanged += OnTenantSelected;
+			var listPanel = new Panel { Dock = DockStyle.Left, Width = 220 };
+			listPanel.Controls.Add(tenantList);
+			listPanel.Controls.Add(filterBox);
+			listPanel.Controls.Add(new Label { Text = "Filter:", Dock = DockStyle.Top, Height = 18 });
+
+			var fields = new TableLayoutPanel { Dock = DockStyle.Top, ColumnCount = 2, AutoSize = true, Padding = new Padding(6) };
+			fields.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 90));
+			fields.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
+			foreach (var field in new[] { "Name", "Title", "Description", "Address", "Contact" })
+			{
+				var box = new TextBox { Name = field.ToLowerInvariant() + "Box", Dock = DockStyle.Fill };
+				fieldBoxes[field] = box;
+				fields.Controls.Add(new Label { Text = field + ":", AutoSize = true, Anchor = AnchorStyles.Left });
+				fields.Controls.Add(box);
+			}
+			stateLabel = new Label { Name = "stateLabel", AutoSize = true };
+			fields.Controls.Add(new Label { Text = "State:", AutoSize = true });
+			fields.Controls.Add(stateLabel);
+
+			var buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+			buttons.Controls.Add(CreateButton("newButton", "New", OnNew));
+			buttons.Controls.Add(CreateButton("saveButton", "Save", OnSave));
+			buttons.Controls.Add(CreateButton("deleteButton", "Delete", OnDelete));
+
+			tabs = new TabControl { Name = "tabs", Dock = DockStyle.Fill };
+
+			var editorPanel = new Panel { Dock = DockStyle.Fill };
+			editorPanel.Controls.Add(tabs);
+			editorPanel.Controls.Add(buttons);
+			editorPanel.Controls.Add(fields);
+
+			Controls.Add(editorPanel);
+			Controls.Add(new Splitter { Dock = DockStyle.Left });
+			Controls.Add(listPanel);
+		}
+
+		protected override void OnPresenterConnected(ITenantEditorPresenter connectedPresenter)
+		{
+			base.OnPresenterConnected(connectedPresenter);
+			connectedPresenter.TenantsChanged += OnTenantsChanged;
+			ShowTenants();
+		}
+
+		protected override void OnClosed(EventArgs e)
+		{
+			Presenter.TenantsChanged -= OnTenantsChanged;
+			base.OnClosed(e);
+		}
+
+		private void OnTenantsChanged(object sender, NotificationEventArgs e)
+		{
+			if (IsDisposed)
+			{
+				return;
+			}
+			if (InvokeRequired)
+			{
+				BeginInvoke((Action)ReloadTenants);
+				return;
+			}
+			ReloadTenants();
+		}
+
+		private void ReloadTenants()
+		{
+			Presenter.ReloadTenants(filterBox.Text);
+			ShowTenants();
+		}
+
+		/// <summary>
+		/// Fills the list and selects the presenter's current tenant, when it is in the list.
+		/// </summary>
+		private void ShowTenants()
+		{
+			showing = true;
+			tenantList.BeginUpdate();
+			tenantList.Items.Clear();
+			foreach (var tenant in Presenter.Tenants)
+			{
+				tenantList.Items.Add(tenant);
+			}
+			tenantList.SelectedItem = Presenter.CurrentTenant != null ? Presenter.Tenants.FirstOrDefault(t => t.Id == Presenter.CurrentTenant.Id) : null;
+			tenantList.EndUpdate();
+			showing = false;
+			ShowCurrentTenant();
+		}
+
+		private void OnTenantSelected(object sender, EventArgs e)
+		{
+			if (showing)
+			{
+				return;
+			}
+			Presenter.CurrentTenant = (ITenant)tenantList.SelectedItem;
+			ShowCurrentTenant();
+		}
+
+		private void ShowCurrentTenant()
+		{
+			var tenant = Presenter.CurrentTenant;
+			fieldBoxes["Name"].Text = tenant != null ? tenant.Name : "";
+			fieldBoxes["Title"].Text = tenant != null ? tenant.Title : "";
+			fieldBoxes["Description"].Text = tenant != null ? tenant.Description : "";
+			fieldBoxes["Address"].Text = tenant != null ? tenant.Address : "";
+			fieldBoxes["Contact"].Text = tenant != null ? tenant.Contact : "";
+			stateLabel.Text = tenant != null ? tenant.State.ToString() : "";
+			// The parts work on saved tenants only.
+			var saved = tenant != null && tenant.Id != 0 ? tenant : null;
+			tabs.Enabled = saved != null;
+			foreach (var part in parts)
+			{
+				part(saved);
+			}
+		}
+
+		private void OnNew(object sender, EventArgs e)
+		{
+			tenantList.ClearSelected();
+			Presenter.CreateTenant();
+			ShowCurrentTenant();
+		}
+
+		private void OnSave(object sender, EventArgs e)
+		{
+			var tenant = Presenter.CurrentTenant;
+			if (tenant == null)
+			{
+				return;
+			}
+			// Only the fields that differ are written, so an unchanged tenant is not saved.
+			if (tenant.Name != fieldBoxes["Name"].Text) tenant.Name = fieldBoxes["Name"].Text;
+			if ((tenant.Title ?? "") != fieldBoxes["Title"].Text) tenant.Title = fieldBoxes["Title"].Text;
+			if ((tenant.Description ?? "") != fieldBoxes["Description"].Text) tenant.Description = fieldBoxes["Description"].Text;
+			if ((tenant.Address ?? "") != fieldBoxes["Address"].Text) tenant.Address = fieldBoxes["Address"].Text;
+			if ((tenant.Contact ?? "") != fieldBoxes["Contact"].Text) tenant.Contact = fieldBoxes["Contact"].Text;
+			Presenter.SaveTenant();
+			ShowTenants();
+		}
+
+		private void OnDelete(object sender, EventArgs e)
+		{
+			Presenter.DeleteTenant();
+			ShowTenants();
+		}
+
+		private static Button CreateButton(string name, string text, EventHandler click)
+		{
+			var button = new Button { Name = name, Text = text, AutoSize = true };
+			button.Click += click;
+			return button;
+		}
+	}
+}
