@@ -44,6 +44,8 @@ namespace Zennonix.Empathy.Admin
 			Bind<ISelectServerTypeView>().To<SelectServerTypeView>();
 			Bind<IModuleEditorView>().To<ModuleEditorView>();
 			Bind<ITenantEditorView>().To<TenantEditorView>();
+			Bind<IAgendaEditorView>().To<AgendaEditorView>();
+			Bind<ITextBlockView>().To<TextBlockView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

@@ -46,26 +46,7 @@ namespace Zennonix.Empathy.Services
         // Rows of a semicolon CSV chunk (header line first) are stored under the table name; returns the rows stored.
         public int InsertData(string tableName, string csvChunk)
         {
-            var lines = Csv.Parse(csvChunk);
-            if (lines.Count == 0)
-                return 0;
-            var header = lines[0].Select(h => h.Trim().ToLowerInvariant()).ToArray();
-            var stored = 0;
-            lock (S)
-            {
-                List<Dictionary<string, string>> table;
-                if (!S.CsvTables.TryGetValue(tableName, out table))
-                    S.CsvTables[tableName] = table = new List<Dictionary<string, string>>();
-                foreach (var line in lines.Skip(1).Where(l => l.Length == header.Length))
-                {
-                    var row = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    for (int i = 0; i < header.Length; i++)
-                        row[header[i]] = line[i];
-                    table.Add(row);
-                    stored++;
-                }
-            }
-            return stored;
+            return S.AddCsvRows(tableName, csvChunk);
         }
 
         public string GetEmpathyConfigSection(string sectionPath)

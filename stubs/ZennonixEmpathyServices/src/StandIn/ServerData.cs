@@ -29,6 +29,15 @@ namespace Zennonix.Empathy.Services.StandIn
         public RoleTarget[] RoleTargets { get; set; }
         public ConfigSection[] ConfigSections { get; set; }
         public ReportSession[] Sessions { get; set; }
+        public Agenda[] Agendas { get; set; }
+        public Link[] AgendaGroups { get; set; }
+        public Invitation[] Invitations { get; set; }
+        public TextBlockCategory[] TextBlockCategories { get; set; }
+        public TextBlockItem[] TextBlockItems { get; set; }
+        public WhatsAppNumber[] WhatsAppNumbers { get; set; }
+        public FacebookPage[] FacebookPages { get; set; }
+        // Rows as InsertData stores them (e.g. the filled surveys): semicolon CSV, header line first.
+        public CsvRows[] CsvTables { get; set; }
     }
 
     // A row of a mapping table: Left = first id of the pair (tenant, user or role), Right = second (server, group or role).
@@ -46,6 +55,14 @@ namespace Zennonix.Empathy.Services.StandIn
         public int RoleId { get; set; }
         [XmlAttribute]
         public SystemTarget Target { get; set; }
+    }
+
+    public class CsvRows
+    {
+        [XmlAttribute]
+        public string Table { get; set; }
+        [XmlText]
+        public string Csv { get; set; }
     }
 
     public class ConfigSection

@@ -88,6 +88,11 @@ namespace Zennonix.Empathy.Services.StandIn
             Links("UserRole").AddRange(data.UserRoles ?? new Link[0]);
             Links("RoleTarget").AddRange((data.RoleTargets ?? new RoleTarget[0]).Select(t => new Link { Left = t.RoleId, Right = (int)t.Target }));
             Fill(data.Sessions);
+            Fill(data.Agendas); Fill(data.Invitations); Fill(data.TextBlockCategories); Fill(data.TextBlockItems);
+            Fill(data.WhatsAppNumbers); Fill(data.FacebookPages);
+            Links("AgendaGroup").AddRange(data.AgendaGroups ?? new Link[0]);
+            foreach (var rows in data.CsvTables ?? new CsvRows[0])
+                AddCsvRows(rows.Table, string.Join("\n", rows.Csv.Split('\n').Select(l => l.Trim())));
             var firstTenant = Table<Tenant>().Cast<Tenant>().FirstOrDefault();
             SelectedTenantId = firstTenant != null ? firstTenant.Id : 0;
         }
@@ -271,6 +276,31 @@ namespace Zennonix.Empathy.Services.StandIn
         }
 
         #endregion
+
+        // Rows of a semicolon CSV chunk (header line first) stored under the table name; returns the rows stored.
+        public int AddCsvRows(string tableName, string csvChunk)
+        {
+            var lines = Csv.Parse(csvChunk);
+            if (lines.Count == 0)
+                return 0;
+            var header = lines[0].Select(h => h.Trim().ToLowerInvariant()).ToArray();
+            var stored = 0;
+            lock (this)
+            {
+                List<Dictionary<string, string>> table;
+                if (!CsvTables.TryGetValue(tableName, out table))
+                    CsvTables[tableName] = table = new List<Dictionary<string, string>>();
+                foreach (var line in lines.Skip(1).Where(l => l.Length == header.Length))
+                {
+                    var row = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    for (int i = 0; i < header.Length; i++)
+                        row[header[i]] = line[i];
+                    table.Add(row);
+                    stored++;
+                }
+            }
+            return stored;
+        }
 
         public int TenantOrSelected(int tenantId)
         {
