@@ -46,6 +46,9 @@ namespace Zennonix.Empathy.Admin
 			Bind<ITenantEditorView>().To<TenantEditorView>();
 			Bind<IAgendaEditorView>().To<AgendaEditorView>();
 			Bind<ITextBlockView>().To<TextBlockView>();
+			Bind<IPortalEditorView>().To<PortalEditorView>();
+			Bind<IThemeCreatorView>().To<ThemeCreatorView>();
+			Bind<IThemeLoaderView>().To<ThemeLoaderView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

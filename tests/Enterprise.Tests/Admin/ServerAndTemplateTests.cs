@@ -17,6 +17,59 @@ namespace Enterprise.Tests.Admin
             Named<Button>(root, name).PerformClick();
         }
 
+        // Types the path into the system file dialog that opens next and confirms it.
+        static void AnswerFileDialog(string path)
+        {
+            OnNextDialog(dialog =>
+            {
+                All(dialog).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                ((Button)dialog.AcceptButton).PerformClick();
+            });
+        }
+
+        [Fact]
+        public void PortalXmlIsSavedAsThemeAndLoadedBackWithAColourReplaced()
+        {
+            var themeFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "portal-theme-" + System.Guid.NewGuid().ToString("N") + ".xml");
+            var view = Open<PortalEditorView>("View.PortalEditor");
+            Assert.EndsWith("portal.aspx?t=1", Named<TextBox>(view, "uriBox").Text);
+            var xml = Named<TextBox>(view, "xmlBox");
+            Assert.Contains("#336699", xml.Text);
+            xml.Text = xml.Text.Replace("<title>Empathy</title>", "<title>Help desk</title>");
+            Click(view, "saveButton");
+            Assert.Contains("Help desk", Configuration.GetTemplate(1, TemplateType.Portal, 0));
+            Assert.NotEqual("", Named<TextBox>(view, "resultBox").Text);
+
+            OnNextDialog(creator =>
+            {
+                var colors = Named<DataGridView>(creator, "colorGrid");
+                var row = colors.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "#336699");
+                row.Cells[1].Value = "#990000";
+                AnswerFileDialog(themeFile);
+                Click(creator, "saveButton");
+                Click(creator, "closeButton");
+            });
+            Click(view, "saveThemeButton");
+            var saved = System.IO.File.ReadAllText(themeFile);
+            Assert.Contains("Help desk", saved);
+
+            // Loaded back, the original colour is replaced by the theme's.
+            xml.Text = "";
+            OnNextDialog(loader =>
+            {
+                AnswerFileDialog(themeFile);
+                Click(loader, "loadButton");
+                Assert.Equal("Theme: Portal", Named<Label>(loader, "nameLabel").Text);
+                Click(loader, "okButton");
+            });
+            Click(view, "loadThemeButton");
+            Assert.Contains("background=\"#990000\"", xml.Text);
+            Assert.Contains("Help desk", xml.Text);
+            Click(view, "saveButton");
+            Assert.Contains("#990000", Configuration.GetTemplate(1, TemplateType.Portal, 0));
+            System.IO.File.Delete(themeFile);
+        }
+
         [Fact]
         public void ServerIsCreatedSavedShownAndDeleted()
         {
