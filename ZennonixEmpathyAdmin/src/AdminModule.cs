@@ -49,6 +49,9 @@ namespace Zennonix.Empathy.Admin
 			Bind<IPortalEditorView>().To<PortalEditorView>();
 			Bind<IThemeCreatorView>().To<ThemeCreatorView>();
 			Bind<IThemeLoaderView>().To<ThemeLoaderView>();
+			Bind<IVideoIdentView>().To<VideoIdentView>();
+			Bind<IVideoIdentDataView>().To<VideoIdentDataView>();
+			Bind<IVideoIdentSetupView>().To<VideoIdentSetupView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

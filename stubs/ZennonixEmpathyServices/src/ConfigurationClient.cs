@@ -365,6 +365,8 @@ namespace Zennonix.Empathy.Services.ConfigurationClient
         public string Name { get; set; }
         public string Image { get; set; }
         public string Overlay { get; set; }
+        // C# statements that check the read value `input` and return true when it is valid.
+        public string Script { get; set; }
     }
 
     public class IdCardData

@@ -566,6 +566,17 @@ namespace Zennonix.Empathy.Services
             S.ChangeLinks("ReasonGroup", reasonId, addedGroupIds, removedGroupIds);
         }
 
+        public IEnumerable<ReasonGroup> GetReasonGroups(int reasonId)
+        {
+            return S.Rights("ReasonGroup", reasonId).Select(g => new ReasonGroup { ReasonId = reasonId, GroupId = g }).ToList();
+        }
+
+        public void DeleteReason(Reason reason)
+        {
+            S.RemoveLinks("ReasonGroup", l => l.Left == reason.Id);
+            S.Delete<Reason>(reason.Id);
+        }
+
         public IEnumerable<AbortReason> GetAbortReasons(int tenantId)
         {
             tenantId = S.TenantOrSelected(tenantId);
@@ -583,6 +594,17 @@ namespace Zennonix.Empathy.Services
             S.ChangeLinks("AbortReasonGroup", abortReasonId, addedGroupIds, removedGroupIds);
         }
 
+        public IEnumerable<AbortReasonGroup> GetAbortReasonGroups(int abortReasonId)
+        {
+            return S.Rights("AbortReasonGroup", abortReasonId).Select(g => new AbortReasonGroup { AbortReasonId = abortReasonId, GroupId = g }).ToList();
+        }
+
+        public void DeleteAbortReason(AbortReason abortReason)
+        {
+            S.RemoveLinks("AbortReasonGroup", l => l.Left == abortReason.Id);
+            S.Delete<AbortReason>(abortReason.Id);
+        }
+
         public IEnumerable<IdCard> GetIdCards(int tenantId)
         {
             tenantId = S.TenantOrSelected(tenantId);
@@ -595,14 +617,39 @@ namespace Zennonix.Empathy.Services
             S.Save(card);
         }
 
+        // Removes the card with its items (and their data), covering images and group links.
+        public void DeleteIdCard(IdCard card)
+        {
+            foreach (var item in GetIdCardItems(card.Id))
+                DeleteIdCardItem(item);
+            S.DeleteWhere<IdCardCoveringImage>(c => c.IdCardId == card.Id);
+            S.RemoveLinks("IdCardGroup", l => l.Left == card.Id);
+            S.Delete<IdCard>(card.Id);
+        }
+
         public void SaveCardGroups(int cardId, int[] addedGroupIds, int[] removedGroupIds)
         {
             S.ChangeLinks("IdCardGroup", cardId, addedGroupIds, removedGroupIds);
         }
 
+        public IEnumerable<IdCardGroup> GetCardGroups(int cardId)
+        {
+            return S.Rights("IdCardGroup", cardId).Select(g => new IdCardGroup { IdCardId = cardId, GroupId = g }).ToList();
+        }
+
+        public IEnumerable<IdCardCoveringImage> GetIdCardCoveringImages(int cardId)
+        {
+            return S.Query<IdCardCoveringImage>(c => c.IdCardId == cardId);
+        }
+
         public void SaveIdCardCoveringImage(IdCardCoveringImage image)
         {
             S.Save(image);
+        }
+
+        public void DeleteIdCardCoveringImage(IdCardCoveringImage image)
+        {
+            S.Delete<IdCardCoveringImage>(image.Id);
         }
 
         public IEnumerable<IdCardItem> GetIdCardItems(int cardId)
@@ -615,9 +662,21 @@ namespace Zennonix.Empathy.Services
             S.Save(item);
         }
 
+        public void DeleteIdCardItem(IdCardItem item)
+        {
+            S.DeleteWhere<IdCardData>(d => d.IdCardItemId == item.Id);
+            S.RemoveLinks("IdCardItemGroup", l => l.Left == item.Id);
+            S.Delete<IdCardItem>(item.Id);
+        }
+
         public void SaveCardItemGroups(int cardItemId, int[] addedGroupIds, int[] removedGroupIds)
         {
             S.ChangeLinks("IdCardItemGroup", cardItemId, addedGroupIds, removedGroupIds);
+        }
+
+        public IEnumerable<IdCardItemGroup> GetCardItemGroups(int cardItemId)
+        {
+            return S.Rights("IdCardItemGroup", cardItemId).Select(g => new IdCardItemGroup { IdCardItemId = cardItemId, GroupId = g }).ToList();
         }
 
         public IEnumerable<IdCardData> GetIdCardData(int cardItemId)

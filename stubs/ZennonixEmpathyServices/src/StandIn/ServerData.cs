@@ -38,6 +38,11 @@ namespace Zennonix.Empathy.Services.StandIn
         public FacebookPage[] FacebookPages { get; set; }
         // Rows as InsertData stores them (e.g. the filled surveys): semicolon CSV, header line first.
         public CsvRows[] CsvTables { get; set; }
+        public IdCard[] IdCards { get; set; }
+        public IdCardItem[] IdCardItems { get; set; }
+        public IdCardData[] IdCardData { get; set; }
+        public Reason[] Reasons { get; set; }
+        public AbortReason[] AbortReasons { get; set; }
     }
 
     // A row of a mapping table: Left = first id of the pair (tenant, user or role), Right = second (server, group or role).

@@ -93,6 +93,7 @@ namespace Zennonix.Empathy.Services.StandIn
             Links("AgendaGroup").AddRange(data.AgendaGroups ?? new Link[0]);
             foreach (var rows in data.CsvTables ?? new CsvRows[0])
                 AddCsvRows(rows.Table, string.Join("\n", rows.Csv.Split('\n').Select(l => l.Trim())));
+            Fill(data.IdCards); Fill(data.IdCardItems); Fill(data.IdCardData); Fill(data.Reasons); Fill(data.AbortReasons);
             var firstTenant = Table<Tenant>().Cast<Tenant>().FirstOrDefault();
             SelectedTenantId = firstTenant != null ? firstTenant.Id : 0;
         }
