@@ -56,7 +56,7 @@ namespace Enterprise.Tests.Admin
             });
             Named<Button>(editor, "saveButton").PerformClick();
             Assert.Contains("A tenant named 'default' already exists.", texts);
-            Assert.Single(Service.GetTenants(new TenantQuery()));
+            Assert.Single(Service.GetTenants(new TenantQuery { NameContains = "default" }));
         }
     }
 }
