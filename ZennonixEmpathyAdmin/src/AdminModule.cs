@@ -4,6 +4,7 @@ using Ninject.Core.Behavior;
 using Ninject.Framework.WinForms;
 using Zennonix.Empathy.Admin.ApplicationLogic;
 using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
+using Zennonix.Empathy.Admin.ApplicationLogic.Media;
 using Zennonix.Empathy.Admin.Framework;
 
 namespace Zennonix.Empathy.Admin
@@ -52,6 +53,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IVideoIdentView>().To<VideoIdentView>();
 			Bind<IVideoIdentDataView>().To<VideoIdentDataView>();
 			Bind<IVideoIdentSetupView>().To<VideoIdentSetupView>();
+			Bind<IStaticContentEditorView>().To<StaticContentEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

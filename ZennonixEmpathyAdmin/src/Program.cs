@@ -10,8 +10,10 @@ using Ninject.Extensions.MessageBroker;
 using Zennonix.Empathy.Admin.ApplicationLogic;
 using Zennonix.Empathy.Admin.ApplicationLogic.Commands;
 using Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight;
+using Zennonix.Empathy.Admin.ApplicationLogic.Media;
 using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.MediaClient;
 
 namespace Zennonix.Empathy.Admin
 {
@@ -80,6 +82,14 @@ namespace Zennonix.Empathy.Admin
 			{
 				ServiceConfiguration.Username = appSettings.Username;
 				ServiceConfiguration.Password = appSettings.Password;
+			}
+
+			// The media documents show an item through the control registered for its type.
+			var mediaControls = kernel.Get<IMediaControlCreator>();
+			foreach (MediaItemType type in Enum.GetValues(typeof(MediaItemType)))
+			{
+				var isPicture = type == MediaItemType.Image || type == MediaItemType.Screenshots;
+				mediaControls.Register(type, isPicture ? typeof(MediaImageDetails) : typeof(MediaFileDetails));
 			}
 
 			// The main form exists before the main presenter and the status manager are resolved.

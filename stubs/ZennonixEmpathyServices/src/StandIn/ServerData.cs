@@ -3,6 +3,9 @@ using System.Xml.Serialization;
 using Zennonix.Empathy.Services.ConfigurationClient;
 using Zennonix.Empathy.Services.ReportingClient;
 using Zennonix.Empathy.Services.SecurityClient;
+using MediaCategory = Zennonix.Empathy.Services.MediaClient.MediaCategory;
+using MediaImage = Zennonix.Empathy.Services.MediaClient.MediaImage;
+using MediaItem = Zennonix.Empathy.Services.MediaClient.MediaItem;
 
 namespace Zennonix.Empathy.Services.StandIn
 {
@@ -43,6 +46,10 @@ namespace Zennonix.Empathy.Services.StandIn
         public IdCardData[] IdCardData { get; set; }
         public Reason[] Reasons { get; set; }
         public AbortReason[] AbortReasons { get; set; }
+        public MediaCategory[] MediaCategories { get; set; }
+        public MediaItem[] MediaItems { get; set; }
+        public MediaImage[] MediaImages { get; set; }
+        public FileContent[] FileContents { get; set; }
     }
 
     // A row of a mapping table: Left = first id of the pair (tenant, user or role), Right = second (server, group or role).
@@ -76,5 +83,14 @@ namespace Zennonix.Empathy.Services.StandIn
         public string Path { get; set; }
         [XmlText]
         public string Xml { get; set; }
+    }
+
+    // The bytes of a stored media file, base64.
+    public class FileContent
+    {
+        [XmlAttribute]
+        public int FileId { get; set; }
+        [XmlText]
+        public string Data { get; set; }
     }
 }

@@ -94,6 +94,9 @@ namespace Zennonix.Empathy.Services.StandIn
             foreach (var rows in data.CsvTables ?? new CsvRows[0])
                 AddCsvRows(rows.Table, string.Join("\n", rows.Csv.Split('\n').Select(l => l.Trim())));
             Fill(data.IdCards); Fill(data.IdCardItems); Fill(data.IdCardData); Fill(data.Reasons); Fill(data.AbortReasons);
+            Fill(data.MediaCategories); Fill(data.MediaItems); Fill<MediaClient.MediaBaseObject>(data.MediaImages);
+            foreach (var content in data.FileContents ?? new FileContent[0])
+                FileContents[content.FileId] = Convert.FromBase64String(content.Data);
             var firstTenant = Table<Tenant>().Cast<Tenant>().FirstOrDefault();
             SelectedTenantId = firstTenant != null ? firstTenant.Id : 0;
         }
