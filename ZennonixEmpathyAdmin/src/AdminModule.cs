@@ -54,6 +54,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IVideoIdentDataView>().To<VideoIdentDataView>();
 			Bind<IVideoIdentSetupView>().To<VideoIdentSetupView>();
 			Bind<IStaticContentEditorView>().To<StaticContentEditorView>();
+			Bind<ApplicationLogic.Reporting.ISystemUsageView>().To<SystemUsageView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

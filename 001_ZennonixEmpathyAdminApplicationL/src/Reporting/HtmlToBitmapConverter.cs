@@ -7,8 +7,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Reporting
 {
     /// <summary>
     /// Renders a web page to a bitmap with an off-screen browser control on its own STA thread.
-    /// Where no browser engine is available (Mono), the control fails and the exception reaches the
-    /// caller.
+    /// Mono's browser control has no engine and never loads a page, so there the converter throws
+    /// NotSupportedException at once.
     /// </summary>
     public class HtmlToBitmapConverter
     {
@@ -16,6 +16,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Reporting
 
         public Bitmap Render(Uri uri, Size size)
         {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                throw new NotSupportedException("No web browser engine is available under Mono to render " + uri);
+            }
+
             Bitmap bitmap = null;
             Exception error = null;
 

@@ -50,6 +50,8 @@ namespace Zennonix.Empathy.Services.StandIn
         public MediaItem[] MediaItems { get; set; }
         public MediaImage[] MediaImages { get; set; }
         public FileContent[] FileContents { get; set; }
+        public GlassServiceDevice[] GlassServiceDevices { get; set; }
+        public Abuse[] ReportedAbuse { get; set; }
     }
 
     // A row of a mapping table: Left = first id of the pair (tenant, user or role), Right = second (server, group or role).

@@ -97,6 +97,7 @@ namespace Zennonix.Empathy.Services.StandIn
             Fill(data.MediaCategories); Fill(data.MediaItems); Fill<MediaClient.MediaBaseObject>(data.MediaImages);
             foreach (var content in data.FileContents ?? new FileContent[0])
                 FileContents[content.FileId] = Convert.FromBase64String(content.Data);
+            Fill(data.GlassServiceDevices); Fill(data.ReportedAbuse);
             var firstTenant = Table<Tenant>().Cast<Tenant>().FirstOrDefault();
             SelectedTenantId = firstTenant != null ? firstTenant.Id : 0;
         }
