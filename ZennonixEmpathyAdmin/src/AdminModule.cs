@@ -55,6 +55,8 @@ namespace Zennonix.Empathy.Admin
 			Bind<IVideoIdentSetupView>().To<VideoIdentSetupView>();
 			Bind<IStaticContentEditorView>().To<StaticContentEditorView>();
 			Bind<ApplicationLogic.Reporting.ISystemUsageView>().To<SystemUsageView>();
+			Bind<IInvitationEditorView>().To<InvitationEditorView>();
+			Bind<IWhatsAppConfigurationView>().To<WhatsAppConfigurationView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

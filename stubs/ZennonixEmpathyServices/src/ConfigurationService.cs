@@ -392,13 +392,16 @@ namespace Zennonix.Empathy.Services
             S.Delete<Invitation>(invitation.Id);
         }
 
-        // Another enabled invitation of the same target whose start..end span overlaps this one.
+        // Another enabled invitation of the same target whose start..end span overlaps this one. Stored times are
+        // UTC; an unsaved invitation carries the local times of the editor.
         public bool HasInvitationConflict(Invitation invitation)
         {
             var tenantId = S.TenantOrSelected(invitation.TenantId);
+            var start = invitation.TimeStart.ToUniversalTime();
+            var end = invitation.TimeEnd.ToUniversalTime();
             return S.Query<Invitation>(i => i.TenantId == tenantId && i.Id != invitation.Id && i.Enabled
                 && i.Target == invitation.Target && i.TargetType == invitation.TargetType
-                && i.TimeStart < invitation.TimeEnd && invitation.TimeStart < i.TimeEnd).Any();
+                && i.TimeStart.ToUniversalTime() < end && start < i.TimeEnd.ToUniversalTime()).Any();
         }
 
         #endregion

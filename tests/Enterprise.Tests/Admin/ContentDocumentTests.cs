@@ -90,5 +90,78 @@ namespace Enterprise.Tests.Admin
             Assert.Empty(Configuration.GetTextBlockItemsByCategoryId(1));
             Assert.Empty(tree.Nodes);
         }
+
+        [Fact]
+        public void InvitationIsRefusedWhenOverlappingThenSavedMailedAndDeleted()
+        {
+            var view = Open<InvitationEditorView>("View.Invitation");
+            var list = Named<ListView>(view, "invitationList");
+            Assert.Equal("Product demo", list.Items[0].SubItems[2].Text);
+            Assert.Equal("Administrator, System", list.Items[0].SubItems[3].Text);
+
+            // The new invitation goes to the signed-in agent, as the seeded one: 9:30 overlaps it.
+            Click(view, "newButton");
+            Named<TextBox>(view, "descriptionBox").Text = "Follow-up";
+            Named<DateTimePicker>(view, "startPicker").Value = new System.DateTime(2026, 12, 20, 9, 30, 0);
+            Named<DateTimePicker>(view, "endPicker").Value = new System.DateTime(2026, 12, 20, 10, 30, 0);
+            string texts = null;
+            OnNextDialog(dialog => { texts = string.Join("|", All(dialog).Select(c => c.Text)); dialog.Close(); });
+            Click(view, "saveButton");
+            Assert.Contains("overlaps another invitation", texts);
+            Assert.Single(Configuration.GetInvitations(1));
+
+            Named<DateTimePicker>(view, "startPicker").Value = new System.DateTime(2026, 12, 20, 10, 0, 0);
+            Named<DateTimePicker>(view, "endPicker").Value = new System.DateTime(2026, 12, 20, 11, 0, 0);
+            Named<TextBox>(view, "emailBox").Text = "guest@localhost";
+            Click(view, "saveButton");
+            var saved = Configuration.GetInvitations(1).Single(i => i.Description == "Follow-up");
+            Assert.Equal(new System.DateTime(2026, 12, 20, 10, 0, 0).ToUniversalTime(), saved.TimeStart);
+            Assert.Equal("usr-admin-0001", saved.Target);
+            Assert.Equal(new[] { "Follow-up", "Product demo" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text));
+
+            // Sent and recorded; the tenant keeps no address after sending (LinkConnectDeleteMail unset).
+            Click(view, "sendButton");
+            Assert.Contains(EmailService.Mails, m => m.InvitationId == saved.Id && m.ToAddress == "guest@localhost");
+            Assert.Contains("Recorded", Named<Label>(view, "statusLabel").Text);
+            Assert.Equal("", Configuration.GetInvitations(1).Single(i => i.Id == saved.Id).Email);
+
+            Click(view, "deleteButton");
+            Assert.DoesNotContain(Configuration.GetInvitations(1), i => i.Id == saved.Id);
+            Assert.Equal(1, list.Items.Count);
+        }
+
+        [Fact]
+        public void WhatsAppNumberAndFacebookPageAreFilteredCreatedAndDeleted()
+        {
+            var view = Open<WhatsAppConfigurationView>("View.WhatsAppConfiguration");
+            var numbers = Named<ListBox>(view, "whatsAppList");
+            numbers.SelectedIndex = 0;
+            Assert.Equal("Sales", Named<ComboBox>(view, "whatsAppGroupBox").Text);
+
+            Click(view, "whatsAppNewButton");
+            Named<TextBox>(view, "whatsAppNameBox").Text = "+49 89 7654321";
+            var groups = Named<ComboBox>(view, "whatsAppGroupBox");
+            groups.SelectedIndex = groups.FindStringExact("Support");
+            Click(view, "whatsAppSaveButton");
+            var saved = Configuration.GetWhatsAppNumbers(1).Single(n => n.Name == "+49 89 7654321");
+            Assert.Equal("grp-support-0002", saved.AssignedGroup);
+            All(view).OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripTextBox>()).Single(b => b.Name == "whatsAppFilterBox").Text = "^\\+49 89";
+            Assert.Equal(new[] { "+49 89 7654321" }, numbers.Items.Cast<WhatsAppNumber>().Select(n => n.Name));
+            Click(view, "whatsAppDeleteButton");
+            Assert.Single(Configuration.GetWhatsAppNumbers(1));
+
+            var pages = Named<ListBox>(view, "facebookList");
+            pages.SelectedIndex = 0;
+            Named<TextBox>(view, "facebookNameBox").Text = "Empathy Sales";
+            var pageGroups = Named<ComboBox>(view, "facebookGroupBox");
+            pageGroups.SelectedIndex = pageGroups.FindStringExact("(none)");
+            Click(view, "facebookSaveButton");
+            var page = Configuration.GetFacebookPages(1).Single();
+            Assert.Equal("Empathy Sales", page.Name);
+            Assert.Equal("", page.AssignedGroup);
+            Click(view, "facebookDeleteButton");
+            Assert.Empty(Configuration.GetFacebookPages(1));
+            Assert.Empty(pages.Items);
+        }
     }
 }
