@@ -57,6 +57,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<ApplicationLogic.Reporting.ISystemUsageView>().To<SystemUsageView>();
 			Bind<IInvitationEditorView>().To<InvitationEditorView>();
 			Bind<IWhatsAppConfigurationView>().To<WhatsAppConfigurationView>();
+			Bind<ApplicationLogic.Configuration.IReportedAbuseView>().To<ReportedAbuseView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

@@ -32,6 +32,7 @@ namespace Zennonix.Empathy.Admin
 			Entry("Waiting time formula", "View.WaitingTimeFormula"),
 			Entry("WhatsApp and Facebook", "View.WhatsAppConfiguration"),
 			Entry("System usage", "View.SystemUsage"),
+			Entry("Reported abuse", "View.ReportedAbuse"),
 		};
 
 		private static KeyValuePair<string, string> Entry(string caption, string channel)
