@@ -58,6 +58,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IInvitationEditorView>().To<InvitationEditorView>();
 			Bind<IWhatsAppConfigurationView>().To<WhatsAppConfigurationView>();
 			Bind<ApplicationLogic.Configuration.IReportedAbuseView>().To<ReportedAbuseView>();
+			Bind<IWaitingTimeFormulaView>().To<WaitingTimeFormulaView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

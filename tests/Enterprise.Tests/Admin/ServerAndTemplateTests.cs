@@ -4,6 +4,7 @@ using Xunit;
 using Zennonix.Empathy.Admin;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
+using Zennonix.Empathy.Services.SecurityClient;
 
 namespace Enterprise.Tests.Admin
 {
@@ -71,6 +72,50 @@ namespace Enterprise.Tests.Admin
         }
 
         [Fact]
+        public void GroupFormulaIsSavedResetAndCheckedByCompiling()
+        {
+            var view = Open<WaitingTimeFormulaView>("View.WaitingTimeFormula");
+            var viewMenu = (ToolStripMenuItem)form.MainMenuStrip.Items[1];
+            Assert.True(viewMenu.DropDownItems.Cast<ToolStripItem>().Single(i => (string)i.Tag == "View.WaitingTimeFormula").Available);
+            var groups = Named<ListBox>(view, "groupList");
+            var formula = Named<TextBox>(view, "formulaBox");
+            var result = Named<TextBox>(view, "checkResultBox");
+            Assert.Contains("perCustomer", formula.Text);
+            Click(view, "checkButton");
+            Assert.Equal("The formula compiles.", result.Text);
+            formula.Text = "int seconds = StatsQueue.Waiting *;\n";
+            Click(view, "checkButton");
+            Assert.StartsWith("Ln 1,", result.Text);
+
+            groups.SelectedIndex = groups.FindStringExact("Sales");
+            Assert.Equal("The group uses the general formula.", Named<Label>(view, "stateLabel").Text);
+            formula.Text = "int seconds = 30 * StatsQueue.Waiting;\n";
+            Click(view, "saveButton");
+            Assert.Equal(formula.Text, Configuration.GetTemplate(1, TemplateType.IEWaitingTimeFormula, 1));
+            Assert.Equal("Sales *", groups.GetItemText(groups.SelectedItem));
+            Click(view, "resetButton");
+            Assert.Empty(Configuration.GetAllGroupspecificTemplates(1));
+            Assert.Contains("perCustomer", formula.Text);
+            Assert.Equal("Sales", groups.GetItemText(groups.SelectedItem));
+        }
+
+        [Fact]
+        public void WaitingTimeFormulaNeedsSuperUserOrFeatureLicence()
+        {
+            Start("clerk");
+            var security = kernel.Get<ISecurityService>();
+            var role = new Role { Name = "Tenant admins", TenantId = 1 };
+            security.SaveRole(role);
+            security.UpdateRoleRights(role.Id, new RoleRights { Targets = new[] { SystemTarget.Administrator, SystemTarget.System } }, null);
+            var user = new User { Name = "clerk", Password = "clerk", UserType = UserType.Agent };
+            security.SaveUserToTenant(user, 1);
+            security.UpdateUserRights(user.Id, new UserRights { Roles = new[] { role.Id } }, null);
+            Presenter.Broadcast("Connection.Established");
+            var viewMenu = (ToolStripMenuItem)form.MainMenuStrip.Items[1];
+            Assert.False(viewMenu.DropDownItems.Cast<ToolStripItem>().Single(i => (string)i.Tag == "View.WaitingTimeFormula").Available);
+        }
+
+        [Fact]
         public void ServerIsCreatedSavedShownAndDeleted()
         {
             var view = Open<ServerConfigurationView>("View.ServerConfiguration");
@@ -101,7 +146,7 @@ namespace Enterprise.Tests.Admin
             Named<TextBox>(view, "filterBox").Text = "relay";
             list.SelectedIndex = 0;
             Click(view, "deleteButton");
-            Assert.Equal(ObjectState.Deleted, Configuration.GetServers(new ServerQuery { ServerType = ServerType.TurnServer }).Single().State);
+            Assert.Equal(Zennonix.Empathy.Services.ConfigurationClient.ObjectState.Deleted, Configuration.GetServers(new ServerQuery { ServerType = ServerType.TurnServer }).Single().State);
             list.SelectedIndex = 0;
             Click(view, "deleteButton");
             Assert.Empty(Configuration.GetServers(new ServerQuery { ServerType = ServerType.TurnServer }));
