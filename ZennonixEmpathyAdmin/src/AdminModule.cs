@@ -59,6 +59,8 @@ namespace Zennonix.Empathy.Admin
 			Bind<IWhatsAppConfigurationView>().To<WhatsAppConfigurationView>();
 			Bind<ApplicationLogic.Configuration.IReportedAbuseView>().To<ReportedAbuseView>();
 			Bind<IWaitingTimeFormulaView>().To<WaitingTimeFormulaView>();
+			Bind<IMediaEditorView>().To<MediaEditorView>();
+			Bind<ISelectMediaTypeView>().To<SelectMediaTypeView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

@@ -24,6 +24,7 @@ namespace Zennonix.Empathy.Admin
 			Entry("Localisation", "View.Localization"),
 			Entry("Portal", "View.PortalEditor"),
 			Entry("Static content", "View.StaticContentEditor"),
+			Entry("Media library", "View.MediaEditor"),
 			Entry("Theme switcher", "View.ThemeSwitcher"),
 			Entry("TV background", "View.TvBackgroundEditor"),
 			Entry("Chat transcript", "View.ChatTranscript"),

@@ -1,11 +1,13 @@
 using System;
 using System.Windows.Forms;
+using Zennonix.Empathy.Admin.ApplicationLogic.Media;
+using Zennonix.Empathy.Admin.Data.Media;
 
 namespace Zennonix.Empathy.Admin
 {
 	/// <summary>
-	/// The parts the media and configuration documents of this folder share: labelled fields and
-	/// a row of buttons.
+	/// The parts the media documents share: labelled fields, a row of buttons and the content of
+	/// an item.
 	/// </summary>
 	internal static class MediaViewLayout
 	{
@@ -39,6 +41,26 @@ namespace Zennonix.Empathy.Admin
 			var button = new Button { Name = name, Text = text, AutoSize = true };
 			button.Click += (sender, e) => click();
 			return button;
+		}
+
+		/// <summary>
+		/// Gives the control shown back to the creator and shows the one created for the item
+		/// instead; returns it (null for no item or a type without a control).
+		/// </summary>
+		public static Control ShowContent(IMediaControlCreator creator, Panel panel, Control shown, IMediaItem item)
+		{
+			if (shown != null)
+			{
+				panel.Controls.Remove(shown);
+				creator.Release(shown);
+			}
+			var control = item != null ? creator.Create(item) : null;
+			if (control != null)
+			{
+				control.Dock = DockStyle.Fill;
+				panel.Controls.Add(control);
+			}
+			return control;
 		}
 	}
 }

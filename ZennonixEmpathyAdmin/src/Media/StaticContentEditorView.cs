@@ -36,6 +36,7 @@ namespace Zennonix.Empathy.Admin
 			var listPanel = new Panel { Dock = DockStyle.Left, Width = 260 };
 			listPanel.Controls.Add(itemList);
 			listPanel.Controls.Add(filterBox);
+			listPanel.Controls.Add(new Label { Text = "Filter:", Dock = DockStyle.Top, AutoSize = true });
 
 			nameBox = new TextBox { Name = "nameBox" };
 			nameBox.TextChanged += (sender, e) => Edit(item => item.Name = nameBox.Text);
@@ -72,13 +73,13 @@ namespace Zennonix.Empathy.Admin
 			descriptionBox.Text = current != null ? current.Description : "";
 			addressBox.Text = current != null ? Presenter.BaseUrl + current.Name : "";
 			nameBox.Enabled = descriptionBox.Enabled = current != null;
-			ShowContent(current);
+			content = MediaViewLayout.ShowContent(MediaControlCreator, contentPanel, content, current);
 			updating = false;
 		}
 
 		protected override void OnClosed(System.EventArgs e)
 		{
-			ShowContent(null);
+			content = MediaViewLayout.ShowContent(MediaControlCreator, contentPanel, content, null);
 			base.OnClosed(e);
 		}
 
@@ -138,25 +139,6 @@ namespace Zennonix.Empathy.Admin
 			{
 				Presenter.DeleteMediaItem();
 				Presenter.CurrentMediaItem = null;
-			}
-		}
-
-		private void ShowContent(IMediaItem item)
-		{
-			if (content != null)
-			{
-				contentPanel.Controls.Remove(content);
-				MediaControlCreator.Release(content);
-				content = null;
-			}
-			if (item != null)
-			{
-				content = MediaControlCreator.Create(item);
-				if (content != null)
-				{
-					content.Dock = DockStyle.Fill;
-					contentPanel.Controls.Add(content);
-				}
 			}
 		}
 	}

@@ -45,7 +45,7 @@ namespace Enterprise.Tests.Admin
             return form.DockPanel.Contents.OfType<T>().Single();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             if (form != null && !form.IsDisposed)
             {
@@ -81,6 +81,16 @@ namespace Enterprise.Tests.Admin
                 act(dialog);
             };
             timer.Start();
+        }
+
+        // Answers Mono's own open-file dialog with the path.
+        protected static void OnNextFileDialog(string path)
+        {
+            OnNextDialog(dialog =>
+            {
+                All(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                All(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+            });
         }
 
         protected static IEnumerable<Control> All(Control root)

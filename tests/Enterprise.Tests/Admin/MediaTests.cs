@@ -1,15 +1,35 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Ninject.Core;
 using Xunit;
 using Zennonix.Empathy.Admin;
+using Zennonix.Empathy.Admin.Data.Configuration;
+using Zennonix.Empathy.Admin.Data.Media;
 using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.MediaClient;
 
 namespace Enterprise.Tests.Admin
 {
     // The media documents and the configuration documents built on media items, behind the licence check.
     public class MediaTests : AdminTestBase
     {
+        private readonly string png = Path.Combine(Path.GetTempPath(), "media-" + Guid.NewGuid().ToString("N") + ".png");
+
+        public MediaTests()
+        {
+            using (var bitmap = new Bitmap(20, 10))
+                bitmap.Save(png, ImageFormat.Png);
+        }
+
+        static void Click(Control root, string name)
+        {
+            Named<Button>(root, name).PerformClick();
+        }
+
         [Fact]
         public void StaticContentItemIsShownRenamedAndDeleted()
         {
@@ -29,6 +49,53 @@ namespace Enterprise.Tests.Admin
             Named<Button>(view, "deleteButton").PerformClick();
             Assert.Null(media.GetMediaItemById(1));
             Assert.Empty(list.Items);
+        }
+
+        [Fact]
+        public void MediaCategoryAndImageItemAreCreatedShownRenamedAndDeleted()
+        {
+            var view = Open<MediaEditorView>("View.MediaEditor");
+            var categories = Named<ListBox>(view, "categoryList");
+            Assert.True(Pump(() => categories.Items.Count > 0, 5000));
+            Named<TextBox>(view, "categoryNameBox").Text = "Posters";
+            Click(view, "newCategoryButton");
+            var media = kernel.Get<IMediaService>();
+            var category = media.GetCategories().Single(c => c.Name == "Posters");
+            Assert.Equal(category.Id, ((MediaCategory)categories.SelectedItem).Id);
+            var groups = Named<CheckedListBox>(view, "groupList");
+            groups.SetItemChecked(groups.Items.Cast<IGroup>().ToList().FindIndex(g => g.Name == "Sales"), true);
+            Assert.Equal(new[] { 1 }, media.GetGroupStateByCategoryId(category.Id).Select(g => g.GroupId));
+
+            OnNextDialog(dialog =>
+            {
+                Named<ListBox>(dialog, "typeList").SelectedItem = MediaItemType.Image;
+                Click(dialog, "okButton");
+            });
+            Click(view, "newItemButton");
+            Assert.Equal("New image", Named<TextBox>(view, "nameBox").Text);
+            OnNextFileDialog(png);
+            Click(view, "addFileButton");
+            Assert.Equal(20, Named<PictureBox>(view, "mediaImage").Image.Width);
+            Assert.Equal(Path.GetFileName(png), Named<ListBox>(view, "fileList").Items.Cast<IMediaBaseObject>().Single().FileName);
+
+            Named<TextBox>(view, "nameBox").Text = "Poster";
+            Click(view, "saveButton");
+            Assert.Equal("Poster", media.LoadMediaItems(new MediaQuery { CategoryId = category.Id }).Single().ItemName);
+            Named<TextBox>(view, "categoryNameBox").Text = "Posters 2026";
+            Click(view, "renameCategoryButton");
+            Assert.Equal("Posters 2026", media.GetCategories().Single(c => c.Id == category.Id).Name);
+
+            Named<ListBox>(view, "itemList").SelectedIndex = 0;
+            Click(view, "deleteItemButton");
+            Assert.Empty(media.LoadMediaItems(new MediaQuery { CategoryId = category.Id }));
+            Click(view, "deleteCategoryButton");
+            Assert.DoesNotContain(media.GetCategories(), c => c.Id == category.Id);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            File.Delete(png);
         }
     }
 }
