@@ -79,8 +79,186 @@ namespace Enterprise.Tests.Admin
             Named<Button>(view, "deleteCardButton").PerformClick();
             Assert.DoesNotContain(Service.GetIdCards(1), c => c.Name == "Residence permit");
             Assert.Empty(Service.GetIdCardItems(card.Id));
-            Assert.DoesNotContain(media.LoadMediaItems(new Zennonix.Empathy.Services.MediaClient.MediaQuery { TenantId = 1 }), m => m.ItemName.Contains("_IdCardId" + card.Id + "_"));
+            Assert.Empty(VideoIdentMedia());
             File.Delete(png);
+        }
+
+        [Fact]
+        public void CardAndNumberImagesAreUploadedAndDeleted()
+        {
+            var view = OpenSeededCard();
+            var png = WritePng(60, 38);
+            foreach (var kind in new[] { "Card", "Number" })
+            {
+                OnNextFileDialog(png);
+                Named<Button>(view, "upload" + kind + "ImageButton").PerformClick();
+            }
+            // Read back when the card is shown again.
+            Named<ListBox>(view, "cardList").SelectedIndex = -1;
+            Named<ListBox>(view, "cardList").SelectedIndex = 0;
+            Assert.Equal(new Size(60, 38), Named<PictureBox>(view, "cardImageBox").Image.Size);
+            Assert.Equal(new Size(60, 38), Named<PictureBox>(view, "numberImageBox").Image.Size);
+
+            Named<Button>(view, "deleteNumberImageButton").PerformClick();
+            Assert.Null(Named<PictureBox>(view, "numberImageBox").Image);
+            Assert.Equal(new[] { "7f3c2a10-5b1e-4d8a-9c61-2f0e4b7a9d01_IdCardId1" }, VideoIdentMedia());
+            File.Delete(png);
+        }
+
+        [Fact]
+        public void ItemDataFieldsAreEditedInTheDataDialog()
+        {
+            var view = OpenSeededCard();
+            int afterNew = 0;
+            OnNextDialog(dialog =>
+            {
+                Named<ListBox>(dialog, "dataList").SelectedIndex = 0;
+                Named<TextBox>(dialog, "dataNameBox").Text = "Document number";
+                Named<ComboBox>(dialog, "dataTypeBox").SelectedItem = IdCardDataType.Number;
+                Named<Button>(dialog, "saveDataButton").PerformClick();
+                Named<Button>(dialog, "newDataButton").PerformClick();
+                afterNew = Service.GetIdCardData(1).Count();
+                Named<Button>(dialog, "deleteDataButton").PerformClick();
+                dialog.DialogResult = DialogResult.OK;
+            });
+            Named<Button>(view, "dataButton").PerformClick();
+
+            Assert.Equal(2, afterNew);
+            var data = Service.GetIdCardData(1).Single();
+            Assert.Equal("Document number", data.Name);
+            Assert.Equal(IdCardDataType.Number, data.IdCardDataType);
+        }
+
+        [Fact]
+        public void ReasonAndAbortReasonAreCreatedWithGroupsAndDeleted()
+        {
+            var view = Open<VideoIdentView>("View.VideoIdent");
+            foreach (var prefix in new[] { "reason", "abortReason" })
+            {
+                ShowPage(view, prefix == "reason" ? "Reasons" : "Abort reasons");
+                OnNextName("Fraud suspected");
+                Named<Button>(view, prefix + "NewButton").PerformClick();
+                Check(Named<CheckedListBox>(view, prefix + "GroupList"), "Head office");
+                Named<Button>(view, prefix + "SaveButton").PerformClick();
+            }
+            var reason = Service.GetReasons(1).Single(r => r.Name == "Fraud suspected");
+            var abortReason = Service.GetAbortReasons(1).Single(r => r.Name == "Fraud suspected");
+            Assert.Equal(new[] { 3 }, Service.GetReasonGroups(reason.Id).Select(g => g.GroupId));
+            Assert.Equal(new[] { 3 }, Service.GetAbortReasonGroups(abortReason.Id).Select(g => g.GroupId));
+
+            Named<Button>(view, "abortReasonDeleteButton").PerformClick();
+            ShowPage(view, "Reasons");
+            Named<Button>(view, "reasonDeleteButton").PerformClick();
+            Assert.Equal(new[] { "Account opening" }, Service.GetReasons(1).Select(r => r.Name));
+            Assert.Equal(new[] { "Document unreadable" }, Service.GetAbortReasons(1).Select(r => r.Name));
+        }
+
+        [Fact]
+        public void CheckScriptPassesGoodInputAndFailsBadInput()
+        {
+            var view = OpenSeededCard();
+            var input = Named<TextBox>(view, "testInputBox");
+            input.Text = "L01X00T47";
+            Named<Button>(view, "testButton").PerformClick();
+            Assert.Equal("Passed", Named<Label>(view, "testResultLabel").Text);
+            input.Text = "L01X";
+            Named<Button>(view, "testButton").PerformClick();
+            Assert.Equal("Failed", Named<Label>(view, "testResultLabel").Text);
+
+            // Each line on its own, reported in one message.
+            input.Text = "L01X00T47\r\nL01X";
+            string report = null;
+            OnNextDialog(dialog =>
+            {
+                report = string.Join("|", All(dialog).Select(c => c.Text));
+                dialog.DialogResult = DialogResult.OK;
+            });
+            Named<Button>(view, "testAllButton").PerformClick();
+            Assert.Contains("L01X00T47: passed\r\nL01X: failed", report);
+        }
+
+        [Fact]
+        public void CheckScriptThatDoesNotCompileIsReported()
+        {
+            var view = OpenSeededCard();
+            Named<TextBox>(view, "scriptBox").Text = "return input.Lenght == 9;";
+            string report = null;
+            OnNextDialog(dialog =>
+            {
+                report = string.Join("|", All(dialog).Select(c => c.Text));
+                dialog.DialogResult = DialogResult.OK;
+            });
+            Named<Button>(view, "testButton").PerformClick();
+            Assert.Contains("Lenght", report);
+            Assert.Equal("Failed", Named<Label>(view, "testResultLabel").Text);
+        }
+
+        [Fact]
+        public void CoveringImageIsCreatedWithItsOverlayAndDeleted()
+        {
+            var view = OpenSeededCard();
+            ShowPage(view, "Covering images");
+            OnNextName("Glare");
+            Named<Button>(view, "newCoveringButton").PerformClick();
+            var png = WritePng(50, 20);
+            OnNextFileDialog(png);
+            Named<Button>(view, "uploadCoveringOverlayButton").PerformClick();
+
+            var covering = Service.GetIdCardCoveringImages(1).Single();
+            Assert.Equal("Glare", covering.Title);
+            Assert.StartsWith("/", covering.Overlay);
+            Assert.EndsWith("50 x 20", Named<Label>(view, "coveringOverlayLabel").Text);
+
+            Named<Button>(view, "deleteCoveringButton").PerformClick();
+            Assert.Empty(Service.GetIdCardCoveringImages(1));
+            Assert.Empty(VideoIdentMedia());
+            File.Delete(png);
+        }
+
+        [Fact]
+        public void ExamplePictureIsKeptPerLanguageAndDeleted()
+        {
+            var view = OpenSeededCard();
+            ShowPage(view, "Example pictures");
+            Named<ComboBox>(view, "exampleBox").SelectedItem = IdCardSecurityFeature.Hologram;
+            var locale = Named<ComboBox>(view, "exampleLocaleBox");
+            var picture = Named<PictureBox>(view, "examplePicture");
+            locale.SelectedItem = "de";
+            var png = WritePng(24, 16);
+            OnNextFileDialog(png);
+            Named<Button>(view, "uploadExampleButton").PerformClick();
+            Assert.Equal(new Size(24, 16), picture.Image.Size);
+
+            locale.SelectedItem = "en";
+            Assert.Null(picture.Image);
+            locale.SelectedItem = "de";
+            Assert.NotNull(picture.Image);
+            Named<Button>(view, "deleteExampleButton").PerformClick();
+            Assert.Null(picture.Image);
+            File.Delete(png);
+        }
+
+        // The document with the seeded card and its item selected.
+        private VideoIdentView OpenSeededCard()
+        {
+            var view = Open<VideoIdentView>("View.VideoIdent");
+            Named<ListBox>(view, "cardList").SelectedIndex = 0;
+            Named<ListBox>(view, "itemList").SelectedIndex = 0;
+            return view;
+        }
+
+        // The names of the media items of tenant 1's video ident.
+        private string[] VideoIdentMedia()
+        {
+            return kernel.Get<IMediaService>().LoadMediaItems(new Zennonix.Empathy.Services.MediaClient.MediaQuery { TenantId = 1 })
+                .Where(m => m.CategoryName == "!videoident!").Select(m => m.ItemName).ToArray();
+        }
+
+        // Buttons act only on the page shown.
+        private static void ShowPage(VideoIdentView view, string text)
+        {
+            var pages = Named<TabControl>(view, "pages");
+            pages.SelectedTab = pages.TabPages.Cast<TabPage>().Single(p => p.Text == text);
         }
 
         private static void Check(CheckedListBox list, string name)
