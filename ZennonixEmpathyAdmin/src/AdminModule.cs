@@ -61,6 +61,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IWaitingTimeFormulaView>().To<WaitingTimeFormulaView>();
 			Bind<IMediaEditorView>().To<MediaEditorView>();
 			Bind<ISelectMediaTypeView>().To<SelectMediaTypeView>();
+			Bind<ApplicationLogic.Security.IUserEditorView>().To<UserEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using Zennonix.Empathy.Services.EmailClient;
+using Zennonix.Empathy.Services.SecurityClient;
+using Zennonix.Empathy.Services.StandIn;
 
 namespace Zennonix.Empathy.Services
 {
@@ -40,6 +42,19 @@ namespace Zennonix.Empathy.Services
                     SessionKey = sessionKey, IcsRecipient = icsRecipient, WithIcs = p8, Recorded = DateTime.UtcNow,
                     Result = valid ? EmailResult.Recorded : EmailResult.Failed
                 });
+                return mails.Count;
+            }
+        }
+
+        // Password reset mails are recorded the same way, to the stored e-mail address of the user.
+        public int SendPasswordResetEmail(int userId)
+        {
+            var user = ServerStore.Shared.Get<User>(userId);
+            var toAddress = user != null ? user.EmailAddress : null;
+            var valid = !string.IsNullOrEmpty(toAddress) && toAddress.IndexOf('@') > 0;
+            lock (mails)
+            {
+                mails.Add(new MailRecord { ToAddress = toAddress, Recorded = DateTime.UtcNow, Result = valid ? EmailResult.Recorded : EmailResult.Failed });
                 return mails.Count;
             }
         }

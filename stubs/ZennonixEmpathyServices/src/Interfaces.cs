@@ -208,6 +208,8 @@ namespace Zennonix.Empathy.Services
     public interface IEmailService
     {
         EmailResult GetEmailStatus(int mailCode);
+        // Mails the user a password reset to the user's e-mail address; returns the mail code for GetEmailStatus.
+        int SendPasswordResetEmail(int userId);
     }
 
     public interface IUserInteractionService

@@ -45,13 +45,15 @@ namespace Zennonix.Empathy.Services
             return S.Query<User>(u => members.Contains(u.Id));
         }
 
-        // Login names are unique across all tenants; a clash refuses the save (Id stays 0).
+        // Login names are unique across all tenants; a clash refuses the save: a new user keeps Id 0, a stored
+        // one gets the refusal as an exception.
         public void SaveUserToTenant(User user, int tenantId)
         {
             user.TenantId = tenantId;
             if (string.IsNullOrEmpty(user.Hash))
                 user.Hash = Guid.NewGuid().ToString("D");
-            S.Save(user, u => string.Equals(u.Name, user.Name, StringComparison.OrdinalIgnoreCase), "User");
+            if (!S.Save(user, u => string.Equals(u.Name, user.Name, StringComparison.OrdinalIgnoreCase), "User") && user.Id != 0)
+                throw new DoNotDeliverException(string.Format("The user name {0} is taken.", user.Name));
         }
 
         public void DeleteUser(User user)
