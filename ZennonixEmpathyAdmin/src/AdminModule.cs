@@ -62,6 +62,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IMediaEditorView>().To<MediaEditorView>();
 			Bind<ISelectMediaTypeView>().To<SelectMediaTypeView>();
 			Bind<ApplicationLogic.Security.IUserEditorView>().To<UserEditorView>();
+			Bind<ILocalizationEditorView>().To<LocalizationEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

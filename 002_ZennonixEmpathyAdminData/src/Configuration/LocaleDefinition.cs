@@ -8,6 +8,7 @@ namespace Zennonix.Empathy.Admin.Data.Configuration
 	[Serializable]
 	public class LocaleDefinition
 	{
+		public string Name { get; set; }
 	}
 
 	/// <summary>
@@ -16,5 +17,6 @@ namespace Zennonix.Empathy.Admin.Data.Configuration
 	[Serializable]
 	public class LocaleModule
 	{
+		public string Name { get; set; }
 	}
 }

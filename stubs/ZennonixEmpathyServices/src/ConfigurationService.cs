@@ -318,6 +318,18 @@ namespace Zennonix.Empathy.Services
                 .Select(ServerStore.Clone).ToList();
         }
 
+        // A global text replaces the stored one of the same locale, module and name, or is added.
+        public void SaveLocalization(LocaleItem item)
+        {
+            lock (S)
+            {
+                var items = (S.Data.LocaleItems ?? new LocaleItem[0])
+                    .Where(i => !(Same(i.Locale, item.Locale) && Same(i.Module, item.Module) && i.Name == item.Name)).ToList();
+                items.Add(ServerStore.Clone(item));
+                S.Data.LocaleItems = items.ToArray();
+            }
+        }
+
         public IEnumerable<TenantLocaleItem> GetTenantLocalizations(int tenantId, LocalizationQuery query)
         {
             query = query ?? new LocalizationQuery();

@@ -57,6 +57,7 @@ namespace Zennonix.Empathy.Services
         IEnumerable<string> GetListLocales(int tenantId);
         IEnumerable<string> GetListModules();
         IEnumerable<LocaleItem> GetLocalizations(LocalizationQuery query);
+        void SaveLocalization(LocaleItem item);
         IEnumerable<TenantLocaleItem> GetTenantLocalizations(int tenantId, LocalizationQuery query);
         void SaveTenantLocalization(TenantLocaleItem item);
         void DeleteTenantLocalization(TenantLocaleItem item);

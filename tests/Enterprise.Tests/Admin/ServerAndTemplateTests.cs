@@ -18,14 +18,61 @@ namespace Enterprise.Tests.Admin
             Named<Button>(root, name).PerformClick();
         }
 
-        // Types the path into the system file dialog that opens next and confirms it.
-        static void AnswerFileDialog(string path)
+        // Types the path into the system file dialog that opens next and confirms it; then, if
+        // given, answers the dialog after it.
+        static void AnswerFileDialog(string path, System.Action<Form> next = null)
         {
             OnNextDialog(dialog =>
             {
                 All(dialog).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
                 ((Button)dialog.AcceptButton).PerformClick();
+                if (next != null)
+                    OnNextDialog(next);
             });
+        }
+
+        [Fact]
+        public void TextIsEditedExportedAndImportedBackAndAMalformedFileImportsNothing()
+        {
+            var csv = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "texts-" + System.Guid.NewGuid().ToString("N") + ".csv");
+            var view = Open<LocalizationEditorView>("View.Localization");
+            var locales = Named<ComboBox>(view, "localeBox");
+            var modules = Named<ComboBox>(view, "moduleBox");
+            locales.SelectedIndex = locales.FindStringExact("de");
+            modules.SelectedIndex = modules.FindStringExact("Patron");
+            var grid = Named<DataGridView>(view, "textGrid");
+            System.Func<string> stored = () => Configuration.GetLocalizations(new LocalizationQuery { Locale = "de", Module = "Patron" }).Single().Value;
+            Assert.Equal("Willkommen", grid.Rows[0].Cells[1].Value);
+            grid.Rows[0].Cells[1].Value = "Herzlich willkommen";
+            Assert.Equal("Herzlich willkommen", stored());
+
+            AnswerFileDialog(csv);
+            Click(view, "exportButton");
+            var exported = System.IO.File.ReadAllText(csv);
+            Assert.Contains("Patron;de;Welcome;Herzlich willkommen", exported);
+
+            // Imported back after the check of the file is shown and confirmed.
+            string check = null;
+            System.Action<Form> confirm = dialog =>
+            {
+                check = string.Join("|", All(dialog).Select(c => c.Text));
+                dialog.DialogResult = DialogResult.Yes;
+            };
+            System.IO.File.WriteAllText(csv, exported.Replace("Herzlich willkommen", "Hallo"));
+            AnswerFileDialog(csv, confirm);
+            Click(view, "importButton");
+            Assert.Contains("1 to import, 3 unchanged, 0 skipped", check);
+            Assert.Equal("Hallo", stored());
+            Assert.Equal("Hallo", grid.Rows[0].Cells[1].Value);
+
+            System.IO.File.WriteAllText(csv, "Module;Locale;Name;Value\nPatron;de;Welcome;\"Servus\n");
+            check = null;
+            AnswerFileDialog(csv, confirm);
+            Click(view, "importButton");
+            Assert.Contains("Malformed Record", check);
+            Assert.Equal("Hallo", stored());
+            Assert.Equal("0 texts imported.", Named<Label>(view, "resultLabel").Text);
+            System.IO.File.Delete(csv);
         }
 
         [Fact]
