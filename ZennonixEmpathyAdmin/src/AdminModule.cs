@@ -63,6 +63,9 @@ namespace Zennonix.Empathy.Admin
 			Bind<ISelectMediaTypeView>().To<SelectMediaTypeView>();
 			Bind<ApplicationLogic.Security.IUserEditorView>().To<UserEditorView>();
 			Bind<ILocalizationEditorView>().To<LocalizationEditorView>();
+			Bind<IModuleAssignmentPresenter>().To<ModuleAssigmentPresenter>();
+			Bind<ISelectModuleView>().To<SelectModuleView>();
+			Bind<IModuleWizardView>().To<ModuleWizardView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

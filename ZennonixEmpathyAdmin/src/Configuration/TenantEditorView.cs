@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Ninject.Core;
 using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
 using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.ConfigurationClient;
 
 namespace Zennonix.Empathy.Admin
 {
@@ -24,6 +26,7 @@ namespace Zennonix.Empathy.Admin
 		/// The parts on the tab pages, each handed the current tenant on every selection change.
 		/// </summary>
 		private readonly List<Action<ITenant>> parts = new List<Action<ITenant>>();
+		private readonly List<object> partPresenters = new List<object>();
 		private bool showing;
 
 		public TenantEditorView()
@@ -77,10 +80,51 @@ namespace Zennonix.Empathy.Admin
 			ShowTenants();
 		}
 
+		/// <summary>
+		/// Puts the parts on the tab pages once the kernel is injected, each with its presenter.
+		/// </summary>
+		[Inject]
+		public void AttachParts()
+		{
+			var moduleTabs = new TabControl { Name = "moduleTabs", Dock = DockStyle.Fill };
+			foreach (var clientType in new[] { ClientType.Agent, ClientType.Patron, ClientType.Customer, ClientType.Vidiac })
+			{
+				var modulePresenter = Resolve<IModuleAssignmentPresenter>();
+				modulePresenter.Initialize(Kernel, clientType);
+				var page = new TabPage(clientType.ToString()) { Name = clientType + "Page" };
+				page.Controls.Add(new ModuleAssignmentView { Name = "modules" + clientType, Dock = DockStyle.Fill, Presenter = modulePresenter });
+				moduleTabs.TabPages.Add(page);
+				parts.Add(tenant => modulePresenter.TenantId = tenant != null ? tenant.Id : 0);
+			}
+			var wizardBar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+			wizardBar.Controls.Add(CreateButton("moduleWizardButton", "Module wizard…", OnModuleWizard));
+			AddTab("Modules", moduleTabs, wizardBar);
+
+			ShowCurrentTenant();
+		}
+
 		protected override void OnClosed(EventArgs e)
 		{
 			Presenter.TenantsChanged -= OnTenantsChanged;
+			foreach (var partPresenter in partPresenters)
+			{
+				Kernel.Release(partPresenter);
+			}
 			base.OnClosed(e);
+		}
+
+		private T Resolve<T>()
+		{
+			var partPresenter = Kernel.Get<T>();
+			partPresenters.Add(partPresenter);
+			return partPresenter;
+		}
+
+		private void AddTab(string text, params Control[] controls)
+		{
+			var page = new TabPage(text) { Name = text.ToLowerInvariant() + "Page" };
+			page.Controls.AddRange(controls);
+			tabs.TabPages.Add(page);
 		}
 
 		private void OnTenantsChanged(object sender, NotificationEventArgs e)
@@ -177,6 +221,17 @@ namespace Zennonix.Empathy.Admin
 		{
 			Presenter.DeleteTenant();
 			ShowTenants();
+		}
+
+		private void OnModuleWizard(object sender, EventArgs e)
+		{
+			var wizard = Kernel.Get<IModuleWizardView>();
+			if (wizard.ShowDialog(this) == DialogResult.OK)
+			{
+				Presenter.UpdateTenantModules(wizard.Modules);
+				ShowCurrentTenant();
+			}
+			Kernel.Release(wizard);
 		}
 
 		private static Button CreateButton(string name, string text, EventHandler click)

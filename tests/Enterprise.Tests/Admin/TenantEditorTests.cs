@@ -2,6 +2,8 @@ using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using Zennonix.Empathy.Admin;
+using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
+using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
 
