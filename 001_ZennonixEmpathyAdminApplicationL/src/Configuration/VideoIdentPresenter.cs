@@ -675,7 +675,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             {
                 MediaItem item;
                 var file = UploadImage(CoveringMediaName(CurrentIdCardCoveringImage, isOverlay), stream, fileName, out item);
-                var url = ImageUrl(item, file.Name);
+                var url = GetCoveringImageUrl(file.Name, isOverlay);
                 if (isOverlay)
                 {
                     CurrentIdCardCoveringImage.Overlay = url;
