@@ -66,6 +66,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IModuleAssignmentPresenter>().To<ModuleAssigmentPresenter>();
 			Bind<ISelectModuleView>().To<SelectModuleView>();
 			Bind<IModuleWizardView>().To<ModuleWizardView>();
+			Bind<ApplicationLogic.Security.IRoleEditorView>().To<RoleEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

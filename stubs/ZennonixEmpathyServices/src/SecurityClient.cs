@@ -64,8 +64,11 @@ namespace Zennonix.Empathy.Services.SecurityClient
         public SystemTarget[] Targets { get; set; }
     }
 
+    // A target as a role editor offers it: the target and its display name.
     public class SystemTargetItem
     {
+        public SystemTarget Target { get; set; }
+        public string Name { get; set; }
     }
 
     public enum SystemTarget { Administrator, AgendaEditor, ArchiveChatTranscripts, Configuration, ModuleRouting, ModuleVideoIdent, Operative, PopupScripting, ResourceKey, SRSRoles_Workspace, ServiceConfiguration, Surveys, System, SystemUsageReport, TenantProps, UserProfiles, Users, ViewInvitation, ViewTextBlock, ViewThemeSwitcher, ViewWhatsAppConfiguration }

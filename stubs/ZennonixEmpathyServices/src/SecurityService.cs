@@ -89,9 +89,11 @@ namespace Zennonix.Empathy.Services
                 && (string.IsNullOrEmpty(query.NameContains) || (r.Name ?? "").IndexOf(query.NameContains, StringComparison.OrdinalIgnoreCase) >= 0));
         }
 
+        // Role names are unique within a tenant; a clash refuses the save as for users.
         public void SaveRole(Role role)
         {
-            S.Save(role, r => r.TenantId == role.TenantId && string.Equals(r.Name, role.Name, StringComparison.OrdinalIgnoreCase), "Role");
+            if (!S.Save(role, r => r.TenantId == role.TenantId && string.Equals(r.Name, role.Name, StringComparison.OrdinalIgnoreCase), "Role") && role.Id != 0)
+                throw new DoNotDeliverException(string.Format("The role name {0} is taken.", role.Name));
         }
 
         public RoleRights GetRoleRights(int roleId)
