@@ -67,6 +67,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<ISelectModuleView>().To<SelectModuleView>();
 			Bind<IModuleWizardView>().To<ModuleWizardView>();
 			Bind<ApplicationLogic.Security.IRoleEditorView>().To<RoleEditorView>();
+			Bind<IThemeSwitcherView>().To<ThemeSwitcherView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

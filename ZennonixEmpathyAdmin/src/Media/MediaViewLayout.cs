@@ -6,8 +6,8 @@ using Zennonix.Empathy.Admin.Data.Media;
 namespace Zennonix.Empathy.Admin
 {
 	/// <summary>
-	/// The parts the media documents share: labelled fields, a row of buttons and the content of
-	/// an item.
+	/// The parts the media, theme and TV background documents share: labelled fields, a row of
+	/// buttons and the content of an item.
 	/// </summary>
 	internal static class MediaViewLayout
 	{

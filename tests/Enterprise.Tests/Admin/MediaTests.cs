@@ -10,7 +10,9 @@ using Zennonix.Empathy.Admin;
 using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Admin.Data.Media;
 using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.ConfigurationClient;
 using Zennonix.Empathy.Services.MediaClient;
+using Tenant = Zennonix.Empathy.Services.ConfigurationClient.Tenant;
 
 namespace Enterprise.Tests.Admin
 {
@@ -90,6 +92,32 @@ namespace Enterprise.Tests.Admin
             Assert.Empty(media.LoadMediaItems(new MediaQuery { CategoryId = category.Id }));
             Click(view, "deleteCategoryButton");
             Assert.DoesNotContain(media.GetCategories(), c => c.Id == category.Id);
+        }
+
+        [Fact]
+        public void ThemeIsChosenForTheTenantFromTheThemeTenantsScreenshots()
+        {
+            var view = Open<ThemeSwitcherView>("View.ThemeSwitcher");
+            Assert.StartsWith("Tenant Default", Named<Label>(view, "tenantLabel").Text);
+            // A theme tenant with a screenshot, added while the document is open.
+            var configuration = kernel.Get<IConfigurationService>();
+            var theme = new Tenant { Name = "Theme:Ocean", Hash = "theme-ocean", State = ObjectState.Enabled };
+            configuration.SaveTenant(theme);
+            var media = kernel.Get<IMediaService>();
+            var category = media.GetOrCreateCategory(new Zennonix.Empathy.Services.MediaClient.Tenant { Id = theme.Id }, "Theme:Screenshot");
+            var item = new MediaItem { CategoryId = category.Id, Name = "Start page", ItemType = MediaItemType.Screenshots };
+            media.SaveMediaItem(item);
+            var upload = media.BeginUpload(item, new MediaImage { FileName = "ocean.png" });
+            media.UploadDataChunk(upload, File.ReadAllBytes(png));
+            media.EndUpload(upload, false);
+
+            Click(view, "reloadButton");
+            var themes = Named<ListBox>(view, "themeList");
+            themes.SelectedIndex = themes.Items.Cast<ITenant>().ToList().FindIndex(t => t.Name == "Theme:Ocean");
+            Assert.Equal(20, All(Named<FlowLayoutPanel>(view, "screenshotPanel")).OfType<PictureBox>().Single().Image.Width);
+            Click(view, "applyButton");
+            Assert.Equal("Theme:Ocean", configuration.GetTenants(new TenantQuery { Id = 1 }).Single().Description);
+            Assert.Contains("theme: Theme:Ocean", Named<Label>(view, "tenantLabel").Text);
         }
 
         public override void Dispose()
