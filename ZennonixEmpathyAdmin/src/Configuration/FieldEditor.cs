@@ -22,7 +22,7 @@ namespace Zennonix.Empathy.Admin
 			this.properties = properties;
 			ColumnCount = 2;
 			AutoScroll = true;
-			ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 150));
+			ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 190));
 			ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 			foreach (var name in properties)
 			{
@@ -37,7 +37,11 @@ namespace Zennonix.Empathy.Admin
 					box.TextChanged += changed;
 				Controls.Add(new Label { Text = name, AutoSize = true, Anchor = AnchorStyles.Left });
 				Controls.Add(box);
+				RowStyles.Add(new RowStyle(SizeType.AutoSize));
 			}
+			// The last row takes the rest of the height.
+			RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+			RowCount = properties.Length + 1;
 		}
 
 		/// <summary>

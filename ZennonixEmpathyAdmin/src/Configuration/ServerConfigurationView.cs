@@ -108,7 +108,7 @@ namespace Zennonix.Empathy.Admin
 				var assigned = Presenter.AssignedTenants.Select(t => t.Id).ToList();
 				foreach (var tenant in Presenter.AllTenants)
 				{
-					tenantList.Items.Add(tenant, assigned.Contains(tenant.Id));
+					tenantList.SetItemChecked(tenantList.Items.Add(tenant), assigned.Contains(tenant.Id));
 				}
 			}
 			showing = false;
