@@ -45,6 +45,11 @@ namespace Zennonix.Empathy.Admin
 			Bind<ISelectServerTypeView>().To<SelectServerTypeView>();
 			Bind<IModuleEditorView>().To<ModuleEditorView>();
 			Bind<ITenantEditorView>().To<TenantEditorView>();
+			Bind<IModuleAssignmentPresenter>().To<ModuleAssigmentPresenter>();
+			Bind<ISelectModuleView>().To<SelectModuleView>();
+			Bind<IModuleWizardView>().To<ModuleWizardView>();
+			Bind<IServerAssignmentPresenter>().To<ServerAssignmentPresenter>();
+			Bind<ISelectServerView>().To<SelectServerView>();
 			Bind<IAgendaEditorView>().To<AgendaEditorView>();
 			Bind<ITextBlockView>().To<TextBlockView>();
 			Bind<IPortalEditorView>().To<PortalEditorView>();
@@ -63,9 +68,6 @@ namespace Zennonix.Empathy.Admin
 			Bind<ISelectMediaTypeView>().To<SelectMediaTypeView>();
 			Bind<ApplicationLogic.Security.IUserEditorView>().To<UserEditorView>();
 			Bind<ILocalizationEditorView>().To<LocalizationEditorView>();
-			Bind<IModuleAssignmentPresenter>().To<ModuleAssigmentPresenter>();
-			Bind<ISelectModuleView>().To<SelectModuleView>();
-			Bind<IModuleWizardView>().To<ModuleWizardView>();
 			Bind<ApplicationLogic.Security.IRoleEditorView>().To<RoleEditorView>();
 			Bind<IThemeSwitcherView>().To<ThemeSwitcherView>();
 		}

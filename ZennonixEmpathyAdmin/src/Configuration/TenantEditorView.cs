@@ -100,6 +100,11 @@ namespace Zennonix.Empathy.Admin
 			wizardBar.Controls.Add(CreateButton("moduleWizardButton", "Module wizard…", OnModuleWizard));
 			AddTab("Modules", moduleTabs, wizardBar);
 
+			var serverPresenter = Resolve<IServerAssignmentPresenter>();
+			serverPresenter.Initialize(Kernel, Enum.GetValues(typeof(ServerType)).Cast<ServerType>().Where(type => type != ServerType.All).ToList());
+			AddTab("Servers", new ServerAssignmentView { Name = "servers", Dock = DockStyle.Fill, Presenter = serverPresenter });
+			parts.Add(tenant => serverPresenter.TenantId = tenant != null ? tenant.Id : 0);
+
 			ShowCurrentTenant();
 		}
 

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -59,6 +60,93 @@ namespace Enterprise.Tests.Admin
             Named<Button>(editor, "saveButton").PerformClick();
             Assert.Contains("A tenant named 'default' already exists.", texts);
             Assert.Single(Service.GetTenants(new TenantQuery { NameContains = "default" }));
+        }
+
+        // Opens the editor with the named tenant selected.
+        private TenantEditorView OpenWith(string tenant)
+        {
+            var editor = Open<TenantEditorView>("View.TenantEditor");
+            var list = Named<ListBox>(editor, "tenantList");
+            list.SelectedItem = list.Items.Cast<object>().Single(t => t.ToString() == tenant);
+            return editor;
+        }
+
+        // Brings a tab page to the front; controls on hidden pages take no clicks.
+        private static T OnPage<T>(Control root, string page, string name) where T : Control
+        {
+            var tabPage = Named<TabPage>(root, page);
+            ((TabControl)tabPage.Parent).SelectedTab = tabPage;
+            return Named<T>(tabPage, name);
+        }
+
+        private string[] AssignedModules(int tenantId, ClientType clientType)
+        {
+            return Service.GetTenantModules(new ModuleQuery { TenantId = tenantId, ClientType = clientType }).Select(m => m.Name).ToArray();
+        }
+
+        [Fact]
+        public void ModuleIsAddedAndRemoved()
+        {
+            var editor = OpenWith("Default");
+            OnPage<TabControl>(editor, "modulesPage", "moduleTabs");
+            var patron = OnPage<ModuleAssignmentView>(editor, "PatronPage", "modulesPatron");
+            OnNextDialog(dialog =>
+            {
+                var modules = Named<ListBox>(dialog, "list");
+                modules.SelectedItem = modules.Items.Cast<IModule>().Single(m => m.Name == "WebRTC");
+                Named<Button>(dialog, "okButton").PerformClick();
+            });
+            Named<Button>(patron, "addModuleButton").PerformClick();
+            Assert.Equal(new[] { "WebRTC" }, AssignedModules(1, ClientType.Patron));
+
+            var list = Named<ListView>(patron, "moduleList");
+            list.Items[0].Selected = true;
+            Named<CheckBox>(patron, "LoadBox").Checked = false;
+            Named<Button>(patron, "saveModuleButton").PerformClick();
+            Assert.False(Service.GetTenantModules(new ModuleQuery { TenantId = 1, ClientType = ClientType.Patron }).Single().Load);
+
+            list.Items[0].Selected = true;
+            Named<Button>(patron, "removeModuleButton").PerformClick();
+            Assert.Empty(AssignedModules(1, ClientType.Patron));
+            Assert.Equal(0, list.Items.Count);
+        }
+
+        [Fact]
+        public void ModuleWizardAssignsThePresetModules()
+        {
+            var editor = OpenWith("Branch");
+            Assert.Empty(AssignedModules(2, ClientType.Agent));
+            OnNextDialog(dialog =>
+            {
+                var presets = Named<CheckedListBox>(dialog, "presetList");
+                presets.SetItemChecked(presets.Items.Cast<ModuleBlock>().ToList().FindIndex(b => b.Name == "Chat"), true);
+                Named<Button>(dialog, "okButton").PerformClick();
+            });
+            OnPage<Button>(editor, "modulesPage", "moduleWizardButton").PerformClick();
+            Assert.Equal(new[] { "Chat" }, AssignedModules(2, ClientType.Agent));
+            Assert.Equal(1, Named<ListView>(Named<ModuleAssignmentView>(editor, "modulesAgent"), "moduleList").Items.Count);
+        }
+
+        [Fact]
+        public void ServerIsMappedAndUnmapped()
+        {
+            var editor = OpenWith("Branch");
+            var servers = OnPage<ServerAssignmentView>(editor, "serversPage", "servers");
+            OnNextDialog(dialog =>
+            {
+                var list = Named<ListBox>(dialog, "list");
+                list.SelectedItem = list.Items.Cast<object>().Single(s => s.ToString().StartsWith("Streaming"));
+                Named<Button>(dialog, "okButton").PerformClick();
+            });
+            Named<Button>(servers, "addServerButton").PerformClick();
+            Func<string[]> mapped = () => Service.GetServers(new ServerQuery { TenantId = 2, ServerType = ServerType.All }).Select(s => s.Name).OrderBy(n => n).ToArray();
+            Assert.Equal(new[] { "Mail", "Streaming" }, mapped());
+
+            var serverList = Named<ListView>(servers, "serverList");
+            serverList.Items.Cast<ListViewItem>().Single(i => i.Text == "Mail").Selected = true;
+            Named<Button>(servers, "removeServerButton").PerformClick();
+            Assert.Equal(new[] { "Streaming" }, mapped());
+            Assert.Equal(new[] { "Streaming" }, serverList.Items.Cast<ListViewItem>().Select(i => i.Text));
         }
     }
 }
