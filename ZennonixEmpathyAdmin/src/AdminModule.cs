@@ -70,6 +70,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<ILocalizationEditorView>().To<LocalizationEditorView>();
 			Bind<ApplicationLogic.Security.IRoleEditorView>().To<RoleEditorView>();
 			Bind<IThemeSwitcherView>().To<ThemeSwitcherView>();
+			Bind<ApplicationLogic.Security.ISecurityView>().To<SecurityView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface
