@@ -105,6 +105,17 @@ namespace Zennonix.Empathy.Admin
 			AddTab("Servers", new ServerAssignmentView { Name = "servers", Dock = DockStyle.Fill, Presenter = serverPresenter });
 			parts.Add(tenant => serverPresenter.TenantId = tenant != null ? tenant.Id : 0);
 
+			var licences = new LicenseManagerView { Name = "licences", Dock = DockStyle.Fill, Presenter = Resolve<ILicenseManagerPresenter>() };
+			AddTab("Licences", licences);
+			parts.Add(tenant =>
+			{
+				if (tenant != null)
+				{
+					licences.Presenter.TenantId = tenant.Id;
+					licences.UpdateLicenses();
+				}
+			});
+
 			ShowCurrentTenant();
 		}
 

@@ -148,5 +148,27 @@ namespace Enterprise.Tests.Admin
             Assert.Equal(new[] { "Streaming" }, mapped());
             Assert.Equal(new[] { "Streaming" }, serverList.Items.Cast<ListViewItem>().Select(i => i.Text));
         }
+    
+        [Fact]
+        public void LicencesAreSavedAndReadInvalid()
+        {
+            var editor = OpenWith("Default");
+            var licences = OnPage<LicenseManagerView>(editor, "licencesPage", "licences");
+            Named<TextBox>(licences, "MaxUsersBox").Text = "50";
+            Named<TextBox>(licences, "ValidUntilBox").Text = "2099-12-31";
+            Named<TextBox>(licences, "SignatureBox").Text = "c2lnbmF0dXJl";
+            Named<TextBox>(licences, "featureNameBox").Text = "VideoIdent";
+            Named<TextBox>(licences, "featureSignatureBox").Text = "ZmVhdHVyZQ==";
+            Named<Button>(licences, "addFeatureButton").PerformClick();
+            Named<TextBox>(licences, "MaxUsersBox").Text = "50";
+            Named<Button>(licences, "saveLicenceButton").PerformClick();
+
+            var stored = Service.GetTenantParameters(1).ToDictionary(p => p.Name, p => p.Value);
+            Assert.Equal("50", stored["MaxUsers"]);
+            Assert.Equal("ZmVhdHVyZQ==", stored["VideoIdent$license"]);
+            // No key exists: neither the base licence nor the feature licence passes.
+            Assert.Equal("The base licence is invalid.", Named<Label>(licences, "licenceStatusLabel").Text);
+            Assert.Equal("Invalid", Named<ListView>(licences, "featureList").Items[0].SubItems[1].Text);
+        }
     }
 }
