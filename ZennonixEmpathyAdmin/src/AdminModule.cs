@@ -71,6 +71,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<ApplicationLogic.Security.IRoleEditorView>().To<RoleEditorView>();
 			Bind<IThemeSwitcherView>().To<ThemeSwitcherView>();
 			Bind<ApplicationLogic.Security.ISecurityView>().To<SecurityView>();
+			Bind<ITvBackgroundEditorView>().To<TvBackgroundEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

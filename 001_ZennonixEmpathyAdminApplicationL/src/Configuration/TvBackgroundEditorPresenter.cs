@@ -179,7 +179,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         public void UpdateAfterCallImage(TvBackgroundAfterCallImage afterCallImage)
         {
             // Updates the cached parameter in place so later calls find it. A newly created
-            // parameter is saved but not added to the cache.
+            // parameter joins the cache, so the next change updates it instead of adding another.
             var item = tenantParameters.FirstOrDefault(p => p.Name == "TVBackgroundAfterCall");
             if (item == null)
             {
@@ -189,6 +189,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                     TenantId = TenantRepository.SelectedTenantId,
                     Value = afterCallImage.ToString()
                 };
+                tenantParameters.Add(item);
             }
             else
             {

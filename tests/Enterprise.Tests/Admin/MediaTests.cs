@@ -3,15 +3,19 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Ninject.Core;
 using Xunit;
 using Zennonix.Empathy.Admin;
+using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
 using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Admin.Data.Media;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
 using Zennonix.Empathy.Services.MediaClient;
+using Zennonix.Empathy.Services.SecurityClient;
+using ObjectState = Zennonix.Empathy.Services.ConfigurationClient.ObjectState;
 using Tenant = Zennonix.Empathy.Services.ConfigurationClient.Tenant;
 
 namespace Enterprise.Tests.Admin
@@ -118,6 +122,47 @@ namespace Enterprise.Tests.Admin
             Click(view, "applyButton");
             Assert.Equal("Theme:Ocean", configuration.GetTenants(new TenantQuery { Id = 1 }).Single().Description);
             Assert.Contains("theme: Theme:Ocean", Named<Label>(view, "tenantLabel").Text);
+        }
+
+        [Fact]
+        public void TvBackgroundImageOfAGroupIsSetShownAndRemovedAndTheAfterCallChoiceSaved()
+        {
+            // A super user with the Operative target; the feature licence reads as absent.
+            var view = Open<TvBackgroundEditorView>("View.TvBackgroundEditor");
+            var groups = Named<ListBox>(view, "groupList");
+            Assert.True(Pump(() => groups.Items.Count > 0, 5000));
+            groups.SelectedIndex = groups.Items.Cast<IGroup>().ToList().FindIndex(g => g.Name == "Sales");
+            OnNextFileDialog(png);
+            Click(view, "setImageButton");
+            Assert.Equal(20, Named<PictureBox>(view, "imageBox").Image.Width);
+            var media = kernel.Get<IMediaService>();
+            var category = media.GetOrCreateCategory(new Zennonix.Empathy.Services.MediaClient.Tenant { Id = 1 }, "!tvbackground!");
+            Assert.NotNull(media.GetMediaItemByName(category, "Group1"));
+            Click(view, "removeImageButton");
+            Assert.Null(Named<PictureBox>(view, "imageBox").Image);
+            Assert.Null(media.GetMediaItemByName(category, "Group1"));
+
+            var afterCall = Named<ComboBox>(view, "afterCallBox");
+            afterCall.SelectedItem = TvBackgroundAfterCallImage.ReadyImage;
+            afterCall.SelectedItem = TvBackgroundAfterCallImage.KeepImage;
+            Assert.Equal("KeepImage", kernel.Get<IConfigurationService>().GetTenantParameters(1).Single(p => p.Name == "TVBackgroundAfterCall").Value);
+        }
+
+        [Fact]
+        public void TvBackgroundStaysHiddenFromOperatorsWithoutTheFeatureLicence()
+        {
+            Start("operator");
+            var security = kernel.Get<ISecurityService>();
+            var role = new Role { Name = "Operators", TenantId = 1 };
+            security.SaveRole(role);
+            security.UpdateRoleRights(role.Id, new RoleRights { Targets = new[] { SystemTarget.Administrator, SystemTarget.Operative } }, null);
+            var user = new User { Name = "operator", Password = "operator", UserType = UserType.Agent };
+            security.SaveUserToTenant(user, 1);
+            security.UpdateUserRights(user.Id, new UserRights { Roles = new[] { role.Id } }, null);
+
+            ThreadPool.QueueUserWorkItem(_ => Presenter.Broadcast("Connection.Established"));
+            Assert.True(Pump(() => form.DockPanel.Contents.Count > 0, 5000));
+            Assert.False(All(form.StartPageView).OfType<Button>().Single(b => (string)b.Tag == "View.TvBackgroundEditor").Visible);
         }
 
         public override void Dispose()
