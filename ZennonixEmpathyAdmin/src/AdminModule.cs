@@ -72,6 +72,8 @@ namespace Zennonix.Empathy.Admin
 			Bind<IThemeSwitcherView>().To<ThemeSwitcherView>();
 			Bind<ApplicationLogic.Security.ISecurityView>().To<SecurityView>();
 			Bind<ITvBackgroundEditorView>().To<TvBackgroundEditorView>();
+			Bind<IScreenRecordingView>().To<ScreenRecordingView>();
+			Bind<ApplicationLogic.Reporting.ISurveyEditorView>().To<SurveyEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

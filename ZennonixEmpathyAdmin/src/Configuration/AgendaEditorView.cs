@@ -14,6 +14,7 @@ namespace Zennonix.Empathy.Admin
 	/// </summary>
 	public class AgendaEditorView : PresentedDockContent<IAgendaEditorPresenter>, IAgendaEditorView
 	{
+		private readonly System.Threading.Thread viewThread = System.Threading.Thread.CurrentThread;
 		private readonly Label tenantLabel;
 		private readonly ListBox agendaList;
 		private readonly TextBox nameBox;
@@ -68,7 +69,7 @@ namespace Zennonix.Empathy.Admin
 		/// </summary>
 		public void RefreshView()
 		{
-			if (EditorLayout.Marshal(this, RefreshView))
+			if (EditorLayout.Marshal(this, viewThread, RefreshView))
 			{
 				return;
 			}
@@ -91,7 +92,7 @@ namespace Zennonix.Empathy.Admin
 
 		public void UpdateGroups()
 		{
-			if (EditorLayout.Marshal(this, UpdateGroups))
+			if (EditorLayout.Marshal(this, viewThread, UpdateGroups))
 			{
 				return;
 			}

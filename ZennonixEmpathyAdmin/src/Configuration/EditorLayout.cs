@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Zennonix.Empathy.Admin
@@ -35,21 +36,21 @@ namespace Zennonix.Empathy.Admin
 		}
 
 		/// <summary>
-		/// True when the call was passed on to the UI thread of the view (or the view is gone), so
-		/// the caller returns at once.
+		/// True when the call came from another thread than the view's own: it is passed on to the
+		/// view's thread, or left out while the view has no window yet (it fills itself when
+		/// shown) or is gone. The caller then returns at once.
 		/// </summary>
-		public static bool Marshal(Control view, Action call)
+		public static bool Marshal(Control view, Thread viewThread, Action call)
 		{
-			if (view.IsDisposed)
+			if (Thread.CurrentThread == viewThread)
 			{
-				return true;
+				return view.IsDisposed;
 			}
-			if (view.InvokeRequired)
+			if (view.IsHandleCreated && !view.IsDisposed)
 			{
 				view.BeginInvoke(call);
-				return true;
 			}
-			return false;
+			return true;
 		}
 	}
 }

@@ -15,6 +15,7 @@ namespace Zennonix.Empathy.Admin
 	/// </summary>
 	public class InvitationEditorView : PresentedDockContent<IInvitationEditorPresenter>, IInvitationEditorView
 	{
+		private readonly System.Threading.Thread viewThread = System.Threading.Thread.CurrentThread;
 		private const string TimeFormat = "yyyy-MM-dd HH:mm";
 
 		private readonly ToolStripTextBox filterBox;
@@ -105,7 +106,7 @@ namespace Zennonix.Empathy.Admin
 		/// </summary>
 		public void UpdateAll()
 		{
-			if (EditorLayout.Marshal(this, UpdateAll))
+			if (EditorLayout.Marshal(this, viewThread, UpdateAll))
 			{
 				return;
 			}

@@ -14,6 +14,7 @@ namespace Zennonix.Empathy.Admin
 	/// </summary>
 	public class TextBlockView : PresentedDockContent<ITextBlockPresenter>, ITextBlockView
 	{
+		private readonly System.Threading.Thread viewThread = System.Threading.Thread.CurrentThread;
 		private readonly ToolStripTextBox filterBox;
 		private readonly TreeView categoryTree;
 		private readonly TextBox nameBox;
@@ -94,7 +95,7 @@ namespace Zennonix.Empathy.Admin
 		/// </summary>
 		public void UpdateAll()
 		{
-			if (EditorLayout.Marshal(this, UpdateAll))
+			if (EditorLayout.Marshal(this, viewThread, UpdateAll))
 			{
 				return;
 			}

@@ -15,6 +15,7 @@ namespace Zennonix.Empathy.Admin
 	/// </summary>
 	public class WhatsAppConfigurationView : PresentedDockContent<IWhatsAppConfigurationPresenter>, IWhatsAppConfigurationView
 	{
+		private readonly System.Threading.Thread viewThread = System.Threading.Thread.CurrentThread;
 		private readonly MessengerPage<WhatsAppNumber> numbers;
 		private readonly MessengerPage<FacebookPage> pages;
 		private readonly Label typeLabel;
@@ -65,7 +66,7 @@ namespace Zennonix.Empathy.Admin
 		/// </summary>
 		public void UpdateAll()
 		{
-			if (EditorLayout.Marshal(this, UpdateAll))
+			if (EditorLayout.Marshal(this, viewThread, UpdateAll))
 			{
 				return;
 			}

@@ -163,5 +163,50 @@ namespace Enterprise.Tests.Admin
             Assert.Empty(Configuration.GetFacebookPages(1));
             Assert.Empty(pages.Items);
         }
+
+        [Fact]
+        public void ScreenRecordingShowsStoredDefaultsAndSavesChangedParameters()
+        {
+            var view = Open<ScreenRecordingView>("View.ScreenRecording");
+            var enabled = Named<ComboBox>(view, "LocalRecordingEnabled");
+            Assert.True(Pump(() => enabled.Text == "Off", 5000));
+            Assert.Equal("5", Named<TextBox>(view, "LocalRecordingFrameRate").Text);
+            System.Func<string, string> stored = name => Configuration.GetTenantParameters(1).Single(p => p.Name == name).Value;
+            Assert.Equal("!TIMESTAMP!_!CUSTOMERID!", stored("LocalRecordingFilename"));
+
+            enabled.Text = "On";
+            Named<TextBox>(view, "LocalRecordingPath").Text = "/srv/recordings";
+            Click(view, "saveButton");
+            Assert.Equal("On", stored("LocalRecordingEnabled"));
+            Assert.Equal("/srv/recordings", stored("LocalRecordingPath"));
+            Assert.Equal("5", stored("LocalRecordingFrameRate"));
+        }
+
+        [Fact]
+        public void SurveysOfAPeriodAreFilteredAndTheirFieldsShown()
+        {
+            var view = Open<SurveyEditorView>("View.Survey");
+            var pre = Named<ListView>(view, "presurveyList");
+            var post = Named<ListView>(view, "postsurveyList");
+            var fields = Named<ListView>(view, "fieldList");
+            System.Func<ListView, string[]> rows = list => list.Items.Cast<ListViewItem>().Select(i => i.Text + " " + i.SubItems[1].Text).ToArray();
+            Assert.Empty(rows(pre));
+
+            Named<DateTimePicker>(view, "startPicker").Value = new System.DateTime(2026, 12, 1);
+            Named<DateTimePicker>(view, "endPicker").Value = new System.DateTime(2026, 12, 1);
+            Click(view, "showButton");
+            Assert.Equal(new[] { "sess-1001 pre-1001" }, rows(pre));
+            Assert.Equal(new[] { "sess-1001 post-1001" }, rows(post));
+            pre.Items[0].Selected = true;
+            Assert.Equal(new[] { "Name Ada Lovelace", "Topic Invoice" }, rows(fields));
+            post.Items[0].Selected = true;
+            Assert.Equal(new[] { "Rating 5", "Comment Quick and friendly" }, rows(fields));
+
+            Named<DateTimePicker>(view, "endPicker").Value = new System.DateTime(2026, 12, 2);
+            All(view).OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripTextBox>()).Single().Text = "1002$";
+            Click(view, "showButton");
+            Assert.Equal(new[] { "sess-1002 pre-1002" }, rows(pre));
+            Assert.Empty(rows(post));
+        }
     }
 }
