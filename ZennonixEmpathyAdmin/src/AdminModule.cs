@@ -73,6 +73,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<ApplicationLogic.Security.ISecurityView>().To<SecurityView>();
 			Bind<ITvBackgroundEditorView>().To<TvBackgroundEditorView>();
 			Bind<IScreenRecordingView>().To<ScreenRecordingView>();
+			Bind<IChatTranscriptConfigurationView>().To<ChatTranscriptConfigurationView>();
 			Bind<ApplicationLogic.Reporting.ISurveyEditorView>().To<SurveyEditorView>();
 		}
 

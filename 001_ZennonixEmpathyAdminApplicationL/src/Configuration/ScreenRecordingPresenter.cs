@@ -54,7 +54,13 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             tenantId = TenantRepository.SelectedTenantId;
 
             GetRecordingParameters();
-            View.UpdateFields();
+            // The first reload can end before the presenter has its view; the view then shows the
+            // values itself when it is shown.
+            var view = View;
+            if (view != null)
+            {
+                view.UpdateFields();
+            }
         }
 
         private void GetRecordingParameters()

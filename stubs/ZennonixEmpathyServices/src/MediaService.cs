@@ -151,6 +151,12 @@ namespace Zennonix.Empathy.Services
             }
         }
 
+        // An item of type File holds a file of any kind (the chat transcript template is a form).
+        static bool Holds(MediaItemType type, MediaBaseObject file)
+        {
+            return type == MediaItemType.File || FileType(type) == file.GetType();
+        }
+
         // Files of {ItemId, Type}; with a TenantId or CategoryId the item must also lie there.
         public IEnumerable<MediaBaseObject> GetMediaItemFiles(MediaQuery query)
         {
@@ -158,8 +164,7 @@ namespace Zennonix.Empathy.Services
             var category = item != null ? S.Get<MediaCategory>(item.CategoryId) : null;
             if (category == null || (query.CategoryId != 0 && query.CategoryId != category.Id) || (query.TenantId != 0 && query.TenantId != category.TenantId))
                 return new MediaBaseObject[0];
-            var type = FileType(query.Type);
-            return S.Query<MediaBaseObject>(f => f.ItemId == item.Id && f.GetType() == type);
+            return S.Query<MediaBaseObject>(f => f.ItemId == item.Id && Holds(query.Type, f));
         }
 
         public void DeleteMediaItemFile(MediaBaseObject file)
@@ -172,7 +177,7 @@ namespace Zennonix.Empathy.Services
         void SaveFile(MediaBaseObject file)
         {
             var item = S.Get<MediaItem>(file.ItemId);
-            if (item == null || FileType(item.ItemType) != file.GetType())
+            if (item == null || !Holds(item.ItemType, file))
                 return;
             if (string.IsNullOrEmpty(file.Guid))
                 file.Guid = Guid.NewGuid().ToString("D");
@@ -244,7 +249,27 @@ namespace Zennonix.Empathy.Services
             lock (S)
                 S.FileContents[stored.Id] = bytes;
             stored.FileSize = bytes.Length;
+            var form = stored as MediaForm;
+            if (form != null)
+                form.Fields = FormFields(bytes);
             S.Save(stored);
+        }
+
+        // The form fields of an uploaded PDF form, by name; none when the file is no readable PDF.
+        static Field[] FormFields(byte[] pdf)
+        {
+            try
+            {
+                using (var stream = new MemoryStream(pdf))
+                {
+                    var form = PdfSharpCore.Pdf.IO.PdfReader.Open(stream, PdfSharpCore.Pdf.IO.PdfDocumentOpenMode.Import).AcroForm;
+                    return form == null ? new Field[0] : form.Fields.Names.Select(name => new Field { Name = name }).ToArray();
+                }
+            }
+            catch (Exception)
+            {
+                return new Field[0];
+            }
         }
     }
 }

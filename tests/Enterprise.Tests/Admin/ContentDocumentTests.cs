@@ -208,5 +208,74 @@ namespace Enterprise.Tests.Admin
             Assert.Equal(new[] { "sess-1002 pre-1002" }, rows(pre));
             Assert.Empty(rows(post));
         }
+
+        // A one-page PDF with a text form field of the given name.
+        static string WritePdfForm(string fieldName)
+        {
+            var objects = new[]
+            {
+                "<< /Type /Catalog /Pages 2 0 R /AcroForm << /Fields [4 0 R] >> >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] /Annots [4 0 R] >>",
+                "<< /Type /Annot /Subtype /Widget /FT /Tx /T (" + fieldName + ") /Rect [10 10 150 30] /P 3 0 R >>",
+            };
+            var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+            var offsets = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < objects.Length; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append(i + 1).Append(" 0 obj\n").Append(objects[i]).Append("\nendobj\n");
+            }
+            var xref = pdf.Length;
+            pdf.Append("xref\n0 5\n0000000000 65535 f \n");
+            foreach (var offset in offsets)
+                pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
+            pdf.Append("trailer\n<< /Size 5 /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "transcript-" + System.Guid.NewGuid().ToString("N") + ".pdf");
+            System.IO.File.WriteAllText(path, pdf.ToString());
+            return path;
+        }
+
+        [Fact]
+        public void ChatTranscriptConfigurationIsSavedWithAnUploadedTemplateAndReadBack()
+        {
+            var view = Open<ChatTranscriptConfigurationView>("View.ChatTranscript");
+            Assert.Equal("(none uploaded)", Named<Label>(view, "templateLabel").Text);
+            Named<CheckBox>(view, "textEnabledBox").Checked = true;
+            Assert.Equal("Unsaved changes", Named<Label>(view, "dirtyLabel").Text);
+
+            // The template comes through the open dialog.
+            var template = WritePdfForm("CustomerName");
+            OnNextDialog(dialog =>
+            {
+                // Mono's dialog: the file name box is the combo box that is not the filter.
+                All(dialog).Where(c => c.GetType() == typeof(ComboBox)).Single(c => !c.Text.StartsWith("PDF documents")).Text = template;
+                All(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+            });
+            Click(view, "uploadButton");
+            System.IO.File.Delete(template);
+            Assert.StartsWith(System.IO.Path.GetFileName(template), Named<Label>(view, "templateLabel").Text);
+            Assert.Equal(new object[] { "CustomerName" }, Named<ListBox>(view, "fieldList").Items.Cast<object>());
+
+            Click(view, "addContentButton");
+            Named<ComboBox>(view, "bookmarkBox").Text = "CustomerName";
+            Named<TextBox>(view, "textContentBox").Text = "Transcript follows";
+            Click(view, "saveButton");
+            Assert.Equal("Saved", Named<Label>(view, "dirtyLabel").Text);
+            Assert.Equal("True", Configuration.GetTenantParameters(1).Single(p => p.Name == "ChatTranscriptEnabled").Value);
+            Assert.Contains("Transcript follows", Configuration.GetChatTranscriptConfiguration(1, null).ContentXml);
+
+            // Read back from the stand-in.
+            Named<CheckBox>(view, "textEnabledBox").Checked = false;
+            Click(view, "addContentButton");
+            Click(view, "loadButton");
+            Assert.True(Named<CheckBox>(view, "textEnabledBox").Checked);
+            var contents = Named<ListBox>(view, "contentList");
+            Assert.Equal(1, contents.Items.Count);
+            contents.SelectedIndex = 0;
+            Assert.Equal("CustomerName", Named<ComboBox>(view, "bookmarkBox").Text);
+            Assert.Equal("Transcript follows", Named<TextBox>(view, "textContentBox").Text);
+            Assert.Equal(new object[] { "CustomerName" }, Named<ListBox>(view, "fieldList").Items.Cast<object>());
+        }
     }
 }
