@@ -36,6 +36,24 @@ namespace Zennonix.Empathy.Admin
 		}
 
 		/// <summary>
+		/// True when the call was passed on to the UI thread of the view (or the view is gone), so
+		/// the caller returns at once.
+		/// </summary>
+		public static bool Marshal(Control view, Action call)
+		{
+			if (view.IsDisposed)
+			{
+				return true;
+			}
+			if (view.InvokeRequired)
+			{
+				view.BeginInvoke(call);
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
 		/// True when the call came from another thread than the view's own: it is passed on to the
 		/// view's thread, or left out while the view has no window yet (it fills itself when
 		/// shown) or is gone. The caller then returns at once.
