@@ -116,6 +116,14 @@ namespace Zennonix.Empathy.Admin
 				}
 			});
 
+			var texts = new TenantLocalizationEditorView
+			{
+				Name = "texts", Dock = DockStyle.Fill, Presenter = Resolve<ITenantLocalizationEditorPresenter>(),
+				TenantRepository = Kernel.Get<ITenantRepository>(), UserInteraction = Kernel.Get<IUserInteraction>(),
+			};
+			AddTab("Texts", texts);
+			parts.Add(tenant => texts.Reload());
+
 			ShowCurrentTenant();
 		}
 

@@ -170,5 +170,24 @@ namespace Enterprise.Tests.Admin
             Assert.Equal("The base licence is invalid.", Named<Label>(licences, "licenceStatusLabel").Text);
             Assert.Equal("Invalid", Named<ListView>(licences, "featureList").Items[0].SubItems[1].Text);
         }
+    
+        [Fact]
+        public void TenantTextIsSavedForALocale()
+        {
+            var editor = OpenWith("Default");
+            var texts = OnPage<TenantLocalizationEditorView>(editor, "textsPage", "texts");
+            Assert.Equal("Texts of the selected tenant: Default", Named<Label>(texts, "textsTenantLabel").Text);
+            Named<TextBox>(texts, "newLocaleBox").Text = "fr";
+            Named<Button>(texts, "addLocaleButton").PerformClick();
+            Named<ComboBox>(texts, "moduleBox").SelectedItem = "Patron";
+            Named<TextBox>(texts, "keyBox").Text = "Welcome";
+            Assert.Equal("Default: Welcome", Named<Label>(texts, "defaultLabel").Text);
+            Named<TextBox>(texts, "textValueBox").Text = "Bienvenue";
+            Named<Button>(texts, "saveTextButton").PerformClick();
+
+            var stored = Service.GetTenantLocalizations(1, new LocalizationQuery { Locale = "fr" }).Single();
+            Assert.Equal(new[] { "Patron", "Welcome", "Bienvenue" }, new[] { stored.Module, stored.Name, stored.Value });
+            Assert.Equal("Bienvenue", Named<ListView>(texts, "textList").Items[0].SubItems[1].Text);
+        }
     }
 }
