@@ -25,7 +25,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
     /// </summary>
     public class UserEditorPresenter : PresenterBase<IUserEditorView>, IUserEditorPresenter
     {
-        public const int PageSize = 25;
+        private const int PageSize = 25;
 
         /// <summary>
         /// Tenant parameters the editor reads: the length of a generated password and the days
@@ -292,6 +292,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
                 return;
             }
 
+            // The group changes are taken before saving: a change notification for the user
+            // reloads its groups from the server.
+            var groups = (UserGroupCollection)user.Groups;
+            var addedGroups = groups.AddedGroups ?? new int[0];
+            var removedGroups = groups.RemovedGroups ?? new int[0];
             Exception error = null;
             try
             {
@@ -314,29 +319,17 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
             }
             else
             {
-                SaveGroups(user);
+                // The group memberships changed since the last save go to the server as mappings.
+                foreach (var groupId in addedGroups)
+                {
+                    ConfigurationService.AddGroupMapping(user.Id, groupId);
+                }
+                foreach (var groupId in removedGroups)
+                {
+                    ConfigurationService.RemoveGroupMapping(user.Id, groupId);
+                }
+                groups.CommitChanges();
             }
-        }
-
-        /// <summary>
-        /// The group memberships changed since the last save go to the server as mappings.
-        /// </summary>
-        private void SaveGroups(IUser user)
-        {
-            var groups = user.Groups as UserGroupCollection;
-            if (groups == null)
-            {
-                return;
-            }
-            foreach (var groupId in groups.AddedGroups ?? new int[0])
-            {
-                ConfigurationService.AddGroupMapping(user.Id, groupId);
-            }
-            foreach (var groupId in groups.RemovedGroups ?? new int[0])
-            {
-                ConfigurationService.RemoveGroupMapping(user.Id, groupId);
-            }
-            groups.CommitChanges();
         }
 
         /// <summary>
