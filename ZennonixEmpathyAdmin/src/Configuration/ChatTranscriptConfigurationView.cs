@@ -14,6 +14,7 @@ namespace Zennonix.Empathy.Admin
 	public class ChatTranscriptConfigurationView : PresentedDockContent<IChatTranscriptConfigurationPresenter>, IChatTranscriptConfigurationView
 	{
 		private readonly System.Threading.Thread viewThread = System.Threading.Thread.CurrentThread;
+		private readonly Label tenantLabel;
 		private readonly CheckBox textEnabledBox;
 		private readonly ComboBox videoBox;
 		private readonly CheckBox htmlCoverBox;
@@ -42,6 +43,7 @@ namespace Zennonix.Empathy.Admin
 			toolStrip.Items.Add(EditorLayout.Button("Add content", "addContentButton", OnAddContent));
 			toolStrip.Items.Add(EditorLayout.Button("Remove content", "removeContentButton", OnRemoveContent));
 
+			tenantLabel = new Label { Dock = DockStyle.Top, Height = 22, Padding = new Padding(4, 4, 0, 0) };
 			textEnabledBox = new CheckBox { Name = "textEnabledBox", Text = "Transcripts of text chats" };
 			textEnabledBox.CheckedChanged += (s, e) => Edit(() => Presenter.TranscriptEnabledText = textEnabledBox.Checked);
 			videoBox = new ComboBox { Name = "videoBox" };
@@ -74,6 +76,7 @@ namespace Zennonix.Empathy.Admin
 				"", dirtyLabel);
 
 			Controls.Add(editor);
+			Controls.Add(tenantLabel);
 			Controls.Add(toolStrip);
 		}
 
@@ -106,6 +109,8 @@ namespace Zennonix.Empathy.Admin
 		private void ShowConfiguration()
 		{
 			showing = true;
+			var tenant = Presenter.TenantRepository.SelectedTenant;
+			tenantLabel.Text = tenant != null ? "Tenant: " + tenant.Name : "";
 			textEnabledBox.Checked = Presenter.TranscriptEnabledText;
 			videoBox.Text = Presenter.TranscriptEnabledVideo;
 			htmlCoverBox.Checked = Presenter.UseHtmlCover;

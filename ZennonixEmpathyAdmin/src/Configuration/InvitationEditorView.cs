@@ -18,6 +18,7 @@ namespace Zennonix.Empathy.Admin
 		private readonly System.Threading.Thread viewThread = System.Threading.Thread.CurrentThread;
 		private const string TimeFormat = "yyyy-MM-dd HH:mm";
 
+		private readonly Label tenantLabel;
 		private readonly ToolStripTextBox filterBox;
 		private readonly ListView invitationList;
 		private readonly TextBox descriptionBox;
@@ -50,6 +51,7 @@ namespace Zennonix.Empathy.Admin
 			toolStrip.Items.Add(new ToolStripLabel("Filter:"));
 			toolStrip.Items.Add(filterBox);
 
+			tenantLabel = new Label { Dock = DockStyle.Top, Height = 22, Padding = new Padding(4, 4, 0, 0) };
 			invitationList = new ListView { Name = "invitationList", Dock = DockStyle.Top, Height = 200, View = View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false };
 			invitationList.Columns.Add("Start", 130);
 			invitationList.Columns.Add("End", 130);
@@ -98,6 +100,7 @@ namespace Zennonix.Empathy.Admin
 			Controls.Add(editor);
 			Controls.Add(new Splitter { Dock = DockStyle.Top });
 			Controls.Add(invitationList);
+			Controls.Add(tenantLabel);
 			Controls.Add(toolStrip);
 		}
 
@@ -110,6 +113,8 @@ namespace Zennonix.Empathy.Admin
 			{
 				return;
 			}
+			var tenant = Presenter.TenantRepository.SelectedTenant;
+			tenantLabel.Text = tenant != null ? "Tenant: " + tenant.Name : "";
 			// A separate agent group applies to tenants with the multi-chat module only.
 			agentGroupBox.Enabled = Presenter.TenantHasMultiChatModule();
 			ShowList();
@@ -119,6 +124,24 @@ namespace Zennonix.Empathy.Admin
 		{
 			base.OnPresenterConnected(connectedPresenter);
 			UpdateAll();
+			connectedPresenter.UserRepository.UsersChanged += OnUsersChanged;
+		}
+
+		protected override void OnClosed(EventArgs e)
+		{
+			Presenter.UserRepository.UsersChanged -= OnUsersChanged;
+			base.OnClosed(e);
+		}
+
+		/// <summary>
+		/// Agents come and go on the server: the names in the list and the agents offered follow.
+		/// </summary>
+		private void OnUsersChanged(object sender, Services.NotificationEventArgs e)
+		{
+			if (!EditorLayout.Marshal(this, viewThread, ShowList))
+			{
+				ShowList();
+			}
 		}
 
 		private void SortBy(int column)

@@ -18,15 +18,16 @@ namespace Zennonix.Empathy.Admin
 		private readonly System.Threading.Thread viewThread = System.Threading.Thread.CurrentThread;
 		private readonly MessengerPage<WhatsAppNumber> numbers;
 		private readonly MessengerPage<FacebookPage> pages;
-		private readonly Label typeLabel;
+		private readonly TextBox typeBox;
 
 		public WhatsAppConfigurationView()
 		{
 			Text = "WhatsApp and Facebook";
 
-			typeLabel = new Label { Name = "typeLabel", AutoSize = true };
-			numbers = new MessengerPage<WhatsAppNumber>("WhatsApp numbers", "whatsApp", typeLabel)
+			typeBox = new TextBox { Name = "whatsAppTypeBox" };
+			numbers = new MessengerPage<WhatsAppNumber>("WhatsApp numbers", "whatsApp", typeBox)
 			{
+				SaveFirst = StoreType,
 				Reload = filter => { Presenter.ReloadWhatsAppNumbers(filter); return Presenter.WhatsAppNumbers; },
 				Create = () => Presenter.CreateWhatsAppNumber(),
 				Select = item => Presenter.CurrentWhatsAppNumber = item,
@@ -39,7 +40,7 @@ namespace Zennonix.Empathy.Admin
 				Group = item => item.AssignedGroup,
 				Write = (item, name, group) => { item.Name = name; item.AssignedGroup = group; },
 			};
-			numbers.Reloaded += () => typeLabel.Text = Presenter.WhatsAppType;
+			numbers.Reloaded += () => typeBox.Text = Presenter.WhatsAppType;
 			pages = new MessengerPage<FacebookPage>("Facebook pages", "facebook", null)
 			{
 				Reload = filter => { Presenter.ReloadFacebookPages(filter); return Presenter.FacebookPages; },
@@ -81,12 +82,30 @@ namespace Zennonix.Empathy.Admin
 		}
 
 		/// <summary>
+		/// The WhatsApp type applies to all numbers of the tenant: a tenant parameter, stored when
+		/// it was changed (tenant 0 is the tenant selected on the server).
+		/// </summary>
+		private void StoreType()
+		{
+			if (typeBox.Text == Presenter.WhatsAppType)
+			{
+				return;
+			}
+			Presenter.WhatsAppType = typeBox.Text;
+			var parameter = Presenter.ConfigurationService.GetTenantParameters(0).FirstOrDefault(p => p.Name == "WhatsAppType")
+				?? new TenantParameter { Name = "WhatsAppType" };
+			parameter.Value = typeBox.Text;
+			Presenter.ConfigurationService.SaveTenantParameter(parameter);
+		}
+
+		/// <summary>
 		/// One tab: WhatsApp numbers and Facebook pages share their shape (a name and the hash of
 		/// the assigned group), so the controls are the same, named with the tab's prefix.
 		/// </summary>
 		private class MessengerPage<T> where T : class
 		{
 			public Func<string, IEnumerable<T>> Reload;
+			public Action SaveFirst;
 			public Func<T> Create;
 			public Action<T> Select;
 			public Func<T> Current;
@@ -106,7 +125,7 @@ namespace Zennonix.Empathy.Admin
 			private readonly ComboBox groupBox;
 			private bool showing;
 
-			public MessengerPage(string caption, string prefix, Label typeLabel)
+			public MessengerPage(string caption, string prefix, Control typeBox)
 			{
 				Page = new TabPage(caption);
 				filterBox = new ToolStripTextBox { Name = prefix + "FilterBox", AutoSize = false, Width = 160 };
@@ -130,8 +149,8 @@ namespace Zennonix.Empathy.Admin
 				};
 				nameBox = new TextBox { Name = prefix + "NameBox" };
 				groupBox = new ComboBox { Name = prefix + "GroupBox", DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Value" };
-				var editor = typeLabel != null
-					? EditorLayout.Editor("Name:", nameBox, "Group:", groupBox, "Type:", typeLabel)
+				var editor = typeBox != null
+					? EditorLayout.Editor("Name:", nameBox, "Group:", groupBox, "Type (all numbers):", typeBox)
 					: EditorLayout.Editor("Name:", nameBox, "Group:", groupBox);
 
 				Page.Controls.Add(editor);
@@ -184,6 +203,10 @@ namespace Zennonix.Empathy.Admin
 
 			private void OnSave(object sender, EventArgs e)
 			{
+				if (SaveFirst != null)
+				{
+					SaveFirst();
+				}
 				var current = Current();
 				if (current == null)
 				{

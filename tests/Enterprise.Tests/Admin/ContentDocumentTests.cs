@@ -142,9 +142,11 @@ namespace Enterprise.Tests.Admin
             Named<TextBox>(view, "whatsAppNameBox").Text = "+49 89 7654321";
             var groups = Named<ComboBox>(view, "whatsAppGroupBox");
             groups.SelectedIndex = groups.FindStringExact("Support");
+            Named<TextBox>(view, "whatsAppTypeBox").Text = "Business";
             Click(view, "whatsAppSaveButton");
             var saved = Configuration.GetWhatsAppNumbers(1).Single(n => n.Name == "+49 89 7654321");
             Assert.Equal("grp-support-0002", saved.AssignedGroup);
+            Assert.Equal("Business", Configuration.GetTenantParameters(1).Single(p => p.Name == "WhatsAppType").Value);
             All(view).OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripTextBox>()).Single(b => b.Name == "whatsAppFilterBox").Text = "^\\+49 89";
             Assert.Equal(new[] { "+49 89 7654321" }, numbers.Items.Cast<WhatsAppNumber>().Select(n => n.Name));
             Click(view, "whatsAppDeleteButton");
