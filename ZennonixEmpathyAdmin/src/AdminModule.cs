@@ -50,6 +50,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IModuleWizardView>().To<ModuleWizardView>();
 			Bind<IServerAssignmentPresenter>().To<ServerAssignmentPresenter>();
 			Bind<ISelectServerView>().To<SelectServerView>();
+			Bind<ISelectTenantView>().To<SelectTenantView>();
 			Bind<IAgendaEditorView>().To<AgendaEditorView>();
 			Bind<ITextBlockView>().To<TextBlockView>();
 			Bind<IPortalEditorView>().To<PortalEditorView>();

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using Zennonix.Empathy.Admin.ApplicationLogic;
+using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
 using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Admin.Framework;
 
@@ -16,6 +17,7 @@ namespace Zennonix.Empathy.Admin
 	{
 		private readonly Label tenantLabel;
 		private readonly Label accessLabel;
+		private readonly ToolStripButton changeTenantButton;
 		private readonly ToolStrip toolStrip;
 		private readonly FlowLayoutPanel tilePanel;
 
@@ -31,6 +33,9 @@ namespace Zennonix.Empathy.Admin
 			toolStrip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
 			toolStrip.Items.Add(CreateButton("Log", "View.Log"));
 			toolStrip.Items.Add(CreateButton("About", "Help.About"));
+			changeTenantButton = new ToolStripButton("Change tenant…") { Name = "changeTenantButton", Alignment = ToolStripItemAlignment.Right, Visible = false };
+			changeTenantButton.Click += OnChangeTenant;
+			toolStrip.Items.Add(changeTenantButton);
 
 			tilePanel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, Padding = new Padding(8) };
 			foreach (var document in ViewCommands.Documents)
@@ -49,6 +54,7 @@ namespace Zennonix.Empathy.Admin
 		public void ShowTenant(ITenant tenant, bool isSuperUser)
 		{
 			tenantLabel.Text = tenant.Name;
+			changeTenantButton.Visible = isSuperUser;
 			accessLabel.Text = isSuperUser ? "Super user: every tenant can be administered." : "Administrator of this tenant.";
 		}
 
@@ -69,6 +75,19 @@ namespace Zennonix.Empathy.Admin
 			var button = new ToolStripButton(text) { Tag = channel };
 			button.Click += (sender, e) => Presenter.Broadcast(channel, EventArgs.Empty);
 			return button;
+		}
+
+		/// <summary>
+		/// A super user picks another tenant; selecting it tells the server and every document.
+		/// </summary>
+		private void OnChangeTenant(object sender, EventArgs e)
+		{
+			var dialog = Kernel.Get<ISelectTenantView>();
+			if (dialog.ShowDialog() == DialogResult.OK && dialog.SelectedTenant != null)
+			{
+				Kernel.Get<ITenantRepository>().SelectTenant(dialog.SelectedTenant, true);
+			}
+			Kernel.Release(dialog);
 		}
 
 		private void OnTileClick(object sender, EventArgs e)

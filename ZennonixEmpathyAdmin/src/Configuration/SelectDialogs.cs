@@ -99,4 +99,40 @@ namespace Zennonix.Empathy.Admin
 			}
 		}
 	}
+
+	/// <summary>
+	/// Chooses a tenant; the filter narrows the list by name, description, address or contact.
+	/// </summary>
+	public class SelectTenantView : PickListDialog, ISelectTenantView
+	{
+		private readonly TextBox filterBox;
+		private ISelectTenantPresenter presenter;
+
+		public SelectTenantView() : base("Change tenant")
+		{
+			filterBox = new TextBox { Name = "filterBox", Location = new Point(12, 12), Width = 276 };
+			filterBox.TextChanged += (sender, e) => presenter.UpdateFilter(filterBox.Text);
+			Controls.Add(filterBox);
+		}
+
+		[Inject]
+		public ISelectTenantPresenter Presenter
+		{
+			set
+			{
+				presenter = value;
+				presenter.SetView(this);
+			}
+		}
+
+		public ITenant SelectedTenant
+		{
+			get { return (ITenant)list.SelectedItem; }
+		}
+
+		public void Initialize(IEnumerable<ITenant> tenants)
+		{
+			ShowEntries(tenants);
+		}
+	}
 }

@@ -7,6 +7,7 @@ using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
 using Zennonix.Empathy.Admin.Data.Configuration;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
+using Zennonix.Empathy.Services.StandIn;
 
 namespace Enterprise.Tests.Admin
 {
@@ -188,6 +189,25 @@ namespace Enterprise.Tests.Admin
             var stored = Service.GetTenantLocalizations(1, new LocalizationQuery { Locale = "fr" }).Single();
             Assert.Equal(new[] { "Patron", "Welcome", "Bienvenue" }, new[] { stored.Module, stored.Name, stored.Value });
             Assert.Equal("Bienvenue", Named<ListView>(texts, "textList").Items[0].SubItems[1].Text);
+        }
+    
+        [Fact]
+        public void StartPageChangesTheSelectedTenant()
+        {
+            Start();
+            Presenter.Broadcast("Connection.Established");
+            var page = form.StartPageView;
+            OnNextDialog(dialog =>
+            {
+                Named<TextBox>(dialog, "filterBox").Text = "branch";
+                var list = Named<ListBox>(dialog, "list");
+                Assert.Equal(1, list.Items.Count);
+                list.SelectedIndex = 0;
+                Named<Button>(dialog, "okButton").PerformClick();
+            });
+            All(page).OfType<ToolStrip>().Single().Items["changeTenantButton"].PerformClick();
+            Assert.Equal(2, ServerStore.Shared.SelectedTenantId);
+            Assert.Contains(All(page), c => c is Label && c.Text == "Branch");
         }
     }
 }
