@@ -76,6 +76,9 @@ namespace Zennonix.Empathy.Admin
 			Bind<IScreenRecordingView>().To<ScreenRecordingView>();
 			Bind<IChatTranscriptConfigurationView>().To<ChatTranscriptConfigurationView>();
 			Bind<ApplicationLogic.Reporting.ISurveyEditorView>().To<SurveyEditorView>();
+			Bind<IGroupEditorView>().To<GroupEditorView>();
+			Bind<IGroupParametersPresenter>().To<GroupParametersPresenter>();
+			Bind<IQueueSizeEditorView>().To<QueueSizeEditorView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

@@ -11,6 +11,7 @@ namespace Zennonix.Empathy.Admin
 		{
 			Entry("Tenants", "View.TenantEditor"),
 			Entry("Users", "View.UserEditor"),
+			Entry("Groups", "View.GroupEditor"),
 			Entry("Roles", "View.RoleEditor"),
 			Entry("Security settings", "View.Security"),
 			Entry("Servers", "View.ServerConfiguration"),

@@ -295,10 +295,14 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 			// Read before saving, because AddUser skips mappings while the Id is 0, so a new
 			// group's members get their mappings here.
 			bool isNew = CurrentGroup.Id == 0;
+			// The members are taken before saving too: the save announces Group.Changed, and a
+			// document reloading its groups then gives this group a fresh member list from the
+			// server, which has no mappings for it yet.
+			IUser[] users = CurrentGroup.Users.ToArray();
 			GroupRepository.Save(CurrentGroup);
 			if (isNew)
 			{
-				foreach (IUser user in CurrentGroup.Users)
+				foreach (IUser user in users)
 				{
 					ConfigurationService.AddGroupMapping(user.Id, CurrentGroup.Id);
 				}

@@ -147,7 +147,7 @@ namespace Zennonix.Empathy.Services
             query = query ?? new GroupQuery();
             var ofUser = query.UserIdEquals != 0 ? S.Rights("GroupMapping", query.UserIdEquals) : null;
             var groups = S.Query<Group>(g => (query.Id == 0 || g.Id == query.Id)
-                && (query.TenantId == 0 || g.TenantId == query.TenantId)
+                && (query.Id != 0 || g.TenantId == S.TenantOrSelected(query.TenantId))
                 && (ofUser == null || ofUser.Contains(g.Id))
                 && Contains(g.Name, query.NameContains));
             return Page(groups, g => query.SortBy == GroupSortedBy.Id ? (object)g.Id : g.Name, query.SortDesc, query.PageNum, query.PageSize);

@@ -1,0 +1,74 @@
+using System.Linq;
+using System.Windows.Forms;
+using Ninject.Core;
+using Xunit;
+using Zennonix.Empathy.Admin;
+using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
+using Zennonix.Empathy.Admin.ApplicationLogic.Media;
+using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.ConfigurationClient;
+using Zennonix.Empathy.Services.SecurityClient;
+using Zennonix.Empathy.Services.StandIn;
+
+namespace Enterprise.Tests.Admin
+{
+    // The group editor (View.GroupEditor) with its parameters part and queue-size dialog.
+    public class GroupEditorTests : AdminTestBase
+    {
+        [Fact]
+        public void GroupIsCreatedWithMembersParameterAndQueueSizeAndDeleted()
+        {
+            Start();
+            var agent = new User { Name = "agent1", Password = "agent1", UserType = UserType.Agent };
+            kernel.Get<ISecurityService>().SaveUserToTenant(agent, 1);
+            // No EnterpriseInsight server runs here: the tenant is one without it.
+            var configuration = kernel.Get<IConfigurationService>();
+            configuration.DeleteTenantParameter(configuration.GetTenantParameters(1).Single(p => p.Name == "InsightUrl"));
+            Presenter.Broadcast("Connection.Established");
+            // Documents that list groups hear of every group change.
+            var textBlocks = kernel.Get<ITextBlockPresenter>();
+            var media = kernel.Get<IMediaEditorPresenter>();
+            Presenter.Broadcast("View.GroupEditor");
+            var view = form.DockPanel.Contents.OfType<GroupEditorView>().Single();
+            Assert.Equal("Groups", view.Text);
+
+            Named<Button>(view, "newButton").PerformClick();
+            Named<TextBox>(view, "nameBox").Text = "Complaints";
+            Named<ComboBox>(view, "groupTypeBox").SelectedItem = Named<ComboBox>(view, "groupTypeBox").Items.Cast<object>().Single(t => t.ToString() == "Service");
+            Named<ComboBox>(view, "routingBox").SelectedIndex = 1;
+            var members = Named<CheckedListBox>(view, "memberList");
+            for (int i = 0; i < members.Items.Count; i++)
+                members.SetItemChecked(i, true);
+            Named<Button>(view, "saveButton").PerformClick();
+
+            var group = ServerStore.Shared.Query<Group>(g => g.Name == "Complaints").Single();
+            Assert.Equal(GroupType.Service, group.GroupType);
+            Assert.Equal(1, group.RoutingId);
+            var mapping = configuration.GetUserGroupMapping(1).GroupUserList[group.Id];
+            Assert.Equal(new[] { 1, agent.Id }, mapping.OrderBy(id => id));
+            Assert.True(Pump(() => textBlocks.Groups != null && textBlocks.Groups.Any(g => g.Name == "Complaints")
+                && media.Groups != null && media.Groups.Any(g => g.Name == "Complaints"), 2000));
+
+            var parameters = Named<ListView>(view, "parameterList");
+            Named<TabControl>(view, "editorTabs").SelectedIndex = 2;
+            parameters.Items.Cast<ListViewItem>().Single(i => i.Text == "AttachICSFile").Selected = true;
+            Named<TextBox>(view, "parameterValueBox").Text = "True";
+            Named<Button>(view, "parameterSaveButton").PerformClick();
+            Assert.Equal("True", ServerStore.Shared.Query<TenantParameter>(p => p.Name == "AttachICSFile_" + group.Hash).Single().Value);
+
+            OnNextDialog(dialog =>
+            {
+                var grid = Named<DataGridView>(dialog, "queueSizeGrid");
+                grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "Complaints").Cells[1].Value = "7";
+                Named<Button>(dialog, "okButton").PerformClick();
+            });
+            Named<Button>(view, "queueSizesButton").PerformClick();
+            Assert.Equal("7", ServerStore.Shared.Query<TenantParameter>(p => p.Name == "QueueSize_" + group.Id).Single().Value);
+
+            Named<Button>(view, "deleteButton").PerformClick();
+            Assert.Empty(ServerStore.Shared.Query<Group>(g => g.Name == "Complaints"));
+            Assert.DoesNotContain(group.Id, configuration.GetUserGroupMapping(1).GroupUserList.Keys);
+            Assert.DoesNotContain(Named<ListBox>(view, "groupList").Items.Cast<object>(), g => g.ToString() == "Complaints");
+        }
+    }
+}
