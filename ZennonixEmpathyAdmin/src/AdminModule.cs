@@ -51,6 +51,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IServerAssignmentPresenter>().To<ServerAssignmentPresenter>();
 			Bind<ISelectServerView>().To<SelectServerView>();
 			Bind<ISelectTenantView>().To<SelectTenantView>();
+			Bind<ITenantImportView>().To<TenantImportView>();
 			Bind<IAgendaEditorView>().To<AgendaEditorView>();
 			Bind<ITextBlockView>().To<TextBlockView>();
 			Bind<IPortalEditorView>().To<PortalEditorView>();

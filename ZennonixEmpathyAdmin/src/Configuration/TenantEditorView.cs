@@ -60,6 +60,7 @@ namespace Zennonix.Empathy.Admin
 			buttons.Controls.Add(CreateButton("newButton", "New", OnNew));
 			buttons.Controls.Add(CreateButton("saveButton", "Save", OnSave));
 			buttons.Controls.Add(CreateButton("deleteButton", "Delete", OnDelete));
+			buttons.Controls.Add(CreateButton("importButton", "Import tenant…", OnImportTenant));
 
 			tabs = new TabControl { Name = "tabs", Dock = DockStyle.Fill };
 
@@ -245,6 +246,23 @@ namespace Zennonix.Empathy.Admin
 		{
 			Presenter.DeleteTenant();
 			ShowTenants();
+		}
+
+		/// <summary>
+		/// The import creates a tenant from an export folder; it is selected afterwards.
+		/// </summary>
+		private void OnImportTenant(object sender, EventArgs e)
+		{
+			var import = Kernel.Get<ITenantImportView>();
+			import.ShowDialog(this);
+			var imported = import.TargetTenant;
+			Kernel.Release(import);
+			if (imported != null)
+			{
+				Presenter.ReloadTenants(filterBox.Text);
+				Presenter.CurrentTenant = Presenter.Tenants.FirstOrDefault(t => t.Id == imported.Id) ?? imported;
+				ShowTenants();
+			}
 		}
 
 		private void OnModuleWizard(object sender, EventArgs e)

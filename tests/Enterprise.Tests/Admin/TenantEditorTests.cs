@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using Xunit;
 using Zennonix.Empathy.Admin;
 using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
@@ -208,6 +210,50 @@ namespace Enterprise.Tests.Admin
             All(page).OfType<ToolStrip>().Single().Items["changeTenantButton"].PerformClick();
             Assert.Equal(2, ServerStore.Shared.SelectedTenantId);
             Assert.Contains(All(page), c => c is Label && c.Text == "Branch");
+        }
+    
+        private static void Export<T>(string folder, string file, T data)
+        {
+            using (var stream = File.Create(Path.Combine(folder, file)))
+                new XmlSerializer(typeof(T)).Serialize(stream, data);
+        }
+
+        [Fact]
+        public void TenantIsImportedFromAnExportFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "tenant-export-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Export(folder, "Tenant.xml", new Tenant { Id = 7, Name = "Imported", Hash = Guid.NewGuid().ToString() });
+            Export(folder, "TenantParameters.xml", new[] { new TenantParameter { Id = 40, TenantId = 7, Name = "DomainOverride", Value = "imported.test" } });
+            Export(folder, "Modules.xml", new[] { new TenantModule { Id = 3, TenantId = 7, ModuleId = 77, Name = "MultiChat", ClientType = ClientType.Agent, Load = true } });
+            Export(folder, "Servers.xml", new[] { new Zennonix.Empathy.Services.ConfigurationClient.Server { Id = 9, Name = "Mail", Type = ServerType.EmailServer, State = ObjectState.Normal, Protocol = "smtp", Host = "127.0.0.1", Port = 25 } });
+            Export(folder, "Routings.xml", new[] { new Routing { Id = 5, TenantId = 7, Name = "Imported routing" } });
+
+            var editor = Open<TenantEditorView>("View.TenantEditor");
+            string progress = null;
+            OnNextDialog(dialog =>
+            {
+                OnNextFileDialog(Path.Combine(folder, "Tenant.xml"));
+                Named<Button>(dialog, "chooseFolderButton").PerformClick();
+                Named<Button>(dialog, "importButton").PerformClick();
+                Pump(() => Named<Label>(dialog, "progressLabel").Text.StartsWith("Import "), 10000);
+                progress = Named<Label>(dialog, "progressLabel").Text;
+                Pump(() => Named<ListBox>(dialog, "infoList").Items.Count > 0, 1000);
+                Named<Button>(dialog, "closeButton").PerformClick();
+            });
+            Named<Button>(editor, "importButton").PerformClick();
+            Directory.Delete(folder, true);
+
+            Assert.Equal("Import finished.", progress);
+            var tenant = StoredTenant("Imported");
+            Assert.Equal("Imported", Named<ListBox>(editor, "tenantList").SelectedItem.ToString());
+            var parameters = Service.GetTenantParameters(tenant.Id).ToDictionary(p => p.Name, p => p.Value);
+            Assert.Equal("imported.test", parameters["DomainOverride"]);
+            Assert.Equal("True", parameters["LicenseCheck"]);
+            Assert.False(parameters.ContainsKey("Importing"));
+            Assert.Equal(new[] { "MultiChat" }, AssignedModules(tenant.Id, ClientType.Agent));
+            Assert.Equal(new[] { "Mail", "Media" }, Service.GetServers(new ServerQuery { TenantId = tenant.Id }).Select(s => s.Name).OrderBy(n => n));
+            Assert.Equal("Imported routing", Service.GetRoutings(new RoutingQuery { TenantId = tenant.Id }).Single().Name);
         }
     }
 }
