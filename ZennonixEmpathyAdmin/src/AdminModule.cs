@@ -80,6 +80,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IGroupEditorView>().To<GroupEditorView>();
 			Bind<IGroupParametersPresenter>().To<GroupParametersPresenter>();
 			Bind<IQueueSizeEditorView>().To<QueueSizeEditorView>();
+			Bind<IRoutingView>().To<RoutingView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

@@ -207,6 +207,17 @@ namespace Zennonix.Empathy.Services
             S.Save(routing);
         }
 
+        // Groups routed by it are left without a routing.
+        public void DeleteRouting(Routing routing)
+        {
+            foreach (var group in S.Query<Group>(g => g.RoutingId == routing.Id))
+            {
+                group.RoutingId = 0;
+                S.Save(group, null, "Group");
+            }
+            S.Delete<Routing>(routing.Id);
+        }
+
         #endregion
 
         #region modules
@@ -548,6 +559,18 @@ namespace Zennonix.Empathy.Services
 
         #region pop-up connect rules
 
+        public IEnumerable<PopupConnectFactor> GetPopUpConnectFactors(int tenantId)
+        {
+            tenantId = S.TenantOrSelected(tenantId);
+            return S.Query<PopupConnectFactor>(f => f.TenantId == tenantId);
+        }
+
+        public IEnumerable<PopupConnectRule> GetPopUpConnectRules(int tenantId)
+        {
+            tenantId = S.TenantOrSelected(tenantId);
+            return S.Query<PopupConnectRule>(r => r.TenantId == tenantId);
+        }
+
         public void SavePopUpConnectFactor(PopupConnectFactor factor)
         {
             S.InSelectedTenant(factor);
@@ -558,6 +581,11 @@ namespace Zennonix.Empathy.Services
         {
             S.InSelectedTenant(rule);
             S.Save(rule);
+        }
+
+        public void DeletePopUpConnectRule(PopupConnectRule rule)
+        {
+            S.Delete<PopupConnectRule>(rule.Id);
         }
 
         #endregion

@@ -39,6 +39,7 @@ namespace Zennonix.Empathy.Services
         ClientUserGroupMapping GetUserGroupMapping(int tenantId);
         IEnumerable<Routing> GetRoutings(RoutingQuery query);
         void SaveRouting(Routing routing);
+        void DeleteRouting(Routing routing);
 
         IEnumerable<Module> GetModules(ModuleQuery query);
         void SaveModule(Module module);
@@ -96,7 +97,10 @@ namespace Zennonix.Empathy.Services
         void SaveChatTranscriptConfiguration(ChatTranscriptConfiguration configuration);
 
         void SavePopUpConnectFactor(PopupConnectFactor factor);
+        IEnumerable<PopupConnectFactor> GetPopUpConnectFactors(int tenantId);
+        IEnumerable<PopupConnectRule> GetPopUpConnectRules(int tenantId);
         void SavePopUpConnectRule(PopupConnectRule rule);
+        void DeletePopUpConnectRule(PopupConnectRule rule);
 
         IEnumerable<Reason> GetReasons(int tenantId);
         void SaveReason(Reason reason);

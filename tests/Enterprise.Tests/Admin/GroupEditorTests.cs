@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using Ninject.Core;
 using Xunit;
 using Zennonix.Empathy.Admin;
-using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
-using Zennonix.Empathy.Admin.ApplicationLogic.Media;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
 using Zennonix.Empathy.Services.SecurityClient;
@@ -12,7 +10,8 @@ using Zennonix.Empathy.Services.StandIn;
 
 namespace Enterprise.Tests.Admin
 {
-    // The group editor (View.GroupEditor) with its parameters part and queue-size dialog.
+    // The group editor (View.GroupEditor) with its parameters part and queue-size dialog, the
+    // routings (View.Routing) and the pop-up rules (View.PopUpScripting).
     public class GroupEditorTests : AdminTestBase
     {
         [Fact]
@@ -25,9 +24,11 @@ namespace Enterprise.Tests.Admin
             var configuration = kernel.Get<IConfigurationService>();
             configuration.DeleteTenantParameter(configuration.GetTenantParameters(1).Single(p => p.Name == "InsightUrl"));
             Presenter.Broadcast("Connection.Established");
-            // Documents that list groups hear of every group change.
-            var textBlocks = kernel.Get<ITextBlockPresenter>();
-            var media = kernel.Get<IMediaEditorPresenter>();
+            // Open documents that list groups hear of every group change.
+            Presenter.Broadcast("View.TextBlock");
+            Presenter.Broadcast("View.MediaEditor");
+            var textBlocks = form.DockPanel.Contents.OfType<TextBlockView>().Single().Presenter;
+            var media = form.DockPanel.Contents.OfType<MediaEditorView>().Single().Presenter;
             Presenter.Broadcast("View.GroupEditor");
             var view = form.DockPanel.Contents.OfType<GroupEditorView>().Single();
             Assert.Equal("Groups", view.Text);
@@ -69,6 +70,35 @@ namespace Enterprise.Tests.Admin
             Assert.Empty(ServerStore.Shared.Query<Group>(g => g.Name == "Complaints"));
             Assert.DoesNotContain(group.Id, configuration.GetUserGroupMapping(1).GroupUserList.Keys);
             Assert.DoesNotContain(Named<ListBox>(view, "groupList").Items.Cast<object>(), g => g.ToString() == "Complaints");
+        }
+
+        static void Click(Control view, string name)
+        {
+            All(view).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.Name == name).PerformClick();
+        }
+
+        [Fact]
+        public void RoutingIsCreatedRenamedAndDeleted()
+        {
+            var view = Open<RoutingView>("View.Routing");
+            var list = Named<ListBox>(view, "routingList");
+            Assert.Equal(new[] { "Round robin" }, list.Items.Cast<Routing>().Select(r => r.Name));
+
+            Click(view, "newButton");
+            Named<TextBox>(view, "NameBox").Text = "Skills";
+            Click(view, "saveButton");
+            var routing = ServerStore.Shared.Query<Routing>(r => r.Name == "Skills").Single();
+            Assert.Equal(1, routing.TenantId);
+
+            list.SelectedItem = list.Items.Cast<Routing>().Single(r => r.Id == routing.Id);
+            Named<TextBox>(view, "NameBox").Text = "Skills first";
+            Click(view, "saveButton");
+            Assert.Equal("Skills first", ServerStore.Shared.Get<Routing>(routing.Id).Name);
+            Assert.Contains("Skills first", list.Items.Cast<Routing>().Select(r => r.Name));
+
+            Click(view, "deleteButton");
+            Assert.Null(ServerStore.Shared.Get<Routing>(routing.Id));
+            Assert.Equal(new[] { "Round robin" }, list.Items.Cast<Routing>().Select(r => r.Name));
         }
     }
 }

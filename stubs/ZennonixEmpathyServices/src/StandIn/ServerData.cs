@@ -22,6 +22,7 @@ namespace Zennonix.Empathy.Services.StandIn
         public Group[] Groups { get; set; }
         public Link[] GroupMappings { get; set; }
         public Routing[] Routings { get; set; }
+        public PopupConnectFactor[] PopupConnectFactors { get; set; }
         public Module[] Modules { get; set; }
         public TenantModule[] TenantModules { get; set; }
         public TenantTemplate[] Templates { get; set; }

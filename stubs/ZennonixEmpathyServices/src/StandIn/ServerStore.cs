@@ -83,6 +83,7 @@ namespace Zennonix.Empathy.Services.StandIn
             Data = data;
             Fill(data.Tenants); Fill(data.TenantParameters); Fill(data.Servers); Fill(data.Groups); Fill(data.Routings);
             Fill(data.Modules); Fill(data.TenantModules); Fill(data.Templates); Fill(data.Users); Fill(data.Roles);
+            Fill(data.PopupConnectFactors);
             Links("ServerMapping").AddRange(data.ServerMappings ?? new Link[0]);
             Links("GroupMapping").AddRange(data.GroupMappings ?? new Link[0]);
             Links("UserRole").AddRange(data.UserRoles ?? new Link[0]);
