@@ -45,6 +45,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<ISelectServerTypeView>().To<SelectServerTypeView>();
 			Bind<IModuleEditorView>().To<ModuleEditorView>();
 			Bind<ITenantEditorView>().To<TenantEditorView>();
+			Bind<ITenantParametersPresenter>().To<TenantParametersPresenter>();
 			Bind<IModuleAssignmentPresenter>().To<ModuleAssigmentPresenter>();
 			Bind<ISelectModuleView>().To<SelectModuleView>();
 			Bind<IModuleWizardView>().To<ModuleWizardView>();

@@ -123,6 +123,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             if (parameter.IsModified)
             {
                 ConfigurationService.SaveTenantParameter(parameter.Parameter);
+                View.UpdateParameter(parameter);
                 // The monitoring data is refreshed after every save or delete, since it may depend
                 // on these parameters.
                 MonitoringRepository.Refresh(parameter.Parameter);
@@ -133,6 +134,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         {
             ConfigurationService.DeleteTenantParameter(parameter.Parameter);
             MonitoringRepository.Refresh(parameter.Parameter);
+            // Shown again as stored: the deleted parameter with its default, to be saved anew.
+            Update();
         }
 
         public void CopyToAll()

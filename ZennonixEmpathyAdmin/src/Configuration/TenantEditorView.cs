@@ -87,6 +87,13 @@ namespace Zennonix.Empathy.Admin
 		[Inject]
 		public void AttachParts()
 		{
+			var parametersPresenter = Resolve<ITenantParametersPresenter>();
+			var parameterBar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Visible = parametersPresenter.IsSuperUser };
+			parameterBar.Controls.Add(CreateButton("copyToAllButton", "Copy to all tenants", (sender, e) => parametersPresenter.CopyToAll()));
+			parameterBar.Controls.Add(CreateButton("checkHierarchyButton", "Check hierarchy", (sender, e) => parametersPresenter.CheckHierarchy(RunWaiting)));
+			AddTab("Parameters", new TenantParametersView { Name = "parameters", Dock = DockStyle.Fill, Presenter = parametersPresenter }, parameterBar);
+			parts.Add(tenant => parametersPresenter.Tenant = tenant);
+
 			var moduleTabs = new TabControl { Name = "moduleTabs", Dock = DockStyle.Fill };
 			foreach (var clientType in new[] { ClientType.Agent, ClientType.Patron, ClientType.Customer, ClientType.Vidiac })
 			{
@@ -143,6 +150,19 @@ namespace Zennonix.Empathy.Admin
 			var partPresenter = Kernel.Get<T>();
 			partPresenters.Add(partPresenter);
 			return partPresenter;
+		}
+
+		private void RunWaiting(Action action)
+		{
+			Cursor = Cursors.WaitCursor;
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Cursor = Cursors.Default;
+			}
 		}
 
 		private void AddTab(string text, params Control[] controls)

@@ -88,6 +88,25 @@ namespace Enterprise.Tests.Admin
         }
 
         [Fact]
+        public void ParameterIsSavedAndDeleted()
+        {
+            var editor = OpenWith("Branch");
+            var parameters = OnPage<TenantParametersView>(editor, "parametersPage", "parameters");
+            var list = Named<ListView>(parameters, "parameterList");
+            Func<ListViewItem> domainOverride = () => list.Items.Cast<ListViewItem>().Single(i => i.Text == "DomainOverride");
+            domainOverride().Selected = true;
+            Named<TextBox>(parameters, "parameterValueBox").Text = "branch.test";
+            Named<Button>(parameters, "parameterSaveButton").PerformClick();
+            Assert.Equal("branch.test", Service.GetTenantParameters(2).Single(p => p.Name == "DomainOverride").Value);
+            Assert.Equal("branch.test", domainOverride().SubItems[1].Text);
+
+            domainOverride().Selected = true;
+            Named<Button>(parameters, "parameterDeleteButton").PerformClick();
+            Assert.DoesNotContain(Service.GetTenantParameters(2), p => p.Name == "DomainOverride");
+            Assert.Equal("", domainOverride().SubItems[1].Text);
+        }
+
+        [Fact]
         public void ModuleIsAddedAndRemoved()
         {
             var editor = OpenWith("Default");
