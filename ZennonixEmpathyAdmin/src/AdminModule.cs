@@ -82,6 +82,7 @@ namespace Zennonix.Empathy.Admin
 			Bind<IGroupParametersPresenter>().To<GroupParametersPresenter>();
 			Bind<IQueueSizeEditorView>().To<QueueSizeEditorView>();
 			Bind<IRoutingView>().To<RoutingView>();
+			Bind<IPopupRuleView>().To<PopupRuleView>();
 		}
 
 		private void BindPresenter<TInterface, TPresenter>() where TPresenter : TInterface

@@ -100,5 +100,53 @@ namespace Enterprise.Tests.Admin
             Assert.Null(ServerStore.Shared.Get<Routing>(routing.Id));
             Assert.Equal(new[] { "Round robin" }, list.Items.Cast<Routing>().Select(r => r.Name));
         }
+
+        [Fact]
+        public void PopupRuleIsRefusedIncompleteThenCreatedEditedFilteredAndDeleted()
+        {
+            var view = Open<PopupRuleView>("View.PopUpScripting");
+            var rules = Named<ListView>(view, "ruleList");
+            Assert.Empty(rules.Items);
+
+            Click(view, "newButton");
+            string refusal = null;
+            OnNextDialog(dialog =>
+            {
+                refusal = string.Join("|", All(dialog).Select(c => c.Text));
+                dialog.DialogResult = DialogResult.OK;
+            });
+            Click(view, "saveButton");
+            Assert.Contains("Choose the group and the factor of the rule first.", refusal);
+            Assert.Empty(ServerStore.Shared.Query<PopupConnectRule>());
+
+            var groups = Named<ComboBox>(view, "groupBox");
+            var factors = Named<ComboBox>(view, "factorBox");
+            groups.SelectedItem = groups.Items.Cast<Group>().Single(g => g.Name == "Sales");
+            factors.SelectedItem = factors.Items.Cast<PopupConnectFactor>().Single(f => f.Name == "Visits");
+            Click(view, "saveButton");
+            var rule = ServerStore.Shared.Query<PopupConnectRule>().Single();
+            Assert.Equal("grp-sales-0001", rule.GroupHash);
+            Assert.Equal(1, rule.FactorId);
+            Assert.Equal(new[] { "Sales", "Visits" }, rules.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(i => i.Text));
+
+            rules.Items[0].Selected = true;
+            groups.SelectedItem = groups.Items.Cast<Group>().Single(g => g.Name == "Support");
+            Named<TextBox>(view, "factorNameBox").Text = "Returning";
+            Named<Button>(view, "addFactorButton").PerformClick();
+            Click(view, "saveButton");
+            var factor = ServerStore.Shared.Query<PopupConnectFactor>(f => f.Name == "Returning").Single();
+            rule = ServerStore.Shared.Get<PopupConnectRule>(rule.Id);
+            Assert.Equal("grp-support-0002", rule.GroupHash);
+            Assert.Equal(factor.Id, rule.FactorId);
+
+            var filter = Named<TextBox>(view, "filterBox");
+            filter.Text = "sales";
+            Assert.Empty(rules.Items);
+            filter.Text = "RETURN";
+            rules.Items[0].Selected = true;
+            Click(view, "deleteButton");
+            Assert.Empty(ServerStore.Shared.Query<PopupConnectRule>());
+            Assert.Empty(rules.Items);
+        }
     }
 }
