@@ -127,7 +127,7 @@ namespace Zennonix.Empathy.Admin
 			var texts = new TenantLocalizationEditorView
 			{
 				Name = "texts", Dock = DockStyle.Fill, Presenter = Resolve<ITenantLocalizationEditorPresenter>(),
-				TenantRepository = Kernel.Get<ITenantRepository>(), UserInteraction = Kernel.Get<IUserInteraction>(),
+				TenantRepository = Presenter.TenantRepository, UserInteraction = Kernel.Get<IUserInteraction>(),
 			};
 			AddTab("Texts", texts);
 			parts.Add(tenant => texts.Reload());
