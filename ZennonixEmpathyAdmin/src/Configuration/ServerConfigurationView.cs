@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
@@ -155,38 +154,18 @@ namespace Zennonix.Empathy.Admin
 	/// <summary>
 	/// Asks for the type of a new server.
 	/// </summary>
-	public class SelectServerTypeView : Form, ISelectServerTypeView
+	public class SelectServerTypeView : PickListDialog, ISelectServerTypeView
 	{
-		private readonly ListBox typeList;
-
-		public SelectServerTypeView()
+		public SelectServerTypeView() : base("New server")
 		{
-			Text = "New server";
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			ClientSize = new Size(260, 230);
-
 			// Media servers are not offered: the presenter has no defaults for them.
-			typeList = new ListBox { Name = "typeList", Location = new Point(12, 12), Size = new Size(236, 170) };
-			foreach (ServerType type in Enum.GetValues(typeof(ServerType)))
-			{
-				if (type != ServerType.All && type != ServerType.Media)
-					typeList.Items.Add(type);
-			}
-			typeList.SelectedIndex = 0;
-			var okButton = new Button { Name = "okButton", Text = "OK", DialogResult = DialogResult.OK, Location = new Point(86, 192), Size = new Size(76, 28) };
-			var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(172, 192), Size = new Size(76, 28) };
-			Controls.AddRange(new Control[] { typeList, okButton, cancelButton });
-			AcceptButton = okButton;
-			CancelButton = cancelButton;
+			ShowEntries(Enum.GetValues(typeof(ServerType)).Cast<ServerType>().Where(t => t != ServerType.All && t != ServerType.Media));
+			list.SelectedIndex = 0;
 		}
 
 		public ServerType SelectedType
 		{
-			get { return (ServerType)typeList.SelectedItem; }
+			get { return (ServerType)list.SelectedItem; }
 		}
 	}
 }

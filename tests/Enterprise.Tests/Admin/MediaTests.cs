@@ -74,7 +74,7 @@ namespace Enterprise.Tests.Admin
 
             OnNextDialog(dialog =>
             {
-                Named<ListBox>(dialog, "typeList").SelectedItem = MediaItemType.Image;
+                Named<ListBox>(dialog, "list").SelectedItem = MediaItemType.Image;
                 Click(dialog, "okButton");
             });
             Click(view, "newItemButton");

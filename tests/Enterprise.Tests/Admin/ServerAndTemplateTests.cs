@@ -169,7 +169,7 @@ namespace Enterprise.Tests.Admin
             var list = Named<ListBox>(view, "serverList");
             OnNextDialog(dialog =>
             {
-                var types = Named<ListBox>(dialog, "typeList");
+                var types = Named<ListBox>(dialog, "list");
                 types.SelectedItem = ServerType.TurnServer;
                 Click(dialog, "okButton");
             });
