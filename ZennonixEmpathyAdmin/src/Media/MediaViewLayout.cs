@@ -16,16 +16,9 @@ namespace Zennonix.Empathy.Admin
 		/// </summary>
 		public static TableLayoutPanel Fields(params object[] captionsAndControls)
 		{
-			var table = new TableLayoutPanel { Dock = DockStyle.Top, AutoSize = true, ColumnCount = 2, Padding = new Padding(4) };
-			table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
-			table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
-			for (var i = 0; i < captionsAndControls.Length; i += 2)
-			{
-				var control = (Control)captionsAndControls[i + 1];
-				control.Dock = DockStyle.Fill;
-				table.Controls.Add(new Label { Text = (string)captionsAndControls[i], AutoSize = true, Anchor = AnchorStyles.Left });
-				table.Controls.Add(control);
-			}
+			var table = EditorLayout.Editor(captionsAndControls);
+			table.Dock = DockStyle.Top;
+			table.AutoSize = true;
 			return table;
 		}
 
