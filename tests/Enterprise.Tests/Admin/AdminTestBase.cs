@@ -83,13 +83,16 @@ namespace Enterprise.Tests.Admin
             timer.Start();
         }
 
-        // Answers Mono's own open-file dialog with the path.
-        protected static void OnNextFileDialog(string path)
+        // Answers Mono's own open- or save-file dialog with the path; then, if given, acts on the
+        // dialog after it.
+        protected static void OnNextFileDialog(string path, Action<Form> next = null)
         {
             OnNextDialog(dialog =>
             {
                 All(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-                All(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                ((Button)dialog.AcceptButton).PerformClick();
+                if (next != null)
+                    OnNextDialog(next);
             });
         }
 

@@ -248,12 +248,7 @@ namespace Enterprise.Tests.Admin
 
             // The template comes through the open dialog.
             var template = WritePdfForm("CustomerName");
-            OnNextDialog(dialog =>
-            {
-                // Mono's dialog: the file name box is the combo box that is not the filter.
-                All(dialog).Where(c => c.GetType() == typeof(ComboBox)).Single(c => !c.Text.StartsWith("PDF documents")).Text = template;
-                All(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
-            });
+            OnNextFileDialog(template);
             Click(view, "uploadButton");
             System.IO.File.Delete(template);
             Assert.StartsWith(System.IO.Path.GetFileName(template), Named<Label>(view, "templateLabel").Text);

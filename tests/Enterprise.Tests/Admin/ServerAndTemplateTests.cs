@@ -18,19 +18,6 @@ namespace Enterprise.Tests.Admin
             Named<Button>(root, name).PerformClick();
         }
 
-        // Types the path into the system file dialog that opens next and confirms it; then, if
-        // given, answers the dialog after it.
-        static void AnswerFileDialog(string path, System.Action<Form> next = null)
-        {
-            OnNextDialog(dialog =>
-            {
-                All(dialog).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-                ((Button)dialog.AcceptButton).PerformClick();
-                if (next != null)
-                    OnNextDialog(next);
-            });
-        }
-
         [Fact]
         public void TextIsEditedExportedAndImportedBackAndAMalformedFileImportsNothing()
         {
@@ -46,7 +33,7 @@ namespace Enterprise.Tests.Admin
             grid.Rows[0].Cells[1].Value = "Herzlich willkommen";
             Assert.Equal("Herzlich willkommen", stored());
 
-            AnswerFileDialog(csv);
+            OnNextFileDialog(csv);
             Click(view, "exportButton");
             var exported = System.IO.File.ReadAllText(csv);
             Assert.Contains("Patron;de;Welcome;Herzlich willkommen", exported);
@@ -59,7 +46,7 @@ namespace Enterprise.Tests.Admin
                 dialog.DialogResult = DialogResult.Yes;
             };
             System.IO.File.WriteAllText(csv, exported.Replace("Herzlich willkommen", "Hallo"));
-            AnswerFileDialog(csv, confirm);
+            OnNextFileDialog(csv, confirm);
             Click(view, "importButton");
             Assert.Contains("1 to import, 3 unchanged, 0 skipped", check);
             Assert.Equal("Hallo", stored());
@@ -67,7 +54,7 @@ namespace Enterprise.Tests.Admin
 
             System.IO.File.WriteAllText(csv, "Module;Locale;Name;Value\nPatron;de;Welcome;\"Servus\n");
             check = null;
-            AnswerFileDialog(csv, confirm);
+            OnNextFileDialog(csv, confirm);
             Click(view, "importButton");
             Assert.Contains("Malformed Record", check);
             Assert.Equal("Hallo", stored());
@@ -93,7 +80,7 @@ namespace Enterprise.Tests.Admin
                 var colors = Named<DataGridView>(creator, "colorGrid");
                 var row = colors.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "#336699");
                 row.Cells[1].Value = "#990000";
-                AnswerFileDialog(themeFile);
+                OnNextFileDialog(themeFile);
                 Click(creator, "saveButton");
                 Click(creator, "closeButton");
             });
@@ -105,7 +92,7 @@ namespace Enterprise.Tests.Admin
             xml.Text = "";
             OnNextDialog(loader =>
             {
-                AnswerFileDialog(themeFile);
+                OnNextFileDialog(themeFile);
                 Click(loader, "loadButton");
                 Assert.Equal("Theme: Portal", Named<Label>(loader, "nameLabel").Text);
                 Click(loader, "okButton");

@@ -287,15 +287,5 @@ namespace Enterprise.Tests.Admin
                 Named<Button>(dialog, "okButton").PerformClick();
             });
         }
-
-        // Answers Mono's own open-file dialog with the path.
-        private static void OnNextFileDialog(string path)
-        {
-            OnNextDialog(dialog =>
-            {
-                All(dialog).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-                All(dialog).OfType<Button>().First(b => b.Text == "Open").PerformClick();
-            });
-        }
     }
 }
