@@ -39,8 +39,8 @@ namespace Zennonix.Empathy.Admin
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
 			buttons.Controls.AddRange(new Control[]
 			{
-				CreateButton("New", "newButton", OnNew), CreateButton("Save", "saveButton", OnSave),
-				CreateButton("Delete", "deleteButton", OnDelete), CreateButton("Queue sizes…", "queueSizesButton", OnQueueSizes),
+				MediaViewLayout.Button("newButton", "New", OnNew), MediaViewLayout.Button("saveButton", "Save", OnSave),
+				MediaViewLayout.Button("deleteButton", "Delete", OnDelete), MediaViewLayout.Button("queueSizesButton", "Queue sizes…", OnQueueSizes),
 				tenantLabel,
 			});
 
@@ -315,13 +315,6 @@ namespace Zennonix.Empathy.Admin
 			box.Items.Add(new Choice(0, "(none)"));
 			box.Items.AddRange(choices.ToArray());
 			filling = false;
-		}
-
-		private static Button CreateButton(string text, string name, EventHandler click)
-		{
-			var button = new Button { Text = text, Name = name, AutoSize = true };
-			button.Click += click;
-			return button;
 		}
 
 		private static TabPage CreatePage(string text, Control content)

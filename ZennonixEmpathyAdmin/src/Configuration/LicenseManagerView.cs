@@ -35,9 +35,9 @@ namespace Zennonix.Empathy.Admin
 			}
 			statusLabel = new Label { Name = "licenceStatusLabel", Dock = DockStyle.Top, Height = 22 };
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-			buttons.Controls.Add(CreateButton("saveLicenceButton", "Save", OnSave));
-			buttons.Controls.Add(CreateButton("validateLicenceButton", "Validate", (sender, e) => ShowStatus()));
-			buttons.Controls.Add(CreateButton("clearLicenceButton", "Clear", (sender, e) => { presenter.Clear(); UpdateLicenses(); }));
+			buttons.Controls.Add(MediaViewLayout.Button("saveLicenceButton", "Save", OnSave));
+			buttons.Controls.Add(MediaViewLayout.Button("validateLicenceButton", "Validate", (sender, e) => ShowStatus()));
+			buttons.Controls.Add(MediaViewLayout.Button("clearLicenceButton", "Clear", (sender, e) => { presenter.Clear(); UpdateLicenses(); }));
 
 			featureList = new ListView { Name = "featureList", Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false };
 			featureList.Columns.Add("Feature licence", 200);
@@ -49,8 +49,8 @@ namespace Zennonix.Empathy.Admin
 			featureBar.Controls.Add(featureNameBox);
 			featureBar.Controls.Add(new Label { Text = "Signature:", AutoSize = true });
 			featureBar.Controls.Add(featureSignatureBox);
-			featureBar.Controls.Add(CreateButton("addFeatureButton", "Add", OnAddFeature));
-			featureBar.Controls.Add(CreateButton("removeFeatureButton", "Remove", OnRemoveFeature));
+			featureBar.Controls.Add(MediaViewLayout.Button("addFeatureButton", "Add", OnAddFeature));
+			featureBar.Controls.Add(MediaViewLayout.Button("removeFeatureButton", "Remove", OnRemoveFeature));
 
 			Controls.Add(featureList);
 			Controls.Add(featureBar);
@@ -130,13 +130,6 @@ namespace Zennonix.Empathy.Admin
 				presenter.RemoveLicense(type);
 				UpdateLicenses();
 			}
-		}
-
-		private static Button CreateButton(string name, string text, EventHandler click)
-		{
-			var button = new Button { Name = name, Text = text, AutoSize = true };
-			button.Click += click;
-			return button;
 		}
 	}
 }

@@ -27,9 +27,9 @@ namespace Zennonix.Empathy.Admin
 
 			fields = new FieldEditor(typeof(EmpathyTenantModule), "Load", "LogLevel", "Parameters") { Dock = DockStyle.Bottom, Height = 90 };
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
-			buttons.Controls.Add(CreateButton("addModuleButton", "Add…", () => Presenter.Add()));
-			buttons.Controls.Add(CreateButton("removeModuleButton", "Remove", () => Presenter.Remove()));
-			buttons.Controls.Add(CreateButton("saveModuleButton", "Save", () => Presenter.Save()));
+			buttons.Controls.Add(MediaViewLayout.Button("addModuleButton", "Add…", () => Presenter.Add()));
+			buttons.Controls.Add(MediaViewLayout.Button("removeModuleButton", "Remove", () => Presenter.Remove()));
+			buttons.Controls.Add(MediaViewLayout.Button("saveModuleButton", "Save", () => Presenter.Save()));
 
 			Controls.Add(moduleList);
 			Controls.Add(fields);
@@ -62,13 +62,6 @@ namespace Zennonix.Empathy.Admin
 		private EmpathyTenantModule Selected
 		{
 			get { return moduleList.SelectedItems.Count == 1 ? (EmpathyTenantModule)moduleList.SelectedItems[0].Tag : null; }
-		}
-
-		private static Button CreateButton(string name, string text, System.Action click)
-		{
-			var button = new Button { Name = name, Text = text, AutoSize = true };
-			button.Click += (sender, e) => click();
-			return button;
 		}
 	}
 }

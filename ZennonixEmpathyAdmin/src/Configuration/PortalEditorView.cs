@@ -22,10 +22,10 @@ namespace Zennonix.Empathy.Admin
 			Text = "Portal";
 
 			var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 32 };
-			bar.Controls.Add(CreateButton("Reload", "reloadButton", ShowConfiguration));
-			bar.Controls.Add(CreateButton("Save", "saveButton", () => resultBox.Text = Presenter.SaveConfiguration(xmlBox.Text)));
-			bar.Controls.Add(CreateButton("Save as theme...", "saveThemeButton", OnSaveTheme));
-			bar.Controls.Add(CreateButton("Load theme...", "loadThemeButton", OnLoadTheme));
+			bar.Controls.Add(MediaViewLayout.Button("reloadButton", "Reload", ShowConfiguration));
+			bar.Controls.Add(MediaViewLayout.Button("saveButton", "Save", () => resultBox.Text = Presenter.SaveConfiguration(xmlBox.Text)));
+			bar.Controls.Add(MediaViewLayout.Button("saveThemeButton", "Save as theme...", OnSaveTheme));
+			bar.Controls.Add(MediaViewLayout.Button("loadThemeButton", "Load theme...", OnLoadTheme));
 			uriBox = new TextBox { Name = "uriBox", Dock = DockStyle.Top, ReadOnly = true };
 			xmlBox = new TextBox { Name = "xmlBox", Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, AcceptsTab = true, Font = new Font(FontFamily.GenericMonospace, 9f) };
 			resultBox = new TextBox { Name = "resultBox", Dock = DockStyle.Bottom, ReadOnly = true };
@@ -40,13 +40,6 @@ namespace Zennonix.Empathy.Admin
 		{
 			base.OnPresenterConnected(connectedPresenter);
 			ShowConfiguration();
-		}
-
-		private static Button CreateButton(string text, string name, Action click)
-		{
-			var button = new Button { Text = text, Name = name, AutoSize = true };
-			button.Click += (sender, e) => click();
-			return button;
 		}
 
 		private void ShowConfiguration()

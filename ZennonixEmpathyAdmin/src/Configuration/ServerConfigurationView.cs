@@ -30,10 +30,10 @@ namespace Zennonix.Empathy.Admin
 			var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 32 };
 			bar.Controls.Add(new Label { Text = "Filter:", AutoSize = true, Margin = new Padding(3, 8, 3, 0) });
 			bar.Controls.Add(filterBox);
-			bar.Controls.Add(CreateButton("New", "newButton", OnNew));
-			bar.Controls.Add(CreateButton("Save", "saveButton", OnSave));
-			bar.Controls.Add(CreateButton("Delete", "deleteButton", OnDelete));
-			bar.Controls.Add(CreateButton("Statistics", "statisticsButton", OnStatistics));
+			bar.Controls.Add(MediaViewLayout.Button("newButton", "New", OnNew));
+			bar.Controls.Add(MediaViewLayout.Button("saveButton", "Save", OnSave));
+			bar.Controls.Add(MediaViewLayout.Button("deleteButton", "Delete", OnDelete));
+			bar.Controls.Add(MediaViewLayout.Button("statisticsButton", "Statistics", OnStatistics));
 
 			serverList = new ListBox { Name = "serverList", Dock = DockStyle.Left, Width = 220, FormattingEnabled = true };
 			serverList.Format += (sender, e) =>
@@ -66,13 +66,6 @@ namespace Zennonix.Empathy.Admin
 		{
 			base.OnPresenterConnected(connectedPresenter);
 			ShowServers(null);
-		}
-
-		private static Button CreateButton(string text, string name, Action click)
-		{
-			var button = new Button { Text = text, Name = name, AutoSize = true };
-			button.Click += (sender, e) => click();
-			return button;
 		}
 
 		/// <summary>

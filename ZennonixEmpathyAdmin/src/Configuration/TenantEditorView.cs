@@ -57,10 +57,10 @@ namespace Zennonix.Empathy.Admin
 			fields.Controls.Add(stateLabel);
 
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-			buttons.Controls.Add(CreateButton("newButton", "New", OnNew));
-			buttons.Controls.Add(CreateButton("saveButton", "Save", OnSave));
-			buttons.Controls.Add(CreateButton("deleteButton", "Delete", OnDelete));
-			buttons.Controls.Add(CreateButton("importButton", "Import tenant…", OnImportTenant));
+			buttons.Controls.Add(MediaViewLayout.Button("newButton", "New", OnNew));
+			buttons.Controls.Add(MediaViewLayout.Button("saveButton", "Save", OnSave));
+			buttons.Controls.Add(MediaViewLayout.Button("deleteButton", "Delete", OnDelete));
+			buttons.Controls.Add(MediaViewLayout.Button("importButton", "Import tenant…", OnImportTenant));
 
 			tabs = new TabControl { Name = "tabs", Dock = DockStyle.Fill };
 
@@ -89,8 +89,8 @@ namespace Zennonix.Empathy.Admin
 		{
 			var parametersPresenter = Resolve<ITenantParametersPresenter>();
 			var parameterBar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Visible = parametersPresenter.IsSuperUser };
-			parameterBar.Controls.Add(CreateButton("copyToAllButton", "Copy to all tenants", (sender, e) => parametersPresenter.CopyToAll()));
-			parameterBar.Controls.Add(CreateButton("checkHierarchyButton", "Check hierarchy", (sender, e) => parametersPresenter.CheckHierarchy(RunWaiting)));
+			parameterBar.Controls.Add(MediaViewLayout.Button("copyToAllButton", "Copy to all tenants", (sender, e) => parametersPresenter.CopyToAll()));
+			parameterBar.Controls.Add(MediaViewLayout.Button("checkHierarchyButton", "Check hierarchy", (sender, e) => parametersPresenter.CheckHierarchy(RunWaiting)));
 			AddTab("Parameters", new TenantParametersView { Name = "parameters", Dock = DockStyle.Fill, Presenter = parametersPresenter }, parameterBar);
 			parts.Add(tenant => parametersPresenter.Tenant = tenant);
 
@@ -105,7 +105,7 @@ namespace Zennonix.Empathy.Admin
 				parts.Add(tenant => modulePresenter.TenantId = tenant != null ? tenant.Id : 0);
 			}
 			var wizardBar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-			wizardBar.Controls.Add(CreateButton("moduleWizardButton", "Module wizard…", OnModuleWizard));
+			wizardBar.Controls.Add(MediaViewLayout.Button("moduleWizardButton", "Module wizard…", OnModuleWizard));
 			AddTab("Modules", moduleTabs, wizardBar);
 
 			var serverPresenter = Resolve<IServerAssignmentPresenter>();
@@ -294,13 +294,6 @@ namespace Zennonix.Empathy.Admin
 				ShowCurrentTenant();
 			}
 			Kernel.Release(wizard);
-		}
-
-		private static Button CreateButton(string name, string text, EventHandler click)
-		{
-			var button = new Button { Name = name, Text = text, AutoSize = true };
-			button.Click += click;
-			return button;
 		}
 	}
 }

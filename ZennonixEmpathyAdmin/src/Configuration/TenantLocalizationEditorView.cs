@@ -40,7 +40,7 @@ namespace Zennonix.Empathy.Admin
 			chooser.Controls.AddRange(new Control[]
 			{
 				new Label { Text = "Locale:", AutoSize = true }, localeBox, new Label { Text = "Module:", AutoSize = true }, moduleBox,
-				newLocaleBox, CreateButton("addLocaleButton", "Add locale", OnAddLocale), CreateButton("importTextsButton", "Import CSV…", OnImport),
+				newLocaleBox, MediaViewLayout.Button("addLocaleButton", "Add locale", OnAddLocale), MediaViewLayout.Button("importTextsButton", "Import CSV…", OnImport),
 			});
 
 			textList = new ListView { Name = "textList", Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false };
@@ -57,7 +57,7 @@ namespace Zennonix.Empathy.Admin
 			editor.Controls.AddRange(new Control[]
 			{
 				new Label { Text = "Key:", AutoSize = true }, keyBox, new Label { Text = "Text:", AutoSize = true }, valueBox,
-				CreateButton("saveTextButton", "Save", OnSaveText), defaultLabel,
+				MediaViewLayout.Button("saveTextButton", "Save", OnSaveText), defaultLabel,
 			});
 
 			Controls.Add(textList);
@@ -199,13 +199,6 @@ namespace Zennonix.Empathy.Admin
 				presenter.LoadLocale(presenter.CurrentLocale);
 				ShowItems();
 			}
-		}
-
-		private static Button CreateButton(string name, string text, EventHandler click)
-		{
-			var button = new Button { Name = name, Text = text, AutoSize = true };
-			button.Click += click;
-			return button;
 		}
 	}
 }

@@ -106,9 +106,9 @@ namespace Zennonix.Empathy.Admin
 			screenshotList = new ListBox { Name = "screenshotList", Dock = DockStyle.Bottom, Height = 60 };
 
 			var bar = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34 };
-			bar.Controls.Add(CreateButton("Add screenshot...", "addScreenshotButton", OnAddScreenshot));
-			bar.Controls.Add(CreateButton("Merge from...", "mergeButton", OnMerge));
-			bar.Controls.Add(CreateButton("Save to...", "saveButton", OnSave));
+			bar.Controls.Add(MediaViewLayout.Button("addScreenshotButton", "Add screenshot...", OnAddScreenshot));
+			bar.Controls.Add(MediaViewLayout.Button("mergeButton", "Merge from...", OnMerge));
+			bar.Controls.Add(MediaViewLayout.Button("saveButton", "Save to...", OnSave));
 			var closeButton = new Button { Text = "Close", Name = "closeButton", DialogResult = DialogResult.OK, AutoSize = true };
 			bar.Controls.Add(closeButton);
 			CancelButton = closeButton;
@@ -149,13 +149,6 @@ namespace Zennonix.Empathy.Admin
 			nameBox.Text = themeName;
 			presenter.DetectThemeColors();
 			colorGrid.ShowColors(presenter.ThemeColors);
-		}
-
-		private static Button CreateButton(string text, string name, Action click)
-		{
-			var button = new Button { Text = text, Name = name, AutoSize = true };
-			button.Click += (sender, e) => click();
-			return button;
 		}
 
 		private void ShowScreenshots()

@@ -25,10 +25,10 @@ namespace Zennonix.Empathy.Admin
 			Text = "Waiting time formula";
 
 			var bar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 32 };
-			bar.Controls.Add(CreateButton("Save", "saveButton", OnSave));
-			bar.Controls.Add(CreateButton("Reset", "resetButton", OnReset));
-			bar.Controls.Add(CreateButton("Reload", "reloadButton", () => { Presenter.ReloadFormulaTemplates(); ShowGroups(); }));
-			bar.Controls.Add(CreateButton("Check", "checkButton", OnCheck));
+			bar.Controls.Add(MediaViewLayout.Button("saveButton", "Save", OnSave));
+			bar.Controls.Add(MediaViewLayout.Button("resetButton", "Reset", OnReset));
+			bar.Controls.Add(MediaViewLayout.Button("reloadButton", "Reload", () => { Presenter.ReloadFormulaTemplates(); ShowGroups(); }));
+			bar.Controls.Add(MediaViewLayout.Button("checkButton", "Check", OnCheck));
 
 			groupList = new ListBox { Name = "groupList", Dock = DockStyle.Left, Width = 200, FormattingEnabled = true };
 			groupList.Format += (sender, e) =>
@@ -52,13 +52,6 @@ namespace Zennonix.Empathy.Admin
 		{
 			base.OnPresenterConnected(connectedPresenter);
 			ShowGroups();
-		}
-
-		private static Button CreateButton(string text, string name, Action click)
-		{
-			var button = new Button { Text = text, Name = name, AutoSize = true };
-			button.Click += (sender, e) => click();
-			return button;
 		}
 
 		/// <summary>

@@ -7,7 +7,7 @@ namespace Zennonix.Empathy.Admin
 {
 	/// <summary>
 	/// The parts the media, theme and TV background documents share: labelled fields, a row of
-	/// buttons and the content of an item.
+	/// buttons and the content of an item; the buttons serve the other documents too.
 	/// </summary>
 	internal static class MediaViewLayout
 	{
@@ -33,6 +33,13 @@ namespace Zennonix.Empathy.Admin
 		{
 			var button = new Button { Name = name, Text = text, AutoSize = true };
 			button.Click += (sender, e) => click();
+			return button;
+		}
+
+		public static Button Button(string name, string text, EventHandler click)
+		{
+			var button = new Button { Name = name, Text = text, AutoSize = true };
+			button.Click += click;
 			return button;
 		}
 

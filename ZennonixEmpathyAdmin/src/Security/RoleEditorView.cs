@@ -38,10 +38,10 @@ namespace Zennonix.Empathy.Admin
 			tools.Controls.AddRange(new Control[]
 			{
 				new Label { Text = "Name:", AutoSize = true, Margin = new Padding(3, 8, 0, 0) }, filterBox,
-				CreateButton("findButton", "Find", (s, e) => { Presenter.ReloadRoles(filterBox.Text); UpdateRoles(); }),
-				CreateButton("newButton", "New", (s, e) => { Presenter.CreateRole(); UpdateRoles(); }),
-				CreateButton("saveButton", "Save", OnSave),
-				CreateButton("deleteButton", "Delete", OnDelete),
+				MediaViewLayout.Button("findButton", "Find", (s, e) => { Presenter.ReloadRoles(filterBox.Text); UpdateRoles(); }),
+				MediaViewLayout.Button("newButton", "New", (s, e) => { Presenter.CreateRole(); UpdateRoles(); }),
+				MediaViewLayout.Button("saveButton", "Save", OnSave),
+				MediaViewLayout.Button("deleteButton", "Delete", OnDelete),
 			});
 
 			roleList = new ListBox { Name = "roleList", Dock = DockStyle.Fill, IntegralHeight = false };
@@ -61,8 +61,8 @@ namespace Zennonix.Empathy.Admin
 			targetList = new ListBox { Name = "targetList", Width = 220, Height = 200, IntegralHeight = false };
 			targetBox = new ComboBox { Name = "targetBox", DropDownStyle = ComboBoxStyle.DropDownList, Width = 220, DisplayMember = "Name" };
 			var targetButtons = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
-			targetButtons.Controls.Add(CreateButton("addTargetButton", "Add", OnAddTarget));
-			targetButtons.Controls.Add(CreateButton("removeTargetButton", "Remove", OnRemoveTarget));
+			targetButtons.Controls.Add(MediaViewLayout.Button("addTargetButton", "Add", OnAddTarget));
+			targetButtons.Controls.Add(MediaViewLayout.Button("removeTargetButton", "Remove", OnRemoveTarget));
 
 			editor = new TableLayoutPanel { Dock = DockStyle.Right, Width = 440, ColumnCount = 2, AutoScroll = true, Padding = new Padding(6) };
 			AddRow("Name:", nameBox);
@@ -211,13 +211,6 @@ namespace Zennonix.Empathy.Admin
 		{
 			editor.Controls.Add(new Label { Text = caption, AutoSize = true, Margin = new Padding(3, 7, 3, 0) });
 			editor.Controls.Add(control);
-		}
-
-		private static Button CreateButton(string name, string text, EventHandler click)
-		{
-			var button = new Button { Name = name, Text = text, AutoSize = true };
-			button.Click += click;
-			return button;
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace Zennonix.Empathy.Admin
 			ipListBox = new TextBox { Name = "ipListBox", Multiline = true, ScrollBars = ScrollBars.Vertical, Width = 260, Height = 120 };
 			var expiryPanel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
 			expiryPanel.Controls.Add(expiryBox);
-			expiryPanel.Controls.Add(CreateButton("applyExpiryButton", "Set for all users", OnApplyExpiry));
+			expiryPanel.Controls.Add(MediaViewLayout.Button("applyExpiryButton", "Set for all users", OnApplyExpiry));
 
 			form = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true, Padding = new Padding(6) };
 			AddRow("Minimum password length (0 = default):", passwordLengthBox);
@@ -41,7 +41,7 @@ namespace Zennonix.Empathy.Admin
 			AddRow("Failed logins before locking (0 = no limit):", failedLoginsBox);
 			AddRow("Allowed IP addresses (empty = all):", ipListBox);
 			AddRow("", new Label { Text = "Addresses or ranges such as 10.0.0.0/8, separated by commas or lines.", AutoSize = true });
-			AddRow("", CreateButton("saveButton", "Save", OnSave));
+			AddRow("", MediaViewLayout.Button("saveButton", "Save", OnSave));
 			Controls.Add(form);
 		}
 
@@ -105,13 +105,6 @@ namespace Zennonix.Empathy.Admin
 		{
 			form.Controls.Add(new Label { Text = caption, AutoSize = true, Margin = new Padding(3, 7, 3, 0) });
 			form.Controls.Add(control);
-		}
-
-		private static Button CreateButton(string name, string text, EventHandler click)
-		{
-			var button = new Button { Name = name, Text = text, AutoSize = true };
-			button.Click += click;
-			return button;
 		}
 	}
 }

@@ -59,17 +59,17 @@ namespace Zennonix.Empathy.Admin
 
 			filterBox = new TextBox { Name = "filterBox", Width = 160 };
 			pageLabel = new Label { AutoSize = true, Margin = new Padding(6, 8, 6, 0) };
-			newButton = CreateButton("newButton", "New", OnNew);
-			deleteButton = CreateButton("deleteButton", "Delete", OnDelete);
-			importButton = CreateButton("importButton", "Import...", OnImport);
+			newButton = MediaViewLayout.Button("newButton", "New", OnNew);
+			deleteButton = MediaViewLayout.Button("deleteButton", "Delete", OnDelete);
+			importButton = MediaViewLayout.Button("importButton", "Import...", OnImport);
 			var tools = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, WrapContents = false };
 			tools.Controls.AddRange(new Control[]
 			{
 				new Label { Text = "Name:", AutoSize = true, Margin = new Padding(3, 8, 0, 0) }, filterBox,
-				CreateButton("findButton", "Find", (s, e) => { Presenter.ReloadUsers(filterBox.Text); UpdateUsers(); }),
-				CreateButton("prevButton", "<", (s, e) => { Presenter.PrevPage(); UpdateUsers(); }), pageLabel,
-				CreateButton("nextButton", ">", (s, e) => { Presenter.NextPage(); UpdateUsers(); }),
-				newButton, CreateButton("saveButton", "Save", OnSave), deleteButton, importButton,
+				MediaViewLayout.Button("findButton", "Find", (s, e) => { Presenter.ReloadUsers(filterBox.Text); UpdateUsers(); }),
+				MediaViewLayout.Button("prevButton", "<", (s, e) => { Presenter.PrevPage(); UpdateUsers(); }), pageLabel,
+				MediaViewLayout.Button("nextButton", ">", (s, e) => { Presenter.NextPage(); UpdateUsers(); }),
+				newButton, MediaViewLayout.Button("saveButton", "Save", OnSave), deleteButton, importButton,
 			});
 
 			userList = new ListView { Name = "userList", Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false };
@@ -96,12 +96,12 @@ namespace Zennonix.Empathy.Admin
 			passwordBox = new TextBox { Name = "passwordBox", Width = 160 };
 			var passwordPanel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
 			passwordPanel.Controls.Add(passwordBox);
-			passwordPanel.Controls.Add(CreateButton("generateButton", "Generate", (s, e) => passwordBox.Text = Presenter.GenerateSecurePassword(Presenter.CurrentUser.TenantId)));
+			passwordPanel.Controls.Add(MediaViewLayout.Button("generateButton", "Generate", (s, e) => passwordBox.Text = Presenter.GenerateSecurePassword(Presenter.CurrentUser.TenantId)));
 			eiNameBox = new TextBox { Name = "eiNameBox", Width = 220 };
 			lockedBox = new CheckBox { Name = "lockedBox", Text = "Account locked", AutoSize = true };
 			mailStatusLabel = new Label { AutoSize = true, Margin = new Padding(6, 8, 0, 0) };
 			var mailPanel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = Padding.Empty };
-			mailPanel.Controls.Add(CreateButton("resetMailButton", "Send reset mail", OnSendResetMail));
+			mailPanel.Controls.Add(MediaViewLayout.Button("resetMailButton", "Send reset mail", OnSendResetMail));
 			mailPanel.Controls.Add(mailStatusLabel);
 			rolesList = new CheckedListBox { Name = "rolesList", Width = 220, Height = 90, CheckOnClick = true };
 			rolesList.ItemCheck += (s, e) => OnItemCheck(e, () => Presenter.AddRole((IRole)rolesList.Items[e.Index]), () => Presenter.RemoveRole((IRole)rolesList.Items[e.Index]));
@@ -367,13 +367,6 @@ namespace Zennonix.Empathy.Admin
 		{
 			editor.Controls.Add(new Label { Text = caption, AutoSize = true, Margin = new Padding(3, 7, 3, 0) });
 			editor.Controls.Add(control);
-		}
-
-		private static Button CreateButton(string name, string text, EventHandler click)
-		{
-			var button = new Button { Name = name, Text = text, AutoSize = true };
-			button.Click += click;
-			return button;
 		}
 	}
 }
