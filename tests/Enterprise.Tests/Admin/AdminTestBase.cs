@@ -9,6 +9,7 @@ using Zennonix.Empathy.Admin;
 using Zennonix.Empathy.Admin.ApplicationLogic;
 using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.SecurityClient;
 using Zennonix.Empathy.Services.StandIn;
 
 namespace Enterprise.Tests.Admin
@@ -33,6 +34,19 @@ namespace Enterprise.Tests.Admin
             form = (MainForm)kernel.Get<IApplicationContext>().MainForm;
             form.Show();
             Pump(() => false, 100);
+        }
+
+        // Starts as an agent of tenant 1 (the password is the name) whose one role grants the targets.
+        protected void StartWithRole(string user, string role, params SystemTarget[] targets)
+        {
+            Start(user);
+            var security = kernel.Get<ISecurityService>();
+            var savedRole = new Role { Name = role, TenantId = 1 };
+            security.SaveRole(savedRole);
+            security.UpdateRoleRights(savedRole.Id, new RoleRights { Targets = targets }, null);
+            var savedUser = new User { Name = user, Password = user, UserType = UserType.Agent };
+            security.SaveUserToTenant(savedUser, 1);
+            security.UpdateUserRights(savedUser.Id, new UserRights { Roles = new[] { savedRole.Id } }, null);
         }
 
         // Connects (without the licence step) and opens the document of a channel.

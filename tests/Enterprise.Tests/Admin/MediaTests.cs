@@ -151,14 +151,7 @@ namespace Enterprise.Tests.Admin
         [Fact]
         public void TvBackgroundStaysHiddenFromOperatorsWithoutTheFeatureLicence()
         {
-            Start("operator");
-            var security = kernel.Get<ISecurityService>();
-            var role = new Role { Name = "Operators", TenantId = 1 };
-            security.SaveRole(role);
-            security.UpdateRoleRights(role.Id, new RoleRights { Targets = new[] { SystemTarget.Administrator, SystemTarget.Operative } }, null);
-            var user = new User { Name = "operator", Password = "operator", UserType = UserType.Agent };
-            security.SaveUserToTenant(user, 1);
-            security.UpdateUserRights(user.Id, new UserRights { Roles = new[] { role.Id } }, null);
+            StartWithRole("operator", "Operators", SystemTarget.Administrator, SystemTarget.Operative);
 
             ThreadPool.QueueUserWorkItem(_ => Presenter.Broadcast("Connection.Established"));
             Assert.True(Pump(() => form.DockPanel.Contents.Count > 0, 5000));

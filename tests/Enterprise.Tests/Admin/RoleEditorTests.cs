@@ -77,13 +77,7 @@ namespace Enterprise.Tests.Admin
         [Fact]
         public void AUserWhoIsNoSuperUserGrantsOnlyTheTargetsTheyHold()
         {
-            Start("keeper");
-            var role = new Role { Name = "Keepers", TenantId = 1 };
-            Security.SaveRole(role);
-            Security.UpdateRoleRights(role.Id, new RoleRights { Targets = new[] { SystemTarget.Administrator, SystemTarget.SRSRoles_Workspace } }, null);
-            var user = new User { Name = "keeper", Password = "keeper", UserType = UserType.Agent };
-            Security.SaveUserToTenant(user, 1);
-            Security.UpdateUserRights(user.Id, new UserRights { Roles = new[] { role.Id } }, null);
+            StartWithRole("keeper", "Keepers", SystemTarget.Administrator, SystemTarget.SRSRoles_Workspace);
             Presenter.Broadcast("Connection.Established");
             Presenter.Broadcast("View.RoleEditor");
             view = form.DockPanel.Contents.OfType<RoleEditorView>().Single();

@@ -136,14 +136,7 @@ namespace Enterprise.Tests.Admin
         [Fact]
         public void WaitingTimeFormulaNeedsSuperUserOrFeatureLicence()
         {
-            Start("clerk");
-            var security = kernel.Get<ISecurityService>();
-            var role = new Role { Name = "Tenant admins", TenantId = 1 };
-            security.SaveRole(role);
-            security.UpdateRoleRights(role.Id, new RoleRights { Targets = new[] { SystemTarget.Administrator, SystemTarget.System } }, null);
-            var user = new User { Name = "clerk", Password = "clerk", UserType = UserType.Agent };
-            security.SaveUserToTenant(user, 1);
-            security.UpdateUserRights(user.Id, new UserRights { Roles = new[] { role.Id } }, null);
+            StartWithRole("clerk", "Tenant admins", SystemTarget.Administrator, SystemTarget.System);
             Presenter.Broadcast("Connection.Established");
             var viewMenu = (ToolStripMenuItem)form.MainMenuStrip.Items[1];
             Assert.False(viewMenu.DropDownItems.Cast<ToolStripItem>().Single(i => (string)i.Tag == "View.WaitingTimeFormula").Available);
