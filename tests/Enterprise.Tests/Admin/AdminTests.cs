@@ -28,11 +28,10 @@ namespace Enterprise.Tests.Admin
             Assert.IsType<StartPageView>(kernel.Get<IStartPageView>());
             Assert.IsType<LogView>(kernel.Get<ILogView>());
             Assert.IsType<SplashView>(kernel.Get<ISplashView>());
-            // Documents open once connected, with a tenant selected. The screen recording presenter
-            // is left out: its activation starts a reload that needs its view.
+            // Documents open once connected, with a tenant selected.
             Presenter.Broadcast("Connection.Established");
             var presenters = typeof(MainPresenter).Assembly.GetTypes()
-                .Where(t => t.IsClass && !t.IsAbstract && typeof(IPresenter).IsAssignableFrom(t) && t.Name != "ScreenRecordingPresenter");
+                .Where(t => t.IsClass && !t.IsAbstract && typeof(IPresenter).IsAssignableFrom(t));
             foreach (var type in presenters)
                 foreach (var presenterInterface in type.GetInterfaces().Where(i => i != typeof(IPresenter) && typeof(IPresenter).IsAssignableFrom(i)))
                 {
@@ -45,15 +44,8 @@ namespace Enterprise.Tests.Admin
         [Fact]
         public void StartPageShowsTenantAndTilesFollowingAccess()
         {
-            Start("clerk");
             // A tenant administrator who may edit users only.
-            var security = kernel.Get<ISecurityService>();
-            var role = new Role { Name = "Clerks", TenantId = 1 };
-            security.SaveRole(role);
-            security.UpdateRoleRights(role.Id, new RoleRights { Targets = new[] { SystemTarget.Administrator, SystemTarget.Users } }, null);
-            var user = new User { Name = "clerk", Password = "clerk", UserType = UserType.Agent };
-            security.SaveUserToTenant(user, 1);
-            security.UpdateUserRights(user.Id, new UserRights { Roles = new[] { role.Id } }, null);
+            StartWithRole("clerk", "Clerks", SystemTarget.Administrator, SystemTarget.Users);
 
             // Sent from the connecting thread, as EstablishConnection does.
             ThreadPool.QueueUserWorkItem(_ => Presenter.Broadcast("Connection.Established"));
