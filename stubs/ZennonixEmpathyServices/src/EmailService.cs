@@ -50,13 +50,7 @@ namespace Zennonix.Empathy.Services
         public int SendPasswordResetEmail(int userId)
         {
             var user = ServerStore.Shared.Get<User>(userId);
-            var toAddress = user != null ? user.EmailAddress : null;
-            var valid = !string.IsNullOrEmpty(toAddress) && toAddress.IndexOf('@') > 0;
-            lock (mails)
-            {
-                mails.Add(new MailRecord { ToAddress = toAddress, Recorded = DateTime.UtcNow, Result = valid ? EmailResult.Recorded : EmailResult.Failed });
-                return mails.Count;
-            }
+            return SendInvitationEmail(0, user != null ? user.EmailAddress : null, 0, 0, false, Guid.Empty, null, false);
         }
 
         public EmailResult GetEmailStatus(int mailCode)
