@@ -97,6 +97,18 @@ namespace Enterprise.Tests.Admin
             timer.Start();
         }
 
+        // Closes the next dialog (a message) with OK; the function gives the texts it showed.
+        protected static Func<string> OnNextMessage()
+        {
+            string texts = null;
+            OnNextDialog(dialog =>
+            {
+                texts = string.Join("|", All(dialog).Select(c => c.Text));
+                dialog.DialogResult = DialogResult.OK;
+            });
+            return () => texts;
+        }
+
         // Answers Mono's own open- or save-file dialog with the path; then, if given, acts on the
         // dialog after it.
         protected static void OnNextFileDialog(string path, Action<Form> next = null)

@@ -78,10 +78,9 @@ namespace Enterprise.Tests.Admin
             tree.SelectedNode = tree.Nodes[0];
             var parentBox = Named<ComboBox>(view, "parentBox");
             parentBox.SelectedItem = parentBox.Items.Cast<TextBlockCategory>().Single(c => c.Name == "Farewells");
-            string texts = null;
-            OnNextDialog(dialog => { texts = string.Join("|", All(dialog).Select(c => c.Text)); dialog.Close(); });
+            var texts = OnNextMessage();
             Click(view, "saveButton");
-            Assert.Contains("cannot be moved below itself", texts);
+            Assert.Contains("cannot be moved below itself", texts());
             Assert.Equal(0, Configuration.GetTextBlockCategories(1).Single(c => c.Id == 1).ParentId);
 
             // Deleting it takes its subcategory and text blocks along.
@@ -104,10 +103,9 @@ namespace Enterprise.Tests.Admin
             Named<TextBox>(view, "descriptionBox").Text = "Follow-up";
             Named<DateTimePicker>(view, "startPicker").Value = new System.DateTime(2026, 12, 20, 9, 30, 0);
             Named<DateTimePicker>(view, "endPicker").Value = new System.DateTime(2026, 12, 20, 10, 30, 0);
-            string texts = null;
-            OnNextDialog(dialog => { texts = string.Join("|", All(dialog).Select(c => c.Text)); dialog.Close(); });
+            var texts = OnNextMessage();
             Click(view, "saveButton");
-            Assert.Contains("overlaps another invitation", texts);
+            Assert.Contains("overlaps another invitation", texts());
             Assert.Single(Configuration.GetInvitations(1));
 
             Named<DateTimePicker>(view, "startPicker").Value = new System.DateTime(2026, 12, 20, 10, 0, 0);

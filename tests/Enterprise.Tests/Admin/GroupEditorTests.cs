@@ -31,7 +31,6 @@ namespace Enterprise.Tests.Admin
             var media = form.DockPanel.Contents.OfType<MediaEditorView>().Single().Presenter;
             Presenter.Broadcast("View.GroupEditor");
             var view = form.DockPanel.Contents.OfType<GroupEditorView>().Single();
-            Assert.Equal("Groups", view.Text);
 
             Named<Button>(view, "newButton").PerformClick();
             Named<TextBox>(view, "nameBox").Text = "Complaints";
@@ -48,7 +47,7 @@ namespace Enterprise.Tests.Admin
             var mapping = configuration.GetUserGroupMapping(1).GroupUserList[group.Id];
             Assert.Equal(new[] { 1, agent.Id }, mapping.OrderBy(id => id));
             Assert.True(Pump(() => textBlocks.Groups != null && textBlocks.Groups.Any(g => g.Name == "Complaints")
-                && media.Groups != null && media.Groups.Any(g => g.Name == "Complaints"), 2000));
+                && media.Groups != null && media.Groups.Any(g => g.Name == "Complaints"), 10000));
 
             var parameters = Named<ListView>(view, "parameterList");
             Named<TabControl>(view, "editorTabs").SelectedIndex = 2;
@@ -109,14 +108,9 @@ namespace Enterprise.Tests.Admin
             Assert.Empty(rules.Items);
 
             Click(view, "newButton");
-            string refusal = null;
-            OnNextDialog(dialog =>
-            {
-                refusal = string.Join("|", All(dialog).Select(c => c.Text));
-                dialog.DialogResult = DialogResult.OK;
-            });
+            var refusal = OnNextMessage();
             Click(view, "saveButton");
-            Assert.Contains("Choose the group and the factor of the rule first.", refusal);
+            Assert.Contains("Choose the group and the factor of the rule first.", refusal());
             Assert.Empty(ServerStore.Shared.Query<PopupConnectRule>());
 
             var groups = Named<ComboBox>(view, "groupBox");

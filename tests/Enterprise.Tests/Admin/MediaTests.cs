@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Ninject.Core;
 using Xunit;
@@ -152,9 +151,7 @@ namespace Enterprise.Tests.Admin
         public void TvBackgroundStaysHiddenFromOperatorsWithoutTheFeatureLicence()
         {
             StartWithRole("operator", "Operators", SystemTarget.Administrator, SystemTarget.Operative);
-
-            ThreadPool.QueueUserWorkItem(_ => Presenter.Broadcast("Connection.Established"));
-            Assert.True(Pump(() => form.DockPanel.Contents.Count > 0, 5000));
+            Presenter.Broadcast("Connection.Established");
             Assert.False(All(form.StartPageView).OfType<Button>().Single(b => (string)b.Tag == "View.TvBackgroundEditor").Visible);
         }
 

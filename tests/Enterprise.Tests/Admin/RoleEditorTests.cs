@@ -63,14 +63,9 @@ namespace Enterprise.Tests.Admin
             view = Open<RoleEditorView>("View.RoleEditor");
             Click("newButton");
             Named<TextBox>(view, "nameBox").Text = "Administrator";
-            string texts = null;
-            OnNextDialog(dialog =>
-            {
-                texts = string.Join("|", All(dialog).Select(c => c.Text));
-                dialog.DialogResult = DialogResult.OK;
-            });
+            var texts = OnNextMessage();
             Click("saveButton");
-            Assert.Contains("The tenant already has a role named Administrator.", texts);
+            Assert.Contains("The tenant already has a role named Administrator.", texts());
             Assert.Single(Security.GetRoles(new RoleQuery { NameContains = "Administrator" }));
         }
 

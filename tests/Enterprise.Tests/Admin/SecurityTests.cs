@@ -46,14 +46,9 @@ namespace Enterprise.Tests.Admin
         {
             view = Open<SecurityView>("View.Security");
             Named<TextBox>(view, "ipListBox").Text = "10.0.0.300";
-            string texts = null;
-            OnNextDialog(dialog =>
-            {
-                texts = string.Join("|", All(dialog).Select(c => c.Text));
-                dialog.DialogResult = DialogResult.OK;
-            });
+            var texts = OnNextMessage();
             Named<Button>(view, "saveButton").PerformClick();
-            Assert.Contains("The list of allowed IP addresses is not valid; nothing was saved.", texts);
+            Assert.Contains("The list of allowed IP addresses is not valid; nothing was saved.", texts());
             Assert.Null(Parameter("AllowedIpList"));
         }
 

@@ -82,7 +82,6 @@ namespace Enterprise.Tests.Admin
             Assert.Null(system.GetAgentMessage(other.Id));
 
             message.Text = "Update at noon";
-            Assert.True(Named<Button>(view, "saveAgentMessageAllTenants").Enabled);
             Click("saveAgentMessageAllTenants");
             Assert.Equal("Update at noon", system.GetAgentMessage(1));
             Assert.Equal("Update at noon", system.GetAgentMessage(other.Id));

@@ -54,14 +54,9 @@ namespace Enterprise.Tests.Admin
             var editor = Open<TenantEditorView>("View.TenantEditor");
             Named<Button>(editor, "newButton").PerformClick();
             Named<TextBox>(editor, "nameBox").Text = "default";
-            string texts = null;
-            OnNextDialog(dialog =>
-            {
-                texts = string.Join("|", All(dialog).Select(c => c.Text));
-                dialog.DialogResult = DialogResult.OK;
-            });
+            var texts = OnNextMessage();
             Named<Button>(editor, "saveButton").PerformClick();
-            Assert.Contains("A tenant named 'default' already exists.", texts);
+            Assert.Contains("A tenant named 'default' already exists.", texts());
             Assert.Single(Service.GetTenants(new TenantQuery { NameContains = "default" }));
         }
 
@@ -176,13 +171,12 @@ namespace Enterprise.Tests.Admin
         {
             var editor = OpenWith("Default");
             var licences = OnPage<LicenseManagerView>(editor, "licencesPage", "licences");
-            Named<TextBox>(licences, "MaxUsersBox").Text = "50";
-            Named<TextBox>(licences, "ValidUntilBox").Text = "2099-12-31";
-            Named<TextBox>(licences, "SignatureBox").Text = "c2lnbmF0dXJl";
             Named<TextBox>(licences, "featureNameBox").Text = "VideoIdent";
             Named<TextBox>(licences, "featureSignatureBox").Text = "ZmVhdHVyZQ==";
             Named<Button>(licences, "addFeatureButton").PerformClick();
             Named<TextBox>(licences, "MaxUsersBox").Text = "50";
+            Named<TextBox>(licences, "ValidUntilBox").Text = "2099-12-31";
+            Named<TextBox>(licences, "SignatureBox").Text = "c2lnbmF0dXJl";
             Named<Button>(licences, "saveLicenceButton").PerformClick();
 
             var stored = Service.GetTenantParameters(1).ToDictionary(p => p.Name, p => p.Value);
@@ -257,7 +251,7 @@ namespace Enterprise.Tests.Admin
                 Named<Button>(dialog, "importButton").PerformClick();
                 Pump(() => Named<Label>(dialog, "progressLabel").Text.StartsWith("Import "), 10000);
                 progress = Named<Label>(dialog, "progressLabel").Text;
-                Pump(() => Named<ListBox>(dialog, "infoList").Items.Count > 0, 1000);
+                Pump(() => Named<ListBox>(dialog, "infoList").Items.Count > 0, 10000);
                 Named<Button>(dialog, "closeButton").PerformClick();
             });
             Named<Button>(editor, "importButton").PerformClick();

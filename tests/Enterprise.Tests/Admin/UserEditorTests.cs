@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Ninject.Core;
 using Xunit;
 using Zennonix.Empathy.Admin;
-using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
 using Zennonix.Empathy.Services.SecurityClient;
@@ -81,26 +80,19 @@ namespace Enterprise.Tests.Admin
             view = Open<UserEditorView>("View.UserEditor");
             Click("newButton");
             Named<TextBox>(view, "nameBox").Text = "admin";
-            string texts = null;
-            OnNextDialog(dialog =>
-            {
-                texts = string.Join("|", All(dialog).Select(c => c.Text));
-                dialog.DialogResult = DialogResult.OK;
-            });
+            var texts = OnNextMessage();
             Click("saveButton");
-            Assert.Contains("The login name admin is taken by another user.", texts);
+            Assert.Contains("The login name admin is taken by another user.", texts());
             Assert.Single(Security.GetUsers(0, "admin", UserSortBy.Name, false, 0, 0, null));
         }
 
         [Fact]
         public void UsersArePagedAndSortedByColumn()
         {
-            Start();
+            view = Open<UserEditorView>("View.UserEditor");
             for (var i = 0; i < 30; i++)
                 Security.SaveUserToTenant(new User { Name = "agent" + i.ToString("D2") }, 1);
-            Presenter.Broadcast("Connection.Established");
-            Presenter.Broadcast("View.UserEditor");
-            view = form.DockPanel.Contents.OfType<UserEditorView>().Single();
+            Click("findButton");
             var list = Named<ListView>(view, "userList");
             Assert.Contains(All(view), c => c.Text == "Page 1 of 2, 31 users");
             Assert.Equal(25, list.Items.Count);
@@ -123,28 +115,13 @@ namespace Enterprise.Tests.Admin
             view = Open<UserEditorView>("View.UserEditor");
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "Name;FirstName;EmailAddress\r\nimp1;Ann;ann@localhost\r\nimp2;Bob;bob@localhost\r\n");
-            view.LoadFileDialog = new FixedFileDialog(file);
+            OnNextFileDialog(file);
             Click("importButton");
             File.Delete(file);
 
             Assert.Equal("Ann", Stored("imp1").FirstName);
             Assert.False(string.IsNullOrEmpty(Stored("imp2").Password));
             Assert.Contains(Named<ListView>(view, "userList").Items.Cast<ListViewItem>(), i => i.Text == "imp2");
-        }
-
-        private class FixedFileDialog : ILoadFileDialog
-        {
-            public FixedFileDialog(string fileName)
-            {
-                FileName = fileName;
-            }
-
-            public string FileName { get; private set; }
-
-            public DialogResult ShowDialog(string title, string filter, string defaultExtension)
-            {
-                return DialogResult.OK;
-            }
         }
     }
 }

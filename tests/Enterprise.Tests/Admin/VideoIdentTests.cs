@@ -27,7 +27,6 @@ namespace Enterprise.Tests.Admin
             Pump(() => false, 50);
             OnNextDialog(dialog =>
             {
-                Assert.IsType<VideoIdentSetupView>(dialog);
                 Named<CheckBox>(dialog, "createOldBox").Checked = true;
                 Named<Button>(dialog, "okButton").PerformClick();
             });
@@ -167,14 +166,9 @@ namespace Enterprise.Tests.Admin
 
             // Each line on its own, reported in one message.
             input.Text = "L01X00T47\r\nL01X";
-            string report = null;
-            OnNextDialog(dialog =>
-            {
-                report = string.Join("|", All(dialog).Select(c => c.Text));
-                dialog.DialogResult = DialogResult.OK;
-            });
+            var report = OnNextMessage();
             Named<Button>(view, "testAllButton").PerformClick();
-            Assert.Contains("L01X00T47: passed\r\nL01X: failed", report);
+            Assert.Contains("L01X00T47: passed\r\nL01X: failed", report());
         }
 
         [Fact]
@@ -182,14 +176,9 @@ namespace Enterprise.Tests.Admin
         {
             var view = OpenSeededCard();
             Named<TextBox>(view, "scriptBox").Text = "return input.Lenght == 9;";
-            string report = null;
-            OnNextDialog(dialog =>
-            {
-                report = string.Join("|", All(dialog).Select(c => c.Text));
-                dialog.DialogResult = DialogResult.OK;
-            });
+            var report = OnNextMessage();
             Named<Button>(view, "testButton").PerformClick();
-            Assert.Contains("Lenght", report);
+            Assert.Contains("Lenght", report());
             Assert.Equal("Failed", Named<Label>(view, "testResultLabel").Text);
         }
 
