@@ -29,7 +29,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         private const string NumberSuffix = "number";
 
         /// <summary>
-        /// The default cards: name, old (true) or new set, security features and item names.
+        /// The default cards: name, old (true) or new set, and security features.
         /// </summary>
         private static readonly DefaultCard[] defaultCards =
         {
