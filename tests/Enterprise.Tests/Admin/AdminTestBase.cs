@@ -127,6 +127,13 @@ namespace Enterprise.Tests.Admin
             return root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
         }
 
+        // Checks (or unchecks) the item shown as the text; a view may take the change in a posted call.
+        protected static void Check(CheckedListBox list, string text, bool check = true)
+        {
+            list.SetItemChecked(Enumerable.Range(0, list.Items.Count).Single(i => list.GetItemText(list.Items[i]) == text), check);
+            Pump(() => false, 50);
+        }
+
         // The control of a view with the given Name.
         protected static T Named<T>(Control root, string name) where T : Control
         {

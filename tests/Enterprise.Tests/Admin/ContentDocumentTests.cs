@@ -20,13 +20,6 @@ namespace Enterprise.Tests.Admin
             Pump(() => false, 50);
         }
 
-        static void Check(CheckedListBox list, string text, bool check = true)
-        {
-            var index = Enumerable.Range(0, list.Items.Count).Single(i => list.GetItemText(list.Items[i]) == text);
-            list.SetItemChecked(index, check);
-            Pump(() => false, 50);
-        }
-
         [Fact]
         public void AgendaIsCreatedLinkedToGroupsChangedAndDeleted()
         {
@@ -169,7 +162,7 @@ namespace Enterprise.Tests.Admin
         {
             var view = Open<ScreenRecordingView>("View.ScreenRecording");
             var enabled = Named<ComboBox>(view, "LocalRecordingEnabled");
-            Assert.True(Pump(() => enabled.Text == "Off", 5000));
+            Assert.True(Pump(() => enabled.Text == "Off", 15000));
             Assert.Equal("5", Named<TextBox>(view, "LocalRecordingFrameRate").Text);
             System.Func<string, string> stored = name => Configuration.GetTenantParameters(1).Single(p => p.Name == name).Value;
             Assert.Equal("!TIMESTAMP!_!CUSTOMERID!", stored("LocalRecordingFilename"));

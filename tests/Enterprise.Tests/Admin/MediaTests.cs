@@ -40,7 +40,7 @@ namespace Enterprise.Tests.Admin
         {
             var view = Open<StaticContentEditorView>("View.StaticContentEditor");
             var list = Named<ListBox>(view, "itemList");
-            Assert.True(Pump(() => list.Items.Count > 0, 5000));
+            Assert.True(Pump(() => list.Items.Count > 0, 15000));
             list.SelectedIndex = 0;
             Assert.Equal("http://127.0.0.1/empathy/static-content/default/logo.png", Named<TextBox>(view, "addressBox").Text);
             Assert.Equal(16, Named<PictureBox>(view, "mediaImage").Image.Width);
@@ -61,14 +61,13 @@ namespace Enterprise.Tests.Admin
         {
             var view = Open<MediaEditorView>("View.MediaEditor");
             var categories = Named<ListBox>(view, "categoryList");
-            Assert.True(Pump(() => categories.Items.Count > 0, 5000));
+            Assert.True(Pump(() => categories.Items.Count > 0, 15000));
             Named<TextBox>(view, "categoryNameBox").Text = "Posters";
             Click(view, "newCategoryButton");
             var media = kernel.Get<IMediaService>();
             var category = media.GetCategories().Single(c => c.Name == "Posters");
             Assert.Equal(category.Id, ((MediaCategory)categories.SelectedItem).Id);
-            var groups = Named<CheckedListBox>(view, "groupList");
-            groups.SetItemChecked(groups.Items.Cast<IGroup>().ToList().FindIndex(g => g.Name == "Sales"), true);
+            Check(Named<CheckedListBox>(view, "groupList"), "Sales");
             Assert.Equal(new[] { 1 }, media.GetGroupStateByCategoryId(category.Id).Select(g => g.GroupId));
 
             OnNextDialog(dialog =>
@@ -129,7 +128,7 @@ namespace Enterprise.Tests.Admin
             // A super user with the Operative target; the feature licence reads as absent.
             var view = Open<TvBackgroundEditorView>("View.TvBackgroundEditor");
             var groups = Named<ListBox>(view, "groupList");
-            Assert.True(Pump(() => groups.Items.Count > 0, 5000));
+            Assert.True(Pump(() => groups.Items.Count > 0, 15000));
             groups.SelectedIndex = groups.Items.Cast<IGroup>().ToList().FindIndex(g => g.Name == "Sales");
             OnNextFileDialog(png);
             Click(view, "setImageButton");

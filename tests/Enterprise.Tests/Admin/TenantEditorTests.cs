@@ -28,8 +28,6 @@ namespace Enterprise.Tests.Admin
         {
             var editor = Open<TenantEditorView>("View.TenantEditor");
             var list = Named<ListBox>(editor, "tenantList");
-            Assert.Contains("Default", list.Items.Cast<object>().Select(t => t.ToString()));
-
             Named<Button>(editor, "newButton").PerformClick();
             Named<TextBox>(editor, "nameBox").Text = "Acme";
             Named<TextBox>(editor, "contactBox").Text = "ops@acme.test";

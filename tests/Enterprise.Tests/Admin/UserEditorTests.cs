@@ -27,12 +27,6 @@ namespace Enterprise.Tests.Admin
             Named<Button>(view, name).PerformClick();
         }
 
-        private void Check(string list, string item)
-        {
-            var box = Named<CheckedListBox>(view, list);
-            box.SetItemChecked(Enumerable.Range(0, box.Items.Count).Single(i => box.GetItemText(box.Items[i]) == item), true);
-        }
-
         private void Select(string userName)
         {
             var list = Named<ListView>(view, "userList");
@@ -50,8 +44,8 @@ namespace Enterprise.Tests.Admin
             Named<TextBox>(view, "emailBox").Text = "jdoe@localhost";
             Click("generateButton");
             var password = Named<TextBox>(view, "passwordBox").Text;
-            Check("rolesList", "Administrator");
-            Check("groupsList", "Support");
+            Check(Named<CheckedListBox>(view, "rolesList"), "Administrator");
+            Check(Named<CheckedListBox>(view, "groupsList"), "Support");
             Click("saveButton");
 
             var user = Stored("jdoe");

@@ -250,15 +250,6 @@ namespace Enterprise.Tests.Admin
             pages.SelectedTab = pages.TabPages.Cast<TabPage>().Single(p => p.Text == text);
         }
 
-        private static void Check(CheckedListBox list, string name)
-        {
-            for (var i = 0; i < list.Items.Count; i++)
-            {
-                if (list.GetItemText(list.Items[i]) == name)
-                    list.SetItemChecked(i, true);
-            }
-        }
-
         private static string WritePng(int width, int height)
         {
             var path = Path.Combine(Path.GetTempPath(), "videoident-" + System.Guid.NewGuid().ToString("N") + ".png");
