@@ -84,6 +84,14 @@ namespace Zennonix.Empathy.Admin
 			{
 				parameterBoxes[name].Text = presenter.GetBaseParameter(name) ?? "";
 			}
+			ShowFeatures();
+		}
+
+		/// <summary>
+		/// Shows the feature licences only, so base fields typed and not yet saved are kept.
+		/// </summary>
+		private void ShowFeatures()
+		{
 			featureList.BeginUpdate();
 			featureList.Items.Clear();
 			foreach (var feature in presenter.GetFeatures())
@@ -118,7 +126,7 @@ namespace Zennonix.Empathy.Admin
 			if (featureNameBox.Text.Length > 0)
 			{
 				presenter.AddFeature(featureNameBox.Text, featureSignatureBox.Text);
-				UpdateLicenses();
+				ShowFeatures();
 			}
 		}
 
@@ -128,7 +136,7 @@ namespace Zennonix.Empathy.Admin
 			if (featureList.SelectedItems.Count == 1 && Enum.TryParse(featureList.SelectedItems[0].Text.Replace("$license", ""), out type))
 			{
 				presenter.RemoveLicense(type);
-				UpdateLicenses();
+				ShowFeatures();
 			}
 		}
 	}

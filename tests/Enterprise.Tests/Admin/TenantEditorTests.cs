@@ -169,12 +169,13 @@ namespace Enterprise.Tests.Admin
         {
             var editor = OpenWith("Default");
             var licences = OnPage<LicenseManagerView>(editor, "licencesPage", "licences");
-            Named<TextBox>(licences, "featureNameBox").Text = "VideoIdent";
-            Named<TextBox>(licences, "featureSignatureBox").Text = "ZmVhdHVyZQ==";
-            Named<Button>(licences, "addFeatureButton").PerformClick();
+            // Base fields typed before a feature is added are kept until Save.
             Named<TextBox>(licences, "MaxUsersBox").Text = "50";
             Named<TextBox>(licences, "ValidUntilBox").Text = "2099-12-31";
             Named<TextBox>(licences, "SignatureBox").Text = "c2lnbmF0dXJl";
+            Named<TextBox>(licences, "featureNameBox").Text = "VideoIdent";
+            Named<TextBox>(licences, "featureSignatureBox").Text = "ZmVhdHVyZQ==";
+            Named<Button>(licences, "addFeatureButton").PerformClick();
             Named<Button>(licences, "saveLicenceButton").PerformClick();
 
             var stored = Service.GetTenantParameters(1).ToDictionary(p => p.Name, p => p.Value);
