@@ -9,6 +9,7 @@ using Zennonix.Empathy.Admin;
 using Zennonix.Empathy.Admin.ApplicationLogic;
 using Zennonix.Empathy.Admin.Framework;
 using Zennonix.Empathy.Services;
+using Zennonix.Empathy.Services.ConfigurationClient;
 using Zennonix.Empathy.Services.SecurityClient;
 using Zennonix.Empathy.Services.StandIn;
 
@@ -30,6 +31,9 @@ namespace Enterprise.Tests.Admin
             ServiceConfiguration.Username = user;
             ServiceConfiguration.Password = user;
             ServerStore.Reload();
+            // No EnterpriseInsight server runs here, so no tenant names one: its error would show a
+            // message box in whichever test pumps messages next.
+            ServerStore.Shared.DeleteWhere<TenantParameter>(p => p.Name == "InsightUrl");
             kernel = Program.CreateKernel();
             form = (MainForm)kernel.Get<IApplicationContext>().MainForm;
             form.Show();

@@ -20,9 +20,7 @@ namespace Enterprise.Tests.Admin
             Start();
             var agent = new User { Name = "agent1", Password = "agent1", UserType = UserType.Agent };
             kernel.Get<ISecurityService>().SaveUserToTenant(agent, 1);
-            // No EnterpriseInsight server runs here: the tenant is one without it.
             var configuration = kernel.Get<IConfigurationService>();
-            configuration.DeleteTenantParameter(configuration.GetTenantParameters(1).Single(p => p.Name == "InsightUrl"));
             Presenter.Broadcast("Connection.Established");
             // Open documents that list groups hear of every group change.
             Presenter.Broadcast("View.TextBlock");
