@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -45,11 +46,20 @@ namespace Zennonix.Empathy.Admin.Framework
 
 			this.ClientSize = new Size(460, 170);
 			this.checkBoxSkip.Location = new Point(12, this.ClientSize.Height - 32);
-			this.AutoSize = true;
-			this.AutoSizeMode = AutoSizeMode.GrowOnly;
 			this.StartPosition = FormStartPosition.CenterParent;
 			this.ResumeLayout(false);
 			this.PerformLayout();
+		}
+
+		/// <summary>
+		/// Mono lays out an AutoSize form only when its size changes, which leaves a short box
+		/// unlaid; so the box grows to fit its texts and content here, before it is shown.
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			var preferred = this.GetPreferredSize(Size.Empty);
+			this.Size = new Size(Math.Max(this.Width, preferred.Width), Math.Max(this.Height, preferred.Height));
+			base.OnLoad(e);
 		}
 	}
 }

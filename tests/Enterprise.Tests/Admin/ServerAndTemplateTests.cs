@@ -60,6 +60,13 @@ namespace Enterprise.Tests.Admin
             Assert.Equal("Hallo", stored());
             Assert.Equal("0 texts imported.", Named<Label>(view, "resultLabel").Text);
             System.IO.File.Delete(csv);
+
+            // The program's text table holds each key once, so no later entry replaces a text.
+            using (var texts = typeof(LocalizationService).Assembly.GetManifestResourceStream("Zennonix.Empathy.Admin.Texts.xml"))
+            {
+                var keys = System.Xml.Linq.XDocument.Load(texts).Root.Elements("Text").Select(t => (string)t.Attribute("Key"));
+                Assert.Empty(keys.GroupBy(k => k).Where(g => g.Count() > 1).Select(g => g.Key));
+            }
         }
 
         [Fact]

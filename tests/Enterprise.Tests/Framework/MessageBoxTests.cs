@@ -35,6 +35,28 @@ namespace Enterprise.Tests.Framework
             Assert.Equal(6, skipped.GetValue("MessageBoxTests.AskRemembered", 0));
         }
 
+        [Fact]
+        public void MessageBox_ShowsItsButtonsBelowTheTextAndGrowsToFitALongText()
+        {
+            var factory = TestKernel.Create().Get<IMessageBoxFactory>();
+            foreach (var information in new[] { "Short.", string.Join(" ", Enumerable.Repeat("A long information text.", 40)) })
+            {
+                System.Drawing.Rectangle client = System.Drawing.Rectangle.Empty, text = client;
+                System.Drawing.Rectangle[] buttons = null;
+                TestKernel.OnNextDialog(f =>
+                {
+                    Func<Control, System.Drawing.Rectangle> bounds = c => f.RectangleToClient(c.RectangleToScreen(c.ClientRectangle));
+                    client = f.ClientRectangle;
+                    text = bounds(TestKernel.All(f).Single(c => c.Text == information));
+                    buttons = TestKernel.All(f).OfType<Button>().Where(b => b.Visible).Select(bounds).ToArray();
+                    f.DialogResult = DialogResult.No;
+                });
+                factory.Create(MessageBoxIcon.Question, MessageBoxButtons.YesNo, "CustomMessage", "T", "Header", information).ShowDialog();
+                Assert.Equal(2, buttons.Length);
+                Assert.All(buttons, b => Assert.True(client.Contains(b) && b.Top >= text.Bottom, b + " in " + client + " below " + text));
+            }
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static DialogResult AskRemembered(IMessageBoxFactory factory)
         {
