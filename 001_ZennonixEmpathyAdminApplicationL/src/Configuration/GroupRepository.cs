@@ -52,7 +52,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         public IGroup Create(int tenantId)
         {
-            return new EmpathyGroup(repository, new Group { TenantId = tenantId, Hash = Guid.NewGuid().ToString() });
+            return new EmpathyGroup(repository, new Group { TenantId = tenantId, Hash = Guid.NewGuid().ToString(), GroupType = GroupType.Service });
         }
 
         /// <summary>

@@ -124,8 +124,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         
         public EmpathyTenantLocaleItem FindItem(int tenantId, string module, string locale, string key)
         {
-            // Searches only the cache filled by Initialize, so items saved since then are not
-            // found until the next Initialize.
+            // Searches only the cache filled by Initialize (and read again by an import), so items
+            // saved since then are not found until the next Initialize.
             return allItems.FirstOrDefault(item => item.TenantId == tenantId && item.Module == module && item.Locale == locale && item.Name == key);
         }
 
@@ -219,6 +219,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             }
 
             var tenantId = TenantRepository.SelectedTenantId;
+            // The tenant's texts are read again, so texts saved since Initialize are found.
+            allItems.Clear();
+            foreach (var locale in ConfigurationService.GetListLocales(tenantId))
+                allItems.AddRange(ConfigurationService.GetTenantLocalizations(tenantId, new LocalizationQuery { Locale = locale }).Select(item => new EmpathyTenantLocaleItem(item)));
             int unchanged = 0;
             int row = 1;
             foreach (DataRow dataRow in table.Rows)

@@ -273,6 +273,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
             var user = UserRepository.Create();
             user.PasswordExpireDate = PasswordExpireDate(TenantRepository.SelectedTenantId);
             users.Add(user);
+            CurrentUserCount++;
             CurrentUser = user;
             return user;
         }
@@ -346,9 +347,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
             if (user.Id != 0)
             {
                 UserRepository.Delete(user);
-                CurrentUserCount--;
             }
             users.Remove(user);
+            CurrentUserCount--;
             CurrentUser = null;
         }
 

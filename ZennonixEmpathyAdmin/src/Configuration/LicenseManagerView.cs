@@ -17,7 +17,7 @@ namespace Zennonix.Empathy.Admin
 		private readonly Dictionary<string, TextBox> parameterBoxes = new Dictionary<string, TextBox>();
 		private readonly Label statusLabel;
 		private readonly ListView featureList;
-		private readonly TextBox featureNameBox;
+		private readonly ComboBox featureNameBox;
 		private readonly TextBox featureSignatureBox;
 		private ILicenseManagerPresenter presenter;
 
@@ -42,7 +42,13 @@ namespace Zennonix.Empathy.Admin
 			featureList = new ListView { Name = "featureList", Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HideSelection = false, MultiSelect = false };
 			featureList.Columns.Add("Feature licence", 200);
 			featureList.Columns.Add("Validity", 120);
-			featureNameBox = new TextBox { Name = "featureNameBox", Width = 140 };
+			// The licence types are offered, since a feature is removed by its type.
+			featureNameBox = new ComboBox { Name = "featureNameBox", Width = 140, DropDownStyle = ComboBoxStyle.DropDownList };
+			foreach (LicenseType type in Enum.GetValues(typeof(LicenseType)))
+			{
+				if (type != LicenseType.Invalid && type != LicenseType.Base)
+					featureNameBox.Items.Add(type.ToString());
+			}
 			featureSignatureBox = new TextBox { Name = "featureSignatureBox", Width = 240 };
 			var featureBar = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
 			featureBar.Controls.Add(new Label { Text = "Feature:", AutoSize = true });

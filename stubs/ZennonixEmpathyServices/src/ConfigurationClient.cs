@@ -395,7 +395,9 @@ namespace Zennonix.Empathy.Services.ConfigurationClient
         public DateTime LastSeen { get; set; }
     }
 
-    public enum ObjectState { Normal, New, Insert, Active, Enabled, Delete, Deleted, Existing }
+    // A stored tenant is read as Active (copy of tenant parameters) and as Existing (licence
+    // status): one state under two names.
+    public enum ObjectState { Normal, New, Insert, Active, Enabled, Delete, Deleted, Existing = Active }
 
     public enum ServerType { All, Media, Streaming, LicenseServer, EmailServer, RecordingServer, TurnServer, AppViewServer }
 

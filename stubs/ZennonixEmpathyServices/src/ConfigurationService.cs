@@ -71,6 +71,9 @@ namespace Zennonix.Empathy.Services
 
         public void SaveTenant(Tenant tenant)
         {
+            // An inserted tenant is stored as an existing one.
+            if (tenant.State == ObjectState.Insert)
+                tenant.State = ObjectState.Existing;
             S.Save(tenant, t => Same(t.Name, tenant.Name) || (!string.IsNullOrEmpty(tenant.Hash) && t.Hash == tenant.Hash), "Tenant");
         }
 

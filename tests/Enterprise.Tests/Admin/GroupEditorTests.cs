@@ -32,7 +32,8 @@ namespace Enterprise.Tests.Admin
 
             Named<Button>(view, "newButton").PerformClick();
             Named<TextBox>(view, "nameBox").Text = "Complaints";
-            Named<ComboBox>(view, "groupTypeBox").SelectedItem = Named<ComboBox>(view, "groupTypeBox").Items.Cast<object>().Single(t => t.ToString() == "Service");
+            // A new group is a service group unless another type is chosen.
+            Assert.Equal("Service", Named<ComboBox>(view, "groupTypeBox").Text);
             Named<ComboBox>(view, "routingBox").SelectedIndex = 1;
             var members = Named<CheckedListBox>(view, "memberList");
             for (int i = 0; i < members.Items.Count; i++)

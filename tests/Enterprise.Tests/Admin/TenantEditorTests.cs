@@ -100,6 +100,28 @@ namespace Enterprise.Tests.Admin
         }
 
         [Fact]
+        public void ParameterIsCopiedToTheOtherTenants()
+        {
+            var editor = OpenWith("Default");
+            Service.SaveTenantParameter(new TenantParameter { TenantId = 2, Name = "InsightEmpathyUrl", Value = "http://old.test/" });
+            var parameters = OnPage<TenantParametersView>(editor, "parametersPage", "parameters");
+            Named<ListView>(parameters, "parameterList").Items.Cast<ListViewItem>().Single(i => i.Text == "InsightEmpathyUrl").Selected = true;
+            Named<TextBox>(parameters, "parameterValueBox").Text = "http://127.0.0.1:8080/empathy";
+            Named<Button>(parameters, "parameterSaveButton").PerformClick();
+
+            string confirmation = null;
+            OnNextDialog(dialog =>
+            {
+                confirmation = string.Join("|", All(dialog).Select(c => c.Text));
+                OnNextMessage();
+                dialog.DialogResult = DialogResult.Yes;
+            });
+            Named<Button>(editor, "copyToAllButton").PerformClick();
+            Assert.Contains("Branch", confirmation);
+            Assert.Equal("http://127.0.0.1:8080/empathy", Service.GetTenantParameters(2).Single(p => p.Name == "InsightEmpathyUrl").Value);
+        }
+
+        [Fact]
         public void ModuleIsAddedAndRemoved()
         {
             var editor = OpenWith("Default");
@@ -173,7 +195,7 @@ namespace Enterprise.Tests.Admin
             Named<TextBox>(licences, "MaxUsersBox").Text = "50";
             Named<TextBox>(licences, "ValidUntilBox").Text = "2099-12-31";
             Named<TextBox>(licences, "SignatureBox").Text = "c2lnbmF0dXJl";
-            Named<TextBox>(licences, "featureNameBox").Text = "VideoIdent";
+            Named<ComboBox>(licences, "featureNameBox").SelectedItem = "VideoIdent";
             Named<TextBox>(licences, "featureSignatureBox").Text = "ZmVhdHVyZQ==";
             Named<Button>(licences, "addFeatureButton").PerformClick();
             Named<Button>(licences, "saveLicenceButton").PerformClick();
@@ -203,6 +225,16 @@ namespace Enterprise.Tests.Admin
             var stored = Service.GetTenantLocalizations(1, new LocalizationQuery { Locale = "fr" }).Single();
             Assert.Equal(new[] { "Patron", "Welcome", "Bienvenue" }, new[] { stored.Module, stored.Name, stored.Value });
             Assert.Equal("Bienvenue", Named<ListView>(texts, "textList").Items[0].SubItems[1].Text);
+
+            // An import in the same session updates the text just saved.
+            var csv = Path.Combine(Path.GetTempPath(), "tenant-texts-" + Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(csv, "Module;Locale;Name;Value\nPatron;fr;Welcome;Bienvenue chez nous\n");
+            string check = null;
+            OnNextFileDialog(csv, dialog => { check = string.Join("|", All(dialog).Select(c => c.Text)); dialog.DialogResult = DialogResult.Yes; });
+            Named<Button>(texts, "importTextsButton").PerformClick();
+            File.Delete(csv);
+            Assert.Contains("1 to import, 0 unchanged, 0 skipped", check);
+            Assert.Equal("Bienvenue chez nous", Service.GetTenantLocalizations(1, new LocalizationQuery { Locale = "fr" }).Single().Value);
         }
     
         [Fact]

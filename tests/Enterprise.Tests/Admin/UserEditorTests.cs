@@ -47,6 +47,7 @@ namespace Enterprise.Tests.Admin
             Check(Named<CheckedListBox>(view, "rolesList"), "Administrator");
             Check(Named<CheckedListBox>(view, "groupsList"), "Support");
             Click("saveButton");
+            Assert.Contains(All(view), c => c.Text == "Page 1 of 1, 2 users");
 
             var user = Stored("jdoe");
             Assert.Equal("John", user.FirstName);
@@ -66,6 +67,14 @@ namespace Enterprise.Tests.Admin
             OnNextDialog(dialog => dialog.DialogResult = DialogResult.Yes);
             Click("deleteButton");
             Assert.Null(Stored("jdoe"));
+            Assert.Contains(All(view), c => c.Text == "Page 1 of 1, 1 users");
+
+            // A new user counts as soon as it is listed, and no longer once it leaves the list unsaved.
+            Click("newButton");
+            Assert.Contains(All(view), c => c.Text == "Page 1 of 1, 2 users");
+            OnNextDialog(dialog => dialog.DialogResult = DialogResult.Yes);
+            Click("deleteButton");
+            Assert.Contains(All(view), c => c.Text == "Page 1 of 1, 1 users");
         }
 
         [Fact]
