@@ -632,6 +632,17 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         public void SaveIdCardCoveringImage()
         {
+            // The media are named by the title, so a new title renames them, as for card items.
+            var stored = ConfigurationService.GetIdCardCoveringImages(CurrentIdCardCoveringImage.IdCardId).FirstOrDefault(c => c.Id == CurrentIdCardCoveringImage.Id);
+            foreach (var isOverlay in new[] { false, true })
+            {
+                var item = stored != null && stored.Title != CurrentIdCardCoveringImage.Title ? FindMediaItem(CoveringMediaName(stored, isOverlay)) : null;
+                if (item != null)
+                {
+                    item.Name = CoveringMediaName(CurrentIdCardCoveringImage, isOverlay);
+                    MediaService.SaveMediaItem(item);
+                }
+            }
             ConfigurationService.SaveIdCardCoveringImage(CurrentIdCardCoveringImage);
         }
 

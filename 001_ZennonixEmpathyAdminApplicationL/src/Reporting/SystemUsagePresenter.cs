@@ -111,6 +111,12 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Reporting
 		[Subscribe("Tenant.Changed", Thread = DeliveryThread.UserInterface)]
 		public void OnTenantChanged(object sender, EventArgs e)
 		{
+			// The new tenant's sessions are fetched in full, and its own parameter decides on
+			// agent names.
+			nextFullRefresh = DateTime.MinValue;
+			ShowAgentSessions = false;
+			if (!ShowGlobalSessions)
+				OnViewShown();
 			View.UpdateContent();
 		}
 

@@ -39,7 +39,7 @@ namespace Zennonix.Empathy.Admin
 		private readonly TextBox coveringTitleBox = new TextBox { Name = "coveringTitleBox", Width = 260 };
 		private readonly Label coveringImageLabel = Info("coveringImageLabel");
 		private readonly Label coveringOverlayLabel = Info("coveringOverlayLabel");
-		private readonly ComboBox exampleBox = new ComboBox { Name = "exampleBox", Width = 260, DropDownStyle = ComboBoxStyle.DropDownList };
+		private readonly ComboBox exampleBox = new ComboBox { Name = "exampleBox", Width = 260, DropDownStyle = ComboBoxStyle.DropDownList, FormattingEnabled = true };
 		private readonly ComboBox exampleLocaleBox = new ComboBox { Name = "exampleLocaleBox", Width = 120, DropDownStyle = ComboBoxStyle.DropDownList };
 		private readonly CheckBox exampleOverlayBox = new CheckBox { Name = "exampleOverlayBox", Text = "Overlay", AutoSize = true };
 		private readonly PictureBox examplePicture = Picture("examplePicture");

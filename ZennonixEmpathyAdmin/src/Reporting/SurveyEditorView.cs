@@ -81,15 +81,7 @@ namespace Zennonix.Empathy.Admin
 			}
 			Presenter.Start = startPicker.Value.Date;
 			Presenter.End = endPicker.Value.Date.AddDays(1);
-			try
-			{
-				Presenter.ReloadSurvey(filterBox.Text);
-			}
-			catch (ArgumentException)
-			{
-				// A filter typed halfway is not yet a valid pattern; the lists stay as they were.
-				return;
-			}
+			Presenter.ReloadSurvey(filterBox.Text);
 			Fill(presurveyList, Presenter.Presurvey.Select(s => new KeyValuePair<object, string[]>(s, new[] { s.SessionId, s.Guid, s.Created.ToString("g") })));
 			Fill(postsurveyList, Presenter.Postsurvey.Select(s => new KeyValuePair<object, string[]>(s, new[] { s.SessionId, s.Guid, s.Created.ToString("g") })));
 			fieldList.Items.Clear();

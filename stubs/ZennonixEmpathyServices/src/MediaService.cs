@@ -202,16 +202,16 @@ namespace Zennonix.Empathy.Services
             return string.Format("{0}files/{1}/{2}", BaseUrl, stored.Id, Uri.EscapeDataString(stored.FileName ?? stored.Guid ?? "file"));
         }
 
-        // A new file (Id 0) is stored under the item first, its Id written back. null = item unknown.
+        // A new file (Id 0) is stored under the item first, its Id written back; a stored file takes
+        // what the caller changed on it, such as its name. null = item unknown.
         public string BeginUpload(MediaItem item, MediaBaseObject file)
         {
             if (item == null || file == null || S.Get<MediaItem>(item.Id) == null)
                 return null;
             if (file.Id == 0)
-            {
                 file.ItemId = item.Id;
+            if (file.Id == 0 || S.Get<MediaBaseObject>(file.Id) != null)
                 SaveFile(file);
-            }
             if (file.Id == 0 || S.Get<MediaBaseObject>(file.Id) == null)
                 return null;
             var uploadId = Guid.NewGuid().ToString("N");

@@ -264,6 +264,14 @@ namespace Enterprise.Tests.Admin
             Assert.Equal("CustomerName", Named<ComboBox>(view, "bookmarkBox").Text);
             Assert.Equal("Transcript follows", Named<TextBox>(view, "textContentBox").Text);
             Assert.Equal(new object[] { "CustomerName" }, Named<ListBox>(view, "fieldList").Items.Cast<object>());
+
+            // A second template replaces the first under its own name.
+            var second = WritePdfForm("ClaimNumber");
+            OnNextFileDialog(second);
+            Click(view, "uploadButton");
+            System.IO.File.Delete(second);
+            Assert.StartsWith(System.IO.Path.GetFileName(second), Named<Label>(view, "templateLabel").Text);
+            Assert.Equal(new object[] { "ClaimNumber" }, Named<ListBox>(view, "fieldList").Items.Cast<object>());
         }
     }
 }

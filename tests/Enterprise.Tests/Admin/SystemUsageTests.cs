@@ -3,8 +3,10 @@ using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using Zennonix.Empathy.Admin;
+using Zennonix.Empathy.Admin.ApplicationLogic.Configuration;
 using Zennonix.Empathy.Services;
 using Zennonix.Empathy.Services.ConfigurationClient;
+using Zennonix.Empathy.Services.StandIn;
 
 namespace Enterprise.Tests.Admin
 {
@@ -43,6 +45,19 @@ namespace Enterprise.Tests.Admin
             Assert.Equal(new[] { "Anna Berg", "Sales", "Agent" }, anna.Take(3));
             Assert.Equal("Camera, Microphone", anna[4]);
             Assert.Equal("1:00:00", anna[5]);
+        }
+
+        [Fact]
+        public void ATenantChangeListsTheNewTenantsSessionsByItsOwnRule()
+        {
+            OpenPage(0);
+            Assert.Equal(2, Rows("sessionList").Length);
+            // Anna's live session belongs to Branch, which does not show agents by name.
+            ServerStore.Shared.Data.Sessions.Single(s => s.Id == "s-1001").TenantId = 2;
+            var tenants = kernel.Get<ITenantRepository>();
+            tenants.SelectTenant(tenants.AllTenants.Single(t => t.Name == "Branch"), true);
+            Assert.True(Pump(() => Named<Label>(view, "sessionScope").Text == "Tenant Branch, agents anonymised", 5000));
+            Assert.Equal(new[] { "Agent 1" }, Rows("sessionList").Select(r => r[0]));
         }
 
         [Fact]

@@ -198,6 +198,12 @@ namespace Enterprise.Tests.Admin
             Assert.StartsWith("/", covering.Overlay);
             Assert.EndsWith("50 x 20", Named<Label>(view, "coveringOverlayLabel").Text);
 
+            // A renamed covering keeps its overlay.
+            Named<TextBox>(view, "coveringTitleBox").Text = "Glare left";
+            Named<Button>(view, "saveCoveringButton").PerformClick();
+            Assert.Equal("Glare left", Service.GetIdCardCoveringImages(1).Single().Title);
+            Assert.EndsWith("50 x 20", Named<Label>(view, "coveringOverlayLabel").Text);
+
             Named<Button>(view, "deleteCoveringButton").PerformClick();
             Assert.Empty(Service.GetIdCardCoveringImages(1));
             Assert.Empty(VideoIdentMedia());
