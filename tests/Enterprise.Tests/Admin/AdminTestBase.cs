@@ -34,6 +34,16 @@ namespace Enterprise.Tests.Admin
             // No EnterpriseInsight server runs here, so no tenant names one: its error would show a
             // message box in whichever test pumps messages next.
             ServerStore.Shared.DeleteWhere<TenantParameter>(p => p.Name == "InsightUrl");
+            // Mono's WindowsFormsSynchronizationContext sends through one control, made on the first
+            // thread that used it; a test xunit runs on another thread would wait on it for ever, so
+            // the control is made anew on this test's thread.
+            var invokeControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            if (((Control)invokeControl.GetValue(null)).InvokeRequired)
+            {
+                var control = new Control();
+                control.CreateControl();
+                invokeControl.SetValue(null, control);
+            }
             kernel = Program.CreateKernel();
             form = (MainForm)kernel.Get<IApplicationContext>().MainForm;
             form.Show();
