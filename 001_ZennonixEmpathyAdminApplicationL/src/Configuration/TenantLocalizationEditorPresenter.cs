@@ -59,16 +59,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             var modules = new List<string>(ConfigurationService.GetListModules());
 
             // load all items
-            var items = new List<TenantLocaleItem>();
-            // One service call per locale; every tenant override across all locales ends up in the
-            // allItems cache that FindItem searches.
-            foreach (var locale in locales)
-            {
-                var localizations = new List<TenantLocaleItem>(ConfigurationService.GetTenantLocalizations(
-                    TenantRepository.SelectedTenantId,
-                    new LocalizationQuery {Locale = locale}));
-                items.AddRange(localizations);
-            }
+            var items = ReadTenantItems(TenantRepository.SelectedTenantId, locales);
 
             // Cleared here because this full load reflects the tenant selected at this moment; a
             // later Tenant.Changed sets it again.
@@ -92,6 +83,20 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             // GetDefaultText(module, key).
             englishItems = new List<LocaleItem>(ConfigurationService.GetLocalizations(new LocalizationQuery { Locale = "en" }));
             CurrentLocale = "en";
+        }
+
+        /// <summary>
+        /// One service call per locale; every tenant override across all locales ends up in the
+        /// allItems cache that FindItem searches.
+        /// </summary>
+        private List<TenantLocaleItem> ReadTenantItems(int tenantId, IEnumerable<string> locales)
+        {
+            var items = new List<TenantLocaleItem>();
+            foreach (var locale in locales)
+            {
+                items.AddRange(ConfigurationService.GetTenantLocalizations(tenantId, new LocalizationQuery { Locale = locale }));
+            }
+            return items;
         }
 
         public void LoadLocale(string locale)
@@ -221,8 +226,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             var tenantId = TenantRepository.SelectedTenantId;
             // The tenant's texts are read again, so texts saved since Initialize are found.
             allItems.Clear();
-            foreach (var locale in ConfigurationService.GetListLocales(tenantId))
-                allItems.AddRange(ConfigurationService.GetTenantLocalizations(tenantId, new LocalizationQuery { Locale = locale }).Select(item => new EmpathyTenantLocaleItem(item)));
+            allItems.AddRange(ReadTenantItems(tenantId, ConfigurationService.GetListLocales(tenantId)).Select(item => new EmpathyTenantLocaleItem(item)));
             int unchanged = 0;
             int row = 1;
             foreach (DataRow dataRow in table.Rows)

@@ -498,12 +498,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         public void ChangeIdCardItemMediaItem(IdCardItem idCardItem, bool isOverlay, string newName)
         {
-            var item = FindMediaItem(ItemMediaName(idCardItem, isOverlay, idCardItem.Name));
-            if (item != null)
-            {
-                item.Name = ItemMediaName(idCardItem, isOverlay, newName);
-                MediaService.SaveMediaItem(item);
-            }
+            RenameMediaItem(ItemMediaName(idCardItem, isOverlay, idCardItem.Name), ItemMediaName(idCardItem, isOverlay, newName));
         }
 
         /// <summary>
@@ -634,14 +629,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         {
             // The media are named by the title, so a new title renames them, as for card items.
             var stored = ConfigurationService.GetIdCardCoveringImages(CurrentIdCardCoveringImage.IdCardId).FirstOrDefault(c => c.Id == CurrentIdCardCoveringImage.Id);
-            foreach (var isOverlay in new[] { false, true })
+            if (stored != null && stored.Title != CurrentIdCardCoveringImage.Title)
             {
-                var item = stored != null && stored.Title != CurrentIdCardCoveringImage.Title ? FindMediaItem(CoveringMediaName(stored, isOverlay)) : null;
-                if (item != null)
-                {
-                    item.Name = CoveringMediaName(CurrentIdCardCoveringImage, isOverlay);
-                    MediaService.SaveMediaItem(item);
-                }
+                RenameMediaItem(CoveringMediaName(stored, false), CoveringMediaName(CurrentIdCardCoveringImage, false));
+                RenameMediaItem(CoveringMediaName(stored, true), CoveringMediaName(CurrentIdCardCoveringImage, true));
             }
             ConfigurationService.SaveIdCardCoveringImage(CurrentIdCardCoveringImage);
         }
@@ -719,6 +710,16 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         private MediaItem FindMediaItem(string itemName)
         {
             return MediaService.GetMediaItemByName(Category, itemName);
+        }
+
+        private void RenameMediaItem(string itemName, string newName)
+        {
+            var item = FindMediaItem(itemName);
+            if (item != null)
+            {
+                item.Name = newName;
+                MediaService.SaveMediaItem(item);
+            }
         }
 
         private void DeleteMediaItem(string itemName)

@@ -210,9 +210,10 @@ namespace Zennonix.Empathy.Services
                 return null;
             if (file.Id == 0)
                 file.ItemId = item.Id;
-            if (file.Id == 0 || S.Get<MediaBaseObject>(file.Id) != null)
-                SaveFile(file);
-            if (file.Id == 0 || S.Get<MediaBaseObject>(file.Id) == null)
+            else if (S.Get<MediaBaseObject>(file.Id) == null)
+                return null;
+            SaveFile(file);
+            if (file.Id == 0)
                 return null;
             var uploadId = Guid.NewGuid().ToString("N");
             lock (uploads)
