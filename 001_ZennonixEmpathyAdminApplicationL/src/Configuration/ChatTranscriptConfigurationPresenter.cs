@@ -231,8 +231,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 					MediaService.SaveMediaItem(mediaItem);
 				}
 				// Field maps refer to the old template's fields, so they are cleared before the
-				// new form is loaded. This throws if DocumentDescription is null.
-				DocumentDescription.FieldMaps.Clear();
+				// new form is loaded. There is nothing to clear if DocumentDescription is null.
+				if (DocumentDescription != null)
+					DocumentDescription.FieldMaps.Clear();
 				LoadTemplateObject();
 				return true;
 			}
