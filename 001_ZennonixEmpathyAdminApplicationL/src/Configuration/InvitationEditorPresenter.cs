@@ -88,13 +88,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
             tenantParameters = ConfigurationService.GetTenantParameters(TenantRepository.SelectedTenantId);
 
-            // The user and group lists are filled before the lookups below are built from them.
+            // Each handler fills its list and builds its lookup from it, here and whenever the
+            // list changes. ToDictionary throws if two users or two groups share a Hash.
             UserRepositoryOnUsersChanged(null, null);
             GroupRepositoryOnGroupsChanged(null, null);
-            // Both lookups are built only here, from the lists filled just above. ToDictionary
-            // throws if two users or two groups share a Hash.
-            agentTargets = tenantUsers.ToDictionary(u => u.Hash, u => u.LastName + ", " + u.FirstName);
-            groupTargets = tenantGroups.ToDictionary(g => g.Hash, g => g.Name);
             UserRepository.UsersChanged += UserRepositoryOnUsersChanged;
             GroupRepository.GroupsChanged += GroupRepositoryOnGroupsChanged;
         }
@@ -113,11 +110,13 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         void GroupRepositoryOnGroupsChanged(object sender, NotificationEventArgs notificationEventArgs)
         {
             tenantGroups = GroupRepository.FindByTenantId(TenantRepository.SelectedTenantId).ToList();
+            groupTargets = tenantGroups.ToDictionary(g => g.Hash, g => g.Name);
         }
 
         void UserRepositoryOnUsersChanged(object sender, NotificationEventArgs notificationEventArgs)
         {
             tenantUsers = UserRepository.AllUsers.Where(u => u.TenantId == TenantRepository.SelectedTenantId).ToList();
+            agentTargets = tenantUsers.ToDictionary(u => u.Hash, u => u.LastName + ", " + u.FirstName);
         }
 
         [Subscribe("Tenant.Changed", Thread = DeliveryThread.UserInterface)]
@@ -126,6 +125,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             // A tenant change clears the selection and refreshes the user and group lists before
             // the view redraws.
             CurrentInvitation = null;
+            tenantParameters = ConfigurationService.GetTenantParameters(TenantRepository.SelectedTenantId);
             UserRepositoryOnUsersChanged(null, null);
             GroupRepositoryOnGroupsChanged(null, null);
             View.UpdateAll();
