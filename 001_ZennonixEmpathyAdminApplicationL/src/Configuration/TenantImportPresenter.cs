@@ -917,7 +917,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                     }
                     cardIdMap[oldCardId] = card.Id;
 
-                    List<int> idCardGroups = LoadIdCardGroups(card.Id).ToList();
+                    List<int> idCardGroups = LoadIdCardGroups(oldCardId).ToList();
                     if (idCardGroups.Any())
                     {
                         for(int i = 0; i < idCardGroups.Count; i++)
@@ -1141,7 +1141,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                             cardItem = existingItem;
                             InfoList.Add(string.Format("Importing into existing CardItem '{0}' of IdCard '{1}'", cardItem.Name, card.Name));
                         }
-                        List<int> idCardItemGroups = LoadIdCardItemGroups(cardItem.Id).ToList();
+                        List<int> idCardItemGroups = LoadIdCardItemGroups(oldCardItemId).ToList();
                         if (idCardItemGroups.Any())
                         {
                             for (int i = 0; i < idCardItemGroups.Count; i++)
@@ -1674,9 +1674,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                     View.ProgressLabel = "PostSurvey: Replace Agent Hashes...";
                     // Post-survey data refers to agents by numeric ID, not by hash, so
                     // userIdMapping is used here. IDs are compared as invariant-culture strings.
+                    var remapped = new HashSet<DataRow>();
                     foreach (var pair in userIdMapping)
                     {
-                        ReplaceValues(csvTable, "agentid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture));
+                        ReplaceValues(csvTable, "agentid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture), remapped);
                     }
                     if (CreateNewHashes)
                     {
@@ -1761,10 +1762,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                             {
                                 var mapCount = userIdMapping.Count;
                                 var mapCounter = 0;
+                                var remapped = new HashSet<DataRow>();
                                 foreach (var pair in userIdMapping)
                                 {
                                     View.ProgressLabel = string.Format("{2} update UserIds ({0} of {1})", mapCounter++, mapCount, statTableName);
-                                    ReplaceValues(csvTable, "userid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture));
+                                    ReplaceValues(csvTable, "userid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture), remapped);
                                     ThrowOnCancel();
                                 }
                             }
@@ -1773,10 +1775,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                             {
                                 var mapCount = ruleIdMapping.Count;
                                 var mapCounter = 0;
+                                var remapped = new HashSet<DataRow>();
                                 foreach (var pair in ruleIdMapping)
                                 {
                                     View.ProgressLabel = string.Format("{2} update RuleIds ({0} of {1})", mapCounter++, mapCount, statTableName);
-                                    ReplaceValues(csvTable, "ruleid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture));
+                                    ReplaceValues(csvTable, "ruleid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture), remapped);
                                     ThrowOnCancel();
                                 }
                                 {
@@ -1809,10 +1812,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                             {
                                 var mapCount = userIdMapping.Count;
                                 var mapCounter = 0;
+                                var remapped = new HashSet<DataRow>();
                                 foreach (var pair in userIdMapping)
                                 {
                                     View.ProgressLabel = string.Format("{2} update UserId ({0} of {1})", mapCounter++, mapCount, statTableName);
-                                    ReplaceValues(csvTable, "agentid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture));
+                                    ReplaceValues(csvTable, "agentid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture), remapped);
                                     ThrowOnCancel();
                                 }
                             }
@@ -1821,11 +1825,13 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                             {
                                 var mapCount = userIdMapping.Count;
                                 var mapCounter = 0;
+                                var remappedSources = new HashSet<DataRow>();
+                                var remappedDestinations = new HashSet<DataRow>();
                                 foreach (var pair in userIdMapping)
                                 {
                                     View.ProgressLabel = string.Format("{2} update UserId ({0} of {1})", mapCounter++, mapCount, statTableName);
-                                    ReplaceValues(csvTable, "sourceagentid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture));
-                                    ReplaceValues(csvTable, "destagentid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture));
+                                    ReplaceValues(csvTable, "sourceagentid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture), remappedSources);
+                                    ReplaceValues(csvTable, "destagentid", pair.Key.ToString(CultureInfo.InvariantCulture), pair.Value.ToString(CultureInfo.InvariantCulture), remappedDestinations);
                                     ThrowOnCancel();
                                 }
                             }
@@ -1911,10 +1917,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         }
 
         /// <summary>
-        /// Exact, case-sensitive replacement in one column. Since mapping passes run one pair after
-        /// another over the same table, a new value equal to a later pair's key is replaced again.
+        /// Exact, case-sensitive replacement in one column. Mapping passes run one pair after
+        /// another over the same table, so with done a row replaced once is skipped later, and a
+        /// new value equal to a later pair's key is not replaced again.
         /// </summary>
-        private static void ReplaceValues(DataTable csvTable, string fieldName, string searchValue, string replacement)
+        private static void ReplaceValues(DataTable csvTable, string fieldName, string searchValue, string replacement, HashSet<DataRow> done = null)
         {
             var col = csvTable.Columns[fieldName];
             if (col != null)
@@ -1922,7 +1929,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 foreach (DataRow row in csvTable.Rows)
                 {
                     var val = (string)row.ItemArray[col.Ordinal];
-                    if (val == searchValue)
+                    if (val == searchValue && (done == null || done.Add(row)))
                     {
                         var lst = new List<object>(row.ItemArray);
                         lst[col.Ordinal] = replacement;

@@ -272,6 +272,9 @@ namespace Enterprise.Tests.Admin
             Export(folder, "Modules.xml", new[] { new TenantModule { Id = 3, TenantId = 7, ModuleId = 77, Name = "MultiChat", ClientType = ClientType.Agent, Load = true } });
             Export(folder, "Servers.xml", new[] { new Zennonix.Empathy.Services.ConfigurationClient.Server { Id = 9, Name = "Mail", Type = ServerType.EmailServer, State = ObjectState.Normal, Protocol = "smtp", Host = "127.0.0.1", Port = 25 } });
             Export(folder, "Routings.xml", new[] { new Routing { Id = 5, TenantId = 7, Name = "Imported routing" } });
+            Export(folder, "Groups.xml", new[] { new Group { Id = 11, TenantId = 7, Name = "Imported group", Hash = Guid.NewGuid().ToString(), RoutingId = 5 } });
+            Export(folder, "IdCards.xml", new[] { new IdCard { Id = 30, TenantId = 7, Name = "Passport" } });
+            Export(folder, "IdCardGroups_30.xml", new[] { new IdCardGroup { IdCardId = 30, GroupId = 11 } });
 
             var editor = Open<TenantEditorView>("View.TenantEditor");
             string progress = null;
@@ -298,6 +301,9 @@ namespace Enterprise.Tests.Admin
             Assert.Equal(new[] { "MultiChat" }, AssignedModules(tenant.Id, ClientType.Agent));
             Assert.Equal(new[] { "Mail", "Media" }, Service.GetServers(new ServerQuery { TenantId = tenant.Id }).Select(s => s.Name).OrderBy(n => n));
             Assert.Equal("Imported routing", Service.GetRoutings(new RoutingQuery { TenantId = tenant.Id }).Single().Name);
+            // The card's group links are read from the file named by the exported card's Id.
+            var group = Service.GetGroups(new GroupQuery { TenantId = tenant.Id }).Single(g => g.Name == "Imported group");
+            Assert.Equal(new[] { group.Id }, Service.GetCardGroups(Service.GetIdCards(tenant.Id).Single().Id).Select(g => g.GroupId));
         }
     }
 }
