@@ -198,6 +198,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 var server = (EmpathyTenant) tenant;
                 this.service.DeleteTenant(server.Tenant);
                 server.IsModified = false;
+                lock (this.syncRoot)
+                {
+                    this.tenants.Remove(tenant.Id);
+                }
             }
             else
             {
@@ -256,7 +260,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         {
             // Re-selects the current tenant and tells the backend again. The backend selection
             // does not survive a server restart.
-            this.SelectTenant(SelectedTenant, true);
+            var selected = this.SelectedTenant;
+            if (selected != null)
+            {
+                this.SelectTenant(selected, true);
+            }
         }
 
         private void OnTenantsChanged(NotificationEventArgs e)

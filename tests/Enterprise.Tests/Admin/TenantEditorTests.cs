@@ -44,6 +44,7 @@ namespace Enterprise.Tests.Admin
             Named<Button>(editor, "deleteButton").PerformClick();
             Assert.Null(StoredTenant("Acme"));
             Assert.DoesNotContain("Acme", list.Items.Cast<object>().Select(t => t.ToString()));
+            Assert.DoesNotContain("Acme", kernel.Get<ITenantRepository>().AllTenants.Select(t => t.Name));
         }
 
         [Fact]
