@@ -227,6 +227,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             }
             else
             {
+                LoadCategories("");
                 List<TextBlockCategory> childCategories = GetAllChildCategories(CurrentTextBlockCategory.Id);
                 // If the category has child categories, delete them too
                 foreach (TextBlockCategory c in childCategories)
