@@ -138,8 +138,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             foreach (byte[] screenshot in theme.Screenshots)
             {
                 using (MemoryStream stream = new MemoryStream(screenshot))
+                using (Image image = Image.FromStream(stream))
                 {
-                    this.screenshots.Add((Bitmap)Image.FromStream(stream));
+                    this.screenshots.Add(new Bitmap(image));
                 }
             }
         }
