@@ -137,8 +137,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             foreach (var bytes in theme.Screenshots)
             {
                 using (var stream = new MemoryStream(bytes))
+                using (var image = Image.FromStream(stream))
                 {
-                    this.screenshots.Add((Bitmap)Image.FromStream(stream));
+                    this.screenshots.Add(new Bitmap(image));
                 }                
             }
             return true;
