@@ -207,8 +207,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         {
             ReloadGroups();
             ImageCategory = GetOrCreateTvBackgroundCategory();
-            // AfterCallImage is not re-read here and keeps the previous tenant's value.
+            // AfterCallImage is re-read for the newly selected tenant.
             tenantParameters = new List<TenantParameter>(ConfigurationService.GetTenantParameters(TenantRepository.SelectedTenantId));
+            var p = tenantParameters.FirstOrDefault(x => x.Name == "TVBackgroundAfterCall");
+            AfterCallImage = p != null ? (TvBackgroundAfterCallImage)Enum.Parse(typeof(TvBackgroundAfterCallImage), p.Value) : TvBackgroundAfterCallImage.None;
 
             View.TenantChanged();
         }
