@@ -52,10 +52,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                     pair.Value.RemoveAll(e => e.Id != maxId);
 
                     // adjust foreign keys
+                    List<Element> survivorChildren = loader.GetElements(maxId).ToList();
                     foreach (Element element in childsDict[pair.Key])
                     {
                         // Children that already exist under the survivor are skipped.
-                        if (pair.Value.Find(e => e.Name == element.Name) == null)
+                        if (survivorChildren.Find(e => e.Name == element.Name) == null)
                         {
                             // Saved as a new row under the survivor, which makes up for one
                             // counted deletion.
