@@ -125,6 +125,15 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                 configurationService.SaveElement(element);
             }
 
+            // Busy-wait until the hierarchy is loaded
+            while (loading)
+            {
+                Thread.Sleep(10);
+
+                // This allows processing the UI to reflect the active status of the application
+                Application.DoEvents();
+            }
+
             //Update the cache
             allElements.RemoveAll(e => e.Id == element.Id);
             allElements.Add(element);
@@ -137,6 +146,15 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                 configurationService.DeleteElement(element);
             }
 
+            // Busy-wait until the hierarchy is loaded
+            while (loading)
+            {
+                Thread.Sleep(10);
+
+                // This allows processing the UI to reflect the active status of the application
+                Application.DoEvents();
+            }
+
             //Update the cache
             allElements.RemoveAll(e => e.Id == element.Id);
         }
@@ -146,6 +164,15 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
             if (!OfflineMode)
             {
                 configurationService.SaveAttachedData(data);
+            }
+
+            // Busy-wait until the hierarchy is loaded
+            while (loading)
+            {
+                Thread.Sleep(10);
+
+                // This allows processing the UI to reflect the active status of the application
+                Application.DoEvents();
             }
 
             //Update the cache
