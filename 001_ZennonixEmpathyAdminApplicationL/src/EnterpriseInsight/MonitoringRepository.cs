@@ -42,6 +42,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
         #endregion
 
         private volatile bool usersLoading;
+        private int usersLoadingCount;
 
         [Inject]
         public IConfigurationService ConfigurationService { get; set; }
@@ -707,59 +708,75 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
         /// </summary>
         public void CacheUsers(ITenant tenant)
         {
-            usersLoading = true;
-            var users = new List<User>();
-
-            TenantConfiguration configuration = GetConfiguration(tenant);
-
-            ExceptionHandler.TrySync(() =>
-            {
-                int pageNumber = 0;
-                bool hasNext;
-
-                ISecurityService securityService = SecurityFactory.Create(configuration.InsightUrl);
-
-                do
-                {
-                    var query = new UserQuery
-                                    {
-                                        PageNumber = pageNumber,
-                                        PageNumberSpecified = true,
-                                        PageSize = 100,
-                                        PageSizeSpecified = true,
-                                        NameContains = "",
-                                        EncryptPasswords = true,
-                                        EncryptPasswordsSpecified = true
-                                    };
-
-                    List<User> users2 = securityService.GetUsers(query).ToList();
-                    users.AddRange(users2);
-                    pageNumber++;
-                    hasNext = users2.Count == 100;
-                }
-                while (hasNext);
-            }).Catch(ex => UserInteraction.Deliver("EICommunicationError", $"{configuration.InsightUrl}\r\n{ex.Message}"));
-
-            foreach (User user in users)
-            {
-                if (!string.IsNullOrEmpty(user.PasswordEncrypted))
-                {
-                    user.Password = SecureStringEI.Decrypt(user.PasswordEncrypted);
-                }
-            }
-
             lock (tenantUsers)
             {
-                tenantUsers[tenant.Id] = users;
+                usersLoadingCount++;
+                usersLoading = true;
             }
 
-            usersLoading = false;
+            try
+            {
+                var users = new List<User>();
+
+                TenantConfiguration configuration = GetConfiguration(tenant);
+
+                ExceptionHandler.TrySync(() =>
+                {
+                    int pageNumber = 0;
+                    bool hasNext;
+
+                    ISecurityService securityService = SecurityFactory.Create(configuration.InsightUrl);
+
+                    do
+                    {
+                        var query = new UserQuery
+                                        {
+                                            PageNumber = pageNumber,
+                                            PageNumberSpecified = true,
+                                            PageSize = 100,
+                                            PageSizeSpecified = true,
+                                            NameContains = "",
+                                            EncryptPasswords = true,
+                                            EncryptPasswordsSpecified = true
+                                        };
+
+                        List<User> users2 = securityService.GetUsers(query).ToList();
+                        users.AddRange(users2);
+                        pageNumber++;
+                        hasNext = users2.Count == 100;
+                    }
+                    while (hasNext);
+                }).Catch(ex => UserInteraction.Deliver("EICommunicationError", $"{configuration.InsightUrl}\r\n{ex.Message}"));
+
+                foreach (User user in users)
+                {
+                    if (!string.IsNullOrEmpty(user.PasswordEncrypted))
+                    {
+                        user.Password = SecureStringEI.Decrypt(user.PasswordEncrypted);
+                    }
+                }
+
+                lock (tenantUsers)
+                {
+                    tenantUsers[tenant.Id] = users;
+                }
+            }
+            finally
+            {
+                lock (tenantUsers)
+                {
+                    if (--usersLoadingCount == 0)
+                    {
+                        usersLoading = false;
+                    }
+                }
+            }
         }
 
         public bool UserExists(ITenant tenant, string eiName)
         {
-            // Polls every 20 ms until CacheUsers clears the flag. A CacheUsers call that throws
-            // before the end would leave this loop spinning.
+            // Polls every 20 ms until CacheUsers clears the flag. The flag is cleared once every
+            // running CacheUsers call has ended, even one that throws.
             while (usersLoading)
             {
                 Thread.Sleep(20);
@@ -911,6 +928,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
         private IEnumerable<Element> GetHierarchy(TenantConfiguration tenantConfiguration, IGroupCollection groups)
         {
             var result = new List<Element>();
+            var loaded = false;
             ExceptionHandler.TrySync(() =>
             {
                 using (var hierarchyLoader = new HierarchyLoader(tenantConfiguration, ServiceFactory))
@@ -983,9 +1001,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                         }
                     }
                 }
+                loaded = true;
             }).Catch(ex => UserInteraction.Deliver("EICommunicationError", $"{tenantConfiguration.InsightUrl}\r\n{ex.Message}"));
 
-            return result;
+            return loaded ? result : null;
         }
 
         public void SynchronizeUser(ITenant tenant, IUser user, Func<User, User> updaterCallback)
@@ -1047,15 +1066,18 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                         }
                     }
 
-                    // Clears every element right before they are rebuilt from the current
-                    // hierarchy. Without this, access from groups the user has left would remain.
-                    updater.RemoveAllElements();
-
                     IGroupCollection groups = UserRepository.Get(user.Id).Groups;
 
                     IEnumerable<Element> hierarchyList = GetHierarchy(configuration, groups);
 
-                    foreach (Element element in hierarchyList)
+                    // Clears every element right before they are rebuilt from the current
+                    // hierarchy. Without this, access from groups the user has left would remain.
+                    if (hierarchyList != null)
+                    {
+                        updater.RemoveAllElements();
+                    }
+
+                    foreach (Element element in hierarchyList ?? Enumerable.Empty<Element>())
                     {
                         // Aggregation runs before UpdateRights because the rights pass compares
                         // each child with its parent's already aggregated flag.
