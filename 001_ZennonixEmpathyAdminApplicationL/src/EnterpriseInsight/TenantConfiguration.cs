@@ -37,6 +37,13 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
             this.tenant = owner.tenant;
             this.IsReporting = true;
             this.insightOrgUnitReporting = orgUnitReporting;
+            this.InsightUrl = owner.InsightUrl;
+            this.EmpathyUrl = owner.EmpathyUrl;
+            this.insightOperation = owner.insightOperation;
+            this.AgentRole = owner.AgentRole;
+            this.ManagerRole = owner.ManagerRole;
+            this.EnterpriseInsightRole = owner.EnterpriseInsightRole;
+            this.RolesToRemove = owner.RolesToRemove;
         }
 
         public int Id
