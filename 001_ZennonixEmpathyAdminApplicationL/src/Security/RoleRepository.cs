@@ -211,7 +211,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
         {
             var empathyRole = (EmpathyRole) role;
             service.DeleteRole(empathyRole.Role);
-            roles.Remove(empathyRole.Id);
+            lock (syncRoot)
+            {
+                roles.Remove(empathyRole.Id);
+            }
         }
 
         [Subscribe("Tenant.Changed")]
@@ -219,8 +222,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
         {
             // Roles are cached per selected tenant, so a tenant switch discards the cache and
             // forces a full reload.
-            allRolesLoaded = false;
-            roles.Clear();
+            lock (syncRoot)
+            {
+                allRolesLoaded = false;
+                roles.Clear();
+            }
         }
 
         [Subscribe("Configuration.RoleAdded", Thread = DeliveryThread.Background)]
