@@ -52,8 +52,8 @@ namespace Zennonix.Empathy.WebService.ImportExport
                         // it.
                         string itemString = Convert.ToString(obj, cultureInfo);
 
-                        // Escape when there is a semicolon or a citation mark
-                        if (itemString.Contains(separatorChar) || itemString.Contains('"'))
+                        // Escape when there is a semicolon, a citation mark or a line break
+                        if (itemString.Contains(separatorChar) || itemString.Contains('"') || itemString.Contains('\n') || itemString.Contains('\r'))
                         {
                             itemString = "\"" + itemString.Replace("\"", "\"\"") + "\"";
                         }
@@ -125,7 +125,7 @@ namespace Zennonix.Empathy.WebService.ImportExport
                         sw.Write(separatorChar);
                     }
                     string itemString = Convert.ToString(obj, cultureInfo);
-                    if (itemString.Contains(separatorChar) || itemString.Contains('"'))
+                    if (itemString.Contains(separatorChar) || itemString.Contains('"') || itemString.Contains('\n') || itemString.Contains('\r'))
                     {
                         itemString = '"' + itemString.Replace("\"", "\"\"") + '"';
                     }
