@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 using Zennonix.Empathy.Admin.ApplicationLogic;
@@ -21,17 +22,27 @@ namespace Enterprise.Tests.ApplicationLogic
             table.Columns.Add("Text");
             table.Rows.Add("a", "x;\"y\"");
             table.Rows.Add("b", "plain");
+            table.Rows.Add("c", "two\nlines");
 
             var back = DataTableConverter.ConvertToDataTable(DataTableConverter.ConvertToCsv(table, CultureInfo.InvariantCulture));
 
             Assert.Equal(new[] { "Name", "Text" }, new[] { back.Columns[0].ColumnName, back.Columns[1].ColumnName });
-            Assert.Equal(2, back.Rows.Count);
+            Assert.Equal(3, back.Rows.Count);
             Assert.Equal("x;\"y\"", back.Rows[0]["Text"]);
             Assert.Equal("plain", back.Rows[1]["Text"]);
+            Assert.Equal("two\nlines", back.Rows[2]["Text"]);
+            Assert.Equal(1, DataTableConverter.ConvertToDataTable("A;B\n1;2\n\n").Rows.Count);
 
             var parser = new CsvParser { Separator = ";", Source = "A;B\r\n1;2\r\n3;\"open\r\n" };
             Assert.False(parser.Parse());
             Assert.Contains("Line 3", parser.ErrorText);
+
+            // A malformed last line without a line break ends the parse too.
+            var unterminated = new CsvParser { Separator = ";", Source = "A;B\r\n1;\"open" };
+            var parse = Task.Run(() => unterminated.Parse());
+            Assert.True(parse.Wait(10000));
+            Assert.False(parse.Result);
+            Assert.Contains("Line 2", unterminated.ErrorText);
         }
 
         [Fact]

@@ -141,7 +141,15 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
 
                 // DataTable is only rebuilt on success, so after a failure it still holds the
                 // table from any earlier successful parse.
-                this.DataTable = this.BuildDataTable(this.Result);
+                try
+                {
+                    this.DataTable = this.BuildDataTable(this.Result);
+                }
+                catch (DuplicateNameException ex)
+                {
+                    this.error = string.Format(CultureInfo.InvariantCulture, "Invalid CSV: {0}", ex.Message);
+                    return false;
+                }
             }
 
             return this.Result.Success;
@@ -444,9 +452,13 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
                 {
                     // Scan forward to next possible ending match and alert user that the text is malformed
                     int end = this.Scan4Lookahead(pos, new[] { "\n" });
+                    if (end == pos && this.input[pos] != '\n')
+                    {
+                        end = this.length;
+                    }
+
                     // Text up to the next newline is the malformed part; if there is no later
-                    // newline, Scan4Lookahead returns pos and the text is empty, so nothing is
-                    // reported.
+                    // newline, the rest of the input is the malformed part.
                     string text = this.input.Substring(pos, end - pos).Trim();
                     if (text.Length > 0)
                     {
@@ -478,9 +490,14 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
         {
             ParserState state = this.CreateState();
             ParserResult result = new ParserResult("", pos, state.Row, state.Column, CsvParserDefinition.CsvRecord);
-            // A line holding only CRLF is not a record; ParseCsvFile then treats it as blank and
+            // A line holding only CRLF or LF is not a record; ParseCsvFile then treats it as blank and
             // skips it.
             IParserResult match = this.ParseLiteral(pos, "\r\n");
+            if (!match.Success)
+            {
+                match = this.ParseLiteral(pos, "\n");
+            }
+
             if (match.Success)
             {
                 return ParserResult.Failed;
@@ -646,8 +663,9 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
                 }
             }
             while (match.Success);
-            // Always succeeds, even after matching no space or tab; NextPos is left at the
-            // starting position.
+            // Always succeeds, even after matching no space or tab; NextPos is set past any
+            // matched blanks.
+            result.NextPos = pos;
             return result;
         }
 
