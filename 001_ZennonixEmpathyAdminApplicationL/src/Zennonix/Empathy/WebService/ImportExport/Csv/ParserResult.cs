@@ -26,9 +26,9 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
         /// </summary>
         public ParserResult(string text, int lastPos, int row, int column, CsvParserDefinition type)
         {
-            // Sets the field directly, so Length stays 0 here; only the Text setter updates
-            // Length.
+            // Sets the field directly and takes Length from the text, leaving it 0 for null.
             this.text = text;
+            Length = text == null ? 0 : text.Length;
             Success = true;
             NextPos = lastPos;
             Row = row;
