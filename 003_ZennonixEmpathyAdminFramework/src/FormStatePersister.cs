@@ -23,8 +23,11 @@ namespace Zennonix.Empathy.Admin.Framework
             // Restoring reads settings keyed by form.Name, so the form needs its final Name before
             // it is assigned here.
             form = value;
-            RestoreForm();
-            RegisterEvents();
+            if (form != null)
+            {
+               RestoreForm();
+               RegisterEvents();
+            }
          }
       }
 
