@@ -33,10 +33,9 @@ namespace SoldeNex.Net.Core
                 // Extract root node name from packet type.
                 object[] rootAttrs = (value.GetCustomAttributes(typeof(XmlRootAttribute), true));
                 XmlRootAttribute rootAttr = (rootAttrs.Length > 0) ? (rootAttrs[0] as XmlRootAttribute) : null;
-                if (rootAttr != null) 
+                if (rootAttr != null && !String.IsNullOrEmpty(rootAttr.ElementName)) 
                 {
-                    // An XmlRoot with no element name leaves the tag empty rather than falling
-                    // back to the type name.
+                    // An XmlRoot with no element name keeps the type name as the tag.
                     this.tagName = rootAttr.ElementName;
                 }
             }

@@ -1328,7 +1328,7 @@ namespace SoldeNex.Net.Core
             // must equal the key used by Register.
             object[] attributes = packetType.GetCustomAttributes(typeof(XmlRootAttribute), true);
             XmlRootAttribute xmlRoot = (attributes.Length > 0) ? attributes[0] as XmlRootAttribute : null;
-            string xmlTag = (xmlRoot != null) ? xmlRoot.ElementName : packetType.Name;
+            string xmlTag = (xmlRoot != null && !String.IsNullOrEmpty(xmlRoot.ElementName)) ? xmlRoot.ElementName : packetType.Name;
 
             ClientRegistration clientRegistration;
             if (!packetTypes.TryGetValue(xmlTag, out clientRegistration))

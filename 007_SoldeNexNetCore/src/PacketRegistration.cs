@@ -23,7 +23,7 @@ namespace SoldeNex.Net.Core
 				tagName = value.Name;
 				object[] attributes = value.GetCustomAttributes(typeof(XmlRootAttribute), true);
 				XmlRootAttribute rootAttribute = attributes.Length > 0 ? attributes[0] as XmlRootAttribute : null;
-				if (rootAttribute != null) tagName = rootAttribute.ElementName;
+				if (rootAttribute != null && !string.IsNullOrEmpty(rootAttribute.ElementName)) tagName = rootAttribute.ElementName;
 
 				assemblyName = value.Assembly.GetName().Name;
 			}
