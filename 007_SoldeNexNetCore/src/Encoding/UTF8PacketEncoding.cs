@@ -49,11 +49,11 @@ namespace SoldeNex.Net.Core.Encoding
         public virtual void Decode(byte[] data, int index, int count)
         {
             int charCount = this.decoder.GetCharCount(data, index, count);
+            if (chars == null || chars.Length < charCount)
+                chars = new char[charCount];
+            charCount = this.decoder.GetChars(data, index, count, chars, 0);
             if (charCount > 0)
             {
-                if (chars == null || chars.Length < charCount)
-                    chars = new char[charCount];
-                this.decoder.GetChars(data, index, count, chars, 0);
                 text.Append(chars, 0, charCount);
             }
         }

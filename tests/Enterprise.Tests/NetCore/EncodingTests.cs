@@ -28,6 +28,14 @@ namespace Enterprise.Tests.NetCore
                     Assert.Equal("h\u00e9llo <&> " + i + "!", NetFixture.Echo(c, "h\u00e9llo <&> " + i));
                 Assert.Equal(12, c.MultiSend(new CountRequest { Count = 12 }).Length);
             }
+
+            // A character whose first byte arrives alone in a read is still decoded whole.
+            var bytes = Make(name).Encode("<a>\u00e9</a>");
+            var receiver = Make(name);
+            receiver.Decode(bytes, 0, 3);
+            receiver.Decode(bytes, 3, 1);
+            receiver.Decode(bytes, 4, bytes.Length - 4);
+            Assert.Equal("<a>\u00e9</a>", receiver.ReceiveDecodedPacket());
         }
 
         [Fact]
