@@ -85,7 +85,7 @@ namespace SoldeNex.Net.Core
 			if (innerException == null)
 				return new ServerException(this);
 			// The remote chain is passed on through the inner details' own rebuilt Exception.
-			return new ServerException(this, innerException.Exception.InnerException);
+			return new ServerException(this, innerException.Exception);
 		}
 
 		Exception CreateClientException(Exception serverException)
