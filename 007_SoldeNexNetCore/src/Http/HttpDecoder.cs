@@ -33,7 +33,10 @@ namespace SoldeNex.Net.Core.Http
                 {
                     // The "%u" form needs six characters in all; otherwise it falls through to the
                     // two-digit hex form.
-                    if (encodedText[i + 1] == 'u' && i + 5 < length)
+                    int value;
+                    if (encodedText[i + 1] == 'u' && i + 5 < length &&
+                        int.TryParse(encodedText.Substring(i + 2, 4), NumberStyles.HexNumber,
+                                     NumberFormatInfo.InvariantInfo, out value))
                     {
                         // Pending bytes are flushed first so that the multi-byte sequences keep
                         // their order relative to the other characters.
@@ -42,18 +45,23 @@ namespace SoldeNex.Net.Core.Http
                             decodedText.Append(encoding.GetChars(bytes.GetBuffer(), 0, (int) bytes.Length));
                             bytes.SetLength(0);
                         }
-                        decodedText.Append(
-                            (char)
-                            int.Parse(encodedText.Substring(i + 2, 4), NumberStyles.HexNumber,
-                                      NumberFormatInfo.InvariantInfo));
+                        decodedText.Append((char) value);
                         i += 5;
+                    }
+                    else if (int.TryParse(encodedText.Substring(i + 1, 2), NumberStyles.HexNumber,
+                                          NumberFormatInfo.InvariantInfo, out value))
+                    {
+                        bytes.WriteByte((byte) value);
+                        i += 2;
                     }
                     else
                     {
-                        bytes.WriteByte(
-                            (byte) int.Parse(encodedText.Substring(i + 1, 2), NumberStyles.HexNumber,
-                                             NumberFormatInfo.InvariantInfo));
-                        i += 2;
+                        if (bytes.Length > 0)
+                        {
+                            decodedText.Append(encoding.GetChars(bytes.GetBuffer(), 0, (int) bytes.Length));
+                            bytes.SetLength(0);
+                        }
+                        decodedText.Append('%');
                     }
                 }
                 else
