@@ -199,12 +199,14 @@ namespace SoldeNex.Net.Core {
             Sort((IComparer<string>)null);
         }
         public void Sort(IComparer<string> comparer) {
-            // SortedDictionary keeps one entry per key, so for duplicate keys only the last entry
-            // survives the sort. A null comparer uses the default string comparer. A null key
+            // SortedDictionary groups entries per key, so duplicate keys keep all their entries in
+            // original order. A null comparer uses the default string comparer. A null key
             // throws.
-            var sortedDict = new SortedDictionary<string, KeyValue>(comparer);
+            var sortedDict = new SortedDictionary<string, List<KeyValue>>(comparer);
             foreach (var kv in this) {
-                sortedDict[kv.Key] = kv;
+                List<KeyValue> group;
+                if (!sortedDict.TryGetValue(kv.Key, out group)) sortedDict[kv.Key] = group = new List<KeyValue>();
+                group.Add(kv);
                 // sort childlists
                 KeyValueList kvl = kv.Value as KeyValueList;
                 // Nested lists are sorted in place with the same comparer.
@@ -213,7 +215,7 @@ namespace SoldeNex.Net.Core {
 
             // The list is cleared only after every entry has been read into the dictionary.
             Clear();
-            AddRange(sortedDict.Values);
+            foreach (var group in sortedDict.Values) AddRange(group);
         }
 
 
