@@ -308,6 +308,7 @@ namespace SoldeNex.Net.Core.Log
 					fileStream.Close();
 				}
 				catch { }
+				fileStream = null;
 				int i = logFile.LastIndexOf('.');
 				string filename;
 				// A dot at index 0 or no dot at all means the number is appended at the end
