@@ -47,14 +47,14 @@ namespace SoldeNex.Net.Core.Log
 
         private void FileDeleting(object sender, DeleteFileEventArgs e)
         {
-            // Example: app.log becomes app.log.gz; if that exists, app.log-14-05-09.gz, and a
-            // second clash in the same second overwrites it.
+            // Example: app.log becomes app.log.gz; if that exists, app.log-2014-01-31-14-05-09.gz,
+            // and a second clash in the same second overwrites it.
             string zipFile = string.Format("{0}.gz", e.FileName);
 
             // Check wether the file is already zipped
             if (File.Exists(zipFile))
             {
-                zipFile = string.Format("{0}-{1:HH-mm-ss}.gz", e.FileName, DateTime.Now);
+                zipFile = string.Format("{0}-{1:yyyy-MM-dd-HH-mm-ss}.gz", e.FileName, DateTime.Now);
             }
 
             byte[] buffer = new byte[16 * 1024];
