@@ -198,10 +198,13 @@ namespace SoldeNex.Net.Core.Security
 			byte[] plainTextBytes = new byte[cipherTextBytes.Length];
     
 			// start decrypting data from the cryptographic stream
-			int decryptedByteCount = cryptoStream.Read(
+			int decryptedByteCount = 0;
+			int bytesRead;
+			while ((bytesRead = cryptoStream.Read(
 				plainTextBytes, 
-				0, 
-				plainTextBytes.Length);
+				decryptedByteCount, 
+				plainTextBytes.Length - decryptedByteCount)) > 0)
+				decryptedByteCount += bytesRead;
  
 			// close streams
 			try {
