@@ -209,7 +209,8 @@ namespace SoldeNex.Net.Core
                     Close();
                     return;
                 }
-                this.buffer.Append(this.data, 0, bytesReceived);
+                lock (this)
+                    this.buffer.Append(this.data, 0, bytesReceived);
                 this.client.BeginReceive(this.data, 0, this.data.Length, SocketFlags.None, new AsyncCallback(this.ClientReceive), null);
                 List<PacketProcessor> processorList = new List<PacketProcessor>();
                 lock (this)
@@ -256,6 +257,7 @@ namespace SoldeNex.Net.Core
                 this.session = null;
                 this.server.Log.Error("[{0}]: {1}", remote, se.Message);
                 this.server.Log.Debug("{0}", se);
+                Close();
             }
             catch (Exception e)
             {
@@ -264,6 +266,7 @@ namespace SoldeNex.Net.Core
                 if (this.session != null)
                     this.session.SetConnection(null);
                 this.session = null;
+                Close();
             }
         }
 
