@@ -91,12 +91,14 @@ namespace SoldeNex.Net.Core
 
         protected ServerException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            exceptionDetails = (ExceptionDetails)info.GetValue("exceptionDetails", typeof(ExceptionDetails));
         }
 
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.SerializationFormatter)]
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.AddValue("exceptionDetails", exceptionDetails, typeof(ExceptionDetails));
         }
 
         public override string ToString()
