@@ -616,15 +616,24 @@ namespace SoldeNex.Net.Core
 				}
 
 				serverSocket = new Socket(serverEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-				if (isDualMode)
+				try
 				{
-					SocketHelper.SetDualMode(serverSocket);
-				}
+					if (isDualMode)
+					{
+						SocketHelper.SetDualMode(serverSocket);
+					}
 
-				serverSocket.Blocking = false;
-				serverSocket.Bind(serverEndPoint);
-				serverSocket.Listen(listenBackLog);
-				serverSocket.BeginAccept(ServerAccept, null);
+					serverSocket.Blocking = false;
+					serverSocket.Bind(serverEndPoint);
+					serverSocket.Listen(listenBackLog);
+					serverSocket.BeginAccept(ServerAccept, null);
+				}
+				catch
+				{
+					serverSocket.Close();
+					serverSocket = null;
+					throw;
+				}
 			}
 		}
 
