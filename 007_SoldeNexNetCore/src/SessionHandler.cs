@@ -188,29 +188,29 @@ namespace SoldeNex.Net.Core
 				{
 					sessions.Remove(id);
 				}
+			}
 
-				foreach (ServerSession session in remove)
+			foreach (ServerSession session in remove)
+			{
+				if (session.Connection != null)
 				{
-					if (session.Connection != null)
+					if (session.Connection != null && session.Connection.Client != null)
 					{
-						if (session.Connection != null && session.Connection.Client != null)
-						{
-							session.Connection.Server.Log.Warn("Closing Session {0} due to timeout. {1}",
-								session.SessionId, session.Connection.Client.RemoteEndPoint);
-							}
-						else
-						{
-							session.Connection.Server.Log.Warn("Closing Session {0} due to timeout.",
-								session.SessionId);
+						session.Connection.Server.Log.Warn("Closing Session {0} due to timeout. {1}",
+							session.SessionId, session.Connection.Client.RemoteEndPoint);
 						}
-						// The connection is closed before Abandon, so the client is cut off even
-						// if Abandon finds the session already gone.
-						session.Connection.Close();
+					else
+					{
+						session.Connection.Server.Log.Warn("Closing Session {0} due to timeout.",
+							session.SessionId);
 					}
-					// Called while still holding the lock; this is allowed because C# monitors are
-					// re-entrant, and it also keeps the removal check atomic.
-					Abandon(session);
+					// The connection is closed before Abandon, so the client is cut off even
+					// if Abandon finds the session already gone.
+					session.Connection.Close();
 				}
+				// Called after the lock is released, so Abandoned handlers never run under it;
+				// Abandon keeps its own removal check atomic.
+				Abandon(session);
 			}
 		}
 		#endregion
@@ -235,14 +235,14 @@ namespace SoldeNex.Net.Core
 
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			// Enumerates the live dictionary without locking; a concurrent Assign or Abandon makes
-			// the enumerator throw.
-			return sessions.Values.GetEnumerator();
+			// Enumerates a snapshot taken under the lock.
+			return GetEnumerator();
 		}
 
 		public IEnumerator<ServerSession> GetEnumerator()
 		{
-			return sessions.Values.GetEnumerator();
+			lock (this)
+				return new List<ServerSession>(sessions.Values).GetEnumerator();
 		}
 		#endregion
 
