@@ -22,11 +22,8 @@ namespace SoldeNex.Net.Core
         protected Settings(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            if (info != null)
-            {
-                foreach (SerializationEntry item in info)
-                    base[item.Name] = item.Value.ToString();
-            }
+            // The entries are restored by the base class once the whole graph is read; adding any
+            // here would leave the dictionary corrupt afterwards.
         }
 
         #endregion
