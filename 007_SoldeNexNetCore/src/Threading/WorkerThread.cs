@@ -123,11 +123,12 @@ namespace SoldeNex.Net.Core.Threading
 						{
 							thread.Abort();
 						}
-						catch
+						catch (Exception ex)
 						{
-							// If Abort throws, clearing the thread makes IsAlive false, so the
-							// loop ends.
-							thread = null;
+							// If Abort throws, wait for the current run to end; the abort flag
+							// then ends the worker loop.
+							log.Debug("{0}", ex);
+							thread.Join();
 						}
 					}
 				} while (IsAlive);
