@@ -88,26 +88,29 @@ namespace SoldeNex.Net.Core.Xml
 		/// </returns>
 		public string ExtractContent(int length)
 		{
-			// Reads the stream outside the lock, so an Append that runs at the same time can be
-			// lost by the following Clear.
-			byte[] data = dataStream.ToArray();
-
-			// When the buffer holds enough bytes, the rest after length is kept; otherwise
-			// everything is returned and the buffer is emptied.
-			if (data.Length >= length)
+			lock (this)
 			{
-				string retVal = textEncoding.GetString(data, 0, length);
-				lock (this)
-				{
-					Clear();
-					dataStream.Write(data, length, data.Length - length);
-				}
-				return retVal;
-			}
+				// Reads the stream under the lock, so no Append can run between the read and the
+				// following Clear.
+				byte[] data = dataStream.ToArray();
 
-			string hlp = textEncoding.GetString(data);
-			Clear();
-			return hlp;
+				// When the buffer holds enough bytes, the rest after length is kept; otherwise
+				// everything is returned and the buffer is emptied.
+				if (data.Length >= length)
+				{
+					string retVal = textEncoding.GetString(data, 0, length);
+					lock (this)
+					{
+						Clear();
+						dataStream.Write(data, length, data.Length - length);
+					}
+					return retVal;
+				}
+
+				string hlp = textEncoding.GetString(data);
+				Clear();
+				return hlp;
+			}
 		}
 
 		/// <summary>
@@ -119,39 +122,42 @@ namespace SoldeNex.Net.Core.Xml
 		/// </returns>
 		public string[] ExtractTextLines()
 		{
-			byte[] data = dataStream.ToArray();
-			int totalLength = 0;
-			if (Array.IndexOf(data, (byte)'\n') < 0)
-				return null;
-			string hlp = textEncoding.GetString(data);
-			// The text after the last '\n' is incomplete, so it is dropped from the result and
-			// stays in the buffer.
-			string[] retVal = hlp.Split('\n');
-			if (retVal.Length > 0)
-			{
-				string[] hlp2 = new string[retVal.Length - 1];
-				Array.Copy(retVal, hlp2, hlp2.Length);
-				retVal = hlp2;
-			}
-
-			if (retVal.Length == 0)
-				return null;
-
-			for (int idxPacket = 0; idxPacket < retVal.Length; idxPacket++)
-			{
-				totalLength += retVal[idxPacket].Length;
-				// Adds one for the '\n' consumed after each line; with ASCII, characters and bytes
-				// count the same.
-				++totalLength;
-			}
-
 			lock (this)
 			{
-				Clear();
-				dataStream.Write(data, totalLength, data.Length - totalLength);
-			}
+				byte[] data = dataStream.ToArray();
+				int totalLength = 0;
+				if (Array.IndexOf(data, (byte)'\n') < 0)
+					return null;
+				string hlp = textEncoding.GetString(data);
+				// The text after the last '\n' is incomplete, so it is dropped from the result and
+				// stays in the buffer.
+				string[] retVal = hlp.Split('\n');
+				if (retVal.Length > 0)
+				{
+					string[] hlp2 = new string[retVal.Length - 1];
+					Array.Copy(retVal, hlp2, hlp2.Length);
+					retVal = hlp2;
+				}
 
-			return retVal;
+				if (retVal.Length == 0)
+					return null;
+
+				for (int idxPacket = 0; idxPacket < retVal.Length; idxPacket++)
+				{
+					totalLength += retVal[idxPacket].Length;
+					// Adds one for the '\n' consumed after each line; with ASCII, characters and bytes
+					// count the same.
+					++totalLength;
+				}
+
+				lock (this)
+				{
+					Clear();
+					dataStream.Write(data, totalLength, data.Length - totalLength);
+				}
+
+				return retVal;
+			}
 		}
 
 		/// <summary>
