@@ -47,7 +47,22 @@ namespace SoldeNex.Server
     {
       if (service.Status == status)
       {
-        service.WaitForStatus(status, PendingWaitTime);
+        service.WaitForStatus(SettledStatusOf(status), PendingWaitTime);
+      }
+    }
+    private static ServiceControllerStatus SettledStatusOf(ServiceControllerStatus pendingStatus)
+    {
+      switch (pendingStatus)
+      {
+        case ServiceControllerStatus.StartPending:
+        case ServiceControllerStatus.ContinuePending:
+          return ServiceControllerStatus.Running;
+        case ServiceControllerStatus.PausePending:
+          return ServiceControllerStatus.Paused;
+        case ServiceControllerStatus.StopPending:
+          return ServiceControllerStatus.Stopped;
+        default:
+          return pendingStatus;
       }
     }
     public bool IsInStatus(ServiceControllerStatus status)
