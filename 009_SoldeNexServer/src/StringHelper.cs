@@ -101,7 +101,7 @@ namespace SoldeNex.Server
           // A trailing "*" matches the rest of the text at once.
           if (++pat == ppos)
           {
-            return patternStart;
+            return startPosition;
           }
           patternStart = txt + 1;
           patternMark = pat;
@@ -126,7 +126,7 @@ namespace SoldeNex.Server
         pat++;
       }
 
-      return pat >= ppos ? patternStart : -1;
+      return pat >= ppos ? startPosition : -1;
     }
 
     #endregion
