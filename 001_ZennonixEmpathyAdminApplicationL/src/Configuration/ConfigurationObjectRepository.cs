@@ -64,7 +64,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         public IUserCollection CreateGroupUsers(IGroup group)
         {
-            var user = new List<IUser>();
+            var members = new List<IUser>();
 
             var userRepository = UserRepository;
 
@@ -72,7 +72,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             // without asking any repository.
             if(group.Id == 0)
             {
-                return new GroupUserCollection(group, user.ToArray());
+                return new GroupUserCollection(group, members.ToArray());
             }
 
             // Queried even when the mapping is unsupported; the result is then ignored and the
@@ -91,7 +91,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                     // fewer users than the ids returned.
                     if(u != null)
                     {
-                        user.Add(u);
+                        members.Add(u);
                     }
                 }
             }
@@ -99,18 +99,18 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             {
                 var users = securityService.GetUsersFromGroup(group.Id, 0);
 
-                foreach(var id in users)
+                foreach(var groupUser in users)
                 {
-                    var u = userRepository.Get(id.Id);
+                    var u = userRepository.Get(groupUser.Id);
 
                     if(u != null)
                     {
-                        user.Add(u);
+                        members.Add(u);
                     }
                 }
             }
 
-            return new GroupUserCollection(group, user.ToArray());
+            return new GroupUserCollection(group, members.ToArray());
         }
 
         public IGroupCollection CreateUserGroups(IUser user)

@@ -204,12 +204,12 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             {
                 // Checks the already assigned modules by their stored names, so a tenant holding
                 // any of the four blocks adding another of them, including the same one.
-                bool assignees = this.modules.Any(m => m.TenantModule.Name == "CoBrowse"
-                                                    || m.TenantModule.Name == "Embedded CoBrowse"
-                                                    || m.TenantModule.Name == "ChannelMe"
-                                                    || m.TenantModule.Name == "Surfly");                                                                     
+                bool coBrowseModuleAssigned = this.modules.Any(m => m.TenantModule.Name == "CoBrowse"
+                                                                 || m.TenantModule.Name == "Embedded CoBrowse"
+                                                                 || m.TenantModule.Name == "ChannelMe"
+                                                                 || m.TenantModule.Name == "Surfly");                                                                     
                 
-                if (assignees)
+                if (coBrowseModuleAssigned)
                 {
                     errorText = LocalizationService.GetText("CoBrowseModuleAlreadyAssigned");
                     return false;

@@ -49,7 +49,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         public void Initialize()
         {
             // The default order is date/time descending, so the newest reports are listed first.
-            this.CurrentSortColum = dateTimeColummn;
+            this.CurrentSortColum = dateTimeColumn;
             this.IsASC = false;
         }
         #endregion
@@ -112,7 +112,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             {
                 switch (this.CurrentSortColum)
                 {
-                    case dateTimeColummn:
+                    case dateTimeColumn:
                         // Agent is the tie-breaker, and it runs in the same direction as the date.
                         result = this.IsASC ? result.OrderBy(x => x.DateTime).ThenBy(x => x.Agent):
                                               result.OrderByDescending(x => x.DateTime).ThenByDescending(x => x.Agent);
@@ -131,7 +131,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         #region Constantes
 
-        const int dateTimeColummn = 0;
+        const int dateTimeColumn = 0;
         const int agentColumn = 1;
         #endregion
     }

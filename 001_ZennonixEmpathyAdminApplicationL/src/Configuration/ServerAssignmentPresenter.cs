@@ -16,7 +16,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 	public class ServerAssignmentPresenter : IServerAssignmentPresenter
 	{
 		private IKernel kernel;
-		private List<ServerType> type;
+		private List<ServerType> serverTypes;
 		private int tenantId;
 		private IEnumerable<IServer> servers;
 
@@ -43,7 +43,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 		public void Initialize(IKernel ninjectKernel, List<ServerType> serverType)
 		{
 			kernel = ninjectKernel;
-			type = serverType;
+			serverTypes = serverType;
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 			servers = null;
 			if (TenantId != 0)
 			{
-				foreach (ServerType serverType in type)
+				foreach (ServerType serverType in serverTypes)
 				{
 					var query = new ServerQuery
 					{
@@ -85,7 +85,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 		public void Add()
 		{
 			IEnumerable<IServer> availableServers = null;
-			foreach (ServerType serverType in type)
+			foreach (ServerType serverType in serverTypes)
 			{
 				var query = new ServerQuery
 				{

@@ -638,8 +638,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 {
                     module.Id = 0;
                     module.TenantId = TargetTenantId;
-                    TenantModule moduleLocal = module;
-                    Module mod = existingModules.FirstOrDefault(m => m.Name == moduleLocal.Name);
+                    Module mod = existingModules.FirstOrDefault(m => m.Name == module.Name);
                     if (mod != null)
                     {
                         module.ModuleId = mod.Id;
@@ -671,10 +670,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 IEnumerable<Server> servers = LoadServers();
                 foreach (Server server in servers)
                 {
-                    Server serv = server;
                     server.Id = 0;
                     IEnumerable<Server> existingServers = ConfigurationService.GetServers(new ServerQuery { ServerType = server.Type });
-                    Server existing = existingServers.FirstOrDefault(s => s.Name == serv.Name && s.Application == serv.Application && s.Host == serv.Host && s.Host2 == serv.Host2 && s.Port == serv.Port && s.Protocol == serv.Protocol);
+                    Server existing = existingServers.FirstOrDefault(s => s.Name == server.Name && s.Application == server.Application && s.Host == server.Host && s.Host2 == server.Host2 && s.Port == server.Port && s.Protocol == server.Protocol);
                     if (existing != null)
                     {
                         InfoList.Add(string.Format("WARN - Skipped importing Server '{0}', using existing one with ID {1}", server.Name, existing.Id));
@@ -750,7 +748,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 DataTable dt = DataTableConverter.ConvertToDataTable(text);
                 int totalRows = dt.Rows.Count;
                 int currentRow = 0;
-                int errororCount = 0;
+                int errorCount = 0;
                 foreach (DataRow row in dt.Rows)
                 {
                     try
@@ -767,19 +765,19 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                     }
                     catch (Exception ex)
                     {
-                        errororCount++;
+                        errorCount++;
                         InfoList.Add(string.Format("WARN - Skipped Tenant locale item '{0}' for Module '{1}: {2}", row["name"], row["module"], ex.Message));
                     }
                     ++currentRow;
                     View.ProgressLabel = string.Format("Insert TenantLocalization - {0} / {1}", currentRow, totalRows);
                 }
-                if (errororCount == 0)
+                if (errorCount == 0)
                 {
                     InfoList.Add("INFO - Import Localization - OK");
                 }
                 else
                 {
-                    InfoList.Add(string.Format("WARN - Import Localization completed with {0} warnings", errororCount));
+                    InfoList.Add(string.Format("WARN - Import Localization completed with {0} warnings", errorCount));
                 }
             }
             catch (Exception ex)
@@ -997,15 +995,14 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                                 {
                                     foreach (string s in pattern2)
                                     {
-                                        string searchName = s;
-                                        MediaItemView foundMedia = videoIdentMedia.FirstOrDefault(i => i.ItemName.Equals(string.Format(searchName, ImportTenant.Hash, oldCardId, locale, feature), StringComparison.OrdinalIgnoreCase));
+                                        MediaItemView foundMedia = videoIdentMedia.FirstOrDefault(i => i.ItemName.Equals(string.Format(s, ImportTenant.Hash, oldCardId, locale, feature), StringComparison.OrdinalIgnoreCase));
                                         if (foundMedia != null)
                                         {
                                             MediaItem overlayImage = MediaService.GetMediaItemById(foundMedia.ItemId);
                                             if (overlayImage != null)
                                             {
                                                 string orgName = overlayImage.Name;
-                                                overlayImage.Name = string.Format(searchName, ImportTenant.Hash, card.Id, locale, feature);
+                                                overlayImage.Name = string.Format(s, ImportTenant.Hash, card.Id, locale, feature);
                                                 MediaService.SaveMediaItem(overlayImage);
                                                 InfoList.Add(string.Format("Renamed MediaItem '{0}' to '{1}'", orgName, overlayImage.Name));
                                             }
@@ -1070,16 +1067,16 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                                             MediaService.SaveMediaItem(overlayImage);
                                             InfoList.Add(string.Format("Renamed MediaItem '{0}' to '{1}'", orgName, overlayImage.Name));
 
-                                            MediaBaseObject overlayVideo = MediaService.GetMediaItemFiles(new MediaQuery
+                                            MediaBaseObject imageFile = MediaService.GetMediaItemFiles(new MediaQuery
                                             {
                                                 TenantId = TargetTenantId,
                                                 CategoryId = videoIdentCategory.Id,
                                                 ItemId = overlayImage.Id,
                                                 Type = MediaItemType.Image
                                             }).FirstOrDefault();
-                                            if (overlayVideo != null)
+                                            if (imageFile != null)
                                             {
-                                                string downloadUrl = MediaService.RequestDownload(overlayVideo, DownloadSource.All);
+                                                string downloadUrl = MediaService.RequestDownload(imageFile, DownloadSource.All);
                                                 if (pattern3.Contains("_Overlay_"))
                                                 {
                                                     // The stored reference is the download URL with the
@@ -1101,15 +1098,14 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                             {
                                 foreach (string s in pattern2)
                                 {
-                                    string searchName = s;
-                                    MediaItemView foundMedia = videoIdentMedia.FirstOrDefault(i => i.ItemName.Equals(string.Format(searchName, ImportTenant.Hash, oldCardId, locale, oldCoveringId), StringComparison.OrdinalIgnoreCase));
+                                    MediaItemView foundMedia = videoIdentMedia.FirstOrDefault(i => i.ItemName.Equals(string.Format(s, ImportTenant.Hash, oldCardId, locale, oldCoveringId), StringComparison.OrdinalIgnoreCase));
                                     if (foundMedia != null)
                                     {
                                         MediaItem overlayImage = MediaService.GetMediaItemById(foundMedia.ItemId);
                                         if (overlayImage != null)
                                         {
                                             string orgName = overlayImage.Name;
-                                            overlayImage.Name = string.Format(searchName, ImportTenant.Hash, card.Id, locale, covering.Id);
+                                            overlayImage.Name = string.Format(s, ImportTenant.Hash, card.Id, locale, covering.Id);
                                             MediaService.SaveMediaItem(overlayImage);
                                             InfoList.Add(string.Format("Renamed MediaItem '{0}' to '{1}'", orgName, overlayImage.Name));
                                         }
@@ -1178,16 +1174,16 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                                         MediaService.SaveMediaItem(overlayImage);
                                         InfoList.Add(string.Format("Renamed MediaItem '{0}' to '{1}'", orgName, overlayImage.Name));
 
-                                        MediaBaseObject overlayVideo = MediaService.GetMediaItemFiles(new MediaQuery
+                                        MediaBaseObject imageFile = MediaService.GetMediaItemFiles(new MediaQuery
                                         {
                                             TenantId = TargetTenantId,
                                             CategoryId = videoIdentCategory.Id,
                                             ItemId = overlayImage.Id,
                                             Type = MediaItemType.Image
                                         }).FirstOrDefault();
-                                        if (overlayVideo != null)
+                                        if (imageFile != null)
                                         {
-                                            string downloadUrl = MediaService.RequestDownload(overlayVideo, DownloadSource.All);
+                                            string downloadUrl = MediaService.RequestDownload(imageFile, DownloadSource.All);
                                             // Which field is set depends on the pattern:
                                             // "_Overlay_" names fill Overlay, and the others fill
                                             // Image.
@@ -1344,12 +1340,12 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 {
                     int orgId = pair.Key;
                     Func<TenantLocaleItem, bool> cardItemQuery = item => item.Name.Equals("CardItemName_" + orgId);
-                    foreach (TenantLocaleItem cardNameTranslation in locales.Where(cardItemQuery))
+                    foreach (TenantLocaleItem translation in locales.Where(cardItemQuery))
                     {
-                        if (cardNameTranslation != null)
+                        if (translation != null)
                         {
-                            cardNameTranslation.Name = "CardItemName_" + pair.Value;
-                            ConfigurationService.SaveTenantLocalization(cardNameTranslation);
+                            translation.Name = "CardItemName_" + pair.Value;
+                            ConfigurationService.SaveTenantLocalization(translation);
                         }
                     }
                 }
@@ -1357,12 +1353,12 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 {
                     int orgId = pair.Key;
                     Func<TenantLocaleItem, bool> coveringIdQuery = item => item.Name.Equals("CoveringImageName_" + orgId);
-                    foreach (TenantLocaleItem cardNameTranslation in locales.Where(coveringIdQuery))
+                    foreach (TenantLocaleItem translation in locales.Where(coveringIdQuery))
                     {
-                        if (cardNameTranslation != null)
+                        if (translation != null)
                         {
-                            cardNameTranslation.Name = "CoveringImageName_" + pair.Value;
-                            ConfigurationService.SaveTenantLocalization(cardNameTranslation);
+                            translation.Name = "CoveringImageName_" + pair.Value;
+                            ConfigurationService.SaveTenantLocalization(translation);
                         }
                     }
                 }
@@ -1370,51 +1366,51 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 {
                     int orgId = pair.Key;
                     Func<TenantLocaleItem, bool> cardDataIdQuery = item => item.Name.Equals("CardData_" + orgId);
-                    foreach (TenantLocaleItem cardNameTranslation in locales.Where(cardDataIdQuery))
+                    foreach (TenantLocaleItem translation in locales.Where(cardDataIdQuery))
                     {
-                        if (cardNameTranslation != null)
+                        if (translation != null)
                         {
-                            cardNameTranslation.Name = "CardData_" + pair.Value;
-                            ConfigurationService.SaveTenantLocalization(cardNameTranslation);
+                            translation.Name = "CardData_" + pair.Value;
+                            ConfigurationService.SaveTenantLocalization(translation);
                         }
                     }
                 }
                 foreach (KeyValuePair<int, int> pair in reasonIdMap)
                 {
                     int orgId = pair.Key;
-                    Func<TenantLocaleItem, bool> query1 = item => item.Name.Equals("Reason_" + orgId);
-                    foreach (TenantLocaleItem cardNameTranslation in locales.Where(query1))
+                    Func<TenantLocaleItem, bool> reasonQuery = item => item.Name.Equals("Reason_" + orgId);
+                    foreach (TenantLocaleItem translation in locales.Where(reasonQuery))
                     {
-                        if (cardNameTranslation != null)
+                        if (translation != null)
                         {
-                            cardNameTranslation.Name = "Reason_" + pair.Value;
-                            ConfigurationService.SaveTenantLocalization(cardNameTranslation);
+                            translation.Name = "Reason_" + pair.Value;
+                            ConfigurationService.SaveTenantLocalization(translation);
                         }
                     }
                 }
                 foreach (KeyValuePair<int, int> pair in arIdMap)
                 {
                     int orgId = pair.Key;
-                    Func<TenantLocaleItem, bool> query1 = item => item.Name.Equals("AbortReason_" + orgId);
-                    foreach (TenantLocaleItem cardNameTranslation in locales.Where(query1))
+                    Func<TenantLocaleItem, bool> abortReasonQuery = item => item.Name.Equals("AbortReason_" + orgId);
+                    foreach (TenantLocaleItem translation in locales.Where(abortReasonQuery))
                     {
-                        if (cardNameTranslation != null)
+                        if (translation != null)
                         {
-                            cardNameTranslation.Name = "AbortReason_" + pair.Value;
-                            ConfigurationService.SaveTenantLocalization(cardNameTranslation);
+                            translation.Name = "AbortReason_" + pair.Value;
+                            ConfigurationService.SaveTenantLocalization(translation);
                         }
                     }
                 }
                 foreach (KeyValuePair<int, int> pair in processIdMap)
                 {
                     int orgId = pair.Key;
-                    Func<TenantLocaleItem, bool> query1 = item => item.Name.Equals("ProcessName_" + orgId);
-                    foreach (TenantLocaleItem cardNameTranslation in locales.Where(query1))
+                    Func<TenantLocaleItem, bool> processNameQuery = item => item.Name.Equals("ProcessName_" + orgId);
+                    foreach (TenantLocaleItem translation in locales.Where(processNameQuery))
                     {
-                        if (cardNameTranslation != null)
+                        if (translation != null)
                         {
-                            cardNameTranslation.Name = "ProcessName_" + pair.Value;
-                            ConfigurationService.SaveTenantLocalization(cardNameTranslation);
+                            translation.Name = "ProcessName_" + pair.Value;
+                            ConfigurationService.SaveTenantLocalization(translation);
                         }
                     }
                 }
@@ -1439,14 +1435,13 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 List<TextBlockCategory> remaining = all.Where(c => c.ParentId == 0).ToList();
                 // Maps each source category ID to its children, built while all IDs are still the
                 // source IDs.
-                Dictionary<int, IEnumerable<TextBlockCategory>> transfers = new Dictionary<int, IEnumerable<TextBlockCategory>>();
+                Dictionary<int, IEnumerable<TextBlockCategory>> childrenByParentId = new Dictionary<int, IEnumerable<TextBlockCategory>>();
                 foreach (TextBlockCategory category in all)
                 {
-                    TextBlockCategory cat = category;
-                    List<TextBlockCategory> children = all.Where(c => c.ParentId == cat.Id).ToList();
+                    List<TextBlockCategory> children = all.Where(c => c.ParentId == category.Id).ToList();
                     if (children.Any())
                     {
-                        transfers.Add(cat.Id, children);
+                        childrenByParentId.Add(category.Id, children);
                     }
                     ThrowOnCancel();
                 }
@@ -1486,9 +1481,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                             ConfigurationService.SetTextBlockCategoryGroupsByCategoryId(textBlockCategory.Id, groupStates);
                         }
 
-                        if (transfers.ContainsKey(currentId))
+                        if (childrenByParentId.ContainsKey(currentId))
                         {
-                            List<TextBlockCategory> nextLevel = transfers[currentId].ToList();
+                            List<TextBlockCategory> nextLevel = childrenByParentId[currentId].ToList();
                             foreach (TextBlockCategory category in nextLevel)
                             {
                                 // Children are pointed at the parent's new ID before they
@@ -1582,14 +1577,14 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         /// </summary>
         public void ImportSurveys()
         {
-            string dt, dtf;
+            string surveyCsv, surveyFieldCsv;
             try
             {
-                LoadSurveys("FilledPreSurvey", out dt, out dtf);
-                if (dt != null && dtf != null)
+                LoadSurveys("FilledPreSurvey", out surveyCsv, out surveyFieldCsv);
+                if (surveyCsv != null && surveyFieldCsv != null)
                 {
-                    DataTable csvTable = DataTableConverter.ConvertToDataTable(dt);
-                    DataTable csvTableField = DataTableConverter.ConvertToDataTable(dtf);
+                    DataTable csvTable = DataTableConverter.ConvertToDataTable(surveyCsv);
+                    DataTable csvTableField = DataTableConverter.ConvertToDataTable(surveyFieldCsv);
 
                     // Every row's tenant ID is set to the target, and only if the column exists.
                     ChangeCsvFieldValue(csvTable, "tenantid", TargetTenantId.ToString(CultureInfo.InvariantCulture));
@@ -1664,11 +1659,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             }
             try
             {
-                LoadSurveys("FilledPostSurvey", out dt, out dtf);
-                if (dt != null && dtf != null)
+                LoadSurveys("FilledPostSurvey", out surveyCsv, out surveyFieldCsv);
+                if (surveyCsv != null && surveyFieldCsv != null)
                 {
-                    DataTable csvTable = DataTableConverter.ConvertToDataTable(dt);
-                    DataTable csvTableField = DataTableConverter.ConvertToDataTable(dtf);
+                    DataTable csvTable = DataTableConverter.ConvertToDataTable(surveyCsv);
+                    DataTable csvTableField = DataTableConverter.ConvertToDataTable(surveyFieldCsv);
 
                     ChangeCsvFieldValue(csvTable, "tenantid", TargetTenantId.ToString(CultureInfo.InvariantCulture));
                     View.ProgressLabel = "PostSurvey: Replace Agent Hashes...";
@@ -1747,12 +1742,12 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 View.ProgressLabel = statTableName;
                 try
                 {
-                    string dt = LoadCsvData(statTableName);
-                    if (dt == null)
+                    string csvText = LoadCsvData(statTableName);
+                    if (csvText == null)
                     {
                         continue;
                     }
-                    DataTable csvTable = DataTableConverter.ConvertToDataTable(dt);
+                    DataTable csvTable = DataTableConverter.ConvertToDataTable(csvText);
 
                     ChangeCsvFieldValue(csvTable, "tenantid", TargetTenantId.ToString(CultureInfo.InvariantCulture));
 
@@ -2270,16 +2265,16 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                         AvailableItems |= TenantImportItem.Surveys;
                     }
                 }
-                string biJson = Path.Combine(ImportPath, @"TenantLocalization.csv");
-                if (File.Exists(biJson))
+                string path = Path.Combine(ImportPath, @"TenantLocalization.csv");
+                if (File.Exists(path))
                 {
                     AvailableItems |= TenantImportItem.Localization;
                 }
-                biJson = Path.Combine(ImportPath, @"Templates.xml");
-                string emailBi = Path.Combine(ImportPath, @"EmailTemplates.xml");
+                path = Path.Combine(ImportPath, @"Templates.xml");
+                string emailTemplatesPath = Path.Combine(ImportPath, @"EmailTemplates.xml");
                 // Templates are offered when either template file exists. The two loaders throw
                 // separately for their own missing file, which each import method logs.
-                if (File.Exists(biJson) || File.Exists(emailBi))
+                if (File.Exists(path) || File.Exists(emailTemplatesPath))
                 {
                     AvailableItems |= TenantImportItem.Templates;
                 }

@@ -71,14 +71,14 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
             // The first view shows the tenant's English overrides only; Locale is matched exactly,
             // so "EN" or "en-US" items are not included.
-            var emptyList = items.Select(item => new EmpathyTenantLocaleItem(item)).Where(i => i.Locale == "en").ToList();
+            var englishOverrides = items.Select(item => new EmpathyTenantLocaleItem(item)).Where(i => i.Locale == "en").ToList();
 
             locales.Sort((a, b) => String.Compare(a, b, StringComparison.OrdinalIgnoreCase));
             modules.Sort((a, b) => String.Compare(a, b, StringComparison.OrdinalIgnoreCase));
 
             Locales = locales;
             Modules = modules;
-            CurrentItems = emptyList;
+            CurrentItems = englishOverrides;
             // English defaults are global, not per tenant, and back the fallback in
             // GetDefaultText(module, key).
             englishItems = new List<LocaleItem>(ConfigurationService.GetLocalizations(new LocalizationQuery { Locale = "en" }));

@@ -166,10 +166,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             message.Append("\r\n");
             // Only active tenants other than the source are considered, in name order, so the
             // confirmation lists them alphabetically.
-            foreach (var tenant in TenantRepository.AllTenants.Where(t => t.Id != Tenant.Id && t.State == ConfigurationClient.ObjectState.Active).OrderBy(t => t.Name))
+            foreach (var targetTenant in TenantRepository.AllTenants.Where(t => t.Id != Tenant.Id && t.State == ConfigurationClient.ObjectState.Active).OrderBy(t => t.Name))
             {
                 var changed = false;
-                var parameters = ConfigurationService.GetTenantParameters(tenant.Id);
+                var parameters = ConfigurationService.GetTenantParameters(targetTenant.Id);
                 foreach (var parameter in parameters)
                 {
                     // Only parameters a tenant already has are updated; tenants lacking them get
@@ -201,13 +201,13 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                     {
                         message.Append(", ");
                     }
-                    if (col + tenant.Name.Length >= 80)
+                    if (col + targetTenant.Name.Length >= 80)
                     {
                         message.Append("\r\n");
                         col = 0;
                     }
-                    col += tenant.Name.Length;
-                    message.AppendFormat("{0}", tenant.Name);
+                    col += targetTenant.Name.Length;
+                    message.AppendFormat("{0}", targetTenant.Name);
                 }
             }
             // Nothing is saved until the user confirms the list of tenants that would change.

@@ -148,8 +148,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 {
                     // Existing instances are updated in place, so references already handed out
                     // see the new data.
-                    var server = this.UpdateOrCreateTenant(dbTenant);
-                    result.Add(server);
+                    var tenant = this.UpdateOrCreateTenant(dbTenant);
+                    result.Add(tenant);
                 }
 
                 if (!this.allTenantsLoaded && nameContains == unfiltered)
@@ -195,9 +195,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             // second, on a tenant already marked, removes it on the service.
             if (tenant.State == Services.ConfigurationClient.ObjectState.Delete)
             {
-                var server = (EmpathyTenant) tenant;
-                this.service.DeleteTenant(server.Tenant);
-                server.IsModified = false;
+                var empathyTenant = (EmpathyTenant) tenant;
+                this.service.DeleteTenant(empathyTenant.Tenant);
+                empathyTenant.IsModified = false;
                 lock (this.syncRoot)
                 {
                     this.tenants.Remove(tenant.Id);

@@ -99,12 +99,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                         // the pattern.
                         if (Regex.Match(category.Name, filter, RegexOptions.IgnoreCase).Success || Regex.Match(category.Description, filter, RegexOptions.IgnoreCase).Success)
                         {
-                            TextBlockCategory matchedCategory = category;
                             // A category can arrive both as a match and as an ancestor of another
                             // match; this check keeps each id once.
-                            if (categories.FindAll(p => p.Id.Equals(matchedCategory.Id)).Count <= 0)
+                            if (categories.FindAll(p => p.Id.Equals(category.Id)).Count <= 0)
                             {
-                                categories.Add(matchedCategory);
+                                categories.Add(category);
                             }
                             // Add all fathers of the matching category
                             if (category.ParentId > 0)
@@ -112,10 +111,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                                 List<TextBlockCategory> parentCategories = GetAllParentCategories(listCategories, category.ParentId);
                                 foreach (TextBlockCategory parentCategory in parentCategories)
                                 {
-                                    TextBlockCategory parent = parentCategory;
-                                    if (categories.FindAll(p => p.Id.Equals(parent.Id)).Count <= 0)
+                                    if (categories.FindAll(p => p.Id.Equals(parentCategory.Id)).Count <= 0)
                                     {
-                                        categories.Add(parent);
+                                        categories.Add(parentCategory);
                                     }
                                 }
                             }
@@ -188,8 +186,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 TextBlockCategory childCategory = categoriesFound[i];
                 if (ExistChildCategory(childCategory.Id))
                 {
-                    var tempParents = GetChildCategories(childCategory.Id);
-                    categoriesFound.AddRange(tempParents);
+                    var children = GetChildCategories(childCategory.Id);
+                    categoriesFound.AddRange(children);
                 }
                 // Add child
                 if (childCategories.FindAll(c => c.Id.Equals(childCategory.Id)).Count <= 0)
@@ -206,8 +204,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         /// </summary>
         public bool IsChildCategory(int categoryId, int categoryIdToCheck)
         {
-            List<TextBlockCategory> allParentCategories = GetAllChildCategories(categoryId);
-            foreach (TextBlockCategory c in allParentCategories)
+            List<TextBlockCategory> allChildCategories = GetAllChildCategories(categoryId);
+            foreach (TextBlockCategory c in allChildCategories)
             {
                 if (c.Id.Equals(categoryIdToCheck))
                 {

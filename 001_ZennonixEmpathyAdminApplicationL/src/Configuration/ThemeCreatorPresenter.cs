@@ -129,8 +129,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             {
                 // Compares with alpha 0xFF set, so 0x1A2B3C is matched against 0xFF1A2B3C among
                 // the loaded colours.
-                int color1 = unchecked((int)0xFF000000 | color.OriginalColor);
-                if (!this.themeColors.Exists(c => c.OriginalColor == color1))
+                int opaqueColor = unchecked((int)0xFF000000 | color.OriginalColor);
+                if (!this.themeColors.Exists(c => c.OriginalColor == opaqueColor))
                 {
                     this.themeColors.Add(color);
                 }

@@ -68,7 +68,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
             if (theme == null)
                 return "Theme:";
 
-            switch (theme.Value as string)
+            switch (theme.Value)
             {
                 case "Agent": return "ThemeAgent:";
                 default: return "Theme:";
@@ -110,14 +110,14 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                     {
                         if (mediaItemView.ItemType == MediaItemType.Screenshots)
                         {
-                            EmpathyMediaItem empathyMediaItemView = new EmpathyMediaItem(mediaItemView);
+                            EmpathyMediaItem empathyMediaItem = new EmpathyMediaItem(mediaItemView);
                             MediaQuery query = new MediaQuery { TenantId = tenant.Id, ItemId = mediaItemView.ItemId, Type = mediaItemView.ItemType };
                             // A null file list is treated as empty.
                             IEnumerable<MediaBaseObject> availableFiles = MediaService.GetMediaItemFiles(query) ?? new MediaBaseObject[] { };
-                            IEnumerable<IMediaBaseObject> files = availableFiles.Select(f => new EmpathyMediaBaseObject(f, empathyMediaItemView.Type) as IMediaBaseObject);
-                            empathyMediaItemView.ReplaceFiles(files);
+                            IEnumerable<IMediaBaseObject> files = availableFiles.Select(f => new EmpathyMediaBaseObject(f, empathyMediaItem.Type) as IMediaBaseObject);
+                            empathyMediaItem.ReplaceFiles(files);
 
-                            IMediaBaseObject firstObj = empathyMediaItemView.Files.FirstOrDefault();
+                            IMediaBaseObject firstObj = empathyMediaItem.Files.FirstOrDefault();
                             // Only the first file of each screenshot item yields a link, and items
                             // without files are skipped without using up an index, so indexes stay
                             // contiguous.
