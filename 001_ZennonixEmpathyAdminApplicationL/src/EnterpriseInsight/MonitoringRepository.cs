@@ -132,10 +132,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                             empathyUrl += "/";
                         }
 
-                        foreach (Element pafitem in hierarchyList)
+                        foreach (Element serviceArea in hierarchyList)
                         {
-                            IEnumerable<Element> areas = hierarchyLoader.GetElements(pafitem.Id);
-                            Element existingElement = areas.FirstOrDefault(e => e.Description == description);
+                            IEnumerable<Element> groupElements = hierarchyLoader.GetElements(serviceArea.Id);
+                            Element existingElement = groupElements.FirstOrDefault(e => e.Description == description);
 
                             if (existingElement != null)
                             {
@@ -144,7 +144,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                                 // The existing element sits under the wrong service group. It is
                                 // moved under the area named by insightGroupName, and that area is
                                 // created if it is missing.
-                                if (pafitem.Name != insightGroupName)
+                                if (serviceArea.Name != insightGroupName)
                                 {
                                     // This looks up the area in hierarchyList. That list was read
                                     // before any save, so an area created earlier in this loop is
@@ -559,7 +559,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                     foreach (TenantConfiguration configuration in tenantConfiguration.AllConfigurations)
                     {
                         var serviceList = hierarchyLoader.GetElements(configuration.ServiceOperation.Id).ToList();
-                        var agentList = hierarchyLoader.GetElements(configuration.OrgOperation.Id).ToList();
+                        var organizationList = hierarchyLoader.GetElements(configuration.OrgOperation.Id).ToList();
 
                         sb.AppendLine(configuration.InsightOrgUnit + " Service");
 
@@ -568,7 +568,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                         sb.AppendLine();
                         sb.AppendLine(configuration.InsightOrgUnit + " Organization");
 
-                        HierarchyCleanup.PrintElements(agentList, hierarchyLoader, sb, 1);
+                        HierarchyCleanup.PrintElements(organizationList, hierarchyLoader, sb, 1);
 
                         sb.AppendLine();
                     }
@@ -594,15 +594,15 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                     foreach (TenantConfiguration configuration in tenantConfiguration.AllConfigurations)
                     {
                         var serviceList = hierarchyLoader.GetElements(configuration.ServiceOperation.Id).ToList();
-                        var agentList = hierarchyLoader.GetElements(configuration.OrgOperation.Id).ToList();
+                        var organizationList = hierarchyLoader.GetElements(configuration.OrgOperation.Id).ToList();
 
                         HierarchyCleanup.CleanupElements(serviceList, hierarchyLoader, ref deleted);
-                        HierarchyCleanup.CleanupElements(agentList, hierarchyLoader, ref deleted);
+                        HierarchyCleanup.CleanupElements(organizationList, hierarchyLoader, ref deleted);
 
                         // Reloaded after the cleanup so the printed tree shows the state that
                         // results.
                         serviceList = hierarchyLoader.GetElements(configuration.ServiceOperation.Id).ToList();
-                        agentList = hierarchyLoader.GetElements(configuration.OrgOperation.Id).ToList();
+                        organizationList = hierarchyLoader.GetElements(configuration.OrgOperation.Id).ToList();
 
                         sb.AppendLine(configuration.InsightOrgUnit + " Service");
 
@@ -611,7 +611,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                         sb.AppendLine();
                         sb.AppendLine(configuration.InsightOrgUnit + " Organization");
 
-                        HierarchyCleanup.PrintElements(agentList, hierarchyLoader, sb, 1);
+                        HierarchyCleanup.PrintElements(organizationList, hierarchyLoader, sb, 1);
 
                         sb.AppendLine();
                     }
@@ -646,18 +646,18 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                 ExceptionHandler.TrySync(() =>
                 {
                     IInsightConfigurationService service = ServiceFactory.Create(configuration.InsightUrl);
-                    Element[] pafItemList = service.GetElements(new ElementQuery {ParentId = 0}).ToArray();
+                    Element[] rootElements = service.GetElements(new ElementQuery {ParentId = 0}).ToArray();
                     // First throws if "ServiceRoot" or "OrgRoot" is missing, or if the root has no
                     // children. The exception is caught below and reported, and the method then
                     // returns false.
-                    Element serviceRoot = pafItemList.First(e => e.Name == "ServiceRoot");
+                    Element serviceRoot = rootElements.First(e => e.Name == "ServiceRoot");
                     configuration.ServiceRoot = service.GetElements(new ElementQuery {ParentId = serviceRoot.Id}).First();
 
                     // Create the Department and Operation if required
                     Element department = GetOrCreateElement(service, configuration.ServiceRoot, configuration.InsightOrgUnit);
                     configuration.ServiceOperation = GetOrCreateElement(service, department, configuration.InsightOperation);
 
-                    Element organizationRoot = pafItemList.First(e => e.Name == "OrgRoot");
+                    Element organizationRoot = rootElements.First(e => e.Name == "OrgRoot");
                     configuration.OrgRoot = service.GetElements(new ElementQuery {ParentId = organizationRoot.Id}).First();
 
                     // Create the Location and Operation if required
@@ -740,10 +740,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                                             EncryptPasswordsSpecified = true
                                         };
 
-                        List<User> users2 = securityService.GetUsers(query).ToList();
-                        users.AddRange(users2);
+                        List<User> pageUsers = securityService.GetUsers(query).ToList();
+                        users.AddRange(pageUsers);
                         pageNumber++;
-                        hasNext = users2.Count == 100;
+                        hasNext = pageUsers.Count == 100;
                     }
                     while (hasNext);
                 }).Catch(ex => UserInteraction.Deliver("EICommunicationError", $"{configuration.InsightUrl}\r\n{ex.Message}"));
@@ -951,10 +951,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
 
                             foreach (Element agent in agents)
                             {
-                                int agentId = agent.Id;
                                 department.Children.Add(agent);
 
-                                if (configuration.StandardElements.Values.Any(e => e.Id == agentId))
+                                if (configuration.StandardElements.Values.Any(e => e.Id == agent.Id))
                                 {
                                     agent.Accessible = true;
                                 }
@@ -979,22 +978,22 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                         {
                             organization.Children.Add(location);
 
-                            IEnumerable<Element> department = hierarchyLoader.GetElements(location.Id);
+                            IEnumerable<Element> locationDepartments = hierarchyLoader.GetElements(location.Id);
 
-                            foreach (Element subdepartment in department)
+                            foreach (Element subdepartment in locationDepartments)
                             {
                                 location.Children.Add(subdepartment);
 
-                                IEnumerable<Element> agent = hierarchyLoader.GetElements(subdepartment.Id);
+                                IEnumerable<Element> agents = hierarchyLoader.GetElements(subdepartment.Id);
 
-                                foreach (Element agent2 in agent)
+                                foreach (Element agent in agents)
                                 {
-                                    subdepartment.Children.Add(agent2);
+                                    subdepartment.Children.Add(agent);
 
-                                    if (agent2.Description != null && agent2.Description.StartsWith("Empathy "))
+                                    if (agent.Description != null && agent.Description.StartsWith("Empathy "))
                                     {
-                                        string hash = agent2.Description.Substring(8);
-                                        agent2.Accessible = groups.Any(g => g.Hash == hash && g.GroupType != GroupType.Deleted);
+                                        string hash = agent.Description.Substring(8);
+                                        agent.Accessible = groups.Any(g => g.Hash == hash && g.GroupType != GroupType.Deleted);
                                     }
                                 }
                             }
@@ -1035,22 +1034,22 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
         {
             if (!string.IsNullOrEmpty(configuration.InsightUrl))
             {
-                ISecurityService configurationService = SecurityFactory.Create(configuration.InsightUrl);
-                UserRights rights = configurationService.GetUserRights(eiUser.Id);
+                ISecurityService securityService = SecurityFactory.Create(configuration.InsightUrl);
+                UserRights rights = securityService.GetUserRights(eiUser.Id);
 
                 if (rights != null)
                 {
                     var updater = new UserRightsUpdater(rights);
                     bool isAgent = user.EiUserType == EnterpriseInsightUserType.Agent;
-                    Role agentRole = FindRole(configurationService, configuration.AgentRole);
+                    Role agentRole = FindRole(securityService, configuration.AgentRole);
                     AssignRole(agentRole, updater, isAgent);
 
                     bool isManager = user.EiUserType == EnterpriseInsightUserType.Manager;
-                    Role managerRole = FindRole(configurationService, configuration.ManagerRole);
+                    Role managerRole = FindRole(securityService, configuration.ManagerRole);
                     AssignRole(managerRole, updater, isManager);
 
                     bool isCoach = user.EiUserType == EnterpriseInsightUserType.Coach;
-                    Role coachRole = FindRole(configurationService, configuration.EnterpriseInsightRole);
+                    Role coachRole = FindRole(securityService, configuration.EnterpriseInsightRole);
                     AssignRole(coachRole, updater, isCoach);
 
                     // RolesToRemove is a comma-separated list. Each trimmed name is revoked, for
@@ -1061,7 +1060,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
 
                         foreach (string roleName in roleNames)
                         {
-                            Role roleToRemove = FindRole(configurationService, roleName.Trim());
+                            Role roleToRemove = FindRole(securityService, roleName.Trim());
                             AssignRole(roleToRemove, updater, false);
                         }
                     }
@@ -1089,7 +1088,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                     // changed.
                     if (updater.RequiresUpdate)
                     {
-                        configurationService.UpdateUserRights(eiUser.Id, updater.AddedRights, updater.RemovedRights);
+                        securityService.UpdateUserRights(eiUser.Id, updater.AddedRights, updater.RemovedRights);
                     }
                 }
             }
@@ -1231,11 +1230,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                     // groups are still processed.
                     foreach (var pair in standardGroups)
                     {
-                        string groupName = pair.Key;
+                        string parameterName = pair.Key;
 
                         try
                         {
-                            TenantParameter parameter = parameters.First(p => p.Name == groupName);
+                            TenantParameter parameter = parameters.First(p => p.Name == parameterName);
 
                             if (!string.IsNullOrEmpty(parameter.Value))
                             {

@@ -206,7 +206,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                     foreach (var orgUnitName in parameter.Value.Split(','))
                     {
                         string trimmedName = orgUnitName.Trim();
-                        var c = this.reportingConfigurations.FirstOrDefault(pair => pair.InsightOrgUnit == trimmedName);
+                        var c = this.reportingConfigurations.FirstOrDefault(child => child.InsightOrgUnit == trimmedName);
 
                         list.Add(c ?? new TenantConfiguration(this, trimmedName));
                     }

@@ -134,10 +134,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Reporting
 			}
 
 			var parameters = ConfigurationService.GetTenantParameters(TenantRepository.SelectedTenantId);
-			var showAgendSessionsParameter = parameters.FirstOrDefault(p => p.Name == "ShowAgentSessions");
+			var showAgentSessionsParameter = parameters.FirstOrDefault(p => p.Name == "ShowAgentSessions");
 
 			// Only the value "True", in any letter case, enables agent names.
-			if (showAgendSessionsParameter != null && String.Equals(showAgendSessionsParameter.Value, "True", StringComparison.OrdinalIgnoreCase))
+			if (showAgentSessionsParameter != null && String.Equals(showAgentSessionsParameter.Value, "True", StringComparison.OrdinalIgnoreCase))
 			{
 				ShowAgentSessions = true;
 			}
@@ -513,9 +513,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Reporting
 				// past changes that another has not yet reported.
 				if (ShowGlobalSessions)
 				{
-					// This local list shadows the cache field; the cache is reached through
-					// this.sessions below.
-					var sessions = new List<ReportSession>();
+					var globalSessions = new List<ReportSession>();
 					var min = DateTime.MaxValue;
 
 					foreach (var tenant in TenantRepository.AllTenants)
@@ -532,7 +530,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Reporting
 								session.Group += postfix;
 							}
 
-							sessions.AddRange(result.Sessions);
+							globalSessions.AddRange(result.Sessions);
 						}
 
 						if (result.LastAccess < min)
@@ -544,7 +542,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Reporting
 					result = new ReportSessionsResult
 					{
 						LastAccess = min,
-						Sessions = sessions.ToArray()
+						Sessions = globalSessions.ToArray()
 					};
 				}
 				else
@@ -684,7 +682,7 @@ HTML tag:
 				var typeHash = group.Hash;
 				var tenantHash = TenantRepository.Get(group.TenantId).Hash;
 				// items[0] selects the video path, otherwise the text path.
-				var audioOrVideoParameter = items[0] ? "video" : "text";
+				var videoOrTextParameter = items[0] ? "video" : "text";
 
 				return string.Format(CultureInfo.InvariantCulture,
 @"Link:
@@ -715,7 +713,7 @@ JavaScript: (example)
     }}
     return true;
   }}
-</script>", simpleConnectServer, audioOrVideoParameter, tenantHash, typeHash);
+</script>", simpleConnectServer, videoOrTextParameter, tenantHash, typeHash);
 			}
 
 			if (fragmentType == HtmlFragmentType.SystemCheck)
@@ -814,11 +812,11 @@ HTML tag:
 		public string GetTenantParameterValue(string parameterName)
 		{
 			var parameters = ConfigurationService.GetTenantParameters(TenantRepository.SelectedTenantId);
-			var agentMessageParameter = parameters.FirstOrDefault(p => p.Name == parameterName);
+			var parameter = parameters.FirstOrDefault(p => p.Name == parameterName);
 
-			if (agentMessageParameter != null && !string.IsNullOrEmpty(agentMessageParameter.Value))
+			if (parameter != null && !string.IsNullOrEmpty(parameter.Value))
 			{
-				return agentMessageParameter.Value;
+				return parameter.Value;
 			}
 
 			return null;

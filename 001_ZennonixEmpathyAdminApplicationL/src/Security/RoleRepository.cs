@@ -76,7 +76,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
         {
             var role = new EmpathyRole(repository, new Services.SecurityClient.Role());
             role.TenantId = tenants.SelectedTenantId;
-            role.Name = unfiltered;
+            role.Name = string.Empty;
             return role;
         }
 
@@ -84,7 +84,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
         {
             var role = new EmpathyRole(repository, new Services.SecurityClient.Role());
             role.TenantId = tenantId;
-            role.Name = unfiltered;
+            role.Name = string.Empty;
             return role;
         }
 
@@ -234,12 +234,12 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
         private void OnRoleUpdated(object sender, NotificationEventArgs e)
         {
             var query = new Services.SecurityClient.RoleQuery {Id = e.Id};
-            var roles = service.GetRoles(query);
+            var dbRoles = service.GetRoles(query);
             lock (syncRoot)
             {
-                foreach (var role in roles)
+                foreach (var dbRole in dbRoles)
                 {
-                    UpdateOrCreateRole(role);
+                    UpdateOrCreateRole(dbRole);
                     // Raised once for each role returned, while the lock is still held; a query
                     // returning nothing raises no event.
                     OnRolesChanged(e);

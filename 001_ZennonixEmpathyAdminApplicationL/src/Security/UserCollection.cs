@@ -38,10 +38,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
             get
             {
                 var removed = new List<int>();
-                foreach (var storedRole in storedUsers)
+                foreach (var storedUser in storedUsers)
                 {
-                    if (!Contains(storedRole))
-                        removed.Add(storedRole.Id);
+                    if (!Contains(storedUser))
+                        removed.Add(storedUser.Id);
                 }
                 return removed.Count == 0 ? null : removed.ToArray();
             }

@@ -72,7 +72,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Security
         void IRoleCollection.Add(IRole role)
         {
             if (role.Id == 0) return;
-            if (this.All(g => g.Id != role.Id))
+            if (this.All(r => r.Id != role.Id))
             {
                 Add(role);
                 owner.SetAsModified();

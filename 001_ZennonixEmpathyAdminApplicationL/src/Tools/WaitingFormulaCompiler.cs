@@ -20,11 +20,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Tools
 
 		public static WaitingCustomer Compile(string formula)
 		{
-			var templateName = "WaitingCustomer_";
+			var classNamePrefix = "WaitingCustomer_";
 			// Each compile gets a unique class name, because every compile loads a new in-memory
 			// assembly and class names must not clash. Ids start at 100001.
 			int scriptId = Interlocked.Increment(ref nextScriptId);
-			var className = templateName + scriptId.ToString(CultureInfo.InvariantCulture);
+			var className = classNamePrefix + scriptId.ToString(CultureInfo.InvariantCulture);
 			var compilerSetting = new CompilerParameters(new string[] {
 				"System.dll",
 				Assembly.GetExecutingAssembly().Location,

@@ -42,7 +42,6 @@ namespace Zennonix.Empathy.WebService.ImportExport
                     columnCounter = 0;
                     foreach (object item in row.ItemArray)
                     {
-                        object obj = item;
                         if (columnCounter > 0)
                         {
                             sw.Write(separatorChar);
@@ -50,7 +49,7 @@ namespace Zennonix.Empathy.WebService.ImportExport
 
                         // Values are formatted with the given culture, so numbers and dates follow
                         // it.
-                        string itemString = Convert.ToString(obj, cultureInfo);
+                        string itemString = Convert.ToString(item, cultureInfo);
 
                         // Escape when there is a semicolon, a citation mark or a line break
                         if (itemString.Contains(separatorChar) || itemString.Contains('"') || itemString.Contains('\n') || itemString.Contains('\r'))
@@ -119,12 +118,11 @@ namespace Zennonix.Empathy.WebService.ImportExport
                 foreach (object item in row.ItemArray)
                 {
 
-                    object obj = item;
                     if (col > 0)
                     {
                         sw.Write(separatorChar);
                     }
-                    string itemString = Convert.ToString(obj, cultureInfo);
+                    string itemString = Convert.ToString(item, cultureInfo);
                     if (itemString.Contains(separatorChar) || itemString.Contains('"') || itemString.Contains('\n') || itemString.Contains('\r'))
                     {
                         itemString = '"' + itemString.Replace("\"", "\"\"") + '"';

@@ -382,8 +382,8 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
             }
 
             position += offset;
-            int length = position - startPosition;
-            ParserResult result = new ParserResult(this.input.Substring(startPosition, length), position, state.Row, state.Column, CsvParserDefinition.Regex);
+            int matchLength = position - startPosition;
+            ParserResult result = new ParserResult(this.input.Substring(startPosition, matchLength), position, state.Row, state.Column, CsvParserDefinition.Regex);
 
             // do line and column accounting up to point we have a match
             int pos = 0;
@@ -928,7 +928,7 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
             // The first record gives the column names; every later record is checked against its
             // field count.
             bool hasHeader = false;
-            int row = 1;
+            int recordNumber = 1;
             int itemCountFirstRow = 0;
             DataTable dataTable = new DataTable();
             foreach (IParserResult csvRow in result.Childs)
@@ -958,7 +958,7 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
                         this.error += string.Format(
                             CultureInfo.InvariantCulture,
                             "Column count mismatch in Row {0}\n{1}",
-                            row,
+                            recordNumber,
                             string.Join(this.Separator, strings));
                     }
 
@@ -977,7 +977,7 @@ namespace Zennonix.Empathy.WebService.ImportExport.Csv
                     dataTable.Rows.Add(dataRow);
                 }
 
-                row++;
+                recordNumber++;
             }
 
             return dataTable;
