@@ -1116,14 +1116,14 @@ namespace SoldeNex.Net.Core
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("Current status: IsAlive={0}, IsBackup={1}, LastActivity='{2}'", IsAlive, IsBackup, lastActivity);
 
-            int ts = transmittedPackets;
-            long tsb = transmittedBytes;
+            int packetCount = transmittedPackets;
+            long byteCount = transmittedBytes;
             // Average bytes per packet; a zero packet count reports 0 instead of dividing by zero.
-            sb.AppendFormat("\r\n\tTransmitted: {0} packets, {1} bytes ({2} bytes/packet)", ts, tsb, ts == 0 ? 0 : tsb / ts);
+            sb.AppendFormat("\r\n\tTransmitted: {0} packets, {1} bytes ({2} bytes/packet)", packetCount, byteCount, packetCount == 0 ? 0 : byteCount / packetCount);
 
-            ts = receivedPackets;
-            tsb = receivedBytes;
-            sb.AppendFormat("\r\n\tReceived: {0} packets, {1} bytes ({2} bytes/packet)", ts, tsb, ts == 0 ? 0 : tsb / ts);
+            packetCount = receivedPackets;
+            byteCount = receivedBytes;
+            sb.AppendFormat("\r\n\tReceived: {0} packets, {1} bytes ({2} bytes/packet)", packetCount, byteCount, packetCount == 0 ? 0 : byteCount / packetCount);
 
             // Entries are matched to lockNames by position, so the order of locks, actives and
             // lockNames must stay aligned.
@@ -1274,12 +1274,12 @@ namespace SoldeNex.Net.Core
             LoginResponse loginResponse = response as LoginResponse;
             if (loginResponse == null)
             {
-                ErrorResponse errprResponse = response as ErrorResponse;
-                if (errprResponse == null)
+                ErrorResponse errorResponse = response as ErrorResponse;
+                if (errorResponse == null)
                     throw new LoginException(LoginStatus.InternalError,
                         string.Format("LoginRequest returned wrong packet of type {0}", response.GetType().FullName));
 
-                throw errprResponse.Exception;
+                throw errorResponse.Exception;
             }
 
             if (loginResponse.Status != LoginStatus.Success)
@@ -1725,11 +1725,11 @@ namespace SoldeNex.Net.Core
                         // over to. The only attempt therefore waits the full connect timeout on
                         // failure. Otherwise the first attempt returns quickly and the alternate
                         // server gets the full wait.
-                        bool alreadySwitched = (!isBackup && backupServer == null);
-                        if (!TryConnect(alreadySwitched))
+                        bool noAlternateServer = (!isBackup && backupServer == null);
+                        if (!TryConnect(noAlternateServer))
                         {
                             // first try alternate server (especialy if primary has not been tested yet)
-                            if (alreadySwitched)
+                            if (noAlternateServer)
                                 throw new ConnectionException("Unable to establish a connection to the primary server",
                                     PrimaryServer, (string)null);
 

@@ -102,9 +102,9 @@ namespace SoldeNex.Net.Core
             PerformanceItem item = ((options & PerformanceOptions.LastHour) == 0) ? Get(key) : GetLastHour(key);
             if (item.Count == 0)
                 return;
-            TimeSpan interval = item.Time;
-            TimeSpan interval2 = item.TimePerCall;
-            writer.WriteLine(format, key, item.Count, string.Format("{0,3}.{1:D2}:{2:D2}:{3:D2}.{4:D3}", interval.Days, interval.Hours, interval.Minutes, interval.Seconds, interval.Milliseconds), string.Format("{0,2}.{1:D3}", (interval2.Minutes * 60) + interval2.Seconds, interval2.Milliseconds));
+            TimeSpan totalTime = item.Time;
+            TimeSpan timePerCall = item.TimePerCall;
+            writer.WriteLine(format, key, item.Count, string.Format("{0,3}.{1:D2}:{2:D2}:{3:D2}.{4:D3}", totalTime.Days, totalTime.Hours, totalTime.Minutes, totalTime.Seconds, totalTime.Milliseconds), string.Format("{0,2}.{1:D3}", (timePerCall.Minutes * 60) + timePerCall.Seconds, timePerCall.Milliseconds));
         }
 
         public static void LogAll(TextWriter writer)

@@ -155,9 +155,9 @@ namespace SoldeNex.Net.Core
             }
             lock (this)
             {
-                byte[] data = this.buffer.PacketEncoding.Encode(xml);
+                byte[] encoded = this.buffer.PacketEncoding.Encode(xml);
                 if ((this.client != null) && this.client.Connected)
-                    this.client.Send(data);
+                    this.client.Send(encoded);
                 else if (!this.warnDisconnectLogged)
                 {
                     this.warnDisconnectLogged = true;

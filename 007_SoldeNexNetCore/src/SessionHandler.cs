@@ -167,20 +167,20 @@ namespace SoldeNex.Net.Core
 				zap = new List<string>();
 				var now = DateTime.UtcNow;
 
-				foreach (var session in sessions)
+				foreach (var entry in sessions)
 				{
 					// Cleaning up sessions without IDs
 					// I've seen this happening some time, so I thought it wouldn't harm to
 					// check for it...
-					if (session.Value.SessionId == null)
+					if (entry.Value.SessionId == null)
 					{
 						// Entries whose session has since lost its ID are dropped directly,
 						// without firing Abandoned.
-						zap.Add(session.Key);
+						zap.Add(entry.Key);
 					}
-					else if (now - session.Value.LastAccess >= timeout)
+					else if (now - entry.Value.LastAccess >= timeout)
 					{
-						remove.Add(session.Value);
+						remove.Add(entry.Value);
 					}
 				}
 

@@ -99,8 +99,8 @@ namespace SoldeNex.Net.Core.Compression
 
 		private static void CompressControlChars(ByteArrayReader reader, ByteArrayWriter writer)
 		{
-			char nextChar = (char)writer.LastByte;
-			char prevChar = (char)writer.SecondLastByte;
+			char lastChar = (char)writer.LastByte;
+			char secondLastChar = (char)writer.SecondLastByte;
 			byte controlChar = reader.ReadByte();
 
 			if (controlChar > 127)
@@ -128,10 +128,10 @@ namespace SoldeNex.Net.Core.Compression
 				return;
 			}
 							
-			if (controlChar == 62 && nextChar == '/')
+			if (controlChar == 62 && lastChar == '/')
 			{
 				// we have found a closing empty-element tag
-				if (prevChar == ' ')
+				if (secondLastChar == ' ')
 				{
 					// ignore the space before the closing tag: saves us the 1 byte used for the space
 					writer.ClearLast2Bytes();
@@ -198,15 +198,15 @@ namespace SoldeNex.Net.Core.Compression
 
 		private void TryCompress(string tag, ByteArrayReader reader, ByteArrayWriter writer)
 		{
-			char nextChar = (char)writer.LastByte;
-			char prevChar = (char)writer.SecondLastByte;
+			char lastChar = (char)writer.LastByte;
+			char secondLastChar = (char)writer.SecondLastByte;
 
 			int index = this.stringTags.IndexOf(tag);
 			
 			char peekChar = (char)reader.Peek();
 			
 			Code code = Code.String;
-			if (nextChar == '<')
+			if (lastChar == '<')
 			{
 				if (peekChar == '>')
 				{
@@ -220,13 +220,13 @@ namespace SoldeNex.Net.Core.Compression
 					writer.ClearLastByte();
 				}
 			}
-			else if (prevChar == '<' && nextChar == '/' && peekChar == '>')
+			else if (secondLastChar == '<' && lastChar == '/' && peekChar == '>')
 			{
 				code = Code.FullClosingTag;
 				writer.ClearLast2Bytes();
 				reader.SkipByte();
 			}
-			else if (nextChar == '"' && peekChar == '"')
+			else if (lastChar == '"' && peekChar == '"')
 			{
 				code = Code.QuotedString;
 				writer.ClearLastByte();
@@ -247,7 +247,7 @@ namespace SoldeNex.Net.Core.Compression
 					return;
 				}
 			}
-			else if (nextChar == ' ' && peekChar == '=')
+			else if (lastChar == ' ' && peekChar == '=')
 			{
 				code = Code.SpaceAttributeEquals;
 				writer.ClearLastByte();
@@ -273,7 +273,7 @@ namespace SoldeNex.Net.Core.Compression
 				code = Code.StringSpace;
 				reader.SkipByte();
 			}
-			else if (nextChar == '&' && peekChar == ';')
+			else if (lastChar == '&' && peekChar == ';')
 			{
 				if (CompressEntities(tag, reader, writer))
 					return;
@@ -286,7 +286,7 @@ namespace SoldeNex.Net.Core.Compression
 
 			if (index < 0)
 			{
-				writer.WriteByte((byte)((byte)code | 0x70));
+				writer.WriteByte((byte)((byte)code | (byte)Code.OrNew));
 				writer.WriteByte((byte)(tag.Length - 1));
 				writer.WriteString(tag);
 				writer.Flush();

@@ -177,8 +177,8 @@ namespace SoldeNex.Net.Core.Compression
 						case Code.NewLine13Tab:
 						case Code.NewLine14Tab:
 						case Code.NewLine15Tab:
-							int crlfCount = (int)code - (int)Code.NewLine;
-							result.Write(crlfData, 0, crlfCount + 2); 
+							int tabCount = (int)code - (int)Code.NewLine;
+							result.Write(crlfData, 0, tabCount + 2); 
 							break;
 
 						// these crlf's are dynamic codes...

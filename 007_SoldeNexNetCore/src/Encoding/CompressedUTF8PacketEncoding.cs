@@ -58,7 +58,7 @@ namespace SoldeNex.Net.Core.Encoding
 			{
 				if (readState < 6)
 				{
-					byte controlChar = (byte)data[pos++];
+					byte controlChar = data[pos++];
 					if ((readState == 0 && controlChar != (byte)'C') ||
 						(readState == 1 && controlChar != (byte)'X'))
 					{

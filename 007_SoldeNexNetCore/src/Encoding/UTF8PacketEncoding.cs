@@ -67,7 +67,7 @@ namespace SoldeNex.Net.Core.Encoding
             if (pos >= size)
                 return null;
             int startPos = pos;
-            int pos2 = 0;
+            int endPos = 0;
             pos++;
             while (pos < size)
             {
@@ -84,19 +84,19 @@ namespace SoldeNex.Net.Core.Encoding
             if (pos < size)
             {
                 if (text[pos - 1] == '/')
-                    pos2 = pos + 1;
+                    endPos = pos + 1;
                 else
                 {
                     string endTag = String.Format("</{0}>", tag);
                     pos = text.ToString().IndexOf(endTag, startPos, StringComparison.Ordinal);
                     if (pos > 0)
-                        pos2 = pos + endTag.Length;
+                        endPos = pos + endTag.Length;
                 }
             }
-            if (pos2 == 0)
+            if (endPos == 0)
                 return null;
-            string xml = text.ToString(startPos, pos2 - startPos);
-            text.Remove(0, pos2);
+            string xml = text.ToString(startPos, endPos - startPos);
+            text.Remove(0, endPos);
             return xml;
         }
 

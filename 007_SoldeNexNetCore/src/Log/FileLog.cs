@@ -11,7 +11,7 @@ namespace SoldeNex.Net.Core.Log
 	/// </summary>
 	public class FileLog : ILog, IDisposable
 	{
-		private readonly string fileName;
+		private readonly string fileNameFormat;
 		private FileStream fileStream = null;
 		private DateTime fileTimestamp;
 		/// <summary>
@@ -51,7 +51,7 @@ namespace SoldeNex.Net.Core.Log
 		/// </summary>
 		public string FileNameFormat
 		{
-			get { return fileName; }
+			get { return fileNameFormat; }
 		}
 		/// <summary>
 		/// Maximum size in bytes of one log file. New file will be created, when this size is achieved. Set to 0 to ignore.
@@ -107,7 +107,7 @@ namespace SoldeNex.Net.Core.Log
 		/// </summary>
 		public FileLog(string fileNameFormat)
 		{
-			fileName = fileNameFormat;
+			this.fileNameFormat = fileNameFormat;
 		}
 
 		/// <summary>
@@ -216,7 +216,7 @@ namespace SoldeNex.Net.Core.Log
 			// matches every daily file and its split parts. For example,
 			// 'C:\logs\mylog_{0:yyyy-MM-dd}.log' becomes 'C:\logs\mylog_*.log'. A string argument
 			// ignores the date format specifier.
-			string filter = string.Format(fileName, "*");
+			string filter = string.Format(fileNameFormat, "*");
 			string path = Path.GetDirectoryName(filter);
 			// A name without a directory part yields an empty path, which means the current
 			// directory.
@@ -295,7 +295,7 @@ namespace SoldeNex.Net.Core.Log
 		/// </summary>
 		private void OpenLogFileStream()
 		{
-			string logFile = string.Format(fileName, DateTime.Now);
+			string logFile = string.Format(fileNameFormat, DateTime.Now);
 			int split = 1;
 			fileStream = new FileStream(logFile, FileMode.Append, FileAccess.Write, FileShare.Read);
 			currentFileName = logFile;
@@ -321,10 +321,10 @@ namespace SoldeNex.Net.Core.Log
 				fileStream = new FileStream(filename, FileMode.Append, FileAccess.Write, FileShare.Read);
 				currentFileName = filename;
 			}
-			FileEventArgs canceled = new FileEventArgs(fileStream, currentFileName);
-			OnFileOpened(canceled);
+			FileEventArgs openedArgs = new FileEventArgs(fileStream, currentFileName);
+			OnFileOpened(openedArgs);
 			// A handler may swap in its own stream. A null result keeps the stream opened here.
-			fileStream = canceled.FileStream ?? fileStream;
+			fileStream = openedArgs.FileStream ?? fileStream;
 		}
 		/// <summary>
 		/// Closes the current log file.

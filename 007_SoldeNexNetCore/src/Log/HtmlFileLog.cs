@@ -117,7 +117,7 @@ namespace SoldeNex.Net.Core.Log
 			value.Replace("\r", null);
 			value.Replace("\n", "<br/>");
 
-			string table = string.Format(@"		<tr class=""{0}"">
+			string row = string.Format(@"		<tr class=""{0}"">
 			<td>{1:d}&nbsp;{1:T}</td>
 			<td>{2}</td>
 			<td title=""{3}.{4}"">{4}</td>
@@ -128,7 +128,7 @@ namespace SoldeNex.Net.Core.Log
 			// The lock keeps concurrent rows from interleaving in the file. The formatting above
 			// runs outside the lock to keep the time it is held short.
 			lock (this) {
-				WriteLine(table);
+				WriteLine(row);
 			}
 		}
 
@@ -210,14 +210,14 @@ namespace SoldeNex.Net.Core.Log
 		{
 			// The footer closes the table and the html document. It is written each time the file
 			// closes.
-			StringBuilder footerText = new StringBuilder();
-			footerText.Append(@"	</table>
+			StringBuilder footer = new StringBuilder();
+			footer.Append(@"	</table>
 	");
-			footerText.AppendFormat(this.footerText, DateTime.Now, e.FileName);
-			footerText.Append(@"
+			footer.AppendFormat(this.footerText, DateTime.Now, e.FileName);
+			footer.Append(@"
 </body>
 </html>");
-			byte[] buffer = Encoding.UTF8.GetBytes(footerText.ToString());
+			byte[] buffer = Encoding.UTF8.GetBytes(footer.ToString());
 			e.FileStream.Write(buffer, 0, buffer.Length);
 			base.OnFileClosing(e);
 		}

@@ -35,12 +35,12 @@ namespace SoldeNex.Net.Core.Log
 		private readonly int maxLines;
 		/// <summary>
 		/// currentLine counts every entry ever recorded and is never decreased. The lines held in
-		/// the list are the last text.Count of them.
+		/// the list are the last lines.Count of them.
 		/// </summary>
 		private int currentLine;
 		private int limitSize;
 
-		private readonly List<string> text;
+		private readonly List<string> lines;
 
 		/// <summary>
 		/// Gets the maximum number of lines which are kept in memory.
@@ -73,7 +73,7 @@ namespace SoldeNex.Net.Core.Log
 				int newLineLength = Environment.NewLine.Length;
 
 				lock (this) {
-					foreach (string s  in text) {
+					foreach (string s  in lines) {
 						result += s.Length;
 						result += newLineLength;
 					}
@@ -94,7 +94,7 @@ namespace SoldeNex.Net.Core.Log
 					// Length takes the same lock again. The lock is re-entrant on the same thread,
 					// so this does not deadlock.
 					sb = new StringBuilder(Length);
-					foreach (string s in text) {
+					foreach (string s in lines) {
 						sb.Append(s);
 						sb.Append(Environment.NewLine);
 					}
@@ -142,7 +142,7 @@ namespace SoldeNex.Net.Core.Log
 			LimitSize = limitSize;
 
 			// if maxLines is set to int.Max, the default list setting of 16 elements is used
-			text = new List<string>(maxLines == int.MaxValue ? 16 : maxLines);
+			lines = new List<string>(maxLines == int.MaxValue ? 16 : maxLines);
 		}
 
 		/// <summary>
@@ -172,8 +172,8 @@ namespace SoldeNex.Net.Core.Log
 				// Requests older than the retained lines are clamped to the oldest line still
 				// held. For example, with currentLine 150 and 100 lines held, lineFrom 20 becomes
 				// 50.
-				if (lineFrom < currentLine - text.Count) {
-					lineFrom = currentLine - text.Count;
+				if (lineFrom < currentLine - lines.Count) {
+					lineFrom = currentLine - lines.Count;
 				}
 				if (lineTo < lineFrom) {
 					return EmptyStringArray;
@@ -186,8 +186,8 @@ namespace SoldeNex.Net.Core.Log
 
 				// j maps the absolute line number to a list index. With the example above, line 50
 				// is at index 0.
-				for (int i = 0, j = lineFrom - (currentLine - text.Count); i < result.Length; ++i, ++j) {
-					result[i] = text[j];
+				for (int i = 0, j = lineFrom - (currentLine - lines.Count); i < result.Length; ++i, ++j) {
+					result[i] = lines[j];
 				}
 
 				return result;
@@ -210,21 +210,21 @@ namespace SoldeNex.Net.Core.Log
 			string text = LogFormatter.Format(type, message);
 			lock (this) {
 				// At most maxLines entries are kept, and the oldest is evicted first.
-				if (this.text.Count >= maxLines) {
-					this.text.RemoveAt(0);
+				if (this.lines.Count >= maxLines) {
+					this.lines.RemoveAt(0);
 				}
-				this.text.Add(text);
+				this.lines.Add(text);
 				++currentLine;
 				if (limitSize > 0) {
 					// Old lines are trimmed until the total Length fits. Because Length is
 					// recomputed on every pass, the cost is quadratic in the line count. A
 					// single line longer than the limit is kept, cut to fit.
-					while (Length > limitSize && this.text.Count > 1) {
-						this.text.RemoveAt(0);
+					while (Length > limitSize && this.lines.Count > 1) {
+						this.lines.RemoveAt(0);
 					}
 					if (Length > limitSize) {
 						text = text.Substring(0, Math.Max(0, limitSize - Environment.NewLine.Length));
-						this.text[0] = text;
+						this.lines[0] = text;
 					}
 				}
 				// The handler is raised while the lock is held. A handler that blocks on another
