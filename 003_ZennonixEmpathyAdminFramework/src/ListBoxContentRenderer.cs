@@ -95,16 +95,16 @@ namespace Zennonix.Empathy.Admin.Framework
          // This keeps the scroll position, not the selection. It is restored only if still in
          // range. For example, top index 8 with a new list of 5 items leaves the list at its
          // default position.
-         int selectedIndex = listBox.TopIndex;
+         int topIndex = listBox.TopIndex;
          listBox.BeginUpdate();
          listBox.Items.Clear();
          foreach (T row in Content)
          {
             listBox.Items.Add(row);
          }
-         if (selectedIndex < listBox.Items.Count)
+         if (topIndex < listBox.Items.Count)
          {
-            listBox.TopIndex = selectedIndex;
+            listBox.TopIndex = topIndex;
          }
          listBox.EndUpdate();
       }

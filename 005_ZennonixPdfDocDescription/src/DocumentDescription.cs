@@ -226,10 +226,10 @@ namespace Zennonix.PdfDocDescription
             }
 
             // template
-            XmlNode fd = root.SelectSingleNode("TemplatePath");
-            if (fd != null)
+            XmlNode templatePathNode = root.SelectSingleNode("TemplatePath");
+            if (templatePathNode != null)
             {
-                TemplatePath = fd.InnerText;
+                TemplatePath = templatePathNode.InnerText;
             }
             
             // field maps
@@ -443,12 +443,12 @@ namespace Zennonix.PdfDocDescription
             root.AppendChild(CreateValueNode(doc, "TemplatePath", TemplatePath));
 
             // field maps
-            XmlNode hd = root.AppendChild(doc.CreateElement("FieldMappings"));
+            XmlNode fieldMappingsNode = root.AppendChild(doc.CreateElement("FieldMappings"));
             // Attribute values are escaped by XmlDocument when saved, so field values may contain
             // quotes or angle brackets.
             foreach (FieldMap fm in fieldMaps)
             {
-                var node = hd.AppendChild(doc.CreateElement("FieldMap"));
+                var node = fieldMappingsNode.AppendChild(doc.CreateElement("FieldMap"));
                 node.Attributes.Append(CreateAttribute(doc, "DocField", fm.DocumentFieldName));
                 
                 // sys
@@ -464,10 +464,10 @@ namespace Zennonix.PdfDocDescription
             }
             
             // contents
-            XmlNode pho = root.AppendChild(doc.CreateElement("Contents"));
+            XmlNode contentsNode = root.AppendChild(doc.CreateElement("Contents"));
             foreach(DocumentContent dc in contents)
             {
-                var node = pho.AppendChild(doc.CreateElement("Content"));
+                var node = contentsNode.AppendChild(doc.CreateElement("Content"));
 
                 // header
                 if(!string.IsNullOrEmpty(dc.Header))

@@ -143,8 +143,8 @@ namespace Zennonix.PdfDocDescription
                     {
                         EventHandler<TheArtOfDev.HtmlRenderer.Core.Entities.HtmlRenderErrorEventArgs> renderErrorHandler1 = null;
                         EventHandler<TheArtOfDev.HtmlRenderer.Core.Entities.HtmlRenderErrorEventArgs> renderErrorHandler2 = null;
-                        EventHandler<BookmarkEventArgs> boomarkCreatedHandler1 = null;
-                        EventHandler<BookmarkEventArgs> boomarkCreatedHandler2 = null;
+                        EventHandler<BookmarkEventArgs> bookmarkCreatedHandler1 = null;
+                        EventHandler<BookmarkEventArgs> bookmarkCreatedHandler2 = null;
                         PdfDocument renderedDoc = new PdfDocument();
                         string html = content.TextContent;
                         Dictionary<int, List<string>> bookmarks = new Dictionary<int, List<string>>();
@@ -181,7 +181,7 @@ namespace Zennonix.PdfDocDescription
                                 if(renderError != null)
                                     renderError(args.Message, args.Exception);
                             });
-                            config.BookmarkCreated += boomarkCreatedHandler1 ?? (boomarkCreatedHandler1 = (object sender, BookmarkEventArgs args) =>
+                            config.BookmarkCreated += bookmarkCreatedHandler1 ?? (bookmarkCreatedHandler1 = (object sender, BookmarkEventArgs args) =>
                             {
                                 // Bookmarks are grouped by the page number reported by the
                                 // renderer. Several can share one page.
@@ -217,7 +217,7 @@ namespace Zennonix.PdfDocDescription
                                 if(renderError != null)
                                     renderError(args.Message, args.Exception);
                             });
-                            config.BookmarkCreated += boomarkCreatedHandler2 ?? (boomarkCreatedHandler2 = (object sender, BookmarkEventArgs args) =>
+                            config.BookmarkCreated += bookmarkCreatedHandler2 ?? (bookmarkCreatedHandler2 = (object sender, BookmarkEventArgs args) =>
                                 {
                                     if (!bookmarks.ContainsKey(args.PageNumber))
                                         bookmarks.Add(args.PageNumber, new List<string>());
@@ -228,23 +228,23 @@ namespace Zennonix.PdfDocDescription
                         var directory = Path.GetTempPath();
                         // The file name comes from the current tick count, giving a new file in
                         // the temp folder for each HTML part.
-                        var doc = Path.Combine(directory, DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture) + ".pdf");
-                        renderedDoc.Save(doc);
-                        tempDocs.Add(doc);
+                        var renderedPath = Path.Combine(directory, DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture) + ".pdf");
+                        renderedDoc.Save(renderedPath);
+                        tempDocs.Add(renderedPath);
                         // The rendered pages are reopened in Import mode so they can be added to
                         // the output document.
-                        renderedDoc = PdfReader.Open(doc, PdfDocumentOpenMode.Import);
+                        renderedDoc = PdfReader.Open(renderedPath, PdfDocumentOpenMode.Import);
                         content.FirstPage = pageCount;
                         Section headerSection = null;
                         if (!string.IsNullOrEmpty(content.BookmarkName))
                         {
                             headerSection = doc1.AddSection();
-                            Paragraph p4 = headerSection.AddParagraph();
-                            p4.Format.OutlineLevel = OutlineLevel.Level1;
-                            p4.AddBookmark(content.BookmarkName);
-                            p4.AddText(content.BookmarkName);
-                            p4.Format.Font.Size = 0.01;
-                            p4.Format.SpaceBefore = -1;
+                            Paragraph bookmarkParagraph = headerSection.AddParagraph();
+                            bookmarkParagraph.Format.OutlineLevel = OutlineLevel.Level1;
+                            bookmarkParagraph.AddBookmark(content.BookmarkName);
+                            bookmarkParagraph.AddText(content.BookmarkName);
+                            bookmarkParagraph.Format.Font.Size = 0.01;
+                            bookmarkParagraph.Format.SpaceBefore = -1;
                         }
                         // The page number in the output where this part's first rendered page will
                         // land.
@@ -279,12 +279,12 @@ namespace Zennonix.PdfDocDescription
                                 headerSection = doc1.AddSection();
                                 foreach (var bookmark in bookmarks[i])
                                 {
-                                    Paragraph p3 = headerSection.AddParagraph();
-                                    p3.Format.OutlineLevel = OutlineLevel.Level1;
-                                    p3.AddBookmark(bookmark);
-                                    p3.AddText(bookmark);
-                                    p3.Format.Font.Size = 0.01;
-                                    p3.Format.SpaceBefore = -1;
+                                    Paragraph bookmarkParagraph = headerSection.AddParagraph();
+                                    bookmarkParagraph.Format.OutlineLevel = OutlineLevel.Level1;
+                                    bookmarkParagraph.AddBookmark(bookmark);
+                                    bookmarkParagraph.AddText(bookmark);
+                                    bookmarkParagraph.Format.Font.Size = 0.01;
+                                    bookmarkParagraph.Format.SpaceBefore = -1;
                                     pdfOutput.Internals.Catalog.AddNamedDestination(bookmark, p);
                                 }
                                 DocumentRenderer headerRenderer = new DocumentRenderer(doc1);
@@ -310,12 +310,12 @@ namespace Zennonix.PdfDocDescription
                         if (!string.IsNullOrEmpty(content.BookmarkName))
                         {
                             headerSection = doc1.AddSection();
-                            Paragraph p4 = headerSection.AddParagraph();
-                            p4.Format.OutlineLevel = OutlineLevel.Level1;
-                            p4.AddBookmark(content.BookmarkName);
-                            p4.AddText(content.BookmarkName);
-                            p4.Format.Font.Size = 0.01;
-                            p4.Format.SpaceBefore = -1;
+                            Paragraph bookmarkParagraph = headerSection.AddParagraph();
+                            bookmarkParagraph.Format.OutlineLevel = OutlineLevel.Level1;
+                            bookmarkParagraph.AddBookmark(content.BookmarkName);
+                            bookmarkParagraph.AddText(content.BookmarkName);
+                            bookmarkParagraph.Format.Font.Size = 0.01;
+                            bookmarkParagraph.Format.SpaceBefore = -1;
                         }
                         using (PdfDocument externalDoc = PdfReader.Open(content.ExternalDocumentPath, PdfDocumentOpenMode.Import))
                         {
@@ -347,12 +347,12 @@ namespace Zennonix.PdfDocDescription
                         if (!string.IsNullOrEmpty(content.BookmarkName))
                         {
                             headerSection = doc1.AddSection();
-                            Paragraph p4 = headerSection.AddParagraph();
-                            p4.Format.OutlineLevel = OutlineLevel.Level1;
-                            p4.AddBookmark(content.BookmarkName);
-                            p4.AddText(content.BookmarkName);
-                            p4.Format.Font.Size = 0.01;
-                            p4.Format.SpaceBefore = -1;
+                            Paragraph bookmarkParagraph = headerSection.AddParagraph();
+                            bookmarkParagraph.Format.OutlineLevel = OutlineLevel.Level1;
+                            bookmarkParagraph.AddBookmark(content.BookmarkName);
+                            bookmarkParagraph.AddText(content.BookmarkName);
+                            bookmarkParagraph.Format.Font.Size = 0.01;
+                            bookmarkParagraph.Format.SpaceBefore = -1;
                         }
                         // TemplatePageIndex is 1-based. For example, 1 selects Pages[0].
                         var externalPage = pdfOutput.AddPage(templateDoc.Pages[content.TemplatePageIndex - 1]);
@@ -413,14 +413,13 @@ namespace Zennonix.PdfDocDescription
             globalPlaceholders.Add("n", totalPages.ToString(docDescription.CultureInfo.NumberFormat));
             globalPlaceholders.Add("ld", DateTime.Now.ToString(docDescription.CultureInfo.DateTimeFormat));
             globalPlaceholders.Add("ud", DateTime.UtcNow.ToString(docDescription.CultureInfo.DateTimeFormat));
-            var systemFields = globalPlaceholders;
             // Field values with a system field name become footer placeholders as well.
             foreach (var f in docDescription.FieldMaps)
             {
                 // The page count and date placeholders keep their system values, and the first
                 // field map wins for a repeated name.
-                if (!string.IsNullOrEmpty(f.SystemFieldName) && !systemFields.ContainsKey(f.SystemFieldName))
-                    systemFields.Add(f.SystemFieldName, f.Value);
+                if (!string.IsNullOrEmpty(f.SystemFieldName) && !globalPlaceholders.ContainsKey(f.SystemFieldName))
+                    globalPlaceholders.Add(f.SystemFieldName, f.Value);
             }
 
             foreach (var content in docDescription.Contents)
@@ -433,9 +432,9 @@ namespace Zennonix.PdfDocDescription
                     {
                         // Only {p} changes from page to page. The other placeholders are the same
                         // for the whole document.
-                        systemFields["p"] = i.ToString(docDescription.CultureInfo);
+                        globalPlaceholders["p"] = i.ToString(docDescription.CultureInfo);
                         string input = content.PageFooter;
-                        input = ReplacePlaceholders(input, systemFields);
+                        input = ReplacePlaceholders(input, globalPlaceholders);
 
                         var doc = new Document();
                         // The footer is laid out on the size of the page it is drawn on.
@@ -532,13 +531,13 @@ namespace Zennonix.PdfDocDescription
                 string subtype = annotation.Elements.GetString(PdfAnnotation.Keys.Subtype);
                 if (subtype == "/Link")
                 {
-                    PdfArray dict = annotation.Elements.GetArray("/Dest");
+                    PdfArray destination = annotation.Elements.GetArray("/Dest");
                     PdfRectangle rect = annotation.Elements.GetRectangle(PdfAnnotation.Keys.Rect);
                     // Links without a /Dest array or a rectangle, such as URI links, are left as
                     // they are.
-                    if (dict != null && rect != null && dict.Elements.Count > 0)
+                    if (destination != null && rect != null && destination.Elements.Count > 0)
                     {
-                        PdfSharp.Pdf.Advanced.PdfReference pageRef = dict.Elements.GetReference(0);
+                        PdfSharp.Pdf.Advanced.PdfReference pageRef = destination.Elements.GetReference(0);
                         for (int l = 0; l < doc.PageCount; l++)
                         {
                             if (doc.Pages[l].Reference == pageRef)
@@ -721,12 +720,12 @@ namespace Zennonix.PdfDocDescription
         /// </summary>
         private IEnumerable<Paragraph> CreateParagraphs(string input)
         {
-            var texts = new List<Paragraph>();
+            var paragraphs = new List<Paragraph>();
             CreateParagraphs(input, (String text, Paragraph p, ParagraphStyle styled) =>
             {
-                texts.Add(p);
+                paragraphs.Add(p);
             });
-            return texts;
+            return paragraphs;
         }
 
         /// <summary>
@@ -746,7 +745,7 @@ namespace Zennonix.PdfDocDescription
                 p.Format.Font.Subscript = style.Font.Subscript;
                 p.Format.Font.Superscript = style.Font.Superscript;
                 if (style.Font.Size > 0)
-                    p.Format.Font.Size = (float)style.Font.Size;
+                    p.Format.Font.Size = style.Font.Size;
                 // The colour is read as a hex number and passed to MigraDoc as a uint. Values that
                 // do not parse are ignored.
                 if (!string.IsNullOrEmpty(style.Font.Color) && uint.TryParse(style.Font.Color, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out textColorValue))
@@ -764,7 +763,7 @@ namespace Zennonix.PdfDocDescription
                 var border = new Border
                 {
                     Color = borderColor,
-                    Width = (float)style.BorderWidth
+                    Width = style.BorderWidth
                 };
                 p.Format.Borders.Left = border.Clone();
                 p.Format.Borders.Right = border.Clone();
@@ -772,13 +771,13 @@ namespace Zennonix.PdfDocDescription
                 p.Format.Borders.Bottom = border.Clone();
             }
             if (style.MarginTop > 0)
-                p.Format.SpaceBefore = (float)style.MarginTop;
+                p.Format.SpaceBefore = style.MarginTop;
             if (style.MarginBottom > 0)
-                p.Format.SpaceAfter = (float)style.MarginBottom;
+                p.Format.SpaceAfter = style.MarginBottom;
             if (style.LeftIndent > 0)
-                p.Format.LeftIndent = (float)style.LeftIndent;
+                p.Format.LeftIndent = style.LeftIndent;
             if (style.RightIndent > 0)
-                p.Format.RightIndent = (float)style.RightIndent;
+                p.Format.RightIndent = style.RightIndent;
             if (!string.IsNullOrEmpty(style.TextAlignment))
             {
                 switch (style.TextAlignment.ToLowerInvariant())
@@ -827,7 +826,7 @@ namespace Zennonix.PdfDocDescription
                 font.Subscript = style.Font.Subscript;
                 font.Superscript = style.Font.Superscript;
                 if (style.Font.Size > 0)
-                    font.Size = (float)style.Font.Size;
+                    font.Size = style.Font.Size;
                 if (!string.IsNullOrEmpty(style.Font.Color) && uint.TryParse(style.Font.Color, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out textColorValue))
                     font.Color = ToColor(style.Font.Color, textColorValue);
             }
@@ -844,20 +843,20 @@ namespace Zennonix.PdfDocDescription
             if (string.IsNullOrEmpty(input))
                 return input;
             var startPos = 0;
-            int startStyle;
+            int openBrace;
             do
             {
-                startStyle = input.IndexOf('{', startPos);
-                if (startStyle < 0) return input;
-                var endStyle = input.IndexOf('}', startStyle);
-                if (endStyle < 0) return input;
-                var styleName = input.Substring(startStyle + 1, endStyle - startStyle - 1);
+                openBrace = input.IndexOf('{', startPos);
+                if (openBrace < 0) return input;
+                var closeBrace = input.IndexOf('}', openBrace);
+                if (closeBrace < 0) return input;
+                var placeholderName = input.Substring(openBrace + 1, closeBrace - openBrace - 1);
                 // After a replacement the scan restarts from the same position, because the text
                 // has shifted.
-                if (placeholders.ContainsKey(styleName))
-                    input = input.Replace("{" + styleName + "}", placeholders[styleName]);
-                else startPos = endStyle + 1;
-            } while (startStyle >= 0);
+                if (placeholders.ContainsKey(placeholderName))
+                    input = input.Replace("{" + placeholderName + "}", placeholders[placeholderName]);
+                else startPos = closeBrace + 1;
+            } while (openBrace >= 0);
             return input;
         }
     }

@@ -70,8 +70,8 @@ namespace SoldeNex.Server
 
       StringComparison comparison = ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture;
 
-      int tpos = text.Length;
-      int ppos = pattern.Length;
+      int textLength = text.Length;
+      int patternLength = pattern.Length;
 
       int txt = startPosition;
       int pat = 0;
@@ -81,9 +81,9 @@ namespace SoldeNex.Server
 
       // Matches the literal prefix before the first "*" one character at a time. A mismatch here
       // fails the whole match.
-      while (txt < tpos && !(pat < ppos && pattern[pat] == '*'))
+      while (txt < textLength && !(pat < patternLength && pattern[pat] == '*'))
       {
-        if (pat >= ppos || !(pattern[pat] == '?' || String.Compare(text, txt, pattern, pat, 1, comparison) == 0))
+        if (pat >= patternLength || !(pattern[pat] == '?' || String.Compare(text, txt, pattern, pat, 1, comparison) == 0))
         {
           return -1;
         }
@@ -94,19 +94,19 @@ namespace SoldeNex.Server
         }
       }
 
-      while (txt < tpos)
+      while (txt < textLength)
       {
-        if (pat < ppos && pattern[pat] == '*')
+        if (pat < patternLength && pattern[pat] == '*')
         {
           // A trailing "*" matches the rest of the text at once.
-          if (++pat == ppos)
+          if (++pat == patternLength)
           {
             return startPosition;
           }
           patternStart = txt + 1;
           patternMark = pat;
         }
-        else if (pat >= ppos || !(pattern[pat] == '?' || String.Compare(text, txt, pattern, pat, 1, comparison) == 0))
+        else if (pat >= patternLength || !(pattern[pat] == '?' || String.Compare(text, txt, pattern, pat, 1, comparison) == 0))
         {
           // On a mismatch, goes back to the last "*" and tries again one character further on.
           txt = patternStart;
@@ -121,12 +121,12 @@ namespace SoldeNex.Server
       }
 
       // Star characters left after the text is used up match an empty run.
-      while (pat < ppos && pattern[pat] == '*')
+      while (pat < patternLength && pattern[pat] == '*')
       {
         pat++;
       }
 
-      return pat >= ppos ? startPosition : -1;
+      return pat >= patternLength ? startPosition : -1;
     }
 
     #endregion
@@ -164,7 +164,7 @@ namespace SoldeNex.Server
     {
       // Replace standard elements "{0}" as well as "{user:0:00}" using a StringBuilder with the supplied data
       StringBuilder result = new StringBuilder(format);
-      int elementStopPosition;
+      int elementStartPosition;
       int index = 0;
       while (index < result.Length)
       {
@@ -175,20 +175,20 @@ namespace SoldeNex.Server
             // Found an element; remove "{xyz}" and replace
             string element = result.ToString(index, length);
 
-            string format2 = null;
+            string elementFormat = null;
             // The format part is used only for DateTime, int and double. Other types ignore it.
             int formatPosition = element.IndexOf(':');
             if (formatPosition > 0)
             {
-              format2 = element.Substring(formatPosition + 1);
+              elementFormat = element.Substring(formatPosition + 1);
               element = element.Substring(0, formatPosition);
             }
 
             // Removes the braces too, which is length + 2 characters. Scanning then continues at
             // the inserted text, so braces inside it are expanded as well.
             result.Remove(index - 1, length + 2);
-            elementStopPosition = index - 1;
-            index = elementStopPosition;
+            elementStartPosition = index - 1;
+            index = elementStartPosition;
 
             object data = null;
 
@@ -203,25 +203,25 @@ namespace SoldeNex.Server
 
             if (data != null)
             {
-              if (format2 == null)
+              if (elementFormat == null)
               {
-                result.Insert(elementStopPosition, data.ToString());
+                result.Insert(elementStartPosition, data.ToString());
               }
               else if (data is DateTime)
               {
-                result.Insert(elementStopPosition, ((DateTime)data).ToString(format2, CultureInfo.InvariantCulture));
+                result.Insert(elementStartPosition, ((DateTime)data).ToString(elementFormat, CultureInfo.InvariantCulture));
               }
               else if (data is int)
               {
-                result.Insert(elementStopPosition, ((int)data).ToString(format2, CultureInfo.InvariantCulture));
+                result.Insert(elementStartPosition, ((int)data).ToString(elementFormat, CultureInfo.InvariantCulture));
               }
               else if (data is double)
               {
-                result.Insert(elementStopPosition, ((double)data).ToString(format2, CultureInfo.InvariantCulture));
+                result.Insert(elementStartPosition, ((double)data).ToString(elementFormat, CultureInfo.InvariantCulture));
               }
               else
               {
-                result.Insert(elementStopPosition, data.ToString());
+                result.Insert(elementStartPosition, data.ToString());
               }
             }
           }
@@ -277,7 +277,7 @@ namespace SoldeNex.Server
         return null;
       }
 
-      ArrayList r = new ArrayList();
+      ArrayList items = new ArrayList();
       int textLen = text.Length + 1;
       int i = 0, last = 0;
       bool isQuote = false;
@@ -294,7 +294,7 @@ namespace SoldeNex.Server
           {
             item = item.Substring(1, item.Length - 2);
           }
-          r.Add(item);
+          items.Add(item);
           last = i + 1;
         }
         else if (text[i] == '"')
@@ -302,7 +302,7 @@ namespace SoldeNex.Server
           isQuote = !isQuote;
         }
       }
-      return (String[])r.ToArray(typeof(String));
+      return (String[])items.ToArray(typeof(String));
     }
 
     /// <summary>
