@@ -31,7 +31,7 @@ namespace Zennonix.Empathy.Services
         }
 
         // Returns the mail code for GetEmailStatus.
-        public int SendInvitationEmail(int senderUserId, string toAddress, int invitationId, int p4, bool icsMail, Guid sessionKey, string icsRecipient, bool p8)
+        public int SendInvitationEmail(int senderUserId, string toAddress, int invitationId, int p4, bool icsMail, Guid sessionKey, string icsRecipient, bool withIcs)
         {
             var valid = !string.IsNullOrEmpty(toAddress) && toAddress.IndexOf('@') > 0;
             lock (mails)
@@ -39,7 +39,7 @@ namespace Zennonix.Empathy.Services
                 mails.Add(new MailRecord
                 {
                     SenderUserId = senderUserId, ToAddress = toAddress, InvitationId = invitationId, IcsMail = icsMail,
-                    SessionKey = sessionKey, IcsRecipient = icsRecipient, WithIcs = p8, Recorded = DateTime.UtcNow,
+                    SessionKey = sessionKey, IcsRecipient = icsRecipient, WithIcs = withIcs, Recorded = DateTime.UtcNow,
                     Result = valid ? EmailResult.Recorded : EmailResult.Failed
                 });
                 return mails.Count;

@@ -718,10 +718,10 @@ namespace TheArtOfDev.HtmlRenderer.Core
                     w = contentWidth;
                 }
                 var name = "img" + Guid.NewGuid().ToString("N");
-                var image2 = EnsureParagraph(target, state).AddImage(ImageSource.FromBinary(name, () => data));
-                image2.Width = Unit.FromPoint(w);
-                image2.Height = Unit.FromPoint(h);
-                image2.LockAspectRatio = false;
+                var picture = EnsureParagraph(target, state).AddImage(ImageSource.FromBinary(name, () => data));
+                picture.Width = Unit.FromPoint(w);
+                picture.Height = Unit.FromPoint(h);
+                picture.LockAspectRatio = false;
                 target.LastWasSpace = false;
             }
             catch (Exception ex)

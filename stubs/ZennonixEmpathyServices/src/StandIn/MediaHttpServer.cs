@@ -66,10 +66,10 @@ namespace Zennonix.Empathy.Services.StandIn
                     {
                     }
                     var parts = requestLine.Split(' ');
-                    var path = parts.Length > 1 ? parts[1].Split('/') : new string[0];
+                    var segments = parts.Length > 1 ? parts[1].Split('/') : new string[0];
                     byte[] content = null;
                     int id;
-                    if (parts[0] == "GET" && path.Length > 3 && path[1] == "media" && path[2] == "files" && int.TryParse(path[3], out id))
+                    if (parts[0] == "GET" && segments.Length > 3 && segments[1] == "media" && segments[2] == "files" && int.TryParse(segments[3], out id))
                         lock (ServerStore.Shared)
                             ServerStore.Shared.FileContents.TryGetValue(id, out content);
                     var header = content != null

@@ -281,8 +281,8 @@ namespace Ninject.Extensions.MessageBroker.Infrastructure
 
         private void Invoke(object sender, object args)
         {
-            var parameters = this.Method.GetParameters().Length;
-            var values = parameters == 0 ? new object[0] : parameters == 1 ? new[] { args } : new[] { sender, args };
+            var parameterCount = this.Method.GetParameters().Length;
+            var values = parameterCount == 0 ? new object[0] : parameterCount == 1 ? new[] { args } : new[] { sender, args };
             StandardKernel.Invoke(() => this.Method.Invoke(this.Target, values));
         }
     }
