@@ -1,6 +1,6 @@
 // Stand-in for the EnterpriseInsight server's SOAP 1.1 endpoints (ConfigurationService.asmx and
 // SecurityService.asmx): replaces the real server with an HttpListener on 127.0.0.1 that reads and
-// writes the messages through 004's own data classes and answers from an InsightStore.
+// writes the messages through the data classes of Zennonix.EnterpriseInsight.Services and answers from an InsightStore.
 using System;
 using System.Collections.Generic;
 using System.IO;
