@@ -93,18 +93,24 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
             }
         }
 
-        public IEnumerable<Element> GetElements(int parentId)
+        /// <summary>
+        /// Busy-waits until the hierarchy is loaded. Sleeping in short steps while pumping messages
+        /// keeps the UI responsive until the background load finishes.
+        /// </summary>
+        private static void WaitForLoad()
         {
-            // Busy-wait until the hierarchy is loaded
             while (loading)
             {
-                // Sleeping in short steps while pumping messages keeps the UI responsive until the
-                // background load finishes.
                 Thread.Sleep(10);
 
                 // This allows processing the UI to reflect the active status of the application
                 Application.DoEvents();
             }
+        }
+
+        public IEnumerable<Element> GetElements(int parentId)
+        {
+            WaitForLoad();
 
             if (supportsBulkLoad)
             {
@@ -125,14 +131,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                 configurationService.SaveElement(element);
             }
 
-            // Busy-wait until the hierarchy is loaded
-            while (loading)
-            {
-                Thread.Sleep(10);
-
-                // This allows processing the UI to reflect the active status of the application
-                Application.DoEvents();
-            }
+            WaitForLoad();
 
             //Update the cache
             allElements.RemoveAll(e => e.Id == element.Id);
@@ -146,14 +145,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                 configurationService.DeleteElement(element);
             }
 
-            // Busy-wait until the hierarchy is loaded
-            while (loading)
-            {
-                Thread.Sleep(10);
-
-                // This allows processing the UI to reflect the active status of the application
-                Application.DoEvents();
-            }
+            WaitForLoad();
 
             //Update the cache
             allElements.RemoveAll(e => e.Id == element.Id);
@@ -166,14 +158,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
                 configurationService.SaveAttachedData(data);
             }
 
-            // Busy-wait until the hierarchy is loaded
-            while (loading)
-            {
-                Thread.Sleep(10);
-
-                // This allows processing the UI to reflect the active status of the application
-                Application.DoEvents();
-            }
+            WaitForLoad();
 
             //Update the cache
             List<AttachedData> datas = GetAttachedDatasForType(data);
@@ -232,14 +217,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
 
         public ServiceData GetServiceData(int elementId)
         {
-            // Busy-wait until the hierarchy is loaded
-            while (loading)
-            {
-                Thread.Sleep(10);
-
-                // This allows processing the UI to reflect the active status of the application
-                Application.DoEvents();
-            }
+            WaitForLoad();
 
             if (supportsBulkLoad)
             {
@@ -257,14 +235,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
 
         public TeamData GetTeamData(int elementId)
         {
-            // Busy-wait until the hierarchy is loaded
-            while (loading)
-            {
-                Thread.Sleep(10);
-
-                // This allows processing the UI to reflect the active status of the application
-                Application.DoEvents();
-            }
+            WaitForLoad();
 
             if (supportsBulkLoad)
             {
