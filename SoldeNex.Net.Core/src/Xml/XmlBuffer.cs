@@ -99,11 +99,8 @@ namespace SoldeNex.Net.Core.Xml
 				if (data.Length >= length)
 				{
 					string retVal = textEncoding.GetString(data, 0, length);
-					lock (this)
-					{
-						Clear();
-						dataStream.Write(data, length, data.Length - length);
-					}
+					Clear();
+					dataStream.Write(data, length, data.Length - length);
 					return retVal;
 				}
 
@@ -150,11 +147,8 @@ namespace SoldeNex.Net.Core.Xml
 					++totalLength;
 				}
 
-				lock (this)
-				{
-					Clear();
-					dataStream.Write(data, totalLength, data.Length - totalLength);
-				}
+				Clear();
+				dataStream.Write(data, totalLength, data.Length - totalLength);
 
 				return retVal;
 			}
