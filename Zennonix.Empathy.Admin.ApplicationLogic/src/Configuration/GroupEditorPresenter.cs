@@ -235,9 +235,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
 		private void ValidateSupportForEnterpriseInsight(object state)
 		{
-			TenantConfiguration configuration = MonitoringRepository.GetConfiguration(TenantRepository.SelectedTenant);
 			try
 			{
+				TenantConfiguration configuration = MonitoringRepository.GetConfiguration(TenantRepository.SelectedTenant);
 				SupportsEnterpriseInsight = MonitoringRepository.ValidateHierarchy(configuration);
 			    if (SupportsEnterpriseInsight)
 			    {
@@ -247,8 +247,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 			}
 			catch
 			{
-				// Any failure in validating or caching turns support off, which makes
-				// SynchronizeUsers do nothing.
+				// Any failure in reading the configuration, validating or caching turns support off,
+				// which makes SynchronizeUsers do nothing.
 				SupportsEnterpriseInsight = false;
 			}
 		}
