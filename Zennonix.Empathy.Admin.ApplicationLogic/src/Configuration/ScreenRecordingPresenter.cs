@@ -36,8 +36,8 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
         [Subscribe("Tenant.Changed", Thread = DeliveryThread.Background)]
         public void OnTenantChanged(object sender, EventArgs e)
         {
-            // The reload runs on a pool thread, so it can overlap a reload already running, and
-            // View.UpdateFields is called off the UI thread.
+            // The reload runs on a pool thread and takes turns with other reloads and changes on
+            // the cached parameters; View.UpdateFields is called off the UI thread.
             ThreadPool.QueueUserWorkItem(UpdatePresenter);
         }
 
@@ -49,11 +49,14 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         private void UpdatePresenter(object state)
         {
-            // The selected tenant is read on each reload, so parameters created later go to the
-            // tenant selected at that time.
-            tenantId = TenantRepository.SelectedTenantId;
+            lock (recordingParameters)
+            {
+                // The selected tenant is read on each reload, so parameters created later go to the
+                // tenant selected at that time.
+                tenantId = TenantRepository.SelectedTenantId;
 
-            GetRecordingParameters();
+                GetRecordingParameters();
+            }
             // The first reload can end before the presenter has its view; the view then shows the
             // values itself when it is shown.
             var view = View;
@@ -80,12 +83,15 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         public string GetRecordingParameter(string name)
         {
-            if (!recordingParameters.ContainsKey(name))
+            lock (recordingParameters)
             {
-                // Unknown or unset names give an empty string, never null.
-                return string.Empty;
+                if (!recordingParameters.ContainsKey(name))
+                {
+                    // Unknown or unset names give an empty string, never null.
+                    return string.Empty;
+                }
+                return recordingParameters[name].Value;
             }
-            return recordingParameters[name].Value;
         }
 
         public void SetRecordingParameter(string name, string value)
@@ -96,14 +102,17 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                 return;
             }
 
-            // A parameter missing from the cache is created for the current tenant and saved
-            // straight away.
-            if (!recordingParameters.ContainsKey(name))
+            lock (recordingParameters)
             {
-                recordingParameters.Add(name, new TenantParameter { Name = name, TenantId = tenantId });
+                // A parameter missing from the cache is created for the current tenant and saved
+                // straight away.
+                if (!recordingParameters.ContainsKey(name))
+                {
+                    recordingParameters.Add(name, new TenantParameter { Name = name, TenantId = tenantId });
+                }
+                recordingParameters[name].Value = value;
+                ConfigurationService.SaveTenantParameter(recordingParameters[name]);
             }
-            recordingParameters[name].Value = value;
-            ConfigurationService.SaveTenantParameter(recordingParameters[name]);
         }
 
         /// <summary>
