@@ -19,13 +19,15 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
         private static Dictionary<AttachedDataType, List<AttachedData>> allAttachedDatas;
 
         /// <summary>
-        /// The shared cache is reloaded at most once per hour, however many loaders are created.
+        /// The shared cache is reloaded at most once per hour, however many loaders are created,
+        /// and whenever a loader is created for another InsightUrl than the one it was loaded from.
         /// </summary>
         private static readonly TimeSpan maxHierarchyAge = TimeSpan.FromMinutes(60);
         private static readonly object syncRoot = new object();
         private static bool loading;
         private static bool supportsBulkLoad;
         private static DateTime lastLoadTime;
+        private static string loadedUrl;
 
         public bool OfflineMode { get; set; }
 
@@ -37,9 +39,10 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.EnterpriseInsight
             {
                 // lastLoadTime starts at DateTime.MinValue, so the first instance always starts a
                 // load; the lock keeps concurrent constructors from starting two.
-                if (!loading && lastLoadTime.Add(maxHierarchyAge) < DateTime.UtcNow)
+                if (!loading && (loadedUrl != configuration.InsightUrl || lastLoadTime.Add(maxHierarchyAge) < DateTime.UtcNow))
                 {
                     loading = true;
+                    loadedUrl = configuration.InsightUrl;
                     // Set before the load starts, so a failed load is not retried until the hour
                     // has passed.
                     lastLoadTime = DateTime.UtcNow;

@@ -67,6 +67,17 @@ namespace Enterprise.Tests.ApplicationLogic
                 var rights = store.GetUserRights(eiUserId).Rights;
                 Assert.Contains(rights, r => r.Type == UserRightType.Role && r.ObjectId == agentRole.Id);
                 Assert.True(rights.Count(r => r.Type == UserRightType.Element) >= 2);
+
+                // Another tenant's EnterpriseInsight server shows its own hierarchy, not the first server's cached one.
+                var otherStore = new InsightStore();
+                using (var other = new InsightServer(FreePort(), otherStore))
+                {
+                    other.Start();
+                    var otherUrl = new TenantParameter { TenantId = 2, Name = "InsightUrl", Value = other.BaseUrl };
+                    configuration.SaveTenantParameter(otherUrl);
+                    monitoring.Refresh(otherUrl);
+                    Assert.DoesNotContain("Sales", monitoring.ViewHierarchy(monitoring.GetConfiguration(tenants.Get(2))));
+                }
             }
         }
     }
