@@ -114,7 +114,12 @@ namespace SoldeNex.Net.Core.Http
         {
             foreach ( string textLine in textLines )
             {
-                if ( textLine.StartsWith( "\r" ) )
+                // Content lines keep their line break, so it counts toward Content-Length.
+                if ( currentState == HttpProcessingState.Content )
+                {
+                    Process( textLine + "\n" );
+                }
+                else if ( textLine.StartsWith( "\r" ) )
                 {
                     Process( textLine.Substring( 1 ) );
                 }

@@ -65,6 +65,9 @@ namespace Enterprise.Tests.NetCore
                 string content = "Text=post";
                 var post = Get(f.Port, "POST /EchoRequest HTTP/1.0\r\nContent-Type: application/x-www-form-urlencoded\r\nContent-Length: " + content.Length + "\r\n\r\n" + content);
                 Assert.Contains("Text=\"post!\"", post[1]);
+                content = "Text: key\r\n\r\n";
+                post = Get(f.Port, "POST /EchoRequest HTTP/1.0\r\nContent-Length: " + content.Length + "\r\n\r\n" + content);
+                Assert.Contains("Text=\"key!\"", post[1]);
 
                 var multi = Get(f.Port, "GET /CountRequest?Count=2 HTTP/1.0\r\n\r\n")[1];
                 Assert.Contains("Authenticated context required", multi);
