@@ -171,10 +171,11 @@ namespace SoldeNex.Net.Core {
                         // Removes the whole placeholder, braces included. For "a{x}b", startPos is
                         // 2 and length is 1, so 3 characters are removed from index 1.
                         sb.Remove(startPos - 1, length + 2);
-                        // Scanning resumes at the inserted text, so braces inside a value are also
-                        // treated as placeholders.
+                        // Scanning resumes after the inserted text, so braces inside a value are
+                        // kept as they are.
                         pos = startPos - 1;
                         object newText = this[key];
+                        int lengthBefore = sb.Length;
                         // An unknown key, or one with a null value, is replaced by nothing.
                         if (newText != null) {
                             if (formatField == null) {
@@ -184,6 +185,7 @@ namespace SoldeNex.Net.Core {
                             }
 
                         }
+                        pos += sb.Length - lengthBefore;
                     }
                 }
             } // while

@@ -50,6 +50,7 @@ namespace Enterprise.Tests.NetCore
             Assert.True(list.Equals(back));
             Assert.Equal(1, ((KeyValueList)back["sub"]).GetValue<int>("x"));
             Assert.Equal("005-text-", back.Format("{n:000}-{s}-{missing}"));
+            Assert.Equal("a{s}", new KeyValueList { { "s", "a{s}" } }.Format("{s}"));
             Assert.Equal(7, back.GetValue("missing", 7));
             back.Sort();
             Assert.Equal("b", back[0].Key);
