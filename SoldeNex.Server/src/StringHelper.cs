@@ -184,11 +184,12 @@ namespace SoldeNex.Server
               element = element.Substring(0, formatPosition);
             }
 
-            // Removes the braces too, which is length + 2 characters. Scanning then continues at
-            // the inserted text, so braces inside it are expanded as well.
+            // Removes the braces too, which is length + 2 characters. Scanning then continues after
+            // the inserted text, so braces inside it are kept as they are.
             result.Remove(index - 1, length + 2);
             elementStartPosition = index - 1;
             index = elementStartPosition;
+            int lengthBefore = result.Length;
 
             object data = null;
 
@@ -224,6 +225,7 @@ namespace SoldeNex.Server
                 result.Insert(elementStartPosition, data.ToString());
               }
             }
+            index += result.Length - lengthBefore;
           }
         }
       }

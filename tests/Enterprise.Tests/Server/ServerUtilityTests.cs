@@ -48,6 +48,7 @@ namespace Enterprise.Tests.Server
             Assert.Equal(new[] { "show", "a b", "" }, StringHelper.Split("show \"a b\" ", ' '));
             var data = new SortedList { { "n", 7 }, { "s", "x" } };
             Assert.Equal("007-x-", StringHelper.FormatPlus("{n:000}-{s}-{missing}", data, null));
+            Assert.Equal("a{s}", StringHelper.FormatPlus("{s}", null, new SortedList { { "s", "a{s}" } }));
             Assert.Equal("1 day, 2 hours and 1 minute", StringHelper.FormatTimeSpan(new TimeSpan(1, 2, 1, 59)));
         }
 
