@@ -37,15 +37,12 @@ namespace SoldeNex.Net.Core.Http
         {
             get
             {
-                // The check outside the lock is not repeated inside it, so two first callers can
-                // each build a sheet and the later assignment wins; callers may briefly see
-                // different instances.
-                if (soldeNex == null)
+                // The check runs inside the lock, so the sheet is built once and no caller gets it
+                // before it is filled.
+                lock (syncRoot)
                 {
-                    lock (syncRoot)
+                    if (soldeNex == null)
                     {
-                        // The field is assigned before its entries are filled, so another thread
-                        // that passes the null check can read a sheet that is still half built.
                         soldeNex = new HtmlStyleSheet();
                         soldeNex["body"] =
                             "color: #848383; background-color: white; font-family: Tahoma; font-size: 11px; margin-left: 0px; margin-top: 0px;";
@@ -105,10 +102,10 @@ namespace SoldeNex.Net.Core.Http
         {
             get
             {
-                // Same unrepeated check and early assignment as the other built-in sheet.
-                if (microsoft == null)
+                // Built once under the lock, like the other built-in sheet.
+                lock (syncRoot)
                 {
-                    lock (syncRoot)
+                    if (microsoft == null)
                     {
                         // Every caller shares this one instance, so setting an entry on it changes
                         // the style for all later writers.
