@@ -1664,6 +1664,8 @@ namespace SoldeNex.Net.Core
                 if (read <= 0)
                 {
                     log.Error("Received an error while connecting; Connect failed");
+                    server.Close();
+                    server = null;
                     return false;
                 }
 
@@ -1673,6 +1675,8 @@ namespace SoldeNex.Net.Core
                 if (xml == null)
                 {
                     log.Error("Received invalid data from server; Connect failed");
+                    server.Close();
+                    server = null;
                     return false;
                 }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using SoldeNex.Net.Core;
 using SoldeNex.Net.Core.Packets;
@@ -45,6 +47,25 @@ namespace Enterprise.Tests.NetCore
                 var e = Assert.Throws<LoginException>(() => c.Login("bad", "x"));
                 Assert.Equal(LoginStatus.InvalidLogin, e.Status);
             }
+
+            // A server that closes the connection during the connect handshake leaves the client closed.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                using (var accepted = listener.AcceptSocket())
+                {
+                    accepted.Receive(new byte[4096]);
+                    accepted.Shutdown(SocketShutdown.Both);
+                }
+            });
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            using (var c = new ClientSocket("127.0.0.1:" + port, null, port))
+            {
+                Assert.Throws<ConnectionException>(() => c.Login("user", "secret"));
+                Assert.False(c.IsAlive);
+            }
+            listener.Stop();
         }
 
         [Fact]
