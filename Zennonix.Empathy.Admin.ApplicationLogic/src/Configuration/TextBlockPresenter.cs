@@ -82,6 +82,11 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         private void LoadCategories(string filter)
         {
+            // A malformed pattern throws here, before the loaded categories are replaced.
+            if (filter != "")
+            {
+                new Regex(filter);
+            }
             categories = new List<TextBlockCategory>();
             IEnumerable<TextBlockCategory> listCategories = ConfigurationService.GetTextBlockCategories(TenantRepository.SelectedTenantId);
             if (listCategories != null)

@@ -67,6 +67,13 @@ namespace Enterprise.Tests.Admin
             Assert.Equal(new[] { 1 }, Configuration.GetTextBlockCategoryGroupsByCategoryId(child.Id).Select(g => g.GroupId));
             Assert.Equal("Farewells", tree.Nodes[0].Nodes[0].Text);
 
+            // A filter typed halfway keeps the categories, so the subcategory still shows its parent.
+            All(view).OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripTextBox>()).Single(b => b.Name == "filterBox").Text = "(";
+            tree.SelectedNode = tree.Nodes[0];
+            tree.SelectedNode = tree.Nodes[0].Nodes[0];
+            Assert.Equal("Greetings", ((TextBlockCategory)Named<ComboBox>(view, "parentBox").SelectedItem).Name);
+            All(view).OfType<ToolStrip>().SelectMany(s => s.Items.OfType<ToolStripTextBox>()).Single(b => b.Name == "filterBox").Text = "";
+
             // Greetings cannot go below its own subcategory.
             tree.SelectedNode = tree.Nodes[0];
             var parentBox = Named<ComboBox>(view, "parentBox");
