@@ -82,11 +82,9 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
 
         private void LoadCategories(string filter)
         {
-            // A malformed pattern throws here, before the loaded categories are replaced.
-            if (filter != "")
-            {
-                new Regex(filter);
-            }
+            // The pattern is built before the loaded categories are replaced, so a malformed one
+            // throws and leaves them as they were.
+            Regex pattern = filter != "" ? new Regex(filter, RegexOptions.IgnoreCase) : null;
             categories = new List<TextBlockCategory>();
             IEnumerable<TextBlockCategory> listCategories = ConfigurationService.GetTextBlockCategories(TenantRepository.SelectedTenantId);
             if (listCategories != null)
@@ -102,7 +100,7 @@ namespace Zennonix.Empathy.Admin.ApplicationLogic.Configuration
                         // The filter is used as a regular expression on name and description,
                         // case-insensitive, so characters such as "(" or "*" in it take part in
                         // the pattern.
-                        if (Regex.Match(category.Name, filter, RegexOptions.IgnoreCase).Success || Regex.Match(category.Description, filter, RegexOptions.IgnoreCase).Success)
+                        if (pattern.Match(category.Name).Success || pattern.Match(category.Description).Success)
                         {
                             // A category can arrive both as a match and as an ancestor of another
                             // match; this check keeps each id once.
